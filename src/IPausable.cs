@@ -1,0 +1,12 @@
+public interface IPausable
+{
+    /// <summary>
+    /// Behaviour
+    /// </summary>
+    void OnPause();
+
+    /// <summary>
+    /// Behaviour
+    /// </summary>
+    void OnResume();
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Parameterless callback used as a button response.
+/// </summary>
+public delegate void UIButtonResponse();
