@@ -3,7 +3,6 @@ using TelraTia.Voiceovers;
 using UnityEngine;
 using TelraTia.Voiceovers.VoiceoverResources;
 
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// AR controller. This is main controller for AR. Performing actions
@@ -472,7 +471,7 @@ public class ARController : MonoBehaviour
 	/// </summary>
 	public void OnARActivationButtonFired()
     {
-		if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILDER_MODE && !ToolProvider.IsCurrentBuilderModeDraggingGridObject())
+		if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE && !ToolProvider.IsCurrentBuilderModeDraggingGridObject())
         {
 			ToolProvider.GetGameUIController().GoToARMode();
 		}

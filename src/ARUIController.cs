@@ -1,8 +1,5 @@
-using TelraTia.Audio;
-using TelraTia.CoreGameLogic;
-using TelraTia.Designers;
-using TelraTia.Voiceovers;
 using TelraTia.Extensions;
+using TelraTia.Voiceovers;
 using DG.Tweening;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// This controller handles all the aerial objects 

@@ -176,7 +176,7 @@ public class AmbienceController : MonoBehaviour
 
         // The top tray layout uses the iPad shore set, and every other layout uses the iPhone set.
         // Both sets were stopped above, so only the chosen one is played later by mode switches.
-        if (Global.Device.BuilderTrayLayoutMode == Global.eBuilderTrayLayout.TOP)
+        if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE)
         {
             m_CurrentShoreParticles = m_ShoresIPad;
         }

@@ -1,10 +1,9 @@
 using UnityEngine;
-using TelraTia.CyteTec;
 
 public class AnimatedCrashWall : CrashWall
 {
 
-    protected PelviMex m_PelviMex;
+    protected BudgeAnimator m_PelviMex;
 
     /// <summary>
     /// The animator is looked up once the auto loader finishes, because it lives under the loaded
@@ -12,7 +11,7 @@ public class AnimatedCrashWall : CrashWall
     /// </summary>
     protected override void OnAutoLoaderCompletion() {
         base.OnAutoLoaderCompletion();
-        m_PelviMex = m_AutoLoader.GetComponentInChildren<PelviMex>();
+        m_PelviMex = m_AutoLoader.GetComponentInChildren<BudgeAnimator>();
     }
 
     protected override void PlayCollisionFX(bool onCrash = true) {

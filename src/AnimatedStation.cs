@@ -1,11 +1,10 @@
-using TelraTia.LandanoAnimations;
 using UnityEngine;
 
 public class AnimatedStation : BaseStation
 {
     #region Protected
 
-    protected LandanoAnimator m_LandanoAnimator;
+    protected BudgeAnimator m_LandanoAnimator;
 
     #endregion Protected
 
@@ -16,7 +15,7 @@ public class AnimatedStation : BaseStation
         base.OnAutoLoaderCompletion();
         // The animator is found under the loaded visual and stays null if it has none, in which
         // case SpawnWagon just spawns.
-        m_LandanoAnimator = m_AutoLoader.GetComponentInChildren<LandanoAnimator>();
+        m_LandanoAnimator = m_AutoLoader.GetComponentInChildren<BudgeAnimator>();
     }
 
     protected override void SpawnWagon(BasicTrain train)

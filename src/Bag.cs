@@ -387,7 +387,7 @@ public class Bag : MonoBehaviour, ITouchable
 	/// </summary>
 	/// <param name="instantly">True will cause bag glow to play/loop instantly.</param>
 	/// <param name="loopGlow">True will cause bag glow to loop.</param>
-	public void PlayBagGlowAnimation( bool instantly, bool loopGlow )
+	public void PlayBagGlowAnimation( bool instantly = false, bool loopGlow = false )
 	{
 		if( m_BagGlowRenderer != null )
 		{

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TelraTia.Narrator;
 
 public class BlueprintController : SingletonComponent<BlueprintController>
 {
@@ -372,11 +371,11 @@ public class BlueprintController : SingletonComponent<BlueprintController>
                 ToolProvider.GetCurrentBuilderMode().BlueprintGridObjectPlacementParticleSystem.Play();
             }
 
-            gridObject.StartDeletionProcess(addOffset: true);
+            gridObject.StartDeletionProcess(true);
         }
         else
         {
-            gridObject.StartDeletionProcess(addOffset: false);
+            gridObject.StartDeletionProcess(false);
         }
     }
 

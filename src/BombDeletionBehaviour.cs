@@ -1,5 +1,3 @@
-using TelraTia.Routines;
-using Focus.AR;
 using DG.Tweening;
 using UnityEngine;
 

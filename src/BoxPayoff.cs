@@ -521,12 +521,12 @@ public class BoxPayoff : MonoBehaviour
             string assetName = trains[i].name;
             if( assetName.Contains( "Classic" ) )
             {
-                instance.Init( assetName.AssetNameToEnum<Train>(), true );
+                instance.Init( assetName.AssetNameToEnum<GameEnums.eEngineId>(), true );
             }
 
             else
             {
-                instance.Init( assetName.AssetNameToEnum<Train>(), false );
+                instance.Init( assetName.AssetNameToEnum<GameEnums.eEngineId>(), false );
             }
 
             m_BoxItems.Add( instance );

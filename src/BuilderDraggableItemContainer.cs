@@ -356,7 +356,7 @@ public class BuilderDraggableItemContainer : DraggableItemContainer
                 {
                     // An engine can be removed by tapping only after the tutorial is completed and
                     // in builder mode; otherwise tapping a placed engine does nothing.
-                    if (SaveManager.Instance.Load("FTUX_COMPLETED", false) && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILDER)
+                    if (SaveManager.Instance.Load("FTUX_COMPLETED", false) && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE)
                     {
                         ToolProvider.GetCurrentBuilderMode().TrainController.RemoveEngineFromGrid(engineID);
                     }

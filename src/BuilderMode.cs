@@ -640,7 +640,7 @@ public class BuilderMode : SubjectObserver
 		m_InitialGridVisualLocalPosition = m_Grid.GridVisual.transform.localPosition;
 	}
 
-	public void InitializeForGameScene(GameUIController gameUIController, bool playIntroSequence = false, float introDuration = 0f)
+	public void InitializeForGameScene(GameUIController gameUIController = null, bool playIntroSequence = false, float introDuration = 0f)
 	{
 		if (m_AmbienceController == null)
 		{
@@ -1373,7 +1373,7 @@ public class BuilderMode : SubjectObserver
 		}
 	}
 
-	public bool CheckGridObjectCount(GameEnums.eGridObjectType gridObjectType, int objectNumber)
+	public bool CheckGridObjectCount(GameEnums.eGridObjectType gridObjectType, int objectNumber = 1)
 	{
 		int num = 0;
 		for (int i = 0; i < m_SnapGridObjects.Count; i++)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TelraTia.PackDefinitionModule;
 using TelraTia.Settings.Configurations;
-using Benchmark;
+using static Benchmark;
 using UnityEngine;
 
 /// <summary>
@@ -224,7 +224,7 @@ public class BuilderModeTrayController : ScrollItemController
     /// Populate the data with the store data.
     /// </summary>
     /// <param name="activateTouchControllerCollider">Whether the touch controller collider is enabled.</param>
-    public void PopulateScrollData(bool activateTouchControllerCollider)
+    public void PopulateScrollData(bool activateTouchControllerCollider = false)
     {
         // Containers are destroyed too, so ResetScrollController rebuilds them for the new item
         // count.
@@ -805,7 +805,7 @@ public class BuilderModeTrayController : ScrollItemController
         }
     }
 
-    public void ResetSpacedOutTrayContainers(string itemId, bool immediate, float duration = SCROLLER_SPACE_OUT_DURATION)
+    public void ResetSpacedOutTrayContainers(string itemId, bool immediate = false, float duration = SCROLLER_SPACE_OUT_DURATION)
     {
         List<BuilderModeTrayItemContainer> containerList = new List<BuilderModeTrayItemContainer>();
         for (int i = 0; i < m_ItemContainers.Count; i++)
@@ -1143,7 +1143,7 @@ public class BuilderModeTrayController : ScrollItemController
     private BuilderModeTrayDataItem GetDataItem()
     {
         // Create data item (ipad vs iphone)
-        string prefabPath = Global.Device.BuilderTrayLayoutMode == ScaleToDevice.eLayoutMode.LAYOUT_IPAD ? IPAD_BUILDER_MODE_TRAY_DATA_ITEM_PATH : IPHONE_BUILDE_MODE_TRAY_DATA_ITEM_PATH;
+        string prefabPath = Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE ? IPAD_BUILDER_MODE_TRAY_DATA_ITEM_PATH : IPHONE_BUILDE_MODE_TRAY_DATA_ITEM_PATH;
         // The prefab is chosen by layout mode; every call loads and instantiates a new copy.
         BuilderModeTrayDataItem builderModeTrayDataItem = GameObject.Instantiate(Resources.Load<BuilderModeTrayDataItem>(prefabPath));
         return builderModeTrayDataItem;

@@ -952,7 +952,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
             StartHintTimer();
 
             // Do not play outside of builder mode or when the tray is hidden
-            if (ToolProvider.GetGameUIController() == null || ToolProvider.GetGameUIController().GameMode != GameEnums.eGameMode.BUILDER
+            if (ToolProvider.GetGameUIController() == null || ToolProvider.GetGameUIController().GameMode != GameEnums.eGameMode.BUILD_MODE
                 || ToolProvider.GetGameUIController().TrayController.IsHidden || FlowManager.IsInstanceNull
                 || FlowManager.Instance.CurrentView as BuilderView == null) {
                 // The timer has already restarted, so a hint skipped here is retried after another
@@ -1355,7 +1355,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
 
     private void OnTrayScrollHintTimerDone() {
         // Make sure game has loaded and game is in builder mode
-        if (ToolProvider.GetGameUIController() != null && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILDER) {
+        if (ToolProvider.GetGameUIController() != null && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE) {
             VOController.PlayTraySwipeHint();
         }
 
@@ -1417,7 +1417,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
         if (ToolProvider.GetGameUIController().CurrentTrayID == GameEnums.eGridObjectType.TERRAIN) {
             // The iPad table stops at 6 containers. On either device, a count with no entry keeps
             // the saved positions.
-            Dictionary<int, Vector2> relativeBoundaryDistanceDictionary = Global.Device.BuilderTrayLayoutMode == GameEnums.eTrayLayoutModeType.IPAD ? WEATHER_TRAY_LIMITS_PER_CONTAINERS_IPAD : WEATHER_TRAY_LIMITS_PER_CONTAINERS_IPHONE;
+            Dictionary<int, Vector2> relativeBoundaryDistanceDictionary = Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE ? WEATHER_TRAY_LIMITS_PER_CONTAINERS_IPAD : WEATHER_TRAY_LIMITS_PER_CONTAINERS_IPHONE;
 
             if (relativeBoundaryDistanceDictionary.ContainsKey(numberOfContainers)) {
                 Vector3 beginClippingPointTransform = m_BeginClippingPoint.transform.localPosition;

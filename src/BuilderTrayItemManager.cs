@@ -1,6 +1,4 @@
 using UnityEngine;
-using TelraTia.Analytics;
-using TelraTia.Unified;
 using TelraTia.Extensions;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using TelraTia.PackDefinitionModule;
-using TelraTia.ModuleSystem;
 using TelraTia.Extensions;
 using DG.Tweening;
 
@@ -344,7 +343,7 @@ public class BuilderView : View
 		// The board is parented to a device anchor and offset by the negated anchor position, so
 		// it stays at the parent's origin whatever the anchor offset is; for example an anchor at
 		// (0, 2, 0) puts the board at local (0, -2, 0).
-		if (Global.Device.BuilderTrayLayoutMode == TraysCommonResolver.BuilderTrayLayoutMode.Landscape)
+		if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE)
 		{
 			m_BuilderMode.InitialBuilderModeAnchorLocalPosition = m_IPadBuilderModeAnchor.localPosition;
 			m_BuilderMode.transform.SetParent(m_IPadBuilderModeAnchor);

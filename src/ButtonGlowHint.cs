@@ -2,7 +2,6 @@ using DG.Tweening;
 
 using UnityEngine;
 
-using Focus.Config.GameDefinitions;
 
 /// <summary>
 /// This component controls the begin button glow effect and other related animations.

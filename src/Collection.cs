@@ -270,7 +270,7 @@ public class Collection : View
 
 	public override void CloseView(Dictionary<string, object> parameters)
 	{
-		ToolProvider.SetCurrentBuilderMode(null);
+		ToolProvider.SetCurrentBuilderMode((BuilderMode)null);
 
 		ResourceAssetLoader.AutoLoader.CanAutoLoadAsync = true;
 		base.CloseView(parameters);

@@ -131,7 +131,7 @@ public class CollectionPreset : MonoBehaviour
         {
             if(ToolProvider.GetCurrentBuilderMode() != null && ToolProvider.GetCurrentBuilderMode().TrainController != null)
             {
-                ToolProvider.GetCurrentBuilderMode().TrainController.RemoveEngineFromGrid(m_Train.Train.EngineId);
+                ToolProvider.GetCurrentBuilderMode().TrainController.RemoveEngineFromGrid(((Engine)m_Train.Train).EngineId);
             }          
 
             Destroy(m_Train.gameObject);

@@ -54,7 +54,7 @@ public class CollectionToyShowcase : CollectionObjectShowcase
         GenericFunctions.SetLayerRecursively(m_SpawnedToy.gameObject, LayerMask.NameToLayer("UI"));
     }
 
-    public void ShowcaseToy(string toyId, bool isPreloaded, bool isPayoff)
+    public void ShowcaseToy(string toyId, bool isPreloaded = false, bool isPayoff = false)
     {
         if (WinnableObjectManager.Instance.AssetToExceptions.ContainsKey(toyId))
         {

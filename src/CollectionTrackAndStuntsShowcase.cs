@@ -24,7 +24,7 @@ public class CollectionTrackAndStuntsShowcase : CollectionShowcase
      * @param trainId train to showcase along with the Track or Stunt
      * @param isPreloaded whether the showcased objects have already been loaded before calling this function
      */
-    public void ShowcaseTrackOrStunt(string itemID, GameEnums.eTerrainType terrainType, string trainId, bool isPreloaded, bool isPayoff)
+    public void ShowcaseTrackOrStunt(string itemID, GameEnums.eTerrainType terrainType, string trainId, bool isPreloaded = false, bool isPayoff = false)
     {
         if (!isPayoff)
         {

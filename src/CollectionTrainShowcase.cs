@@ -33,7 +33,7 @@ public class CollectionTrainShowcase : CollectionObjectShowcase
      * @param trainId train ID to showcase
      * @param isPreloaded whether the showcased object already exist or whether it needs to be instantiated
      */
-    public void ShowcaseTrain(string trainId, bool isPreloaded, bool isPayoff)
+    public void ShowcaseTrain(string trainId, bool isPreloaded = false, bool isPayoff = false)
     {
         //if preloaded is true spawnedTrain is gameObject else load and spawn gameObject
         if (!isPreloaded)

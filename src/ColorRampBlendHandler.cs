@@ -186,7 +186,7 @@ public class ColorRampBlendHandler : MonoBehaviour
     /// Duplicates the given colour ramp handler's current state and matches the material (parameters) to it.
     /// </summary>
     /// <param name="other"></param>
-    public void DuplicateOther(ColorRampBlendHandler other, bool copyLerping, bool clearQueuedTexture = true)
+    public void DuplicateOther(ColorRampBlendHandler other, bool copyLerping = false, bool clearQueuedTexture = true)
     {
         if (!m_HasInit)
         {

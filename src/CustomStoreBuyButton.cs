@@ -13,7 +13,7 @@ public class CustomStoreBuyButton : StoreBuyButton
 	[SerializeField]
 	protected TextMesh m_TitleText;
 	[SerializeField]
-	protected AlriLix m_TitleBackground;
+	protected BudgeSprite m_TitleBackground;
 
 	public UIButton UIButton
 	{
@@ -46,7 +46,7 @@ public class CustomStoreBuyButton : StoreBuyButton
 		{
 			InAppStoreController.Instance.DisplayPurchasesRestrictedMessage();
 		}
-		else if (!RenmeRio.Instance.IsInternetReachable)
+		else if (!BudgeInternetReachability.Instance.IsInternetReachable)
 		{
 			InAppStoreController.Instance.DisplayNoInternetMessage();
 		}
@@ -79,7 +79,7 @@ public class CustomStoreBuyButton : StoreBuyButton
 
 		InAppStoreProduct product = InAppStore.Instance.GetProduct(productID);
 		// Seasonal packs show the free label only while online.
-		if (RenmeRio.Instance.IsInternetReachable && IsSeasonalPack(product))
+		if (BudgeInternetReachability.Instance.IsInternetReachable && IsSeasonalPack(product))
 		{
 			string localizedString = LocalizationManager.Instance.GetLocalizedString ("SEASONAL_FREE");
 			UpdateBuyText(localizedString, null, 0);

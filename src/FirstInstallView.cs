@@ -83,7 +83,7 @@ public class FirstInstallView : View
 			//Wait a frame because we have content that loads during Start frames and not all data is available right away
 			yield return waitIfPaused;
 
-			if(Global.Device.BuilderTrayLayoutMode == TrayLayoutMode.IPAD)
+			if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE)
 			{
 				m_BuilderModeIPhoneCamera.gameObject.SetActive(false);
 

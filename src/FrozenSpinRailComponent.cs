@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Core;
 
 /// <summary>
 /// Adds snow start and end track events; each train gets a snow notification and its own ice grind

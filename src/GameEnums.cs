@@ -271,4 +271,15 @@ public static class GameEnums
         BEACH_WATER = 8,
         CLOVER = 9
     };
+    /// <summary>
+    /// Keys read by name (ToString) in MainMenuView; each member is spelled as its string key.
+    /// </summary>
+    public enum eFlowAction { GO_TO_SETTINGS, GO_TO_GAME_SCENE, GO_TO_GAME_SCENE_LOADING, GO_TO_GAME_SCENE_FTUX, GO_TO_GAME_SCENE_FTUX_LOADING, GO_TO_COLLECTION }
+    public enum eKeySaveData { FTUX_COMPLETED, LastSavedFtuxBehaviourType }
+    public enum eFtuxConfigurations { FTUX_IpadMode, FTUX_IphoneMode }
+    public enum eBuilderModeIds { EmptyBuilder }
+    public enum eUserPreferences { ANDROID_QUALITY }
+    public enum eViewParams { ROOM_ENVIRONMENT_HANDLER }
+    public enum eAudioTracks { TM_Main_Menu }
+    public enum eAudioSFX { TRSB_MM_TraySnap }
 }

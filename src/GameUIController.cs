@@ -3,25 +3,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using TelraTia.Voiceovers;
 using TelraTia.Voiceovers.VoiceoverResources;
-using TelraTia.Models.Composite;
-using TelraTia.WinnableContainers;
 using TelraTia;
 using TelraTia.IxteLio;
-using TelraTia.DataTypes;
 using TelraTia.Settings.Configurations;
-using TelraTia.ResourceLoader.Cache;
-using TelraTia.Models.Core.ResourceLoader;
-using TelraTia.Models.Dependencies;
 using TelraTia.Extensions;
-using TelraTia.BelnoTra.Core.Input;
-using TelraTia.BelnoTra.Views.Dialogs;
-using TelraTia.UnifiedAssets;
-using Benchmark = TelraTia.Models.Composite.Benchmark;
 
 /// <summary>
 /// The building mode game UI controller.
@@ -179,7 +167,7 @@ public class GameUIController : SubjectObserver
     private Bag m_Bag;
     private TrayController m_TrayController;
     private TrayTabsController m_TrayTabsController;
-    private AlriLix m_GarbageBinSprite;
+    private BudgeSprite m_GarbageBinSprite;
     private List<GridObject> m_GridObjectsHoveringGarbageBin = new List<GridObject>();
     private List<GridObject> m_GridobjectsDragged = new List<GridObject>();
     private Vector2 m_GarbageBinScreenHorizontalBoundaries;
@@ -489,7 +477,7 @@ public class GameUIController : SubjectObserver
     /// <param name="trainId">The train id.</param>
     /// <param name="onRenderTextureSent">Callback for whenever the projection is ready. Only used when the train is not on the map.</param>
     /// <returns>The <see cref="RenderTexture"/>.</returns>
-    public RenderTexture GetTrainProjectionTexture(GameEnums.eEngineId trainId, Action<RenderTexture> onRenderTextureSent)
+    public RenderTexture GetTrainProjectionTexture(GameEnums.eEngineId trainId, Action<RenderTexture> onRenderTextureSent = null)
     {
         // The callback argument is not passed through; null is always handed on, so
         // onRenderTextureSent is never invoked from here.
@@ -1826,11 +1814,12 @@ public class GameUIController : SubjectObserver
         }
         else
         {
-            // A saved quality equal to NONE sends the game through the loading main-menu route;
+            // A saved quality of LOW (also read when none was saved) sends the game through the
+            // loading main-menu route;
             // any other value goes straight to the main menu.
             int savedQuality = Configurations.UserPreferences.Load<int>("ANDROID_QUALITY");
             Benchmark.BenchmarkQuality benchmarkQuality = (Benchmark.BenchmarkQuality)(savedQuality);
-            if (benchmarkQuality == Benchmark.BenchmarkQuality.NONE)
+            if (benchmarkQuality == Benchmark.BenchmarkQuality.LOW)
             {
                 FlowManager.Instance.TriggerAction("GO_TO_MAIN_MENU_LOADING", m_MainMenuParameters);
             }

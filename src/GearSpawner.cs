@@ -462,7 +462,7 @@ public class GearSpawner : MonoBehaviour
 	/// </summary>
 	private void UpdateTimersWithGameMode(GameEnums.eGameMode newGameMode)
 	{
-		if (newGameMode == GameEnums.eGameMode.BUILDER_MODE)
+		if (newGameMode == GameEnums.eGameMode.BUILD_MODE)
 		{
 			ResumeTimers();
 		}

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.Extensions;
-using TelraTia.BudgeUI.Views.Dialogs;
 
 /// <summary>
 /// A container for methods to be used throughout the project that fit none of the local
@@ -175,11 +174,11 @@ public class GenericFunctions
         }
 
         // ANDROID_QUALITY holds a Benchmark.BenchmarkQuality stored as an int, and it reads as 0
-        // when nothing was saved. On a Poor device outside the main menu, the store is reached
+        // when nothing was saved. On a LOW quality device outside the main menu, the store is reached
         // through a loading transition instead of opening directly.
         int device_quality = TelraTia.Settings.Configurations.UserPreferences.Load<int>("ANDROID_QUALITY", 0);
         Benchmark.BenchmarkQuality quality = (Benchmark.BenchmarkQuality)device_quality;
-        if (quality == Benchmark.BenchmarkQuality.Poor && !(FlowManager.Instance.CurrentView is MainMenuView))
+        if (quality == Benchmark.BenchmarkQuality.LOW && !(FlowManager.Instance.CurrentView is MainMenuView))
         {
             FlowManager.Instance.TriggerAction("GO_TO_STORE_LOADING", transitionData);
         }
@@ -215,7 +214,7 @@ public class GenericFunctions
 
         int device_quality = TelraTia.Settings.Configurations.UserPreferences.Load<int>("ANDROID_QUALITY", 0);
         Benchmark.BenchmarkQuality quality = (Benchmark.BenchmarkQuality)device_quality;
-        if (quality == Benchmark.BenchmarkQuality.Poor && !(FlowManager.Instance.CurrentView is MainMenuView))
+        if (quality == Benchmark.BenchmarkQuality.LOW && !(FlowManager.Instance.CurrentView is MainMenuView))
         {
             FlowManager.Instance.TriggerAction("GO_TO_STORE_LOADING", transitionData);
         }

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Benchmark;
+using static Benchmark;
 using TelraTia.Extensions;
 using TelraTia.Settings.Configurations;
 using TelraTia.Voiceovers;
@@ -445,7 +445,7 @@ public class IntroBuilderShowCaseView : View
         
         m_ShowNeverChangingGridObjectsCoroutine = this.StartStoppableCoroutine(ShowNeverChangingGridObjects());
 
-        VoiceoverResources.VoiceoverResource randomVoPlaying = VOController.PlayCustomRandomVoiceover("GAME_INTRO_VIDEO_RANDOM");
+        TelraTia.Voiceovers.VoiceoverResources.VoiceoverResource randomVoPlaying = VOController.PlayCustomRandomVoiceover("GAME_INTRO_VIDEO_RANDOM");
         m_IntroVoDuration = randomVoPlaying.PlaybackDuration;
         m_CurrentIntroVoName = randomVoPlaying.Name;
         m_IntroVoTimeCounter = 0f;

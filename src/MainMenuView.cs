@@ -1228,7 +1228,7 @@ public class MainMenuView : View
             int index = UserPreferences.Load<int>(GameEnums.eUserPreferences.ANDROID_QUALITY.ToString(), 0);
             Benchmark.BenchmarkQuality quality = (Benchmark.BenchmarkQuality)index;
 
-            if (quality == Benchmark.BenchmarkQuality.Low)
+            if (quality == Benchmark.BenchmarkQuality.LOW)
             {
                 FlowManager.Instance.TriggerAction(GameEnums.eFlowAction.GO_TO_GAME_SCENE_FTUX_LOADING.ToString(), parameters, null, LoadSceneMode.Additive);
             }
@@ -1243,7 +1243,7 @@ public class MainMenuView : View
             int index = UserPreferences.Load<int>(GameEnums.eUserPreferences.ANDROID_QUALITY.ToString(), 0);
             Benchmark.BenchmarkQuality quality = (Benchmark.BenchmarkQuality)index;
 
-            if (quality == Benchmark.BenchmarkQuality.Low)
+            if (quality == Benchmark.BenchmarkQuality.LOW)
             {
                 FlowManager.Instance.TriggerAction(GameEnums.eFlowAction.GO_TO_GAME_SCENE_LOADING.ToString(), parameters, null, LoadSceneMode.Additive);
             }
@@ -1260,7 +1260,7 @@ public class MainMenuView : View
         if (m_Parameters.ContainsKey(COLOR_RAMP_BLEND_HANDLER_KEY) && m_Parameters[COLOR_RAMP_BLEND_HANDLER_KEY] != null)
         {
             ColorRampBlendHandler colorRampBlendHandler = (ColorRampBlendHandler)m_Parameters[COLOR_RAMP_BLEND_HANDLER_KEY];
-            m_MainMenuBackgroundHandler.BackgroundColorRampHandler.DuplicateOther(colorRampBlendHandler, setToOriginalState: true);
+            m_MainMenuBackgroundHandler.BackgroundColorRampHandler.DuplicateOther(colorRampBlendHandler, clearQueuedTexture: true);
         }
 
         if (ToolProvider.SceneTransitionCamera != null)

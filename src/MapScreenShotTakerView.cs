@@ -19,7 +19,7 @@ public class MapScreenShotTakerView : MainMenuView
     /// <summary>
     /// Any layout mode other than IPAD writes to the iPhone folder.
     /// </summary>
-    private string TexturePath { get { return Global.Device.BuilderTrayLayoutMode == Global.eBuilderTrayLayoutMode.IPAD ? TEXTURE_PATH_IPAD : TEXTURE_PATH_IPHONE; } }
+    private string TexturePath { get { return Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE ? TEXTURE_PATH_IPAD : TEXTURE_PATH_IPHONE; } }
 
     [Header("ScreenShot Attributes and Components")]
     [SerializeField]

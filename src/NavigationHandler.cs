@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
-using sylenor;
 using DG.Tweening;
 
 /// <summary>

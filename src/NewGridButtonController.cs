@@ -1,4 +1,3 @@
-using TelraTia.BudgeAnimations;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -83,7 +83,7 @@ public class NightTimeSwitch: MonoBehaviour
     /// </summary>
     public void Switch(AmbienceController.eLightType lightType, bool instantly = false)
     {
-        if (lightType == AmbienceController.eLightType.Day)
+        if (lightType == AmbienceController.eLightType.DAY)
         {
             TurnToDay(instantly);
         }

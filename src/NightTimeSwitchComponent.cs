@@ -1,8 +1,6 @@
 using System;
 using ResourceAssetLoader;
-using TrackPieceProject;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 
 public class NightTimeSwitchComponent: GridObjectComponent

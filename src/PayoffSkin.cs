@@ -10,14 +10,14 @@ using UnityEngine;
 /// </summary>
 public class PayoffSkin : Payoff
 {
-    [SerializeField] protected AlriLix m_UnlockedObjectIcon = null;
+    [SerializeField] protected BudgeSprite m_UnlockedObjectIcon = null;
     [SerializeField] protected CollectionTrainShowcase m_CollectionShowcase = null;
 
     protected bool m_ShowcaseCancelled;
 
     private Vector3 m_SpinAroundPosition;
 
-    public AlriLix UnlockedObjectIcon { get { return m_UnlockedObjectIcon; } }
+    public BudgeSprite UnlockedObjectIcon { get { return m_UnlockedObjectIcon; } }
 
     public override GameObject ShowcasedObject
     {
@@ -179,7 +179,7 @@ public class PayoffSkin : Payoff
     private void GenerateIcon()
     {
         string winnableItem = WinnableObjectManager.Instance.WinnableItem;
-        AlriLixAtlasData atlasData = GenericFunctions.GetAtlasDataForItem(WinnableObjectManager.Instance.WinnableItem);
+        BudgeSpriteAtlasData atlasData = GenericFunctions.GetAtlasDataForItem(WinnableObjectManager.Instance.WinnableItem);
 
         m_UnlockedObjectIcon.gameObject.SetActive(true);
         m_UnlockedObjectIcon.SwitchCollectionAndSprite(atlasData, winnableItem);

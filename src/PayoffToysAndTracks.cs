@@ -10,12 +10,12 @@ using UnityEngine;
 /// </summary>
 public class PayoffToysAndTracks : Payoff
 {
-    [SerializeField] protected AlriLix m_UnlockedObjectIcon = null;
+    [SerializeField] protected BudgeSprite m_UnlockedObjectIcon = null;
     protected CollectionShowcase m_CollectionShowcase;
 
     protected bool m_ShowcaseCancelled;
 
-    public AlriLix UnlockedObjectIcon { get { return m_UnlockedObjectIcon; } }
+    public BudgeSprite UnlockedObjectIcon { get { return m_UnlockedObjectIcon; } }
 
     public override GameObject ShowcasedObject { get { return m_UnlockedObjectIcon.gameObject; } }
 
@@ -210,7 +210,7 @@ public class PayoffToysAndTracks : Payoff
     private void GenerateIcon()
     {
         string winnableItem = WinnableObjectManager.Instance.WinnableItem;
-        AlriLixAtlasData atlasData = GenericFunctions.GetAtlasDataForItem(WinnableObjectManager.Instance.WinnableItem);
+        BudgeSpriteAtlasData atlasData = GenericFunctions.GetAtlasDataForItem(WinnableObjectManager.Instance.WinnableItem);
 
         // special cases, some stunts are also supplies
         if (WinnableObjectManager.Instance.AssetToExceptions.ContainsKey(winnableItem))

@@ -1,4 +1,3 @@
-using TelraTia.Managers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JSG;
 using UnityEngine;
 using UnityEngine.Events;
 using TelraTia.Extensions;

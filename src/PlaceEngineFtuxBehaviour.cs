@@ -1,5 +1,4 @@
 using TelraTia.Extensions;
-using TelraTia.Generics;
 using TelraTia.Voiceovers.VoiceoverResources;
 using System.Collections.Generic;
 

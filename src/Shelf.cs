@@ -290,7 +290,7 @@ public class Shelf : MonoBehaviour
                 }
 
                 //Have a delay if the animation is playing.
-                if ((int)SingletonComponent<LODManager>.Instance.Level == (int)LOD.HiLOD)
+                if ((int)SingletonComponent<LODManager>.Instance.Level == (int)LODManager.eDeviceStrength.HIGH_END)
                 {
                     m_StopInitiateBoxIdleAnimation = true;
                     m_GoToStoreTimer.Start(0.25f);

@@ -1,7 +1,5 @@
-using TelraTia.AnimationTools;
 using TelraTia.Extensions;
 using TelraTia.Settings;
-using TelraTia.Timing;
 using TelraTia.Voiceovers.VoiceoverResources;
 using DG.Tweening;
 using UnityEngine;

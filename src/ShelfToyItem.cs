@@ -1,4 +1,3 @@
-using TelraTia.AnimationTools;
 using TelraTia.Extensions;
 using DG.Tweening;
 using UnityEngine;

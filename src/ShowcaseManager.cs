@@ -1,5 +1,4 @@
 using UnityEngine;
-using static OptionsManager;
 
 /**
  * @brief Class that manage showcase ramifications

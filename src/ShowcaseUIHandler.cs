@@ -139,7 +139,7 @@ public class ShowcaseUIHandler : MonoBehaviour
 
 		m_HasInitialized = true;
 
-	    if (Global.Device.BuilderTrayLayoutMode == BuilderTrayLayoutMode.IPHONE)
+	    if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPHONE_MODE)
 	    {
 	        if (m_IPhoneAnchor != null && m_ShowcaseButtonPanel != null)
 	        {

@@ -692,13 +692,13 @@ public class StoreLorvoliaView : StoreView {
                     // Without unlock-all, the store angle is replaced for the rest of the view,
                     // including the camera tween.
                     m_StoreCameraEulerAngle = STORE_NO_UNLOCK_ALL_CAMERA_ANGLE;
-                }else if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.iPAD_MODE) {
+                }else if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE) {
                     storeCameraPos = m_StoreCameraPosition + STORE_BOX_CAMERA_OFFSET;
                 }  else {
                     storeCameraPos = m_StoreCameraPosition + STORE_BOX_CAMERA_IPHONE_OFFSET;
                 }
             } else {
-                if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.iPAD_MODE) {
+                if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE) {
                     storeCameraPos = m_StoreCameraPosition + STORE_MINI_BOX_IPAD_CAMERA_OFFSET;
                 } else if(Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPHONE_MODE) {
                     storeCameraPos = m_StoreCameraPosition + STORE_MINI_BOX_IPHONE_CAMERA_OFFSET;
@@ -1014,7 +1014,7 @@ public class StoreLorvoliaView : StoreView {
             // When no box supplied a table or room, they are loaded and placed in the container
             // for the current layout.
             m_TableTransform = GameObject.Instantiate(Resources.Load<Transform>("Prefabs/BuilderModeTray/Table"));
-            if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.iPAD_MODE) {
+            if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE) {
                 m_TableTransform.SetParent(m_TableContainerIpad, false);
             } else if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPHONE_MODE) {
                 m_TableTransform.SetParent(m_TableContainerIphone, false);
@@ -1025,7 +1025,7 @@ public class StoreLorvoliaView : StoreView {
 
         if (m_RoomEnvironmentHandler == null) {
             m_RoomEnvironmentHandler = GameObject.Instantiate(Resources.Load<RoomEnvironmentHandler>("Prefabs/BuilderModeTray/RoomBG"));
-            if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.iPAD_MODE) {
+            if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE) {
                 m_RoomEnvironmentHandler.transform.SetParent(m_RoomBackgroundContainerIpad, false);
             } else if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPHONE_MODE) {
                 m_RoomEnvironmentHandler.transform.SetParent(m_RoomBackgroundContainerIphone, false);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VoiceoverData;
 
 public class TapStuntsTrayFtuxBehaviour : BaseTapTrayFtuxBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VoiceoverData;
 using TelraTia.Extensions;
 
 public class ThirdPlaceTrackBehaviour : BaseTrackDragFtuxBehaviour

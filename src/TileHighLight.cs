@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using System.Collections.Generic;
-using Core;
 
 /// <summary>
 /// Pulsing placement marker; one extra copy of the renderer is made per tile anchor of a multi-tile

@@ -47,7 +47,7 @@ public class ToyStoreData : MonoBehaviour
 
     [SerializeField] protected GameObject m_Object3D = null;
     [SerializeField] protected ParticleSystem m_AppearingParticles = null;
-    [SerializeField] protected LandanoSprite m_SpritIcon;
+    [SerializeField] protected BudgeSprite m_SpritIcon;
 
     #endregion Editor
 
@@ -187,7 +187,7 @@ public class ToyStoreData : MonoBehaviour
             // Once set, m_IsFree is never reset, so later calls to Show2DAsset keep using the z
             // override.
             m_IsFree = true;
-            LandanoSpriteAtlasData collectionItem = GenericFunctions.GetAtlasDataForItem(name);
+            BudgeSpriteAtlasData collectionItem = GenericFunctions.GetAtlasDataForItem(name);
             m_SpritIcon.SwitchCollectionAndSprite(collectionItem, name);
             // Multiplies the current scale, so every free call grows the icon by another 1.5x.
             m_SpritIcon.transform.localScale *= 1.5f;
@@ -195,7 +195,7 @@ public class ToyStoreData : MonoBehaviour
         else
         {
             // Toys that are not free show the generic bag sprite instead of their own icon.
-            LandanoSpriteAtlasData spritedata = GenericFunctions.BagAtlasData;
+            BudgeSpriteAtlasData spritedata = GenericFunctions.BagAtlasData;
             m_SpritIcon.SwitchCollectionAndSprite(spritedata, "Bag");
         }
         m_SpritIcon.transform.eulerAngles = Vector3.zero;

@@ -45,7 +45,7 @@ public class TrackEvent : SubjectObserver
         base.OnDestroy();
     }
 
-    public virtual void Initialize(Action<BasicTrain, TrackEvent> triggerEnter, Action<BasicTrain, TrackEvent> triggerExit)
+    public virtual void Initialize(Action<BasicTrain, TrackEvent> triggerEnter, Action<BasicTrain, TrackEvent> triggerExit = null)
     {
         // Replaces any previous callbacks rather than adding to them; only one listener pair is
         // kept.

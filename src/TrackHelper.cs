@@ -1530,7 +1530,7 @@ public class TrackHelper : SubjectObserver
     /// <param name="gameMode">Game mode.</param>
     protected void OnGameModeSwitch(GameEnums.eGameMode gameMode)
     {
-        if (gameMode == GameEnums.eGameMode.GAME_MODE)
+        if (gameMode == GameEnums.eGameMode.BUILD_MODE)
         {
             CreateGhostPath();
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using JSG;
 using TelraTia.Extensions;
 
 public class TrainPhysicsBehaviour : PhysicsBehaviour

@@ -1,4 +1,3 @@
-using Assets.LanveTix.CrossGeneration.Scripts.Utilities;
 using DG.Tweening;
 using ResourceAssetLoader;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using MovementEffects;
 using System.Collections.Generic;
 using System.Collections;
 
@@ -305,7 +304,7 @@ public class Tray : UIPanel
     {
         // The panel is shown only in normal game mode, on the builder or age gate view, and while
         // the garbage tool is inactive. Otherwise the call is ignored.
-        if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.NORMAL)
+        if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE)
         {
             if (FlowManager.Instance.CurrentView is BuilderView || FlowManager.Instance.CurrentView is TelraTia.AgeGates.AgeGateView)
             {
@@ -523,7 +522,7 @@ public class Tray : UIPanel
         m_ScrollItemController.StopScroll();
         m_ScrollItemController.ScrollToNearest();
 
-        if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.NORMAL)
+        if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE)
         {
             Show();
         }

@@ -244,7 +244,7 @@ public class TreasureHuntController : MonoBehaviour
   {
     GameEnums.eGameMode gameMode = ToolProvider.GetGameUIController().GameMode;
 
-    if (gameMode == GameEnums.eGameMode.BUILD || gameMode == GameEnums.eGameMode.AR_MODE)
+    if (gameMode == GameEnums.eGameMode.BUILD_MODE || gameMode == GameEnums.eGameMode.AR_MODE)
     {
       // Every condition must hold: enough snapped objects, first-time experience finished, not
       // painting, at least one object able to hold a chest, and the global spawn flag.
@@ -417,7 +417,7 @@ public class TreasureHuntController : MonoBehaviour
   {
     GameEnums.eGameMode gameMode = ToolProvider.GetGameUIController().GameMode;
 
-    if (gameMode == GameEnums.eGameMode.BUILD)
+    if (gameMode == GameEnums.eGameMode.BUILD_MODE)
     {
       m_IsHuntActive = CheckIfHuntPossible();
 

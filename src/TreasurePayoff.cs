@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
-using TelraTia.BuilderMode;
 using TelraTia.Extensions;
-using TelraTia.Telemetry;
-using TelraTia.TimedEvents;
 using TelraTia.Voiceovers;
-using TelraTia.Voiceovers.VoiceoverResources;
 using DG.Tweening;
 using UnityEngine;
 

@@ -39,7 +39,7 @@ public class UnlockAllBuyButton : CustomStoreBuyButton
     [SerializeField] protected Transform m_ForegroundPhoneAnchor;
 
 
-    [SerializeField] protected List<LandanoSprite> m_Dots = new List<LandanoSprite>();
+    [SerializeField] protected List<BudgeSprite> m_Dots = new List<BudgeSprite>();
 
     #endregion Editor
 
@@ -129,7 +129,7 @@ public class UnlockAllBuyButton : CustomStoreBuyButton
     public virtual void Show()
     {
         // The 3D tray layout is treated as tablet, and any other layout as phone.
-        if (Global.Device.BuilderTrayLayoutMode == BuilderTrayController.eBuilderTrayLayoutMode.UI_3D)
+        if (Global.Device.BuilderTrayLayoutMode == GameEnums.eBuilderTrayLayoutMode.IPAD_MODE)
         {
             SetupForTablet();
         }

@@ -169,6 +169,7 @@ public class VOController
     public static void PauseVOs() { SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.Instance.Pause(); }
     public static void ResumeVOs() { SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.Instance.Resume(); }
     public static bool IsPlaying { get { return SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.Instance.IsPlaying; } }
+    public static bool IsInstanceNull { get { return SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.IsInstanceNull; } }
     public static void StopCurrentVoiceOver() { SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.Instance.StopCurrent(); }
     public static void StopAllVoiceOvers() { SingletonComponent<TelraTia.Voiceovers.VoiceoverManager>.Instance.Stop(); }
 
@@ -292,12 +293,12 @@ public class VOController
     //helper methods
 
     private static VoiceoverResource GetVOResource(string resourceName) {
-        // Empty names would otherwise be handed to Resources.Load and cached.
+        // Empty names would otherwise be handed to VoiceoverResources.Load and cached.
         if (resourceName == null || string.IsNullOrEmpty(resourceName)) {
             return null;
         }
         if (!m_VoiceOverResources.Keys.Contains(resourceName)) {
-            VoiceoverResource vRes = Resources.Load(VO_Path + resourceName) as VoiceoverResource;
+            VoiceoverResource vRes = VoiceoverResources.Load(resourceName);
             m_VoiceOverResources.Add(resourceName, vRes);
         }
         return m_VoiceOverResources[resourceName];

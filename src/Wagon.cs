@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Assets.LanveTix.CrossGeneration.Scripts.Utilities;
 using DG.Tweening;
 
 public class Wagon : BasicTrain

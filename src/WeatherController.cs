@@ -33,7 +33,7 @@ public class WeatherController : MonoBehaviour
     /// <summary>
     /// Disable the weather effects
     /// </summary>
-    public void Disable(bool clearParticles)
+    public void Disable(bool clearParticles = true)
     {
         m_CanPlayParticles = false;
         this.StopWeatherEffects(clearParticles);
@@ -42,7 +42,7 @@ public class WeatherController : MonoBehaviour
     /// <summary>
     /// Enable the weather effects
     /// </summary>
-    public void Enable(bool playParticles)
+    public void Enable(bool playParticles = true)
     {
         m_CanPlayParticles = true;
         if (playParticles)

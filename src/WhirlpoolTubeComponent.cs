@@ -1,8 +1,7 @@
 using UnityEngine;
-using GameEnums;
+using static GameEnums;
 using Utilities;
 using System.Collections.Generic;
-using RSG;
 
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameEnums;
+using static GameEnums;
 using System;
 using Utilities;
 

@@ -1,10 +1,8 @@
+using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.Extensions;
-using TelraTia.Platform;
-using TelraTia.Utils;
-using UnityEngine;
 
 public class WinnableObjectManager : Singleton<WinnableObjectManager>
 {
@@ -420,7 +418,7 @@ public class WinnableObjectManager : Singleton<WinnableObjectManager>
     /// blueprint, then any unearned non-blueprint item from an unlocked store entry. Returns false
     /// when nothing is left to win.
     /// </summary>
-    public bool FindNextWinnableObject(bool setWinnableItem)
+    public bool FindNextWinnableObject(bool setWinnableItem = false)
     {
         string bagWinItem = string.Empty;
 

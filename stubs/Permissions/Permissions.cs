@@ -1,0 +1,21 @@
+// Stand-in for the OS permissions plug-in: a device whose user has granted every permission.
+public static class Permissions
+{
+    public enum eMediaType
+    {
+        CAMERA
+    }
+
+    public enum eStatusType
+    {
+        NOT_DETERMINED,
+        GRANTED,
+        UNRESTRICTED
+    }
+
+    public static eStatusType
+    GetDeviceStatus(eMediaType mediaType)
+    {
+        return eStatusType.GRANTED;
+    }
+}

@@ -1,0 +1,321 @@
+// Stands in for the Unity engine's player loop: steps frames and sends the life-cycle messages (the host and tests call it).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        internal static List<GameObject> s_Objects = new List<GameObject>();
+        static List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        static List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
+        static Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
+        static readonly Type[] k_NoArgs = Type.EmptyTypes, k_Bool = { typeof(bool) };
+
+        /// <summary>Ticked once a frame after the coroutines with the frame's deltaTime (DOTween's hook).</summary>
+        public static event Action<float> TweenUpdate;
+
+        public static int FrameCount { get { return Time.frameCount; } }
+
+        /// <summary>One frame: Start for the new, Update, coroutines, TweenUpdate, LateUpdate, end of frame, destroys.</summary>
+        public static void
+        Step()
+        {
+            Time.NextFrame();
+            Input.NextFrame();
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            {
+                if (!mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled)
+                {
+                    mb.m_Started = true;
+                    Send(mb, "Start");
+                }
+            }
+            SendRunning("Update");
+            Coroutine.Tick(false);
+            TweenUpdate?.Invoke(Time.deltaTime);
+            SendRunning("LateUpdate");
+            Coroutine.Tick(true);
+            for (int i = 0; i < s_Destroys.Count; i++)
+            {
+                if (s_Destroys[i].Value <= Time.time)
+                {
+                    Object o = s_Destroys[i].Key;
+                    s_Destroys.RemoveAt(i--);
+                    DestroyNow(o);
+                }
+            }
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
+            s_Objects.RemoveAll(g => g.m_Destroyed);
+        }
+
+        public static void
+        Step(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Step();
+            }
+        }
+
+        /// <summary>Destroys every object of the scene (OnDisable/OnDestroy sent) and resets time, input and registries.</summary>
+        public static void
+        Reset()
+        {
+            foreach (GameObject go in s_Objects.ToArray())
+            {
+                if (go.transform.parent == null)
+                {
+                    DestroyNow(go);
+                }
+            }
+            s_Objects.Clear();
+            s_Behaviours.Clear();
+            s_Destroys.Clear();
+            Coroutine.s_All.Clear();
+            Time.Reset();
+            Input.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reload();
+            Screen.width = 2048;
+            Screen.height = 1536;
+            Application.isFocused = true;
+        }
+
+        public static void
+        SendApplicationPause(bool paused)
+        {
+            SendAll("OnApplicationPause", paused);
+        }
+
+        public static void
+        SendApplicationFocus(bool focused)
+        {
+            Application.isFocused = focused;
+            SendAll("OnApplicationFocus", focused);
+        }
+
+        public static void
+        SendApplicationQuit()
+        {
+            SendAll("OnApplicationQuit", null);
+        }
+
+        static void
+        SendAll(string message, bool? arg)
+        {
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            {
+                if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy)
+                {
+                    Send(mb, message, arg);
+                }
+            }
+        }
+
+        static void
+        SendRunning(string message)
+        {
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            {
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled)
+                {
+                    Send(mb, message);
+                }
+            }
+        }
+
+        /// <summary>The most-derived method of that name (any visibility) declared by the script's own classes.</summary>
+        internal static MethodInfo
+        FindMethod(Type type, string name, Type[] args)
+        {
+            (Type, string, int) key = (type, name, args == null ? -1 : args.Length);
+            if (s_Methods.TryGetValue(key, out MethodInfo found))
+            {
+                return found;
+            }
+            for (Type t = type; found == null && t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.Name == name
+                        && (args == null || m.GetParameters().Select(p => p.ParameterType).SequenceEqual(args)));
+            }
+            return s_Methods[key] = found;
+        }
+
+        /// <summary>Calls the message if the object's class has it; an exception is logged, as Unity does.</summary>
+        internal static void
+        Send(Object target, string message, bool? arg = null)
+        {
+            MethodInfo m = FindMethod(target.GetType(), message, arg == null ? k_NoArgs : k_Bool);
+            if (m == null)
+            {
+                return;
+            }
+            try
+            {
+                object r = m.Invoke(target, arg == null ? null : new object[] { arg.Value });
+                if (r is System.Collections.IEnumerator routine && target is MonoBehaviour mb)
+                {
+                    mb.StartCoroutine(routine);
+                }
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        /// <summary>Awake (once) then OnEnable for a script on an object that is active in the scene.</summary>
+        internal static void
+        Wake(MonoBehaviour mb)
+        {
+            if (!mb.m_Awoken)
+            {
+                mb.m_Awoken = true;
+                s_Behaviours.Add(mb);
+                Send(mb, "Awake");
+            }
+            if (mb.m_Enabled && !mb.m_EnableCalled && !mb.m_Destroyed && mb.gameObject.activeInHierarchy)
+            {
+                mb.m_EnableCalled = true;
+                Send(mb, "OnEnable");
+            }
+        }
+
+        static void
+        Disable(MonoBehaviour mb)
+        {
+            if (mb.m_EnableCalled)
+            {
+                mb.m_EnableCalled = false;
+                Send(mb, "OnDisable");
+            }
+        }
+
+        internal static void
+        EnabledChanged(MonoBehaviour mb)
+        {
+            if (!mb.m_Enabled)
+            {
+                Disable(mb);
+            }
+            else if (mb.m_Awoken && mb.gameObject.activeInHierarchy)
+            {
+                Wake(mb);
+            }
+        }
+
+        /// <summary>Sends the messages due when an object's activeInHierarchy may have changed from was.</summary>
+        internal static void
+        ActiveChanged(GameObject go, bool was)
+        {
+            bool now = go.activeInHierarchy;
+            if (now && !was)
+            {
+                Activate(go);
+            }
+            else if (was && !now)
+            {
+                Deactivate(go);
+            }
+        }
+
+        internal static void
+        Activate(GameObject go)
+        {
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    return;
+                }
+                if (c is MonoBehaviour mb && !mb.m_Destroyed)
+                {
+                    Wake(mb);
+                }
+            }
+            foreach (Transform t in go.transform.m_Children.ToArray())
+            {
+                if (t.gameObject.m_ActiveSelf && go.activeInHierarchy)
+                {
+                    Activate(t.gameObject);
+                }
+            }
+        }
+
+        static void
+        Deactivate(GameObject go)
+        {
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                if (c is MonoBehaviour mb)
+                {
+                    Disable(mb);
+                    mb.StopAllCoroutines();
+                }
+            }
+            foreach (Transform t in go.transform.m_Children.ToArray())
+            {
+                Deactivate(t.gameObject);
+            }
+        }
+
+        internal static void
+        QueueDestroy(Object obj, float delay)
+        {
+            s_Destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+        }
+
+        /// <summary>Destroys now: OnDisable and OnDestroy for woken scripts, children too, then the object equals null.</summary>
+        internal static void
+        DestroyNow(Object obj)
+        {
+            if (obj.m_Destroyed)
+            {
+                return;
+            }
+            if (obj is GameObject go)
+            {
+                if (go.activeInHierarchy)
+                {
+                    Deactivate(go);
+                }
+                foreach (Transform t in go.transform.m_Children.ToArray())
+                {
+                    DestroyNow(t.gameObject);
+                }
+                foreach (Component c in go.m_Components.ToArray())
+                {
+                    if (c is MonoBehaviour mb && mb.m_Awoken)
+                    {
+                        Send(mb, "OnDestroy");
+                    }
+                    c.m_Destroyed = true;
+                }
+                go.transform.Link(null);
+                go.m_Destroyed = true;
+            }
+            else if (obj is Component c && !(c is Transform))
+            {
+                if (c is MonoBehaviour mb)
+                {
+                    Disable(mb);
+                    mb.StopAllCoroutines();
+                    if (mb.m_Awoken)
+                    {
+                        Send(mb, "OnDestroy");
+                    }
+                }
+                c.m_GameObject?.m_Components.Remove(c);
+                c.m_Destroyed = true;
+            }
+            else if (!(obj is Component))
+            {
+                obj.m_Destroyed = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,223 @@
+// Stands in for the Unity engine: colliders, rigid bodies as value holders, and Physics ray casts that hit enabled
+// BoxColliders on active objects by ray/box maths (nothing is simulated).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode
+    {
+        Force = 0,
+        Impulse = 1,
+        VelocityChange = 2,
+        Acceleration = 5
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
+    public enum CollisionDetectionMode
+    {
+        Discrete,
+        Continuous,
+        ContinuousDynamic
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+
+        internal virtual bool
+        Raycast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        {
+            distance = 0f;
+            normal = Vector3.zero;
+            return false;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; } = Vector3.zero;
+        public Vector3 size { get; set; } = Vector3.one;
+
+        /// <summary>The world axis-aligned box around the oriented box.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                Bounds b = new Bounds(transform.TransformPoint(center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
+                    b.Encapsulate(transform.TransformPoint(center + Vector3.Scale(corner, size)));
+                }
+                return b;
+            }
+        }
+
+        /// <summary>Slab test in the box's local space (the box grown by inflate world units for sphere casts); a ray
+        /// starting inside the box misses it, as in Unity.</summary>
+        internal override bool
+        Raycast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        {
+            Vector3 o = transform.InverseTransformPoint(ray.origin);
+            Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            Vector3 scale = transform.lossyScale;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            int axis = 0;
+            distance = 0f;
+            normal = Vector3.zero;
+            for (int i = 0; i < 3; i++)
+            {
+                float half = size[i] * 0.5f + (scale[i] == 0f ? 0f : inflate / Math.Abs(scale[i]));
+                float lo = center[i] - half, hi = center[i] + half;
+                if (Math.Abs(d[i]) < 1e-12f)
+                {
+                    if (o[i] < lo || o[i] > hi)
+                    {
+                        return false;
+                    }
+                    continue;
+                }
+                float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
+                if (Math.Min(t1, t2) > tMin)
+                {
+                    tMin = Math.Min(t1, t2);
+                    axis = i;
+                }
+                tMax = Math.Min(tMax, Math.Max(t1, t2));
+            }
+            if (tMax < Math.Max(tMin, 0f) || (tMin < 0f && inflate == 0f))
+            {
+                return false;
+            }
+            distance = Math.Max(tMin, 0f);
+            Vector3 n = Vector3.zero;
+            n[axis] = d[axis] > 0f ? -1f : 1f;
+            normal = (transform.rotation * n).normalized;
+            return true;
+        }
+    }
+
+    /// <summary>Stands in for a 2D collider: holds its enabled flag.</summary>
+    public class Collider2D : Behaviour
+    {
+    }
+
+    /// <summary>Holds a body's values; forces change the velocity at once; nothing moves it, so it is always asleep.</summary>
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public RigidbodyConstraints constraints { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+
+        public void
+        AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (!isKinematic)
+            {
+                velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force
+                    : mode == ForceMode.Force ? force * Time.deltaTime / mass : force * Time.deltaTime;
+            }
+        }
+
+        public void
+        AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(transform.TransformDirection(force), mode);
+        }
+
+        public bool
+        IsSleeping()
+        {
+            return true;
+        }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~4;
+        public const int AllLayers = -1;
+
+        public static bool
+        Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(ray, out RaycastHit hit, maxDistance, layerMask);
+        }
+
+        /// <summary>The nearest hit on an enabled BoxCollider of an active object in the layer mask.</summary>
+        public static bool
+        Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit[] hits = Cast(ray, 0f, maxDistance, layerMask);
+            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+            return hits.Length > 0;
+        }
+
+        public static bool
+        Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        }
+
+        public static RaycastHit[]
+        RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Cast(ray, 0f, maxDistance, layerMask);
+        }
+
+        /// <summary>A ray cast against the boxes grown by the radius.</summary>
+        public static RaycastHit[]
+        SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Cast(new Ray(origin, direction), radius, maxDistance, layerMask);
+        }
+
+        static RaycastHit[]
+        Cast(Ray ray, float radius, float maxDistance, int layerMask)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0
+                    && c.Raycast(ray, radius, out float distance, out Vector3 normal) && distance <= maxDistance)
+                {
+                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = c });
+                }
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits.ToArray();
+        }
+    }
+}
