@@ -127,10 +127,13 @@ public static class Program
         new GameObject("FlowManager").AddComponent<FlowManager>();
     }
 
+    /// <summary>
+    /// A class of the game, or of the stand-ins for outside packages.
+    /// </summary>
     private static Type
     GameType(string name)
     {
-        return typeof(FlowManager).Assembly.GetType(name);
+        return typeof(FlowManager).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType(name);
     }
 
     private static Component

@@ -40,7 +40,8 @@ public class BezierPath : MonoBehaviour
         get { return m_ControlPoints; }
     }
 
-    public void PreCalculatePoints()
+    public void
+    PreCalculatePoints()
     {
         int count = m_ControlPoints.Count > 2 ? SAMPLE_COUNT + 1 : 2;
         m_Points = new Vector3[count];
@@ -69,7 +70,8 @@ public class BezierPath : MonoBehaviour
     /// <summary>
     /// The point at the given ratio of the length, clamped to the ends.
     /// </summary>
-    public Vector3 GetPointOnPath(float ratio, Space space)
+    public Vector3
+    GetPointOnPath(float ratio, Space space)
     {
         float length = Length;
         float distance = Mathf.Clamp01(ratio) * length;
@@ -89,7 +91,8 @@ public class BezierPath : MonoBehaviour
     /// <summary>
     /// The ratio, in steps of sampleStep, whose world point is nearest the given position.
     /// </summary>
-    public float GetNearestPoint(Vector3 worldPosition, float sampleStep)
+    public float
+    GetNearestPoint(Vector3 worldPosition, float sampleStep)
     {
         float step = Mathf.Clamp(sampleStep, 0.001f, 1f);
         float best = 0f;

@@ -160,12 +160,13 @@ public class FlowManager : SingletonComponent<FlowManager>
     {
         m_IsBusy = true;
         ViewEntry entry = Array.Find(Table.views, v => v.key == action.view);
-        if (action.loading)
+        if (action.loading && m_LoadingScreen == null)
         {
-            if (m_LoadingScreen == null)
-            {
-                m_LoadingScreen = Create(Table.loadingScreen) as LoadingScreen;
-            }
+            m_LoadingScreen = Create(Table.loadingScreen) as LoadingScreen;
+        }
+        bool loading = action.loading && m_LoadingScreen != null;
+        if (loading)
+        {
             bool shown = false;
             m_LoadingScreen.Show(() => shown = true);
             while (!shown)
@@ -188,7 +189,7 @@ public class FlowManager : SingletonComponent<FlowManager>
         {
             Debug.LogError("FlowManager: " + action.action + " leads to no View (" + action.view + ")");
             m_LastActiveViewKey = lastActiveViewKey;
-            if (action.loading)
+            if (loading)
             {
                 m_LoadingScreen.Hide(null);
             }
@@ -225,7 +226,7 @@ public class FlowManager : SingletonComponent<FlowManager>
         }
         m_Views.Add(view);
 
-        if (action.loading)
+        if (loading)
         {
             m_LoadingScreen.Hide(null);
         }
@@ -276,7 +277,11 @@ public class FlowManager : SingletonComponent<FlowManager>
         {
             foreach (string component in entry.components)
             {
-                root.AddComponent(typeof(FlowManager).Assembly.GetType(component));
+                Type other = typeof(FlowManager).Assembly.GetType(component);
+                if (other != null)
+                {
+                    root.AddComponent(other);
+                }
             }
         }
         if (entry.fields != null)

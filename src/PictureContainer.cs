@@ -7,7 +7,8 @@ public class PictureContainer : MonoBehaviour
 {
     protected Texture2D m_Texture;
 
-    public Texture2D GetTexture()
+    public Texture2D
+    GetTexture()
     {
         return m_Texture;
     }
@@ -16,7 +17,8 @@ public class PictureContainer : MonoBehaviour
     /// Keeps the picture; shows it on the quad when showOnRenderer, first reshaping the quad to
     /// the picture's proportions when fitAspectRatio.
     /// </summary>
-    public void SetTexture(Texture2D texture, bool fitAspectRatio, bool showOnRenderer)
+    public void
+    SetTexture(Texture2D texture, bool fitAspectRatio, bool showOnRenderer)
     {
         m_Texture = texture;
         if (texture == null)

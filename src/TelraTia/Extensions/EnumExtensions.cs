@@ -29,8 +29,9 @@ namespace TelraTia.Extensions
         }
 
         /// <summary>
-        /// "CityApartmentComplex1" gives "CITY_APARTMENT_COMPLEX_1": a word starts at a capital after
-        /// a small letter or digit, and at a digit after a letter.
+        /// "CityApartmentComplex1" gives "CITY_APARTMENT_COMPLEX_1", "BottomTShape" "BOTTOM_T_SHAPE":
+        /// a word starts at a capital after a small letter or digit, at a capital between a capital
+        /// and a small letter, and at a digit after a letter.
         /// </summary>
         public static string
         AssetNameToEnum(this string aAssetName)
@@ -46,7 +47,8 @@ namespace TelraTia.Extensions
                 if (i > 0)
                 {
                     char previous = aAssetName[i - 1];
-                    if ((char.IsUpper(c) && (char.IsLower(previous) || char.IsDigit(previous)))
+                    bool nextIsLower = i + 1 < aAssetName.Length && char.IsLower(aAssetName[i + 1]);
+                    if ((char.IsUpper(c) && (char.IsLower(previous) || char.IsDigit(previous) || (char.IsUpper(previous) && nextIsLower)))
                         || (char.IsDigit(c) && char.IsLetter(previous)))
                     {
                         builder.Append('_');

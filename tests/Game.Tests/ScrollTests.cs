@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The scroll lists: the main-menu tray of maps and packs, and the builder trays items are
+/// dragged out of.
+/// </summary>
+public class ScrollTests
+{
+    [Fact]
+    public void
+    MainMenuTraySnapsToTheItemNearestWhereTheSwipeLeftIt()
+    {
+        string[] packs = { "COUNTRYSIDE", "AQUA_PARK", "SPOOKY_FOREST", "CITY_BLOCK" };
+        BuilderModeTrayController tray = NewMainMenuTray(packs);
+        List<string> snapped = new List<string>();
+        tray.m_OnSnapped += snapped.Add;
+
+        // A swipe 1100 pixels to the left, above the boxes, on a tray 512 units (pixels) per item:
+        // it is let go nearest the third box, and the swipe's speed would carry it further.
+        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f + 200f);
+        Input.QueueTouch(0, finger, TouchPhase.Began);
+        EngineLoop.Step();
+        for (int i = 0; i < 11; i++)
+        {
+            finger.x -= 100f;
+            Input.QueueTouch(0, finger, TouchPhase.Moved);
+            EngineLoop.Step();
+        }
+        Input.QueueTouch(0, finger, TouchPhase.Ended);
+        EngineLoop.Step(30);
+
+        Assert.Equal(new[] { "SPOOKY_FOREST" }, snapped);
+        Assert.Equal("SPOOKY_FOREST", tray.SelectedItemId);
+        Assert.Equal(tray.CenterPoint.position.x, tray.SelectedItem.transform.position.x);
+        Assert.Same(tray.SelectedItem, tray.GetSelectedComponent().m_ToBeDisplayed.transform.parent.gameObject);
+    }
+
+    [Fact]
+    public void
+    ItemDraggedUpOutOfTheTrackTrayBecomesTheGridPieceOfItsId()
+    {
+        var sw = new System.IO.StringWriter(); Console.SetError(sw);
+        BuilderScrollItemController trayScroller = NewTrackTray();
+        BuilderDraggableItemContainer container = trayScroller.ItemContainers[1].GetComponent<BuilderDraggableItemContainer>();
+        string itemId = container.m_ItemId;
+
+        // A finger on the second item goes up, across the tray, past the drag tolerance.
+        Vector2 finger = new Vector2(500f, 100f);
+        string dbg = sw.ToString() + " | " + string.Join(";", trayScroller.ItemContainers.ConvertAll(c => c.name + "=" + c.GetComponent<ItemContainer>().m_ItemId + "@" + c.transform.position)) + " trans " + ToolProvider.GetGameUIController().IsCameraTransitionning + " oob " + typeof(DraggableItemContainer).GetMethod("IsOutOfBounds", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(container, null) + " begin " + trayScroller.BeginClippingPoint.position + " end " + trayScroller.EndClippingPoint.position + " data " + (container.ScrollDataItem as BuilderScrollDataItem).RealItemId;
+        Assert.True(container.OnTouchBegan(new TouchEvent { position = finger }), dbg);
+        container.OnTouchMoved(new TouchEvent { position = finger + new Vector2(0f, 60f), deltaPosition = new Vector2(0f, 60f) });
+
+        Assert.Equal("", sw.ToString());
+        Assert.Equal("TopRightTurn", itemId);
+        Assert.Equal(itemId, container.DraggedGridObject.name);
+        Assert.Same(container.transform, container.DraggedGridObject.transform.parent);
+        // A copy showing the same item has taken its place in the tray.
+        ItemContainer copy = trayScroller.ItemContainers[1].GetComponent<ItemContainer>();
+        Assert.NotSame(container, copy);
+        Assert.Equal(itemId, copy.m_ItemId);
+        Assert.Same(copy.transform, copy.ScrollDataItem.m_ToBeDisplayed.transform.parent);
+    }
+
+    #region Scene
+
+    /// <summary>
+    /// An empty scene with an interface camera of one unit per pixel and the touch manager.
+    /// </summary>
+    private static void
+    NewScene()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("scroll").FullName;
+        GameObject cameras = new GameObject("CameraManager");
+        cameras.AddComponent<CameraManager>();
+        Camera guiCamera = Child(cameras, CameraManager.GUI_CAMERA_NAME).AddComponent<Camera>();
+        guiCamera.orthographic = true;
+        guiCamera.orthographicSize = Screen.height / 2f;
+        guiCamera.transform.position = new Vector3(0f, 0f, -500f);
+        new GameObject("TouchManager").AddComponent<CustomTouchManager>();
+    }
+
+    /// <summary>
+    /// The main menu's tray as its scene holds it, under an interface camera of one unit per pixel,
+    /// listing the packs as store boxes.
+    /// </summary>
+    private static BuilderModeTrayController
+    NewMainMenuTray(string[] packs)
+    {
+        NewScene();
+
+        GameObject root = new GameObject("BuilderModeTray");
+        root.SetActive(false);
+        BuilderModeTrayController tray = root.AddComponent<BuilderModeTrayController>();
+        BuilderModeScrollData scrollData = Child(root, "ScrollData").AddComponent<BuilderModeScrollData>();
+        GameObject touchArea = Child(root, "TouchController");
+        BoxCollider touchCollider = touchArea.AddComponent<BoxCollider>();
+        touchCollider.size = new Vector3(2048f, 600f, 10f);
+        touchArea.AddComponent<ScrollTouchController>();
+        Set(tray, "m_ScrollData", scrollData);
+        Set(tray, "m_TouchControllerCollider", touchCollider);
+        root.SetActive(true);
+        tray.FixedPadding = 512f;
+
+        GameObject table = new GameObject("Table");
+        table.SetActive(false);
+        ColorRampBlendHandler carpet = table.AddComponent<ColorRampBlendHandler>();
+        Set(carpet, "m_Renderer", table.AddComponent<MeshRenderer>());
+        Set(carpet, "m_Material", new Material((Shader)null));
+        Seed("Prefabs/BuilderModeTray/Table", typeof(ColorRampBlendHandler), carpet);
+        foreach (string pack in packs)
+        {
+            BuilderModeTrayDataItem dataItem = NewTrayDataItem();
+            dataItem.InitializeWithStoreBox(pack);
+            dataItem.transform.SetParent(scrollData.transform);
+            scrollData.ComponentList.Add(dataItem);
+        }
+        scrollData.Initialization(true);
+        tray.ResetScrollController();
+        return tray;
+    }
+
+    /// <summary>
+    /// The builder's track tray as the game scene holds it, over a current builder mode, filled the
+    /// way its Tray fills it.
+    /// </summary>
+    private static BuilderScrollItemController
+    NewTrackTray()
+    {
+        NewScene();
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+
+        GameObject modeRoot = new GameObject("BuilderMode");
+        modeRoot.SetActive(false);
+        BuilderMode builderMode = modeRoot.AddComponent<BuilderMode>();
+        TrainController trainController = modeRoot.AddComponent<TrainController>();
+        Set(trainController, "m_SpeedController", modeRoot.AddComponent<SpeedController>());
+        GridLoader gridLoader = modeRoot.AddComponent<GridLoader>();
+        Set(gridLoader, "m_BuilderMode", builderMode);
+        Set(builderMode, "m_GridLoader", gridLoader);
+        Set(builderMode, "m_TrainController", trainController);
+        modeRoot.SetActive(true);
+        ToolProvider.SetCurrentBuilderMode(builderMode);
+        ToolProvider.GridPainter = modeRoot.AddComponent<GridPainter>();
+
+        GameObject ui = new GameObject("GameUI");
+        ui.SetActive(false);
+        GameUIController gameUI = ui.AddComponent<GameUIController>();
+        TrayController trayController = ui.AddComponent<TrayController>();
+        Tray tray = Child(ui, "Tray").AddComponent<Tray>();
+        Set(trayController, "m_Tray", tray);
+        Set(gameUI, "m_TrayController", trayController);
+        Set(gameUI, "m_GotoNavigationModeCameraBehaviour", ui.AddComponent<InterCameraTransitionBehaviour>());
+        Set(gameUI, "m_GotoBuilderModeCameraBehaviour", ui.AddComponent<InterCameraTransitionBehaviour>());
+
+        GameObject scroller = Child(ui, "ScrollItemController");
+        BuilderScrollItemController trayScroller = scroller.AddComponent<BuilderScrollItemController>();
+        BuilderTrayItemManager manager = Child(scroller, "TrayItemManager").AddComponent<BuilderTrayItemManager>();
+        manager.GridObjectPath = "Prefabs/GridObjects/Tracks/";
+        Set(trayScroller, "m_ItemContainersManager", manager);
+        Set(trayScroller, "m_ScrollData", Child(scroller, "ScrollData").AddComponent<ScrollData>());
+        Set(trayScroller, "m_AppearingParticlesSystemLoader", scroller.AddComponent<ResourceAssetLoader.Loader>());
+        foreach (string limit in new[] { "Begin", "End" })
+        {
+            GameObject point = Child(scroller, limit);
+            point.transform.localPosition = new Vector3(limit == "Begin" ? -900f : 900f, 0f, 0f);
+            Set(trayScroller, "m_" + limit + "ClippingPoint", point.transform);
+            Set(trayScroller, "m_" + (limit == "Begin" ? "Left" : "Right") + "LimitRepositionToCam", point.AddComponent<RepositionToResizeCam>());
+        }
+        Set(trayScroller, "m_DataItemPrefab", NewTrayItemPrefab());
+        Set(tray, "m_ScrollItemController", trayScroller);
+        ui.SetActive(true);
+        ToolProvider.SetGameUIController(gameUI);
+
+        BudgeSpriteAtlasData atlas = ScriptableObject.CreateInstance<BudgeSpriteAtlasData>();
+        atlas.Sprites.AddRange(new[] { "StraightHorizontal", "TopRightTurn", "TopLeftTurn" });
+        trayScroller.PopulateScrollData(atlas);
+        EngineLoop.Step();
+        return trayScroller;
+    }
+
+    /// <summary>
+    /// The builder tray's data item prefab: an icon with its collider and a lock under the object
+    /// a tray container displays.
+    /// </summary>
+    private static BuilderScrollDataItem
+    NewTrayItemPrefab()
+    {
+        GameObject root = new GameObject("BuilderScrollDataItem");
+        root.SetActive(false);
+        BuilderScrollDataItem prefab = root.AddComponent<BuilderScrollDataItem>();
+        prefab.m_ToBeDisplayed = Child(root, "Visual");
+        GameObject icon = Child(prefab.m_ToBeDisplayed, "Icon");
+        icon.AddComponent<MeshRenderer>();
+        Set(prefab, "m_IconSprite", icon.AddComponent<BudgeSprite>());
+        Set(prefab, "m_IconSpriteCollider", icon.AddComponent<BoxCollider>());
+        GameObject lockIcon = Child(prefab.m_ToBeDisplayed, "Lock");
+        lockIcon.AddComponent<MeshRenderer>();
+        Set(prefab, "m_LockSprite", lockIcon.AddComponent<BudgeSprite>());
+        return prefab;
+    }
+
+    /// <summary>
+    /// A tray data item as its prefab holds it: containers, colliders and table anchors under the
+    /// object a tray container displays.
+    /// </summary>
+    private static BuilderModeTrayDataItem
+    NewTrayDataItem()
+    {
+        GameObject root = new GameObject("BuilderModeTrayDataItem");
+        root.SetActive(false);
+        BuilderModeTrayDataItem dataItem = root.AddComponent<BuilderModeTrayDataItem>();
+        dataItem.m_ToBeDisplayed = Child(root, "Visual");
+        foreach (FieldInfo field in typeof(BuilderModeTrayDataItem).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        {
+            if (field.GetCustomAttribute<SerializeField>() == null)
+            {
+                continue;
+            }
+            if (field.FieldType == typeof(Transform))
+            {
+                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name).transform);
+            }
+            else if (field.FieldType == typeof(Collider))
+            {
+                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name).AddComponent<BoxCollider>());
+            }
+        }
+        root.SetActive(true);
+        return dataItem;
+    }
+
+    private static GameObject
+    Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    /// <summary>
+    /// Sets a field as the prefab would hold it.
+    /// </summary>
+    private static void
+    Set(object target, string field, object value)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>
+    /// Puts an asset where Resources.Load finds it, as an asset of the project would be.
+    /// </summary>
+    private static void
+    Seed(string path, Type type, UnityEngine.Object asset)
+    {
+        var loaded = (Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("s_Loaded", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        loaded[(path, type)] = asset;
+    }
+
+    #endregion
+}

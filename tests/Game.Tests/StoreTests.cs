@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using AppStore;
+using UnityEngine;
+using Xunit;
+
+public class StoreTests
+{
+    private const string PACK = "SPOOKY_FOREST";
+
+    /// <summary>
+    /// A fresh scene and save, a store that owns nothing, and the store view as its scene holds it
+    /// (the parts the purchase path uses), its box for the pack opened, the app in the background.
+    /// </summary>
+    private static void
+    OpenStoreInBackground()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        AppStoreStandIn.Reset();
+        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        InAppStore.Instance.UpdateStore();
+        WinnableObjectManager.Instance.LoadWinnableItems();
+
+        GameObject root = new GameObject("Store");
+        root.SetActive(false);
+        StoreLorvoliaView store = root.AddComponent<StoreLorvoliaView>();
+        Fill(store, "m_RemoveAdsText", "m_CloseButton", "m_WhiteScreen", "m_BoxLoader", "m_Foreground", "m_RemoveAdsForeground",
+            "m_CloseButtonUIPanel", "m_PackTitleUIPanel", "m_RemoveAdsPanel", "m_StoreButton", "m_UnlockAll");
+        Fill((Component)Field(store, "m_UnlockAll").GetValue(store), "m_UnlockAllPanel", "m_BackgroundMateriel");
+        GameObject box = new GameObject(PACK);
+        box.SetActive(false);
+        Field(store, "m_Box").SetValue(store, box.AddComponent<Box>());
+        root.SetActive(true);
+        typeof(StoreLorvoliaView).GetMethod("ActivateBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, null);
+        EngineLoop.SendApplicationFocus(false);
+    }
+
+    private static FieldInfo
+    Field(object owner, string name)
+    {
+        for (System.Type type = owner.GetType(); ; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return field;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gives each field a child object holding a component of its type (a buy button's with its UIButton).
+    /// </summary>
+    private static void
+    Fill(Component owner, params string[] fields)
+    {
+        foreach (string name in fields)
+        {
+            FieldInfo field = Field(owner, name);
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(owner.transform, false);
+            if (typeof(TelraTia.StoreFront.StoreBuyButton).IsAssignableFrom(field.FieldType))
+            {
+                child.AddComponent<UIButton>();
+            }
+            field.SetValue(owner, field.FieldType == typeof(Transform) ? (object)child.transform : child.AddComponent(field.FieldType));
+        }
+    }
+
+    [Fact]
+    public void
+    PurchaseWithoutOwnerActionIsUnpaidAndUnlocksNothing()
+    {
+        OpenStoreInBackground();
+        List<string> cancelled = new List<string>();
+        InAppStore.Instance.m_PurchaseCancelled += cancelled.Add;
+
+        InAppStore.Instance.BuyProduct(PACK);
+
+        Assert.Equal(new[] { PACK }, cancelled);
+        Assert.True(GenericFunctions.IsItemLockedInStore("WITCH_CAULDRON"));
+        Assert.DoesNotContain("WoodenBridgeVertical", WinnableObjectManager.Instance.FreeAndUnlockedItems);
+        Assert.False(InAppStore.Instance.ArePurchasesPending);
+    }
+
+    [Fact]
+    public void
+    PaidPurchaseUnlocksThePackThroughTheStoreView()
+    {
+        OpenStoreInBackground();
+        Assert.True(GenericFunctions.IsItemLockedInStore("WITCH_CAULDRON"));
+
+        AppStoreStandIn.SimulatePurchaseApproved(PACK);
+        InAppStore.Instance.BuyProduct(PACK);
+
+        Assert.False(GenericFunctions.IsItemLockedInStore("WITCH_CAULDRON"));
+        Assert.Contains("WoodenBridgeVertical", WinnableObjectManager.Instance.FreeAndUnlockedItems);
+        Assert.True(GenericFunctions.IsItemLockedInStore("JAMES_DINO"));
+        Assert.True(GenericFunctions.IsPaidUser());
+    }
+
+    [Fact]
+    public void
+    UnlockAllUnlocksEveryPackAndRestoreGivesBackOnlyWhatIsOwned()
+    {
+        OpenStoreInBackground();
+        AppStoreStandIn.SetOwned("UNLOCK_ALL");
+        Assert.True(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));
+
+        InAppStoreController.Instance.RestorePurchases();
+
+        Assert.False(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));
+        Assert.False(GenericFunctions.IsItemLockedInStore("IRON_BERT_NEON"));
+        Assert.Equal(new[] { "UNLOCK_ALL" }, InAppStore.Instance.GetAllPurchasedProducts().ConvertAll(p => p.ProductName));
+    }
+
+    [Fact]
+    public void
+    VoiceOverQueuesAndCheerKeepsItsCooldown()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+        typeof(VOController).GetField("m_LastTimeCheerPlayed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1f);
+        List<string> ended = new List<string>();
+
+        VOController.PlayVoiceOver("READY_SET_BUILD", vo => ended.Add(vo.Name));
+        VOController.PlayVoiceOverQueuedOnce("HINT_SWIPE_TRAY");
+        VOController.PlayVoiceOver("BOMB_PROMPT_HINT", vo => ended.Add(vo.Name));
+        EngineLoop.Step();
+        Assert.Equal(new[] { "READY_SET_BUILD" }, ended);
+        Assert.True(VOController.IsPlaying);
+        EngineLoop.Step();
+        Assert.False(VOController.IsPlaying);
+
+        VOController.PlayCheerVo();
+        Assert.True(VOController.IsPlaying);
+        EngineLoop.Step(30 * 30);
+        VOController.PlayCheerVo();
+        Assert.False(VOController.IsPlaying);
+        EngineLoop.Step(31 * 30);
+        VOController.PlayCheerVo();
+        Assert.True(VOController.IsPlaying);
+    }
+}
