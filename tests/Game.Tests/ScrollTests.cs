@@ -15,24 +15,13 @@ public class ScrollTests
     public void
     MainMenuTraySnapsToTheItemNearestWhereTheSwipeLeftIt()
     {
-        string[] packs = { "COUNTRYSIDE", "AQUA_PARK", "SPOOKY_FOREST", "CITY_BLOCK" };
-        BuilderModeTrayController tray = NewMainMenuTray(packs);
+        BuilderModeTrayController tray = NewMainMenuTray(new[] { "COUNTRYSIDE", "AQUA_PARK", "SPOOKY_FOREST", "CITY_BLOCK" });
         List<string> snapped = new List<string>();
         tray.m_OnSnapped += snapped.Add;
 
-        // A swipe 1100 pixels to the left, above the boxes, on a tray 512 units (pixels) per item:
-        // it is let go nearest the third box, and the swipe's speed would carry it further.
-        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f + 200f);
-        Input.QueueTouch(0, finger, TouchPhase.Began);
-        EngineLoop.Step();
-        for (int i = 0; i < 11; i++)
-        {
-            finger.x -= 100f;
-            Input.QueueTouch(0, finger, TouchPhase.Moved);
-            EngineLoop.Step();
-        }
-        Input.QueueTouch(0, finger, TouchPhase.Ended);
-        EngineLoop.Step(30);
+        // A swipe 1100 pixels to the left on a tray of 512 pixels per item is let go nearest the
+        // third box; the swipe's speed would carry it further.
+        Swipe(-1100f);
 
         Assert.Equal(new[] { "SPOOKY_FOREST" }, snapped);
         Assert.Equal("SPOOKY_FOREST", tray.SelectedItemId);
@@ -42,31 +31,67 @@ public class ScrollTests
 
     [Fact]
     public void
+    ShortSwipeOnTheSnappedMainMenuTrayMovesItOneItemPastTheThreshold()
+    {
+        BuilderModeTrayController tray = NewMainMenuTray(new[] { "COUNTRYSIDE", "AQUA_PARK", "SPOOKY_FOREST" });
+        List<string> snapped = new List<string>();
+        tray.m_OnSnapped += snapped.Add;
+
+        // 20 pixels is under the menu's threshold: the tray goes back. 100 is over it, though far
+        // nearer the first box: the tray goes on to the next one.
+        Swipe(-20f);
+        Swipe(-100f);
+
+        Assert.Equal(new[] { "COUNTRYSIDE", "AQUA_PARK" }, snapped);
+        Assert.Equal("AQUA_PARK", tray.SelectedItemId);
+    }
+
+    [Fact]
+    public void
     ItemDraggedUpOutOfTheTrackTrayBecomesTheGridPieceOfItsId()
     {
-        var sw = new System.IO.StringWriter(); Console.SetError(sw);
         BuilderScrollItemController trayScroller = NewTrackTray();
         BuilderDraggableItemContainer container = trayScroller.ItemContainers[1].GetComponent<BuilderDraggableItemContainer>();
-        string itemId = container.m_ItemId;
 
-        // A finger on the second item goes up, across the tray, past the drag tolerance.
+        // The finger on the second item goes up, across the tray, past the drag tolerance; the
+        // container takes the touches as the TouchManager hands them.
         Vector2 finger = new Vector2(500f, 100f);
-        string dbg = sw.ToString() + " | " + string.Join(";", trayScroller.ItemContainers.ConvertAll(c => c.name + "=" + c.GetComponent<ItemContainer>().m_ItemId + "@" + c.transform.position)) + " trans " + ToolProvider.GetGameUIController().IsCameraTransitionning + " oob " + typeof(DraggableItemContainer).GetMethod("IsOutOfBounds", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(container, null) + " begin " + trayScroller.BeginClippingPoint.position + " end " + trayScroller.EndClippingPoint.position + " data " + (container.ScrollDataItem as BuilderScrollDataItem).RealItemId;
-        Assert.True(container.OnTouchBegan(new TouchEvent { position = finger }), dbg);
+        Assert.True(container.OnTouchBegan(new TouchEvent { position = finger }));
         container.OnTouchMoved(new TouchEvent { position = finger + new Vector2(0f, 60f), deltaPosition = new Vector2(0f, 60f) });
 
-        Assert.Equal("", sw.ToString());
-        Assert.Equal("TopRightTurn", itemId);
-        Assert.Equal(itemId, container.DraggedGridObject.name);
+        Assert.Equal("TopRightTurn", container.m_ItemId);
+        Assert.Equal("TopRightTurn", container.DraggedGridObject.name);
         Assert.Same(container.transform, container.DraggedGridObject.transform.parent);
         // A copy showing the same item has taken its place in the tray.
         ItemContainer copy = trayScroller.ItemContainers[1].GetComponent<ItemContainer>();
         Assert.NotSame(container, copy);
-        Assert.Equal(itemId, copy.m_ItemId);
+        Assert.Equal("TopRightTurn", copy.m_ItemId);
         Assert.Same(copy.transform, copy.ScrollDataItem.m_ToBeDisplayed.transform.parent);
     }
 
     #region Scene
+
+    /// <summary>
+    /// A finger across the screen's middle, above the tray's items, in steps of at most 100 pixels
+    /// a frame; then the tray is left a second to settle.
+    /// </summary>
+    private static void
+    Swipe(float distance)
+    {
+        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f + 200f);
+        Input.QueueTouch(0, finger, TouchPhase.Began);
+        EngineLoop.Step();
+        for (float moved = 0f; moved != distance; )
+        {
+            float step = Mathf.Clamp(distance - moved, -100f, 100f);
+            moved += step;
+            finger.x += step;
+            Input.QueueTouch(0, finger, TouchPhase.Moved);
+            EngineLoop.Step();
+        }
+        Input.QueueTouch(0, finger, TouchPhase.Ended);
+        EngineLoop.Step(30);
+    }
 
     /// <summary>
     /// An empty scene with an interface camera of one unit per pixel and the touch manager.
@@ -86,8 +111,8 @@ public class ScrollTests
     }
 
     /// <summary>
-    /// The main menu's tray as its scene holds it, under an interface camera of one unit per pixel,
-    /// listing the packs as store boxes.
+    /// The main menu's tray as its scene holds it, listing the packs as store boxes on their
+    /// tables, 512 pixels apart.
     /// </summary>
     private static BuilderModeTrayController
     NewMainMenuTray(string[] packs)
@@ -146,13 +171,17 @@ public class ScrollTests
         Set(builderMode, "m_TrainController", trainController);
         modeRoot.SetActive(true);
         ToolProvider.SetCurrentBuilderMode(builderMode);
-        ToolProvider.GridPainter = modeRoot.AddComponent<GridPainter>();
+        GameObject painter = Child(modeRoot, "GridPainter");
+        painter.SetActive(false);
+        ToolProvider.GridPainter = painter.AddComponent<GridPainter>();
 
         GameObject ui = new GameObject("GameUI");
         ui.SetActive(false);
         GameUIController gameUI = ui.AddComponent<GameUIController>();
         TrayController trayController = ui.AddComponent<TrayController>();
-        Tray tray = Child(ui, "Tray").AddComponent<Tray>();
+        GameObject trayPanel = Child(ui, "Tray");
+        trayPanel.SetActive(false);
+        Tray tray = trayPanel.AddComponent<Tray>();
         Set(trayController, "m_Tray", tray);
         Set(gameUI, "m_TrayController", trayController);
         Set(gameUI, "m_GotoNavigationModeCameraBehaviour", ui.AddComponent<InterCameraTransitionBehaviour>());
@@ -161,16 +190,17 @@ public class ScrollTests
         GameObject scroller = Child(ui, "ScrollItemController");
         BuilderScrollItemController trayScroller = scroller.AddComponent<BuilderScrollItemController>();
         BuilderTrayItemManager manager = Child(scroller, "TrayItemManager").AddComponent<BuilderTrayItemManager>();
-        manager.GridObjectPath = "Prefabs/GridObjects/Tracks/";
+        manager.GridObjectPath = Global.TrayItemData.TRAY_ITEM_PATHS[GameEnums.eGridObjectType.TRACK].PrefabFolderPath;
         Set(trayScroller, "m_ItemContainersManager", manager);
         Set(trayScroller, "m_ScrollData", Child(scroller, "ScrollData").AddComponent<ScrollData>());
         Set(trayScroller, "m_AppearingParticlesSystemLoader", scroller.AddComponent<ResourceAssetLoader.Loader>());
         foreach (string limit in new[] { "Begin", "End" })
         {
             GameObject point = Child(scroller, limit);
-            point.transform.localPosition = new Vector3(limit == "Begin" ? -900f : 900f, 0f, 0f);
             Set(trayScroller, "m_" + limit + "ClippingPoint", point.transform);
-            Set(trayScroller, "m_" + (limit == "Begin" ? "Left" : "Right") + "LimitRepositionToCam", point.AddComponent<RepositionToResizeCam>());
+            RepositionToResizeCam screenEdge = point.AddComponent<RepositionToResizeCam>();
+            Set(screenEdge, "m_ViewportPosition", new Vector2(limit == "Begin" ? 0f : 1f, 0.5f));
+            Set(trayScroller, "m_" + (limit == "Begin" ? "Left" : "Right") + "LimitRepositionToCam", screenEdge);
         }
         Set(trayScroller, "m_DataItemPrefab", NewTrayItemPrefab());
         Set(tray, "m_ScrollItemController", trayScroller);
@@ -180,6 +210,7 @@ public class ScrollTests
         BudgeSpriteAtlasData atlas = ScriptableObject.CreateInstance<BudgeSpriteAtlasData>();
         atlas.Sprites.AddRange(new[] { "StraightHorizontal", "TopRightTurn", "TopLeftTurn" });
         trayScroller.PopulateScrollData(atlas);
+        TrayController.CanDragOutBuilderItem = true;
         EngineLoop.Step();
         return trayScroller;
     }
