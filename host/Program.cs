@@ -36,7 +36,6 @@ public static class Program
         "TelraTia.IxteLio.Marketing",
         "MoreAppsManager",
         "BudgeInternetReachability",
-        "RenmeRio",
         "SwrveComponent",
         "RateThisAppManager",
         "SharingManager",
@@ -65,6 +64,8 @@ public static class Program
 
         View view = FlowManager.Instance.CurrentView;
         Console.WriteLine("start: " + frames + " frames stepped, current view " + (view != null ? view.ViewKey : "none"));
+        // The app is closed: what keeps state saves it.
+        EngineLoop.SendApplicationQuit();
         return 0;
     }
 
@@ -84,6 +85,10 @@ public static class Program
         mainCamera.tag = "MainCamera";
         mainCamera.transform.SetParent(cameras.transform, false);
         mainCamera.AddComponent<Camera>();
+        // The background behind the builder cameras, its material shared through ToolProvider.
+        GameObject background = new GameObject("CameraBackground");
+        background.transform.SetParent(mainCamera.transform, false);
+        SetField(Add(mainCamera, "CameraBackgroundHandler"), "m_BackgroundRenderer", background.AddComponent<MeshRenderer>());
         GameObject guiCamera = new GameObject(CameraManager.GUI_CAMERA_NAME);
         guiCamera.transform.SetParent(cameras.transform, false);
         guiCamera.AddComponent<Camera>();

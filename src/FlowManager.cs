@@ -18,6 +18,7 @@ public class FlowManager : SingletonComponent<FlowManager>
 {
     protected const string FLOW_TABLE_PATH = "Configs/FlowTable";
     protected const string FROM_KEY = "FROM";
+    protected const string SCENES_PATH = "Scenes/";
 
     [Serializable]
     public class ActionEntry
@@ -42,7 +43,7 @@ public class FlowManager : SingletonComponent<FlowManager>
         /// <summary>Other components of the view's object.</summary>
         public string[] components;
         /// <summary>Serialized fields given the plainest object ("m_List:3" for a list of three,
-        /// "m_Field.m_Inner" for a field of that object).</summary>
+        /// "m_Field.m_Inner" for a field of that object, "m_Name=text" for a text).</summary>
         public string[] fields;
     }
 
@@ -67,6 +68,7 @@ public class FlowManager : SingletonComponent<FlowManager>
     protected List<Action> m_PendingActions = new List<Action>();
     protected LoadingScreen m_LoadingScreen;
     protected bool m_IsBusy;
+    protected bool m_IsOpening;
     protected string m_LastActiveViewKey = string.Empty;
     protected string m_LastUsedActionKey = string.Empty;
 
@@ -100,7 +102,7 @@ public class FlowManager : SingletonComponent<FlowManager>
     public void
     TriggerAction(string action, Dictionary<string, object> parameters = null, Action onDone = null, LoadSceneMode mode = LoadSceneMode.Additive)
     {
-        if (m_IsBusy)
+        if (m_IsBusy || m_IsOpening)
         {
             m_PendingActions.Add(() => TriggerAction(action, parameters, onDone, mode));
             return;
@@ -197,6 +199,14 @@ public class FlowManager : SingletonComponent<FlowManager>
             RunPendingActions();
             yield break;
         }
+        // Any other view closes the open ones in the frame of the action, before the new one loads,
+        // while what they destroyed on leaving is still there.
+        for (int i = m_Views.Count - 1; i >= 0 && !entry.popup; i--)
+        {
+            View closing = m_Views[i];
+            m_Views.RemoveAt(i);
+            closing.CloseView(parameters);
+        }
         view.ViewKey = entry.key;
         view.FromViewKey = fromKey;
         view.OnViewLoaded(parameters);
@@ -208,21 +218,9 @@ public class FlowManager : SingletonComponent<FlowManager>
             yield return null;
         }
 
-        if (entry.popup)
+        if (entry.popup && previous != null)
         {
-            if (previous != null)
-            {
-                previous.LoseFocus(parameters);
-            }
-        }
-        else
-        {
-            for (int i = m_Views.Count - 1; i >= 0; i--)
-            {
-                View closing = m_Views[i];
-                m_Views.RemoveAt(i);
-                closing.CloseView(parameters);
-            }
+            previous.LoseFocus(parameters);
         }
         m_Views.Add(view);
 
@@ -232,15 +230,29 @@ public class FlowManager : SingletonComponent<FlowManager>
         }
         m_IsBusy = false;
 
+        // What the view triggers while opening, and the entry's next, wait until it has been the
+        // current view for a frame.
         Debug.Log("FlowManager: " + action.action + " -> " + entry.key + " (" + view.GetType().Name + ")");
-        view.OpenView();
+        m_IsOpening = true;
+        try
+        {
+            view.OpenView();
+        }
+        finally
+        {
+            m_IsOpening = false;
+        }
+        if (!string.IsNullOrEmpty(entry.next))
+        {
+            m_PendingActions.Add(() => TriggerAction(entry.next));
+        }
         if (onDone != null)
         {
             onDone();
         }
-        if (!string.IsNullOrEmpty(entry.next))
+        if (m_PendingActions.Count > 0)
         {
-            TriggerAction(entry.next);
+            yield return null;
         }
         RunPendingActions();
     }
@@ -257,8 +269,9 @@ public class FlowManager : SingletonComponent<FlowManager>
     }
 
     /// <summary>
-    /// Creates an entry's object as its scene would hold it: the named object with the entry's
-    /// components, their listed fields given plain objects before the object wakes up.
+    /// Creates an entry's object as its scene would hold it: the scene's prefab if there is one, else
+    /// the named object with the entry's components, their listed fields given plain objects before
+    /// the object wakes up.
     /// </summary>
     protected Component
     Create(ViewEntry entry)
@@ -268,6 +281,15 @@ public class FlowManager : SingletonComponent<FlowManager>
         {
             Debug.LogError("FlowManager: class " + entry.type + " of " + entry.key + " is not in the build");
             return null;
+        }
+
+        // A scene the project holds at Scenes/<name> (a prefab of its objects) is brought in whole.
+        GameObject scene = Resources.Load<GameObject>(SCENES_PATH + entry.name);
+        if (scene.GetComponent(type) != null)
+        {
+            GameObject copy = Instantiate(scene);
+            copy.name = entry.name;
+            return copy.GetComponent(type);
         }
 
         GameObject root = new GameObject(entry.name);
@@ -302,6 +324,12 @@ public class FlowManager : SingletonComponent<FlowManager>
         if (dot > 0)
         {
             FillField((Component)FindField(owner, spec.Substring(0, dot)).GetValue(owner), spec.Substring(dot + 1));
+            return;
+        }
+        string[] text = spec.Split('=');
+        if (text.Length > 1)
+        {
+            FindField(owner, text[0]).SetValue(owner, text[1]);
             return;
         }
 

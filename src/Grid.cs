@@ -18,6 +18,10 @@ public class Grid : MonoBehaviour
     [SerializeField]
     protected Transform m_TilesContainer;
 
+    /// <summary>
+    /// Serialized, so a builder mode prefab holds its tiles.
+    /// </summary>
+    [SerializeField]
     protected List<Tile> m_TileList = new List<Tile>();
 
     public GridSizeParameters GridSizeParameters

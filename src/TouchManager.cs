@@ -110,7 +110,9 @@ public class TouchManager : SingletonComponent<TouchManager>
             takers = new List<TouchHandler>();
             m_TouchTakers[evt.fingerId] = takers;
             m_LastEvents[evt.fingerId] = evt;
-            foreach (TouchHandler handler in m_Handlers.OrderBy(h => h.priority).ToList())
+            // At equal priority, a handler with a collider of its own under the finger (a lever) goes
+            // before one that takes touches anywhere on the screen.
+            foreach (TouchHandler handler in m_Handlers.OrderBy(h => h.priority).ThenBy(h => h.Owner == null || h.Owner.GetComponentInChildren<Collider>(true) == null).ToList())
             {
                 if (!handler.FingerBegin(evt))
                 {

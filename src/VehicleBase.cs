@@ -22,10 +22,23 @@ public class VehicleBase : SubjectObserver
     protected bool m_IsGoingBackwards;
     protected List<string> m_DestinationPathIds = new List<string>();
 
+    /// <summary>
+    /// Callers move the vehicle first, then give it the path it stands on: its distance along the
+    /// path and its heading follow from where it is and the way it faces.
+    /// </summary>
     public TrackPath CurrentTrackPath
     {
         get { return m_CurrentTrackPath; }
-        set { m_CurrentTrackPath = value; }
+        set
+        {
+            m_CurrentTrackPath = value;
+            if (value != null)
+            {
+                float ratio = value.GetNearestPoint(transform.position, 0.01f);
+                UpdatePathDirectionNormal();
+                m_CurrentDistance = (m_IsTowardEnd ? ratio : 1f - ratio) * value.Length;
+            }
+        }
     }
 
     /// <summary>
@@ -107,6 +120,21 @@ public class VehicleBase : SubjectObserver
             m_CurrentTrackPath = nextPath;
             m_IsTowardEnd = Vector3.Distance(nextPath.m_StartAnchor.transform.position, exit.transform.position)
                 <= Vector3.Distance(nextPath.m_EndAnchor.transform.position, exit.transform.position);
+        }
+        // Backing up past the end it entered by puts the vehicle on the path joined there, still
+        // facing the same way.
+        while (m_CurrentTrackPath != null && m_CurrentDistance < 0f)
+        {
+            TrackAnchor entry = m_IsTowardEnd ? m_CurrentTrackPath.m_StartAnchor : m_CurrentTrackPath.m_EndAnchor;
+            TrackPath previousPath = TrackController.Instance.PreviewNextTrackPath(entry.transform.position, m_CurrentTrackPath, true, true);
+            if (previousPath == null)
+            {
+                break;
+            }
+            m_CurrentTrackPath = previousPath;
+            m_IsTowardEnd = Vector3.Distance(previousPath.m_EndAnchor.transform.position, entry.transform.position)
+                <= Vector3.Distance(previousPath.m_StartAnchor.transform.position, entry.transform.position);
+            m_CurrentDistance += previousPath.Length;
         }
         if (m_CurrentTrackPath == null)
         {

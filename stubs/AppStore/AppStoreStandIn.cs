@@ -25,6 +25,7 @@ namespace AppStore
             { "JURASSIC_COVE", 2.99 }, { "WINTER_WONDERLAND", 2.99 }, { "UNLOCK_ALL", 9.99 }
         };
 
+        private static Dictionary<string, double> s_Prices = new Dictionary<string, double>(CATALOGUE);
         private static readonly HashSet<string> s_Owned = new HashSet<string>();
         private static readonly HashSet<string> s_Approved = new HashSet<string>();
         private static string s_PendingPromoted;
@@ -55,6 +56,15 @@ namespace AppStore
         }
 
         /// <summary>
+        /// Test hook: the store lists the product at this price from now on (0: a free pack).
+        /// </summary>
+        public static void
+        SetPrice(string productId, double price)
+        {
+            s_Prices[productId] = price;
+        }
+
+        /// <summary>
         /// Test hook: the player started buying the product from the store's own page.
         /// </summary>
         public static void
@@ -70,12 +80,13 @@ namespace AppStore
             s_Approved.Clear();
             s_PendingPromoted = null;
             ArePurchasesRestricted = false;
+            s_Prices = new Dictionary<string, double>(CATALOGUE);
         }
 
         public static bool
         TryGetPrice(string productId, out double price)
         {
-            return CATALOGUE.TryGetValue(productId, out price);
+            return s_Prices.TryGetValue(productId, out price);
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace UnityEngine
             }
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
                 || t != typeof(object) && (t.IsDefined(typeof(SerializableAttribute), false) && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t) && !t.IsGenericTypeDefinition
-                    && !typeof(IEnumerable).IsAssignableFrom(t))
+                    && (!typeof(IEnumerable).IsAssignableFrom(t) || !(t.Namespace ?? "").StartsWith("System")))
                 || (t.IsValueType && t.Assembly == typeof(Object).Assembly);
         }
 
@@ -200,6 +200,8 @@ namespace UnityEngine
                 }
                 object n = Activator.CreateInstance(t);
                 map[v] = n;
+                // A script's own collection class (a serializable dictionary) keeps its serialized fields too.
+                CopyFields(v, n, map);
                 if (v is IList list)
                 {
                     foreach (object item in list)

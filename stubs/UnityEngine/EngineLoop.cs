@@ -150,6 +150,12 @@ namespace UnityEngine
         Send(Object target, string message, bool? arg = null)
         {
             MethodInfo m = FindMethod(target.GetType(), message, arg == null ? k_NoArgs : k_Bool);
+            // As in Unity, a message may be declared without its parameter.
+            if (m == null && arg != null)
+            {
+                m = FindMethod(target.GetType(), message, k_NoArgs);
+                arg = null;
+            }
             if (m == null)
             {
                 return;

@@ -18,7 +18,8 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        /// <summary>A zero quaternion (new Quaternion()) is taken as no rotation, as Unity does.</summary>
+        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = Quaternion.Dot(value, value) > 0f ? value : Quaternion.identity; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }

@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 /// <summary>
 /// The scroll lists: the main-menu tray of maps and packs, and the builder trays items are
@@ -103,7 +103,7 @@ public class ScrollTests
         Application.persistentDataPath = Directory.CreateTempSubdirectory("scroll").FullName;
         GameObject cameras = new GameObject("CameraManager");
         cameras.AddComponent<CameraManager>();
-        Camera guiCamera = Child(cameras, CameraManager.GUI_CAMERA_NAME).AddComponent<Camera>();
+        Camera guiCamera = Child(cameras, CameraManager.GUI_CAMERA_NAME, true).AddComponent<Camera>();
         guiCamera.orthographic = true;
         guiCamera.orthographicSize = Screen.height / 2f;
         guiCamera.transform.position = new Vector3(0f, 0f, -500f);
@@ -122,8 +122,8 @@ public class ScrollTests
         GameObject root = new GameObject("BuilderModeTray");
         root.SetActive(false);
         BuilderModeTrayController tray = root.AddComponent<BuilderModeTrayController>();
-        BuilderModeScrollData scrollData = Child(root, "ScrollData").AddComponent<BuilderModeScrollData>();
-        GameObject touchArea = Child(root, "TouchController");
+        BuilderModeScrollData scrollData = Child(root, "ScrollData", true).AddComponent<BuilderModeScrollData>();
+        GameObject touchArea = Child(root, "TouchController", true);
         BoxCollider touchCollider = touchArea.AddComponent<BoxCollider>();
         touchCollider.size = new Vector3(2048f, 600f, 10f);
         touchArea.AddComponent<ScrollTouchController>();
@@ -171,32 +171,29 @@ public class ScrollTests
         Set(builderMode, "m_TrainController", trainController);
         modeRoot.SetActive(true);
         ToolProvider.SetCurrentBuilderMode(builderMode);
-        GameObject painter = Child(modeRoot, "GridPainter");
-        painter.SetActive(false);
-        ToolProvider.GridPainter = painter.AddComponent<GridPainter>();
+        ToolProvider.GridPainter = Child(modeRoot, "GridPainter", false).AddComponent<GridPainter>();
 
         GameObject ui = new GameObject("GameUI");
         ui.SetActive(false);
         GameUIController gameUI = ui.AddComponent<GameUIController>();
         TrayController trayController = ui.AddComponent<TrayController>();
-        GameObject trayPanel = Child(ui, "Tray");
-        trayPanel.SetActive(false);
-        Tray tray = trayPanel.AddComponent<Tray>();
+        // The tray panel's showing and hiding are left out: it only needs to hold its scroller.
+        Tray tray = Child(ui, "Tray", false).AddComponent<Tray>();
         Set(trayController, "m_Tray", tray);
         Set(gameUI, "m_TrayController", trayController);
         Set(gameUI, "m_GotoNavigationModeCameraBehaviour", ui.AddComponent<InterCameraTransitionBehaviour>());
         Set(gameUI, "m_GotoBuilderModeCameraBehaviour", ui.AddComponent<InterCameraTransitionBehaviour>());
 
-        GameObject scroller = Child(ui, "ScrollItemController");
+        GameObject scroller = Child(ui, "ScrollItemController", true);
         BuilderScrollItemController trayScroller = scroller.AddComponent<BuilderScrollItemController>();
-        BuilderTrayItemManager manager = Child(scroller, "TrayItemManager").AddComponent<BuilderTrayItemManager>();
+        BuilderTrayItemManager manager = Child(scroller, "TrayItemManager", true).AddComponent<BuilderTrayItemManager>();
         manager.GridObjectPath = Global.TrayItemData.TRAY_ITEM_PATHS[GameEnums.eGridObjectType.TRACK].PrefabFolderPath;
         Set(trayScroller, "m_ItemContainersManager", manager);
-        Set(trayScroller, "m_ScrollData", Child(scroller, "ScrollData").AddComponent<ScrollData>());
+        Set(trayScroller, "m_ScrollData", Child(scroller, "ScrollData", true).AddComponent<ScrollData>());
         Set(trayScroller, "m_AppearingParticlesSystemLoader", scroller.AddComponent<ResourceAssetLoader.Loader>());
         foreach (string limit in new[] { "Begin", "End" })
         {
-            GameObject point = Child(scroller, limit);
+            GameObject point = Child(scroller, limit, true);
             Set(trayScroller, "m_" + limit + "ClippingPoint", point.transform);
             RepositionToResizeCam screenEdge = point.AddComponent<RepositionToResizeCam>();
             Set(screenEdge, "m_ViewportPosition", new Vector2(limit == "Begin" ? 0f : 1f, 0.5f));
@@ -210,6 +207,7 @@ public class ScrollTests
         BudgeSpriteAtlasData atlas = ScriptableObject.CreateInstance<BudgeSpriteAtlasData>();
         atlas.Sprites.AddRange(new[] { "StraightHorizontal", "TopRightTurn", "TopLeftTurn" });
         trayScroller.PopulateScrollData(atlas);
+        // As when the tray panel has finished opening.
         TrayController.CanDragOutBuilderItem = true;
         EngineLoop.Step();
         return trayScroller;
@@ -225,12 +223,12 @@ public class ScrollTests
         GameObject root = new GameObject("BuilderScrollDataItem");
         root.SetActive(false);
         BuilderScrollDataItem prefab = root.AddComponent<BuilderScrollDataItem>();
-        prefab.m_ToBeDisplayed = Child(root, "Visual");
-        GameObject icon = Child(prefab.m_ToBeDisplayed, "Icon");
+        prefab.m_ToBeDisplayed = Child(root, "Visual", true);
+        GameObject icon = Child(prefab.m_ToBeDisplayed, "Icon", true);
         icon.AddComponent<MeshRenderer>();
         Set(prefab, "m_IconSprite", icon.AddComponent<BudgeSprite>());
         Set(prefab, "m_IconSpriteCollider", icon.AddComponent<BoxCollider>());
-        GameObject lockIcon = Child(prefab.m_ToBeDisplayed, "Lock");
+        GameObject lockIcon = Child(prefab.m_ToBeDisplayed, "Lock", true);
         lockIcon.AddComponent<MeshRenderer>();
         Set(prefab, "m_LockSprite", lockIcon.AddComponent<BudgeSprite>());
         return prefab;
@@ -246,7 +244,7 @@ public class ScrollTests
         GameObject root = new GameObject("BuilderModeTrayDataItem");
         root.SetActive(false);
         BuilderModeTrayDataItem dataItem = root.AddComponent<BuilderModeTrayDataItem>();
-        dataItem.m_ToBeDisplayed = Child(root, "Visual");
+        dataItem.m_ToBeDisplayed = Child(root, "Visual", true);
         foreach (FieldInfo field in typeof(BuilderModeTrayDataItem).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
         {
             if (field.GetCustomAttribute<SerializeField>() == null)
@@ -255,51 +253,15 @@ public class ScrollTests
             }
             if (field.FieldType == typeof(Transform))
             {
-                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name).transform);
+                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name, true).transform);
             }
             else if (field.FieldType == typeof(Collider))
             {
-                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name).AddComponent<BoxCollider>());
+                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name, true).AddComponent<BoxCollider>());
             }
         }
         root.SetActive(true);
         return dataItem;
-    }
-
-    private static GameObject
-    Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    /// <summary>
-    /// Sets a field as the prefab would hold it.
-    /// </summary>
-    private static void
-    Set(object target, string field, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
-    /// <summary>
-    /// Puts an asset where Resources.Load finds it, as an asset of the project would be.
-    /// </summary>
-    private static void
-    Seed(string path, Type type, UnityEngine.Object asset)
-    {
-        var loaded = (Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("s_Loaded", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        loaded[(path, type)] = asset;
     }
 
     #endregion

@@ -5,9 +5,14 @@ namespace TelraTia.AgeGates
     /// </summary>
     public static class AgeGate
     {
+        /// <summary>
+        /// PASSED is SUCCESS under its other name: the store compares the value, the main menu its
+        /// text ("SUCCESS", the first name declared).
+        /// </summary>
         public enum eResult
         {
-            PASSED,
+            SUCCESS,
+            PASSED = SUCCESS,
             FAILED
         }
     }

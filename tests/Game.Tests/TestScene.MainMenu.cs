@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using AppStore;
+using UnityEngine;
+using Xunit;
+
+public static partial class TestScene
+{
+    public const string MAIN_MENU_SCENE = "Scenes/MainMenu";
+
+    #region MainMenu
+    /// <summary>
+    /// A save past the FTUX on a device rated HIGH, a store that owns nothing, the first scene's managers, and the main
+    /// menu's scene and the prefabs its tray loads (tray item, table, room, booklet, store boxes,
+    /// builder mode), as the project holds them. Returns the flow, no view open yet.
+    /// </summary>
+    public static FlowManager NewMainMenuScene()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("menu").FullName;
+        AppStoreStandIn.Reset();
+        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        InAppStore.Instance.UpdateStore();
+        WinnableObjectManager.Instance.LoadWinnableItems();
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+        TelraTia.Settings.Configurations.UserPreferences.Save("ANDROID_QUALITY", (int)Benchmark.BenchmarkQuality.HIGH);
+        ToolProvider.ClearAllBuilderMode();
+        ToolProvider.SelectedBuilderModeId = string.Empty;
+
+        GameObject cameras = new GameObject("CameraManager");
+        cameras.SetActive(false);
+        cameras.AddComponent<CameraManager>();
+        Child(cameras, CameraManager.MAIN_CAMERA_NAME, true).AddComponent<Camera>().tag = "MainCamera";
+        Child(cameras, CameraManager.GUI_CAMERA_NAME, true).AddComponent<Camera>();
+        cameras.SetActive(true);
+        new GameObject("TouchManager").AddComponent<CustomTouchManager>();
+        new GameObject("PauseManager").AddComponent<PauseManager>();
+        new GameObject("StaticUIController").AddComponent<StaticUIController>();
+
+        GameObject menu = new GameObject("Scenes");
+        menu.SetActive(false);
+        MainMenuView view = Child(menu, "MainMenu", true).AddComponent<MainMenuView>();
+        GameObject ui = Child(view.gameObject, "m_MainMenuUIController", true);
+        MainMenuUIController controller = ui.AddComponent<MainMenuUIController>();
+        Set(controller, "m_ShowcasePlayButton", Child(ui, "m_ShowcasePlayButton", true).AddComponent<IconedActionButton>());
+        Set(view, "m_MainMenuUIController", Scaffold(controller));
+        Scaffold(view);
+        BuilderModeTrayController tray = view.BuilderModeTrayController;
+        Set(tray, "m_FixedPadding", 512f);
+        tray.BeginClippingPoint.position = Vector3.left * 512f;
+        tray.EndClippingPoint.position = Vector3.right * 512f;
+        Seed(MAIN_MENU_SCENE, typeof(GameObject), view.gameObject);
+
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        BuilderModeTrayDataItem item = Child(prefabs, "IpadBuilderModeTrayDataItem", true).AddComponent<BuilderModeTrayDataItem>();
+        item.m_ToBeDisplayed = Child(item.gameObject, "Display", true);
+        foreach (string kind in new[] { "BuilderMode", "StoreBox", "StoreMiniBox", "Booklet" })
+        {
+            Set(item, "m_" + kind + "Container", Child(item.m_ToBeDisplayed, kind, true).transform);
+            Set(item, "m_" + kind + "TableAnchor", Child(item.m_ToBeDisplayed, kind + "Table", true).transform);
+            Set(item, "m_" + kind + "Collider", item.m_ToBeDisplayed.AddComponent<BoxCollider>());
+        }
+        Seed("Prefabs/BuilderModeTray/IpadBuilderModeTrayDataItem", typeof(BuilderModeTrayDataItem), item);
+        ScaffoldPrefab<ColorRampBlendHandler>("Prefabs/BuilderModeTray/Table");
+        RoomEnvironmentHandler room = ScaffoldPrefab<RoomEnvironmentHandler>("Prefabs/BuilderModeTray/RoomBG");
+        Set(room.ScrollerTextureOffsetter, "m_ConversionFactors", Field<List<Renderer>>(room.ScrollerTextureOffsetter, "m_Renderers").ConvertAll(r => 0.001f));
+        ScaffoldPrefab<BuilderTrayHighlights>("Prefabs/ParticleEffects/Blueprint_Highlight");
+        Booklet booklet = ScaffoldPrefab<Booklet>("Prefabs/Booklet/Booklets/BaseBooklet");
+        Child(Field<Transform>(booklet, "m_BookletFrontSide").gameObject, "Cover", true).AddComponent<MeshRenderer>();
+        foreach (TelraTia.PackDefinitionModule.Pack pack in TelraTia.PackDefinitionModule.PackDefinition.Instance.Packs)
+        {
+            Seed(Global.MainMenuStoreInfo.GetStoreBoxFolderPath(pack.Name), typeof(GameObject), ScaffoldPrefab<Box>(pack.Name).gameObject);
+        }
+        BuilderMode builderMode = ScaffoldPrefab<BuilderMode>(BUILDER_MODE_PREFAB);
+        builderMode.Grid.GridVisual.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+        SeedGears(builderMode.GearSpawner);
+        BuilderMode.PreloadBuilderModes();
+        ScaffoldPrefab<BuilderCamera>("Prefabs/BuilderMode/BuilderCamera");
+        return new GameObject("FlowManager").AddComponent<FlowManager>();
+    }
+
+    /// <summary>
+    /// GO_TO_MAIN_MENU from launch: the menu preloads, opens, and its tray comes to rest on an item.
+    /// </summary>
+    public static MainMenuView OpenMainMenu(FlowManager flow)
+    {
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        EngineLoop.Step(100);
+        MainMenuView view = Assert.IsType<MainMenuView>(flow.CurrentView);
+        for (int i = 0; i < 300 && view.BuilderModeTrayController.IsScrolling; i++)
+        {
+            EngineLoop.Step();
+        }
+        EngineLoop.Step(10);
+        return view;
+    }
+
+    /// <summary>
+    /// A map as the game saves it: a straight track on a two-tile grid.
+    /// </summary>
+    public const string MAP_JSON = "{ \"GridWidth\": 2, \"GridDepth\": 1, \"TileIndex1\": { \"SnapObject\": \"StraightHorizontal\", \"ObjectType\": 2, "
+        + "\"SnapObjectOrientation\": 0, \"TerrainType\": 1, \"IsTerrainActive\": true }, \"TileIndex2\": { \"SnapObject\": \"None\" }, \"TrainCount\": 0, "
+        + "\"RoamingIndexCount\": 0, \"GearSpawnedNumber\": 0 }";
+
+    /// <summary>
+    /// A map the player saved: its file and its id in the saved list.
+    /// </summary>
+    public static void SaveMap(string id)
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, id + ".json"), MAP_JSON);
+        List<string> ids = GridLoader.LoadSavedBuilderModeIds();
+        ids.Add(id);
+        GridLoader.SaveBuilderModeIds(ids);
+    }
+
+    /// <summary>
+    /// The ids of the menu's tray items, in order.
+    /// </summary>
+    public static List<string> TrayItems(MainMenuView view)
+    {
+        return Field<ScrollData>(view.BuilderModeTrayController, "m_ScrollData").ComponentList.ConvertAll(item => item.ItemId);
+    }
+
+    /// <summary>
+    /// A field's value, as the object holds it.
+    /// </summary>
+    public static T Field<T>(object owner, string name)
+    {
+        for (Type type = owner.GetType(); ; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (field != null)
+            {
+                return (T)field.GetValue(owner);
+            }
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using AppStore;
+using UnityEngine;
+using Xunit;
+
+public static partial class TestScene
+{
+    #region Progress
+    /// <summary>
+    /// A fresh save with the tutorial done, a store that owns nothing and the winnable items loaded
+    /// as the game's start loads them.
+    /// </summary>
+    public static void NewProgress()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("progress").FullName;
+        StartProgress();
+    }
+
+    /// <summary>
+    /// The tutorial done, a store that owns nothing, the winnable items loaded afresh from the save.
+    /// </summary>
+    public static void StartProgress()
+    {
+        AppStoreStandIn.Reset();
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        InAppStore.Instance.UpdateStore();
+        WinnableObjectManager.Instance.LoadWinnableItems();
+    }
+
+    /// <summary>
+    /// Saves the items as won and reloads the winnable items, as a later start would see them.
+    /// </summary>
+    public static void Win(params string[] items)
+    {
+        foreach (string item in items)
+        {
+            GenericFunctions.SaveUnlockedItem(item);
+        }
+        WinnableObjectManager.Instance.LoadWinnableItems();
+    }
+
+    /// <summary>
+    /// The gear spawner's prefabs, as the builder mode prefab holds them: the gear that falls on
+    /// the grid (its pick-up trigger, collider, trail and particles) and the one flown to the panel.
+    /// </summary>
+    public static void SeedGears(GearSpawner spawner)
+    {
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        Gear gear = Child(prefabs, "Gear", true).AddComponent<Gear>();
+        TrackEvent trigger = NewTrackEvent(gear);
+        Set(gear, "m_TrackEvent", trigger);
+        Set(gear, "m_TrackEventCollider", trigger.GetComponent<Collider>());
+        Set(gear, "m_Collider", gear.gameObject.AddComponent<BoxCollider>());
+        Scaffold(gear);
+        GameObject gearForAnim = Child(prefabs, "GearForAnim", true);
+        Child(gearForAnim, "Particles", true).AddComponent<ParticleSystem>();
+        Set(spawner, "m_GearForGridPrefab", gear.gameObject);
+        Set(spawner, "m_GearForAnimPrefab", gearForAnim);
+    }
+
+    /// <summary>
+    /// The map the main menu hands the game scene: made from the builder mode prefab (its gears
+    /// seeded), current,
+    /// initialized, its grid loaded (a blueprint's as its booklet loads it, else empty).
+    /// </summary>
+    public static BuilderMode SelectMap(string id)
+    {
+        SeedGears(Resources.Load<BuilderMode>(BUILDER_MODE_PREFAB).GearSpawner);
+        BuilderMode map = BuilderMode.GetEmptyBuilderMode();
+        ToolProvider.SetCurrentBuilderMode(map);
+        map.Initialize(id, true, true);
+        if (Global.Blueprints.BlueprintIds.Contains(id))
+        {
+            map.LoadGrid(false, true);
+        }
+        else
+        {
+            map.LoadEmptyGrid();
+        }
+        return map;
+    }
+
+    /// <summary>
+    /// A blueprint's original map, where the game finds it: a width by depth grid holding the
+    /// pieces (tile index, item) as ghosts to build over.
+    /// </summary>
+    public static void SeedBlueprint(string id, int width, int depth, params (int tile, string item)[] pieces)
+    {
+        List<string> entries = new List<string> { "\"GridWidth\":" + width, "\"GridDepth\":" + depth, "\"RoamingIndexCount\":0", "\"TrainCount\":0" };
+        for (int i = 1; i <= width * depth; i++)
+        {
+            (int tile, string item) piece = Array.Find(pieces, p => p.tile == i);
+            entries.Add("\"TileIndex" + i + "\":{\"SnapObject\":\"" + (piece.item ?? "None") + "\",\"SnapObjectOrientation\":0}");
+        }
+        Seed(Global.BuilderModeSaveData.BlueprintMapPath + id, typeof(TextAsset), new TextAsset("{" + string.Join(",", entries) + "}"));
+    }
+
+    /// <summary>
+    /// The tray layout's five tabs (terrain, track, stunt, toy, train: button, panel, anchor), as
+    /// its prefab holds them.
+    /// </summary>
+    public static void SeedTabs()
+    {
+        TrayTabsController tabs = Resources.Load<BuilderTrayData>(Global.TrayItemData.BUILDER_TRAY_LAYOUT_LOCATIONS[Global.Device.BuilderTrayLayoutMode]).m_TrayTabsController;
+        List<UIPanel> panels = PartOf<List<UIPanel>>(tabs, "m_TabButtonPanels");
+        List<Transform> anchors = PartOf<List<Transform>>(tabs, "m_TabAnchors");
+        List<UIToggleButton> buttons = tabs.ToggleButtonGroup.m_ToggleBtnList;
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject tab = Child(tabs.gameObject, "Tab" + i, true);
+            panels.Add(Scaffold(tab.AddComponent<UIPanel>()));
+            anchors.Add(tab.transform);
+            buttons.Add(Scaffold(Child(tab, "Button", true).AddComponent<CustomUIToggleButton>()));
+        }
+        foreach (IList list in new IList[] { panels, anchors, buttons })
+        {
+            while (list.Count > 5)
+            {
+                list.RemoveAt(0);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Steps frames until the spawner's timer has dropped a gear and it has landed (at most
+    /// 90 s), and returns it.
+    /// </summary>
+    public static Gear NextGear(GearSpawner spawner)
+    {
+        for (int i = 0; i < 90 * 30; i++)
+        {
+            EngineLoop.Step();
+            Gear landed = spawner.GearsOnGrid.Find(gear => gear.GetComponentInChildren<TrackEvent>() != null);
+            if (landed != null)
+            {
+                return landed;
+            }
+        }
+        throw new TimeoutException("no gear landed");
+    }
+
+    /// <summary>
+    /// The train runs on until it is under the gear (at most 10 s) and, as the physics engine
+    /// would, its collider enters the gear's trigger.
+    /// </summary>
+    public static void DriveOver(BasicTrain train, Gear gear)
+    {
+        Vector3 offset = gear.transform.position - train.transform.position;
+        for (int i = 0; i < 300 && new Vector2(offset.x, offset.z).magnitude > 0.3f; i++)
+        {
+            EngineLoop.Step();
+            offset = gear.transform.position - train.transform.position;
+        }
+        Assert.True(new Vector2(offset.x, offset.z).magnitude <= 0.3f);
+        Enter(gear.GetComponentInChildren<TrackEvent>(), train);
+    }
+
+    /// <summary>
+    /// A bag as its prefab holds it: four layers, four light rays, two sonic booms.
+    /// </summary>
+    public static Bag FillBag(Bag bag)
+    {
+        foreach (string parts in new[] { "m_CoreBagPieces:4", "m_LightsRays:4" })
+        {
+            List<GameObject> list = (List<GameObject>)typeof(Bag).GetField(parts.Split(':')[0], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bag);
+            for (int i = list.Count; i < 4; i++)
+            {
+                list.Add(Child(bag.gameObject, parts + i, true));
+            }
+        }
+        List<Transform> booms = (List<Transform>)typeof(Bag).GetField("m_SonicBooms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bag);
+        for (int i = booms.Count; i < 2; i++)
+        {
+            booms.Add(Child(bag.gameObject, "SonicBoom" + i, true).transform);
+        }
+        return bag;
+    }
+
+    /// <summary>
+    /// The collection scene as a scene prefab the flow opens: its payoffs and showcases, and one
+    /// shelf (its id) of the pack holding the items.
+    /// </summary>
+    public static Collection SeedCollection(string pack, string shelfId, params string[] items)
+    {
+        GameObject scenes = new GameObject("Scenes");
+        scenes.SetActive(false);
+        Collection collection = Child(scenes, "Collection", true).AddComponent<Collection>();
+        ShowcaseManager showcases = Scaffold(collection.gameObject.AddComponent<ShowcaseManager>());
+        Scaffold(collection);
+        Set(PartOf<PayoffSkin>(collection, "m_PayoffSkin"), "m_CollectionShowcase", showcases.TrainShowcase);
+        FillBag(PartOf<Bag>(collection, "m_PayoffSkin", "m_Bag"));
+        FillBag(PartOf<Bag>(collection, "m_PayoffToysAndTracks", "m_Bag"));
+        ScrollData scrollData = collection.ShelfTrayController.ScrollData;
+        ShelfScrollerDataItem shelfData = Child(scrollData.gameObject, shelfId, true).AddComponent<ShelfScrollerDataItem>();
+        shelfData.m_ItemId = shelfId;
+        Shelf shelf = Scaffold(Child(shelfData.gameObject, "Shelf", true).AddComponent<Shelf>());
+        Set(shelf, "m_PackName", pack);
+        Set(shelfData, "m_Shelf", shelf);
+        foreach (string item in items)
+        {
+            ShelfItem shelfItem = (ShelfItem)Child(shelf.gameObject, item, true).AddComponent(GenericFunctions.IsItemATrain(item) ? typeof(ShelfTrainItem) : typeof(ShelfToyItem));
+            Set(shelfItem, "m_ItemName", item);
+            shelf.ShelfItems.Add(Scaffold(shelfItem));
+            // A skin's material, for the train shown.
+            Seed("Materials/Trains/" + item, typeof(UnityEngine.Object), new Material((Shader)null));
+        }
+        scrollData.m_ComponentList.Add(shelfData);
+        Seed("Scenes/Collection", typeof(GameObject), collection.gameObject);
+        return collection;
+    }
+
+    /// <summary>
+    /// The player's finger goes down and up on the object.
+    /// </summary>
+    public static void Press(ITouchable touched)
+    {
+        touched.OnTouchBegan(new TouchEvent { phase = TouchPhase.Began });
+        touched.OnTouchEnded(new TouchEvent { phase = TouchPhase.Ended });
+    }
+
+    public static T PartOf<T>(object owner, params string[] path)
+    {
+        foreach (string name in path)
+        {
+            Type type = owner.GetType();
+            FieldInfo field = null;
+            for (; field == null; type = type.BaseType)
+            {
+                field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            }
+            owner = field.GetValue(owner);
+        }
+        return (T)owner;
+    }
+    #endregion
+}
