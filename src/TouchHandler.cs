@@ -58,6 +58,14 @@ public class TouchHandler : ITouchHandler
         }
     }
 
+    /// <summary>
+    /// An interface object with colliders of its own (not one that takes touches anywhere).
+    /// </summary>
+    public bool IsInterfaceElement
+    {
+        get { return !m_IsWorldObject && Owner != null && Owner.GetComponentInChildren<Collider>(true) != null; }
+    }
+
     public bool
     FingerBegin(TouchEvent evt)
     {

@@ -110,9 +110,9 @@ public class TouchManager : SingletonComponent<TouchManager>
             takers = new List<TouchHandler>();
             m_TouchTakers[evt.fingerId] = takers;
             m_LastEvents[evt.fingerId] = evt;
-            // At equal priority, a handler with a collider of its own under the finger (a lever) goes
-            // before one that takes touches anywhere on the screen.
-            foreach (TouchHandler handler in m_Handlers.OrderBy(h => h.priority).ThenBy(h => h.Owner == null || h.Owner.GetComponentInChildren<Collider>(true) == null).ToList())
+            // A touch on an interface element goes to it before the 3D world behind it and before
+            // handlers that take touches anywhere; then priority decides.
+            foreach (TouchHandler handler in m_Handlers.OrderBy(h => !h.IsInterfaceElement).ThenBy(h => h.priority).ToList())
             {
                 if (!handler.FingerBegin(evt))
                 {

@@ -40,14 +40,17 @@ public class View : SubjectObserver
     protected virtual void
     Awake()
     {
-        m_ViewComponents.AddRange(GetComponentsInChildren<ViewComponent>(true));
     }
 
+    /// <summary>
+    /// The view's components are gathered here, so that those its Awake added take part too.
+    /// </summary>
     public virtual void
     OnViewLoaded(Dictionary<string, object> parameters)
     {
         m_StateId = eStateId.LOADED;
         m_Parameters = parameters ?? new Dictionary<string, object>();
+        m_ViewComponents = new List<ViewComponent>(GetComponentsInChildren<ViewComponent>(true));
         foreach (ViewComponent vc in m_ViewComponents)
         {
             vc.OnViewLoaded(m_Parameters);

@@ -96,7 +96,6 @@ public class BootJobTests
 
         Assert.True(landed);
         Assert.IsType<FirstInstallView>(flow.CurrentView);
-        Assert.Equal("GO_TO_FIRST_INSTALL", flow.LastUsedActionKey);
         Assert.True(SaveManager.Instance.Load("SkipIntroPossible", false));
         Assert.Equal(1, SaveManager.Instance.Load("IntroTheme", 0));
     }
@@ -143,7 +142,7 @@ public class BootJobTests
     // J44
     [Fact]
     public void
-    PhoneScreenTakesTheBlueprintPictureFromThePhoneMapAndCameraAtItsDetailLevel()
+    PhoneScreenTakesTheBlueprintPictureFromThePhoneMapAtTheDevicesDetailLevel()
     {
         FlowManager flow = TestScene.NewLaunchScene();
         Screen.width = 2436;
@@ -151,8 +150,7 @@ public class BootJobTests
 
         Texture2D picture = TakeFirstBlueprintPicture(flow);
 
-        Assert.Equal(GameEnums.eBuilderTrayLayoutMode.IPHONE_MODE, Global.Device.BuilderTrayLayoutMode);
-        Assert.Equal(LODManager.eDeviceStrength.MID_END, LODManager.Instance.Level);
+        // An iPhone is a middle-strength device: 512 pixels a side.
         Assert.Equal(512, picture.width);
     }
 

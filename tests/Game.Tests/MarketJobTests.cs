@@ -9,21 +9,45 @@ using Xunit;
 /// The market's jobs: the store, seasonal packs, ads and messages, more apps, rating, the age
 /// gate with settings and reset, and audio.
 /// </summary>
-public class MarketJobTests
+public class MarketJobTests : System.IDisposable
 {
     private const string MINI = "MINI_PACK_1";
 
-    private static T
-    Get<T>(object owner, string field)
+    /// <summary>
+    /// What outlives the scene is put back after each test: the store's products, the more-apps
+    /// delay and the menu's tray place kept for the way back from settings.
+    /// </summary>
+    public void
+    Dispose()
     {
-        for (System.Type type = owner.GetType(); ; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                return (T)info.GetValue(owner);
-            }
-        }
+        AppStoreStandIn.Reset();
+        TelraTia.IxteLio.Marketing.StopMoreAppsButton(true);
+        typeof(MainMenuView).GetField("m_LastTrayLocation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    /// <summary>
+    /// GO_TO_STORE on the pack, its box opened.
+    /// </summary>
+    private static StoreLorvoliaView
+    OpenStore(FlowManager flow, string pack)
+    {
+        TestScene.SeedStore(pack);
+        flow.TriggerAction("GO_TO_STORE", new Dictionary<string, object> { { StoreLorvoliaView.STORE_PRODUCT_KEY, pack } });
+        EngineLoop.Step(90);
+        return Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
+    }
+
+    /// <summary>
+    /// The message of the dialog popup on top, which the player then confirms.
+    /// </summary>
+    private static string
+    ConfirmDialog(FlowManager flow)
+    {
+        EngineLoop.Step(2);
+        DialogBuilder dialog = (DialogBuilder)TestScene.Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")[DialogBuilder.DIALOG_KEY];
+        dialog.Confirm();
+        EngineLoop.Step();
+        return dialog.MessageText;
     }
 
     // J30
@@ -32,18 +56,15 @@ public class MarketJobTests
     StoreOpensOnThePackAndAnApprovedPurchaseEndsInThePayoff()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        TestScene.SeedStore(MINI);
         TestScene.SeedBoxPayoff(7);
 
-        flow.TriggerAction("GO_TO_STORE", new Dictionary<string, object> { { StoreLorvoliaView.STORE_PRODUCT_KEY, MINI } });
-        EngineLoop.Step(90);
-        StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
-        CustomStoreBuyButton buy = Get<CustomStoreBuyButton>(store, "m_StoreButton");
+        StoreLorvoliaView store = OpenStore(flow, MINI);
+        CustomStoreBuyButton buy = TestScene.Field<CustomStoreBuyButton>(store, "m_StoreButton");
         Assert.Equal(MINI, buy.name);
         Assert.True(TouchManager.Instance.IsHandlingTouches);
 
         AppStoreStandIn.SimulatePurchaseApproved(MINI);
-        TestScene.Tap(buy.UIButton);
+        TestScene.TapOnly(buy.UIButton);
         EngineLoop.Step(2);
         ((TelraTia.AgeGates.AgeGateView)flow.CurrentView).Answer(true);
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
@@ -58,25 +79,116 @@ public class MarketJobTests
         Assert.True(store == null);
     }
 
+    [Fact]
+    public void
+    BuyIsRefusedWhileRestrictedOrOfflineAndAFailedAgeGateClosesTheStoreUnpaid()
+    {
+        FlowManager flow = TestScene.NewMarketScene();
+        StoreLorvoliaView store = OpenStore(flow, MINI);
+        UIButton buy = TestScene.Field<CustomStoreBuyButton>(store, "m_StoreButton").UIButton;
+        AppStoreStandIn.SimulatePurchaseApproved(MINI);
+
+        AppStoreStandIn.ArePurchasesRestricted = true;
+        TestScene.TapOnly(buy);
+        Assert.Equal("PurchaseRestricted_PopUp", ConfirmDialog(flow));
+        AppStoreStandIn.ArePurchasesRestricted = false;
+        BudgeInternetReachability.Instance.IsInternetReachable = false;
+        TestScene.TapOnly(buy);
+        Assert.Equal("NoInternet_PopUp", ConfirmDialog(flow));
+        BudgeInternetReachability.Instance.IsInternetReachable = true;
+        TestScene.TapOnly(buy);
+        EngineLoop.Step(2);
+        Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(false);
+        EngineLoop.Step(60);
+
+        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.True(store == null);
+        Assert.True(GenericFunctions.IsPackLockedInStore(MINI));
+    }
+
+    [Fact]
+    public void
+    UnlockAllButtonBuysEveryPackAndPlaysTheShownBoxPayoff()
+    {
+        FlowManager flow = TestScene.NewMarketScene();
+        TestScene.SeedBoxPayoff(7);
+        StoreLorvoliaView store = OpenStore(flow, MINI);
+
+        AppStoreStandIn.SimulatePurchaseApproved("UNLOCK_ALL");
+        TestScene.TapOnly(TestScene.Field<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
+        EngineLoop.Step(2);
+        Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(true);
+
+        Assert.False(GenericFunctions.IsPackLockedInStore("WINTER_WONDERLAND"));
+        Assert.Contains("IceBridgeVertical", WinnableObjectManager.Instance.FreeAndUnlockedItems);
+        EngineLoop.Step(30 * 15);
+        Assert.True(store == null);
+    }
+
+    [Fact]
+    public void
+    StoreOpenedOnNoPackOffersTheLastLockedOneAndWithAllOwnedFadesToTheMenu()
+    {
+        FlowManager flow = TestScene.NewMarketScene();
+        AppStoreStandIn.SetOwned("WINTER_WONDERLAND");
+        InAppStore.Instance.UpdateStore();
+        TestScene.SeedStore("JURASSIC_COVE");
+        flow.TriggerAction("GO_TO_STORE");
+        EngineLoop.Step(2);
+        Assert.Equal("JURASSIC_COVE", TestScene.Field<CustomStoreBuyButton>(flow.CurrentView, "m_StoreButton").name);
+
+        flow = TestScene.NewMarketScene();
+        TestScene.SeedStore(MINI);
+        AppStoreStandIn.SetOwned("UNLOCK_ALL");
+        InAppStore.Instance.UpdateStore();
+        flow.TriggerAction("GO_TO_STORE");
+        EngineLoop.Step(30);
+
+        Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
+    }
+
     // J31
     [Fact]
     public void
     PackTheStoreListsFreeOnlineIsSeasonalYetStaysLockedUntilBought()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        TestScene.SeedStore(MINI);
         AppStoreStandIn.SetPrice(MINI, 0);
         InAppStore.Instance.UpdateStore();
 
-        flow.TriggerAction("GO_TO_STORE", new Dictionary<string, object> { { StoreLorvoliaView.STORE_PRODUCT_KEY, MINI } });
-        EngineLoop.Step(90);
-        CustomStoreBuyButton buy = Get<CustomStoreBuyButton>(flow.CurrentView, "m_StoreButton");
+        CustomStoreBuyButton buy = TestScene.Field<CustomStoreBuyButton>(OpenStore(flow, MINI), "m_StoreButton");
 
         Assert.True(GenericFunctions.IsSeasonalPack(MINI));
-        Assert.Equal("SEASONAL_FREE", Get<TextMesh>(buy, "m_BuyText").text);
+        Assert.Equal("SEASONAL_FREE", TestScene.Field<TextMesh>(buy, "m_BuyText").text);
         Assert.True(GenericFunctions.IsPackLockedInStore(MINI));
         BudgeInternetReachability.Instance.IsInternetReachable = false;
         Assert.False(GenericFunctions.IsSeasonalPack(MINI));
+    }
+
+    /// <summary>
+    /// Counts the ad requests (the stand-in has no ad for any); listeners left by earlier tests'
+    /// scenes, never closed, are dropped first.
+    /// </summary>
+    private static List<int>
+    CountAds()
+    {
+        typeof(AdvertisementHelper).GetField("OnAdFailure", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        List<int> ads = new List<int>();
+        AdvertisementHelper.OnAdFailure += () => ads[ads.Count - 1]++;
+        return ads;
+    }
+
+    /// <summary>
+    /// The main menu's scene with the first loop and reward done, on a launch after the first.
+    /// </summary>
+    private static FlowManager
+    NewLaterLaunch()
+    {
+        FlowManager flow = TestScene.NewMainMenuScene();
+        SaveManager.Instance.IsFirstLoopComplete = true;
+        SaveManager.Instance.FirstRewardEarned = true;
+        TestScene.Relaunch();
+        return flow;
     }
 
     // J38
@@ -84,36 +196,46 @@ public class MarketJobTests
     public void
     MenuFromLaunchAsksForTheLaunchInterstitialOnlyOnALaterLaunchAfterTheFirstLoopAndReward()
     {
-        int ads = 0;
-        System.Action count = () => ads++;
-        AdvertisementHelper.OnAdFailure += count;
-        try
+        List<int> ads = CountAds();
+        FlowManager flow = TestScene.NewMainMenuScene();
+        SaveManager.Instance.IsFirstLoopComplete = true;
+        SaveManager.Instance.FirstRewardEarned = true;
+        ads.Add(0);
+        TestScene.OpenMainMenu(flow);
+
+        flow = NewLaterLaunch();
+        ads.Add(0);
+        TestScene.OpenMainMenu(flow);
+
+        Assert.Equal(new[] { 0, 1 }, ads);
+    }
+
+    [Fact]
+    public void
+    LaunchTriesSwrveFirstOnlyWhileASeasonalPackCanBeBoughtAndUnlockAllIsNotOwned()
+    {
+        List<int> ads = CountAds();
+        foreach (bool unlockAll in new[] { false, true })
         {
-            foreach (bool laterLaunch in new[] { false, true })
+            FlowManager flow = NewLaterLaunch();
+            AppStoreStandIn.SetPrice(MINI, 0);
+            if (unlockAll)
             {
-                FlowManager flow = TestScene.NewMainMenuScene();
-                SaveManager.Instance.IsFirstLoopComplete = true;
-                SaveManager.Instance.FirstRewardEarned = true;
-                if (laterLaunch)
-                {
-                    TestScene.Relaunch();
-                }
-
-                TestScene.OpenMainMenu(flow);
-
-                Assert.Equal(laterLaunch ? 1 : 0, ads);
+                AppStoreStandIn.SetOwned("UNLOCK_ALL");
             }
+            InAppStore.Instance.UpdateStore();
+            ads.Add(0);
+
+            TestScene.OpenMainMenu(flow);
         }
-        finally
-        {
-            AdvertisementHelper.OnAdFailure -= count;
-        }
+
+        Assert.Equal(new[] { 2, 1 }, ads);
     }
 
     // J39
     [Fact]
     public void
-    MenuShowsTheMoreAppsButtonOnceOnlineAndItsTapOpensTheOverlayOverTheMenu()
+    MenuShowsTheMoreAppsButtonOnceOnlineAndItsOverlayHoldsTheMenuTouchesTillClosed()
     {
         FlowManager flow = TestScene.NewMainMenuScene();
         TestScene.SeedButtonPrefab("Prefabs/MoreApps/MainMenu_MoreAppsAnchor");
@@ -125,13 +247,36 @@ public class MarketJobTests
 
         BudgeInternetReachability.Instance.IsInternetReachable = true;
         GameObject button = GameObject.Find("MainMenu_MoreAppsButton");
-        TestScene.Tap(button.GetComponentInChildren<UIButton>());
+        TestScene.TapOnly(button.GetComponentInChildren<UIButton>());
 
-        Assert.NotNull(GameObject.Find("MoreAppsOverlayScreen(Clone)"));
+        GameObject overlay = GameObject.Find("MoreAppsOverlayScreen(Clone)");
         Assert.False(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
-        flow.TriggerAction("GO_TO_COLLECTION");
-        EngineLoop.Step(3);
-        Assert.True(button == null);
+        TestScene.TapOnly(overlay.GetComponentInChildren<UIButton>());
+        Assert.True(overlay == null);
+        Assert.True(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
+    }
+
+    // J40, from the menu's call on its way back from the game after the first loop
+    [Fact]
+    public void
+    RateThisAppComesUpOnEveryThirdChanceAndHoldsTheGamePausedTillRemindLater()
+    {
+        FlowManager flow = TestScene.NewMarketScene();
+        new GameObject("RateThisAppManager").AddComponent<RateThisAppManager>();
+        List<bool> shown = new List<bool>();
+
+        for (int chance = 0; chance < 3; chance++)
+        {
+            shown.Add(TelraTia.IxteLio.Marketing.TryShowRateThisApp());
+            EngineLoop.Step(2);
+        }
+
+        Assert.Equal(new[] { false, false, true }, shown);
+        CustomRateThisAppView rate = Assert.IsType<CustomRateThisAppView>(flow.CurrentView);
+        Assert.True(PauseManager.Instance.IsPaused);
+        TestScene.TapOnly(TestScene.Field<UIButton>(rate, "m_RemindLater"));
+        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.False(PauseManager.Instance.IsPaused);
     }
 
     // J41
@@ -171,8 +316,59 @@ public class MarketJobTests
         Assert.True(save.Load("CanSpawnARChest", false) && save.Load("GameWasReset", false));
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
         EngineLoop.Step(2);
-        Dictionary<string, object> popup = Get<Dictionary<string, object>>(flow.CurrentView, "m_Parameters");
+        Dictionary<string, object> popup = TestScene.Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters");
         ((DialogBuilder)popup[DialogBuilder.DIALOG_KEY]).Confirm();
         Assert.Equal("GO_TO_INTRO", flow.LastUsedActionKey);
+    }
+
+    // J41
+    [Fact]
+    public void
+    SettingsButtonAsksTheAgeGateAndOnlyAPassOpensTheSettings()
+    {
+        FlowManager flow = TestScene.NewMainMenuScene();
+        AppStoreStandIn.SetOwned("UNLOCK_ALL");
+        InAppStore.Instance.UpdateStore();
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
+        UIButton settings = TestScene.Field<UIButton>(TestScene.Field<MainMenuUIController>(menu, "m_MainMenuUIController"), "m_SettingsButton");
+
+        foreach (bool passed in new[] { false, true })
+        {
+            TestScene.TapOnly(settings);
+            EngineLoop.Step(15);
+            Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(passed);
+            EngineLoop.Step(3);
+        }
+
+        Assert.Contains("STORE", TelraTia.Settings.Configurations.SettingsConfiguration.CustomDisabledSectionIds);
+        Assert.Equal("SETTINGS", flow.LastActiveViewKey);
+        Assert.True(menu == null);
+    }
+
+    // J43
+    [Fact]
+    public void
+    EachDriveTakesTheOtherDriverModeMusic()
+    {
+        typeof(Global.MusicData).GetField("LAST_PLAYED_DRIVER_MODE_MUSIC", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+        FlowManager flow = TestScene.NewGameFlow(3, 2);
+        TestScene.NewVehiclePrefab(false);
+        TestScene.OpenGameScene(flow);
+        GameUIController gameUI = ToolProvider.GetGameUIController();
+        TestScene.NewLoopWithTrain(ToolProvider.GetCurrentBuilderMode(), "StraightHorizontal", TestScene.TRACKS);
+        EngineLoop.Step(30);
+        List<string> music = new List<string>();
+
+        for (int drive = 0; drive < 2; drive++)
+        {
+            TestScene.Finger(TestScene.Field<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
+            EngineLoop.Step(40);
+            Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
+            music.Add(TestScene.Field<string>(AudioManager.Instance, "m_CurrentMusic"));
+            TestScene.Finger(TestScene.Field<UIButton>(gameUI.ReturnPanel, "m_Button"));
+            EngineLoop.Step(60);
+        }
+
+        Assert.Equal(new[] { "TM_Driver_Mode_1", "TM_Driver_Mode_2" }, music);
     }
 }

@@ -80,7 +80,7 @@ public static partial class TestScene
     /// The player's finger taps the button: the buttons get colliders as their prefabs give them,
     /// this one in the middle of the interface camera's view, the others aside.
     /// </summary>
-    public static void Tap(Component button)
+    public static void TapOnly(Component button)
     {
         foreach (ButtonComponent other in Object.FindObjectsOfType<ButtonComponent>())
         {

@@ -1,9 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using AppStore;
+using TelraTia.Extensions;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +27,19 @@ public static partial class TestScene
     public static void StartProgress()
     {
         AppStoreStandIn.Reset();
+        if (!InAppStore.IsInstanceNull)
+        {
+            // A store that read an earlier test's receipt goes, as on a fresh install.
+            UnityEngine.Object.DestroyImmediate(InAppStore.Instance.gameObject);
+        }
+        // The atlases the game keeps once read are read afresh, as at a start.
+        foreach (FieldInfo atlas in typeof(GenericFunctions).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+        {
+            if (atlas.FieldType == typeof(BudgeSpriteAtlasData))
+            {
+                atlas.SetValue(null, null);
+            }
+        }
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
         typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         InAppStore.Instance.UpdateStore();
@@ -43,6 +56,18 @@ public static partial class TestScene
             GenericFunctions.SaveUnlockedItem(item);
         }
         WinnableObjectManager.Instance.LoadWinnableItems();
+    }
+
+    /// <summary>
+    /// Saves every reward of every pack as won: all blueprints' pieces and the other items.
+    /// </summary>
+    public static void WinEverything()
+    {
+        foreach (List<string> requirements in Global.Blueprints.BlueprintsRequirements.Values)
+        {
+            requirements.ForEach(item => GenericFunctions.SaveUnlockedItem(item.EnumToAssetName()));
+        }
+        Global.Blueprints.NonBlueprintItems.ForEach(item => GenericFunctions.SaveUnlockedItem(item.EnumToAssetName()));
     }
 
     /// <summary>
@@ -67,8 +92,8 @@ public static partial class TestScene
 
     /// <summary>
     /// The map the main menu hands the game scene: made from the builder mode prefab (its gears
-    /// seeded), current,
-    /// initialized, its grid loaded (a blueprint's as its booklet loads it, else empty).
+    /// seeded), current, initialized, its grid loaded (a blueprint's as its booklet loads it, else
+    /// empty).
     /// </summary>
     public static BuilderMode SelectMap(string id)
     {
@@ -109,22 +134,18 @@ public static partial class TestScene
     public static void SeedTabs()
     {
         TrayTabsController tabs = Resources.Load<BuilderTrayData>(Global.TrayItemData.BUILDER_TRAY_LAYOUT_LOCATIONS[Global.Device.BuilderTrayLayoutMode]).m_TrayTabsController;
-        List<UIPanel> panels = PartOf<List<UIPanel>>(tabs, "m_TabButtonPanels");
-        List<Transform> anchors = PartOf<List<Transform>>(tabs, "m_TabAnchors");
+        List<UIPanel> panels = FieldOf<List<UIPanel>>(tabs, "m_TabButtonPanels");
+        List<Transform> anchors = FieldOf<List<Transform>>(tabs, "m_TabAnchors");
         List<UIToggleButton> buttons = tabs.ToggleButtonGroup.m_ToggleBtnList;
+        panels.Clear();
+        anchors.Clear();
+        buttons.Clear();
         for (int i = 0; i < 5; i++)
         {
             GameObject tab = Child(tabs.gameObject, "Tab" + i, true);
             panels.Add(Scaffold(tab.AddComponent<UIPanel>()));
             anchors.Add(tab.transform);
             buttons.Add(Scaffold(Child(tab, "Button", true).AddComponent<CustomUIToggleButton>()));
-        }
-        foreach (IList list in new IList[] { panels, anchors, buttons })
-        {
-            while (list.Count > 5)
-            {
-                list.RemoveAt(0);
-            }
         }
     }
 
@@ -140,6 +161,8 @@ public static partial class TestScene
             Gear landed = spawner.GearsOnGrid.Find(gear => gear.GetComponentInChildren<TrackEvent>() != null);
             if (landed != null)
             {
+                // Its trigger starts the next frame.
+                EngineLoop.Step();
                 return landed;
             }
         }
@@ -165,38 +188,37 @@ public static partial class TestScene
     /// <summary>
     /// A bag as its prefab holds it: four layers, four light rays, two sonic booms.
     /// </summary>
-    public static Bag FillBag(Bag bag)
+    public static void FillBag(Bag bag)
     {
-        foreach (string parts in new[] { "m_CoreBagPieces:4", "m_LightsRays:4" })
+        foreach (string parts in new[] { "m_CoreBagPieces", "m_LightsRays" })
         {
-            List<GameObject> list = (List<GameObject>)typeof(Bag).GetField(parts.Split(':')[0], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bag);
-            for (int i = list.Count; i < 4; i++)
+            FieldOf<List<GameObject>>(bag, parts).Clear();
+            for (int i = 0; i < 4; i++)
             {
-                list.Add(Child(bag.gameObject, parts + i, true));
+                FieldOf<List<GameObject>>(bag, parts).Add(Child(bag.gameObject, parts + i, true));
             }
         }
-        List<Transform> booms = (List<Transform>)typeof(Bag).GetField("m_SonicBooms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bag);
-        for (int i = booms.Count; i < 2; i++)
+        FieldOf<List<Transform>>(bag, "m_SonicBooms").Clear();
+        for (int i = 0; i < 2; i++)
         {
-            booms.Add(Child(bag.gameObject, "SonicBoom" + i, true).transform);
+            FieldOf<List<Transform>>(bag, "m_SonicBooms").Add(Child(bag.gameObject, "SonicBoom" + i, true).transform);
         }
-        return bag;
     }
 
     /// <summary>
     /// The collection scene as a scene prefab the flow opens: its payoffs and showcases, and one
     /// shelf (its id) of the pack holding the items.
     /// </summary>
-    public static Collection SeedCollection(string pack, string shelfId, params string[] items)
+    public static void SeedCollection(string pack, string shelfId, params string[] items)
     {
         GameObject scenes = new GameObject("Scenes");
         scenes.SetActive(false);
         Collection collection = Child(scenes, "Collection", true).AddComponent<Collection>();
         ShowcaseManager showcases = Scaffold(collection.gameObject.AddComponent<ShowcaseManager>());
         Scaffold(collection);
-        Set(PartOf<PayoffSkin>(collection, "m_PayoffSkin"), "m_CollectionShowcase", showcases.TrainShowcase);
-        FillBag(PartOf<Bag>(collection, "m_PayoffSkin", "m_Bag"));
-        FillBag(PartOf<Bag>(collection, "m_PayoffToysAndTracks", "m_Bag"));
+        PayoffSkin payoff = FieldOf<PayoffSkin>(collection, "m_PayoffSkin");
+        Set(payoff, "m_CollectionShowcase", showcases.TrainShowcase);
+        FillBag(FieldOf<Bag>(payoff, "m_Bag"));
         ScrollData scrollData = collection.ShelfTrayController.ScrollData;
         ShelfScrollerDataItem shelfData = Child(scrollData.gameObject, shelfId, true).AddComponent<ShelfScrollerDataItem>();
         shelfData.m_ItemId = shelfId;
@@ -213,7 +235,51 @@ public static partial class TestScene
         }
         scrollData.m_ComponentList.Add(shelfData);
         Seed("Scenes/Collection", typeof(GameObject), collection.gameObject);
-        return collection;
+    }
+
+    /// <summary>
+    /// The player taps the collection's reward bag open (four taps) and, once the reward is
+    /// shown, leaves its showcase.
+    /// </summary>
+    public static void OpenBag(Collection collection)
+    {
+        EngineLoop.Step(30);
+        Bag bag = FieldOf<Bag>(FieldOf<PayoffSkin>(collection, "m_PayoffSkin"), "m_Bag");
+        for (int i = 0; i < 4; i++)
+        {
+            Press(bag);
+            EngineLoop.Step(20);
+        }
+        EngineLoop.Step(60);
+        Assert.True(ShowcaseManager.Instance.IsShowcasing);
+        Press(FieldOf<UIButton>(ShowcaseManager.Instance.TrainShowcase, "m_Button"));
+        EngineLoop.Step(30 * 5);
+    }
+
+    /// <summary>
+    /// A part of a view that keeps the parameters the view was last opened with.
+    /// </summary>
+    public class OpenedWith : ViewComponent
+    {
+        public static Dictionary<string, object> Parameters;
+
+        public override void OnViewLoaded(Dictionary<string, object> parameters)
+        {
+            Parameters = parameters;
+        }
+    }
+
+    /// <summary>
+    /// The view's scene as a prefab holding the view and its <see cref="OpenedWith"/>.
+    /// </summary>
+    public static void SeedView(string name)
+    {
+        GameObject scenes = new GameObject("Scenes");
+        scenes.SetActive(false);
+        View view = Child(scenes, name, true).AddComponent<View>();
+        view.gameObject.AddComponent<OpenedWith>();
+        OpenedWith.Parameters = null;
+        Seed("Scenes/" + name, typeof(GameObject), view.gameObject);
     }
 
     /// <summary>
@@ -225,19 +291,5 @@ public static partial class TestScene
         touched.OnTouchEnded(new TouchEvent { phase = TouchPhase.Ended });
     }
 
-    public static T PartOf<T>(object owner, params string[] path)
-    {
-        foreach (string name in path)
-        {
-            Type type = owner.GetType();
-            FieldInfo field = null;
-            for (; field == null; type = type.BaseType)
-            {
-                field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            }
-            owner = field.GetValue(owner);
-        }
-        return (T)owner;
-    }
     #endregion
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -8,7 +9,6 @@ using Xunit;
 public static partial class TestScene
 {
     public const string STUNTS = "Prefabs/GridObjects/Stunts/";
-    public const string TOYS = "Prefabs/GridObjects/Toys/";
     public const string WAGON_PREFAB = "Prefabs/GridObjects/Wagons/BaseWagon";
 
     /// <summary>
@@ -47,7 +47,12 @@ public static partial class TestScene
         PhysicsComponent physicsComponent = physics.AddComponent<PhysicsComponent>();
         Set(physicsComponent, "m_PhysicsPreset", PhysicsComponent.ePhysicsPreset.TRAIN);
         Set(train, "m_PhysicComponent", physicsComponent);
-        if (!wagon)
+        if (wagon)
+        {
+            // A station's wagon is coupled on without being put on the track: it comes driving.
+            Set(train, "m_CurrentTrainState", BasicTrain.eTrainState.DRIVING);
+        }
+        else
         {
             TrainCameraAnchors anchors = Child(root, "CameraAnchors", true).AddComponent<TrainCameraAnchors>();
             foreach (string anchor in new[] { "TrainCenter", "CameraPosition", "CameraLookAt", "FarCameraPosition", "FarCameraLookAt", "AnticipatedCameraLookAt", "BumpingCamera" })
@@ -199,7 +204,8 @@ public static partial class TestScene
 
     /// <summary>
     /// The player's finger on the interface component (at a corner of the screen, its collider
-    /// under it; the other buttons' art is elsewhere): down, the moves, up.
+    /// under it; the other buttons' art is elsewhere, the screen's touch area behind them all): down,
+    /// the moves, up.
     /// </summary>
     public static void Finger(Component target, params Vector2[] moves)
     {
@@ -208,6 +214,14 @@ public static partial class TestScene
             if (button.GetComponent<Collider>() == null)
             {
                 button.gameObject.AddComponent<BoxCollider>();
+            }
+        }
+        foreach (UITouchHandler screen in UnityEngine.Object.FindObjectsOfType<UITouchHandler>())
+        {
+            if (screen.GetComponent<Collider>() == null)
+            {
+                screen.transform.position = Vector3.forward * 400f;
+                screen.gameObject.AddComponent<BoxCollider>().size = new Vector3(Screen.width, Screen.height, 1f);
             }
         }
         Vector2 finger = new Vector2(200f, 200f);
@@ -225,5 +239,47 @@ public static partial class TestScene
         Input.QueueTouch(0, finger, TouchPhase.Ended);
         EngineLoop.Step();
         target.transform.position = Vector3.zero;
+    }
+
+    /// <summary>
+    /// A speed booster on a straight: one boost a train.
+    /// </summary>
+    public static GridObject NewSpeedBoosterPrefab()
+    {
+        GridObject piece = NewTrackPrefab("StandardBoostHorizontal", "StraightHorizontal", STUNTS, GameEnums.eGridObjectType.STUNT);
+        SpeedBooster booster = Child(piece.gameObject, "Booster", true).AddComponent<SpeedBooster>();
+        Set(booster, "m_TrackEvent", NewTrackEvent(booster));
+        booster.m_TrainVFX = "BOOST";
+        return piece;
+    }
+
+    /// <summary>
+    /// A crash wall whose one brick flies off when it bursts.
+    /// </summary>
+    public static GridObject NewCrashWallPrefab()
+    {
+        GridObject piece = NewTrackPrefab("PaintWorkshopVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
+        CrashWall wall = Child(piece.gameObject, "Wall", true).AddComponent<CrashWall>();
+        Set(wall, "m_TrackEvent", NewTrackEvent(wall));
+        Set(wall, "m_Track", piece.GetComponentInChildren<TrackPath>(true));
+        Set(wall, "m_CrashObjects", new List<CrashWallObject> { Child(wall.gameObject, "Brick", true).AddComponent<CrashWallObject>() });
+        return piece;
+    }
+
+    /// <summary>
+    /// A station whose every wagon carries gold ingots.
+    /// </summary>
+    public static GridObject NewStationPrefab()
+    {
+        GridObject piece = NewTrackPrefab("FoundryVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
+        BaseStation station = Child(piece.gameObject, "Station", true).AddComponent<BaseStation>();
+        Set(station, "m_TrackEvent", NewTrackEvent(station));
+        StationCraftLoader craft = Child(station.gameObject, "Craft", true).AddComponent<StationCraftLoader>();
+        Set(craft, "m_Loader", craft.gameObject.AddComponent<ResourceAssetLoader.Loader>());
+        Set(station, "m_StationCraftLoader", craft);
+        DictionaryOfWagonsConfigs wagons = new DictionaryOfWagonsConfigs();
+        wagons.Add(GameEnums.eWagonId.GOLD_INGOTS, 1f);
+        Set(station, "m_Wagons", wagons);
+        return piece;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -81,29 +80,33 @@ public class TrainJobTests
         Assert.True(notes.isPlaying);
     }
 
-    private static GridObject
-    NewSpeedBoosterPrefab()
+    // J22
+    [Fact]
+    public void
+    TrainThroughASpeedBoosterSpeedsUpByTheBoostRuleAndItWearsOff()
     {
-        GridObject piece = NewTrackPrefab("StandardBoostHorizontal", "StraightHorizontal", STUNTS, GameEnums.eGridObjectType.STUNT);
-        SpeedBooster booster = Child(piece.gameObject, "Booster", true).AddComponent<SpeedBooster>();
-        Set(booster, "m_TrackEvent", NewTrackEvent(booster));
-        booster.m_TrainVFX = "BOOST";
-        return piece;
-    }
+        BuilderMode builderMode = NewBuilderMode(3, 2);
+        NewVehiclePrefab(false);
+        NewSpeedBoosterPrefab();
+        BasicTrain train = NewLoopWithTrain(builderMode, "StandardBoostHorizontal", STUNTS);
+        GridObject booster = builderMode.Grid.GetTileFromIndex(2).SnappedObject;
+        RunTo(train, booster);
+        Assert.Equal(1f, train.CurrentSpeedFactor);
 
-    private static GridObject
-    NewStationPrefab()
-    {
-        GridObject piece = NewTrackPrefab("FoundryVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
-        BaseStation station = Child(piece.gameObject, "Station", true).AddComponent<BaseStation>();
-        Set(station, "m_TrackEvent", NewTrackEvent(station));
-        StationCraftLoader craft = Child(station.gameObject, "Craft", true).AddComponent<StationCraftLoader>();
-        Set(craft, "m_Loader", craft.gameObject.AddComponent<ResourceAssetLoader.Loader>());
-        Set(station, "m_StationCraftLoader", craft);
-        DictionaryOfWagonsConfigs wagons = new DictionaryOfWagonsConfigs();
-        wagons.Add(GameEnums.eWagonId.GOLD_INGOTS, 1f);
-        Set(station, "m_Wagons", wagons);
-        return piece;
+        // The physics engine's part: the train's collider enters the booster's trigger.
+        Enter(booster.GetComponentInChildren<TrackEvent>(), train);
+        Assert.Equal(1.75f, train.CurrentSpeedFactor, 3);
+        Vector3 position = train.transform.position;
+        EngineLoop.Step();
+        Assert.Equal(2f / 30f * 1.75f, Vector3.Distance(position, train.transform.position), 2);
+
+        // Full for a second, then fading over three.
+        EngineLoop.Step(29);
+        Assert.Equal(1.75f, train.CurrentSpeedFactor, 2);
+        EngineLoop.Step(45);
+        Assert.Equal(1.375f, train.CurrentSpeedFactor, 1);
+        EngineLoop.Step(46);
+        Assert.Equal(1f, train.CurrentSpeedFactor);
     }
 
     // J23
@@ -135,6 +138,31 @@ public class TrainJobTests
         EngineLoop.Step(20);
         Assert.True(Vector3.Distance(start, wagon.transform.position) > 0.5f);
         Assert.True(Vector3.Distance(train.RearTrainCoupler.transform.position, wagon.FrontTrainCoupler.transform.position) < 0.1f);
+    }
+
+    // J24
+    [Fact]
+    public void
+    NightTimeSwitchTurnsTheAmbienceToNightAndATapTurnsItBackToDay()
+    {
+        FlowManager flow = NewGameFlow(1, 1);
+        NewNightTimeSwitchPrefab();
+        OpenGameScene(flow);
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        EngineLoop.Step(20);
+
+        GridObject piece = Drag(builderMode, "NightTimeSwitchVertical", STUNTS, 1);
+        Transform lever = piece.GetComponentInChildren<NightTimeSwitch>().transform.Find("Switch");
+        EngineLoop.Step(20);
+        Assert.True(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
+        Assert.Equal(340f, lever.localEulerAngles.z, 1);
+
+        // A tap on the piece.
+        piece.OnTouchBegan(new TouchEvent());
+        piece.OnTouchEnded(new TouchEvent());
+        EngineLoop.Step(20);
+        Assert.False(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
+        Assert.Equal(0f, lever.localEulerAngles.z, 1);
     }
 
     /// <summary>
@@ -183,11 +211,7 @@ public class TrainJobTests
     {
         BuilderMode builderMode = NewBuilderMode(2, 3);
         NewVehiclePrefab(false);
-        GridObject prefab = NewTrackPrefab("PaintWorkshopVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
-        CrashWall wallPrefab = Child(prefab.gameObject, "Wall", true).AddComponent<CrashWall>();
-        Set(wallPrefab, "m_TrackEvent", NewTrackEvent(wallPrefab));
-        Set(wallPrefab, "m_Track", prefab.GetComponentInChildren<TrackPath>(true));
-        Set(wallPrefab, "m_CrashObjects", new List<CrashWallObject> { Child(wallPrefab.gameObject, "Brick", true).AddComponent<CrashWallObject>() });
+        NewCrashWallPrefab();
         BasicTrain train = NewLoopWithTrain(builderMode, "PaintWorkshopVertical", STUNTS, true);
         CrashWall wall = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<CrashWall>();
         Transform brick = wall.GetComponentInChildren<CrashWallObject>().transform;
@@ -204,59 +228,5 @@ public class TrainJobTests
         EngineLoop.Step(60);
         Assert.False(builderMode.TrainController.IsTrainOnTrack(wall.GetComponentInChildren<TrackPath>()));
         Assert.Equal(1f, brick.localScale.x, 1);
-    }
-
-    // J22
-    [Fact]
-    public void
-    TrainThroughASpeedBoosterSpeedsUpByTheBoostRuleAndItWearsOff()
-    {
-        BuilderMode builderMode = NewBuilderMode(3, 2);
-        NewVehiclePrefab(false);
-        NewSpeedBoosterPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "StandardBoostHorizontal", STUNTS);
-        GridObject booster = builderMode.Grid.GetTileFromIndex(2).SnappedObject;
-        RunTo(train, booster);
-        Assert.Equal(1f, train.CurrentSpeedFactor);
-
-        // The physics engine's part: the train's collider enters the booster's trigger.
-        Enter(booster.GetComponentInChildren<TrackEvent>(), train);
-        Assert.Equal(1.75f, train.CurrentSpeedFactor, 3);
-        Vector3 position = train.transform.position;
-        EngineLoop.Step();
-        Assert.Equal(2f / 30f * 1.75f, Vector3.Distance(position, train.transform.position), 2);
-
-        // Full for a second, then fading over three.
-        EngineLoop.Step(29);
-        Assert.Equal(1.75f, train.CurrentSpeedFactor, 2);
-        EngineLoop.Step(45);
-        Assert.Equal(1.375f, train.CurrentSpeedFactor, 1);
-        EngineLoop.Step(46);
-        Assert.Equal(1f, train.CurrentSpeedFactor);
-    }
-
-    // J24
-    [Fact]
-    public void
-    NightTimeSwitchTurnsTheAmbienceToNightAndATapTurnsItBackToDay()
-    {
-        FlowManager flow = NewGameFlow(1, 1);
-        NewNightTimeSwitchPrefab();
-        OpenGameScene(flow);
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
-        EngineLoop.Step(20);
-
-        GridObject piece = Drag(builderMode, "NightTimeSwitchVertical", STUNTS, 1);
-        Transform lever = piece.GetComponentInChildren<NightTimeSwitch>().transform.Find("Switch");
-        EngineLoop.Step(20);
-        Assert.True(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
-        Assert.Equal(340f, lever.localEulerAngles.z, 1);
-
-        // A tap on the piece.
-        piece.OnTouchBegan(new TouchEvent());
-        piece.OnTouchEnded(new TouchEvent());
-        EngineLoop.Step(20);
-        Assert.False(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
-        Assert.Equal(0f, lever.localEulerAngles.z, 1);
     }
 }
