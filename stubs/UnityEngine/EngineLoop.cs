@@ -60,6 +60,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Raised by Reset once the scene is gone, for what else a new session starts afresh.</summary>
+        public static event Action Resetting;
+
         /// <summary>Destroys every object of the scene (OnDisable/OnDestroy sent) and resets time, input and registries.</summary>
         public static void
         Reset()
@@ -82,6 +85,7 @@ namespace UnityEngine
             Screen.width = 2048;
             Screen.height = 1536;
             Application.isFocused = true;
+            Resetting?.Invoke();
         }
 
         public static void

@@ -328,7 +328,7 @@ public class BuildingJobTests
         Drop(builderMode, "StraightHorizontal", TRACKS, 6);
         TapTab(GameEnums.eGridObjectType.TRAIN);
 
-        Vector2 engine = OnScreen(TrayContainer("LorvoliaClassic"));
+        Vector2 engine = OnScreen(TrayContainer("PercyClassic"));
         Touch(engine, engine + new Vector2(0f, 100f), TileOnScreen(6));
         EngineLoop.Step(30);
 
