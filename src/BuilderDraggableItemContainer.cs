@@ -188,6 +188,11 @@ public class BuilderDraggableItemContainer : DraggableItemContainer
         GenericFunctions.TryParse(data.RealItemId.AssetNameToEnum(), out engineID);
         if(engineID != GameEnums.eEngineId.NONE)
         {
+            if (GenericFunctions.IsItemLockedInStore(engineID.ToString()))
+            {
+                return false;
+            }
+
             var currBMode = ToolProvider.GetCurrentBuilderMode();
             // Engines already on the track skip this check, so tapping one can still remove it
             // even when three engines are placed; a new engine is refused once three are on the

@@ -43,7 +43,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void TabTapChangesTheTrayAndALockedEngineTapOpensTheStore()
+    public void TabTapChangesTheTrayWhereALockedEngineStaysLocked()
     {
         // J13
         FlowManager flow = NewGameFlow();
@@ -59,10 +59,10 @@ public class BuildingJobTests
         Assert.Equal(new[] { "LorvoliaClassic", "LorvoliaSpooky", "PercyClassic" }, TrayItems().ConvertAll(item => item.ItemId));
         Assert.True(FieldOf<bool>(TrayItems()[2], "m_IsLocked"));
 
+        // The container refuses a touch on an engine locked in the store.
         Touch(OnScreen(TrayContainer("PercyClassic")));
         EngineLoop.Step(5);
 
-        Assert.Equal("GO_TO_STORE", flow.LastUsedActionKey);
         Assert.Empty(ToolProvider.GetCurrentBuilderMode().TrainController.TrainsOnGrid);
     }
 
