@@ -12,14 +12,15 @@ namespace UnityEngine
         static List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
         static Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
-        static readonly Type[] k_NoArgs = Type.EmptyTypes, k_Bool = { typeof(bool) };
+        static readonly Type[] k_NoArgs = Type.EmptyTypes;
 
         /// <summary>Ticked once a frame after the coroutines with the frame's deltaTime (DOTween's hook).</summary>
         public static event Action<float> TweenUpdate;
 
         public static int FrameCount { get { return Time.frameCount; } }
 
-        /// <summary>One frame: Start for the new, Update, coroutines, TweenUpdate, LateUpdate, end of frame, destroys.</summary>
+        /// <summary>One frame: Start for the new, Update, trigger messages (Physics, on where Update left things), coroutines,
+        /// TweenUpdate, LateUpdate, end of frame, destroys.</summary>
         public static void
         Step()
         {
@@ -34,6 +35,7 @@ namespace UnityEngine
                 }
             }
             SendRunning("Update");
+            Physics.SimulateTriggers();
             Coroutine.Tick(false);
             TweenUpdate?.Invoke(Time.deltaTime);
             SendRunning("LateUpdate");
@@ -78,6 +80,7 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Destroys.Clear();
             Coroutine.s_All.Clear();
+            Physics.ResetTriggers();
             Time.Reset();
             Input.Reset();
             Resources.Reset();
@@ -149,11 +152,12 @@ namespace UnityEngine
             return s_Methods[key] = found;
         }
 
-        /// <summary>Calls the message if the object's class has it; an exception is logged, as Unity does.</summary>
+        /// <summary>Calls the message if the object's class has it (arg of argType, else of its own type); an exception is
+        /// logged, as Unity does.</summary>
         internal static void
-        Send(Object target, string message, bool? arg = null)
+        Send(Object target, string message, object arg = null, Type argType = null)
         {
-            MethodInfo m = FindMethod(target.GetType(), message, arg == null ? k_NoArgs : k_Bool);
+            MethodInfo m = FindMethod(target.GetType(), message, arg == null ? k_NoArgs : new[] { argType ?? arg.GetType() });
             // As in Unity, a message may be declared without its parameter.
             if (m == null && arg != null)
             {
@@ -166,7 +170,7 @@ namespace UnityEngine
             }
             try
             {
-                object r = m.Invoke(target, arg == null ? null : new object[] { arg.Value });
+                object r = m.Invoke(target, arg == null ? null : new object[] { arg });
                 if (r is System.Collections.IEnumerator routine && target is MonoBehaviour mb)
                 {
                     mb.StartCoroutine(routine);
@@ -277,6 +281,15 @@ namespace UnityEngine
         QueueDestroy(Object obj, float delay)
         {
             s_Destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+        }
+
+        /// <summary>Whether the component's object is not yet in Unity's physics step: a script on it not started yet,
+        /// or a Destroy of it, its object or a parent due this frame.</summary>
+        internal static bool
+        Unready(Component c)
+        {
+            return c.gameObject.m_Components.Exists(o => o is MonoBehaviour mb && !mb.m_Started && mb.isActiveAndEnabled)
+                || s_Destroys.Exists(d => d.Value <= Time.time && (d.Key == c || d.Key is GameObject go && c.transform.IsChildOf(go.transform)));
         }
 
         /// <summary>Destroys now: OnDisable and OnDestroy for woken scripts, children too, then the object equals null.</summary>

@@ -1,5 +1,5 @@
-// Stands in for the Unity engine: colliders, rigid bodies as value holders, and Physics ray casts that hit enabled
-// BoxColliders on active objects by ray/box maths (nothing is simulated).
+// Stands in for the Unity engine: colliders, rigid bodies as value holders, Physics ray casts that hit enabled
+// BoxColliders on active objects by ray/box maths, and trigger messages from overlapping bounds (nothing is simulated).
 using System;
 using System.Collections.Generic;
 
@@ -202,6 +202,72 @@ namespace UnityEngine
         SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return Cast(new Ray(origin, direction), radius, maxDistance, layerMask);
+        }
+
+        static Dictionary<(int, int), (Collider, Collider)> s_Touching = new Dictionary<(int, int), (Collider, Collider)>();
+
+        /// <summary>Once a frame (from EngineLoop): a pair of enabled colliders on active objects, one a trigger and at
+        /// least one moved by a Rigidbody (not both by the same one), gets OnTriggerEnter when their world bounds start
+        /// to overlap and OnTriggerExit when they stop or one is gone. All layers collide: src sets no ignore rules.</summary>
+        internal static void
+        SimulateTriggers()
+        {
+            List<Collider> all = new List<Collider>(Object.FindObjectsOfType<Collider>()).FindAll(c => c.enabled && !EngineLoop.Unready(c));
+            Rigidbody[] bodies = all.ConvertAll(c => c.attachedRigidbody).ToArray();
+            Bounds[] bounds = all.ConvertAll(c => c.bounds).ToArray();
+            Dictionary<(int, int), (Collider, Collider)> was = s_Touching;
+            s_Touching = new Dictionary<(int, int), (Collider, Collider)>();
+            for (int i = 0; i < all.Count; i++)
+            {
+                for (int j = i + 1; j < all.Count; j++)
+                {
+                    if ((all[i].isTrigger || all[j].isTrigger) && (bodies[i] != null || bodies[j] != null)
+                        && bodies[i] != bodies[j] && bounds[i].Intersects(bounds[j]))
+                    {
+                        s_Touching[(all[i].m_Id, all[j].m_Id)] = (all[i], all[j]);
+                    }
+                }
+            }
+            foreach (KeyValuePair<(int, int), (Collider, Collider)> pair in was)
+            {
+                if (!s_Touching.ContainsKey(pair.Key))
+                {
+                    SendTrigger("OnTriggerExit", pair.Value.Item1, pair.Value.Item2);
+                    SendTrigger("OnTriggerExit", pair.Value.Item2, pair.Value.Item1);
+                }
+            }
+            foreach (KeyValuePair<(int, int), (Collider, Collider)> pair in s_Touching)
+            {
+                if (!was.ContainsKey(pair.Key))
+                {
+                    SendTrigger("OnTriggerEnter", pair.Value.Item1, pair.Value.Item2);
+                    SendTrigger("OnTriggerEnter", pair.Value.Item2, pair.Value.Item1);
+                }
+            }
+        }
+
+        internal static void
+        ResetTriggers()
+        {
+            s_Touching.Clear();
+        }
+
+        /// <summary>To the scripts on the collider's object and on its Rigidbody's object, as Unity does.</summary>
+        static void
+        SendTrigger(string message, Collider self, Collider other)
+        {
+            Rigidbody body = self.attachedRigidbody;
+            GameObject[] targets = body == null || body.gameObject == self.gameObject ? new[] { self.gameObject } : new[] { self.gameObject, body.gameObject };
+            foreach (GameObject go in targets)
+            {
+                foreach (Component c in go.m_Components.ToArray())
+                {
+                    if (c is MonoBehaviour mb && !mb.m_Destroyed && go.activeInHierarchy)
+                    {
+                        EngineLoop.Send(mb, message, other, typeof(Collider));
+                    }
+                }
+            }
         }
 
         static RaycastHit[]

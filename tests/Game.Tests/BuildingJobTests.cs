@@ -111,6 +111,11 @@ public class BuildingJobTests
         TrainController trains = builderMode.TrainController;
         Assert.Equal(new[] { GameEnums.eEngineId.LORVOLIA_CLASSIC, GameEnums.eEngineId.LORVOLIA_SPOOKY, GameEnums.eEngineId.LORVOLIA_HERO },
             trains.EnginesOnTrackIds);
+        // They run to and fro between the bumpers: on a path whenever none is turning round.
+        for (int i = 0; i < 60 && trains.TrainsOnTrack.Exists(train => train.CurrentState == BasicTrain.eTrainState.TURN); i++)
+        {
+            EngineLoop.Step();
+        }
         Assert.All(trains.TrainsOnTrack, train => Assert.NotNull(train.CurrentTrackPath));
     }
 

@@ -70,20 +70,19 @@ public class GridTests
         float start = train.transform.position.x;
         EngineLoop.Step(5);
         Assert.True(train.transform.position.x > start + 0.2f);
-        EngineLoop.Step(30);
-        // Stopped at the end of the line, beside the bumper.
-        Assert.Equal(2.5f, train.transform.position.x, 2);
 
-        // The physics engine's part: the train's collider (on the TrainCollider layer) enters the
-        // bumper's trigger.
+        // At the end of the line the train's collider enters the bumper's trigger.
         Bumper bumper = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<Bumper>();
         Assert.True(bumper.transform.position.x > 2f);
-        train.gameObject.layer = 17;
-        typeof(TrackEvent).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(bumper.GetComponent<TrackEvent>(), new object[] { train.GetComponent<BoxCollider>() });
+        Enter(bumper.GetComponent<TrackEvent>(), train);
+        Assert.True(train.transform.position.x > 2f);
         Assert.Equal(BasicTrain.eTrainState.TURN, train.CurrentState);
-        EngineLoop.Step(60);
+        for (int i = 0; i < 60 && train.CurrentState == BasicTrain.eTrainState.TURN; i++)
+        {
+            EngineLoop.Step();
+        }
         Assert.Equal(BasicTrain.eTrainState.DRIVING, train.CurrentState);
+        EngineLoop.Step(5);
         Assert.True(train.transform.position.x < 2f);
         Assert.True(Vector3.Dot(train.transform.forward, Vector3.left) > 0.9f);
     }

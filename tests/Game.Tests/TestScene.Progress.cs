@@ -80,6 +80,7 @@ public static partial class TestScene
         prefabs.SetActive(false);
         Gear gear = Child(prefabs, "Gear", true).AddComponent<Gear>();
         TrackEvent trigger = NewTrackEvent(gear);
+        ((BoxCollider)trigger.GetComponent<Collider>()).size = new Vector3(0.5f, 2.5f, 0.5f);
         Set(gear, "m_TrackEvent", trigger);
         Set(gear, "m_TrackEventCollider", trigger.GetComponent<Collider>());
         Set(gear, "m_Collider", gear.gameObject.AddComponent<BoxCollider>());
@@ -170,18 +171,10 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// The train runs on until it is under the gear (at most 10 s) and, as the physics engine
-    /// would, its collider enters the gear's trigger.
+    /// The train runs on until its collider enters the gear's trigger (at most 10 s).
     /// </summary>
     public static void DriveOver(BasicTrain train, Gear gear)
     {
-        Vector3 offset = gear.transform.position - train.transform.position;
-        for (int i = 0; i < 300 && new Vector2(offset.x, offset.z).magnitude > 0.3f; i++)
-        {
-            EngineLoop.Step();
-            offset = gear.transform.position - train.transform.position;
-        }
-        Assert.True(new Vector2(offset.x, offset.z).magnitude <= 0.3f);
         Enter(gear.GetComponentInChildren<TrackEvent>(), train);
     }
 

@@ -21,7 +21,7 @@ public static partial class TestScene
         prefabs.SetActive(false);
         GameObject root = Child(prefabs, wagon ? "BaseWagon" : "BaseTrain", true);
         root.layer = 17;
-        root.AddComponent<BoxCollider>();
+        root.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.6f);
         GridObjectVehicle vehicle = root.AddComponent<GridObjectVehicle>();
         BasicTrain train = wagon ? root.AddComponent<Wagon>() : root.AddComponent<Engine>();
         Set(vehicle, "m_GridObjectType", wagon ? GameEnums.eGridObjectType.WAGON : GameEnums.eGridObjectType.TRAIN);
@@ -42,9 +42,9 @@ public static partial class TestScene
         Set(builder, "m_BodyAnchor", body.transform);
         Set(builder, "m_BodyLoader", body.AddComponent<ResourceAssetLoader.Loader>());
         Set(vehicle, "m_TrainBuilder", builder);
-        GameObject physics = Child(root, "Physics", true);
-        physics.AddComponent<Rigidbody>();
-        PhysicsComponent physicsComponent = physics.AddComponent<PhysicsComponent>();
+        PhysicsComponent physicsComponent = Child(root, "Physics", true).AddComponent<PhysicsComponent>();
+        Set(physicsComponent, "m_Rigidbody", root.AddComponent<Rigidbody>());
+        physicsComponent.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
         Set(physicsComponent, "m_PhysicsPreset", PhysicsComponent.ePhysicsPreset.TRAIN);
         Set(train, "m_PhysicComponent", physicsComponent);
         if (wagon)
@@ -96,31 +96,31 @@ public static partial class TestScene
     public static TrackEvent NewTrackEvent(Component owner)
     {
         GameObject trigger = Child(owner.gameObject, "Trigger", true);
-        trigger.AddComponent<BoxCollider>().isTrigger = true;
+        BoxCollider collider = trigger.AddComponent<BoxCollider>();
+        collider.isTrigger = true;
+        collider.size = Vector3.one * 0.5f;
         return trigger.AddComponent<TrackEvent>();
     }
 
     /// <summary>
-    /// Steps frames until the train is over the piece (at most 5 s).
-    /// </summary>
-    public static void RunTo(BasicTrain train, Component piece)
-    {
-        for (int i = 0; i < 150 && Vector3.Distance(train.transform.position, piece.transform.position) > 0.3f; i++)
-        {
-            EngineLoop.Step();
-        }
-        Assert.True(Vector3.Distance(train.transform.position, piece.transform.position) <= 0.3f);
-    }
-
-    /// <summary>
-    /// What the physics engine does when the train's collider (on the TrainCollider layer, as
-    /// GridTests puts it) enters the trigger.
+    /// Steps frames (at most 10 s) until the one in which the train's collider starts to overlap
+    /// the trigger, where the train moved to last frame, and the engine sends the trigger's enter.
     /// </summary>
     public static void Enter(TrackEvent trackEvent, BasicTrain train)
     {
-        train.gameObject.layer = 17;
-        typeof(TrackEvent).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(trackEvent, new object[] { train.GetComponent<BoxCollider>() });
+        Collider trigger = trackEvent.GetComponent<Collider>(), collider = train.GetComponent<Collider>();
+        bool was = trigger.bounds.Intersects(collider.bounds);
+        for (int i = 0; i < 300; i++)
+        {
+            bool now = trigger.gameObject.activeInHierarchy && trigger.bounds.Intersects(collider.bounds);
+            EngineLoop.Step();
+            if (now && !was)
+            {
+                return;
+            }
+            was = now;
+        }
+        Assert.Fail("the train never entered " + trackEvent.name);
     }
 
     /// <summary>

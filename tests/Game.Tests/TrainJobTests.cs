@@ -90,11 +90,12 @@ public class TrainJobTests
         NewSpeedBoosterPrefab();
         BasicTrain train = NewLoopWithTrain(builderMode, "StandardBoostHorizontal", STUNTS);
         GridObject booster = builderMode.Grid.GetTileFromIndex(2).SnappedObject;
-        RunTo(train, booster);
         Assert.Equal(1f, train.CurrentSpeedFactor);
 
-        // The physics engine's part: the train's collider enters the booster's trigger.
-        Enter(booster.GetComponentInChildren<TrackEvent>(), train);
+        // The train's collider enters the booster's trigger (then off, so the next lap boosts no more).
+        TrackEvent trigger = booster.GetComponentInChildren<SpeedBooster>().GetComponentInChildren<TrackEvent>();
+        Enter(trigger, train);
+        trigger.Disable();
         Assert.Equal(1.75f, train.CurrentSpeedFactor, 3);
         Vector3 position = train.transform.position;
         EngineLoop.Step();
@@ -123,9 +124,8 @@ public class TrainJobTests
         Assert.Equal("GOLD_INGOTS", station.StationCraftId);
         Wagon wagon = Assert.IsType<Wagon>(station.WagonInstance);
         Assert.False(wagon.gameObject.activeSelf);
-        RunTo(train, station);
 
-        // The physics engine's part: the train's collider enters the station's trigger.
+        // The train's collider enters the station's trigger.
         Enter(station.GetComponentInChildren<TrackEvent>(), train);
         Assert.Same(wagon, train.RearTrainCoupler.GetAttachedTrain());
         Assert.True(wagon.gameObject.activeSelf);
@@ -180,12 +180,10 @@ public class TrainJobTests
         BasicTrain train = NewLoopWithTrain(builderMode, "FoundryVertical", STUNTS, true);
         BaseStation station = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<BaseStation>();
         TrackEvent trigger = station.GetComponentInChildren<TrackEvent>();
-        RunTo(train, station);
         Enter(trigger, train);
         BasicTrain wagon = train.RearTrainCoupler.GetAttachedTrain();
 
         EngineLoop.Step(60);
-        RunTo(train, station);
         Enter(trigger, train);
         Assert.Same(wagon, train.RearTrainCoupler.GetAttachedTrain());
         Assert.False(wagon.RearTrainCoupler.HasAttachedTrain);
@@ -197,7 +195,6 @@ public class TrainJobTests
         Assert.False(builderMode.StationHandler.WagonExistsForStation(station));
         Assert.NotNull(station.WagonInstance);
         Assert.NotSame(wagon, station.WagonInstance);
-        RunTo(train, station);
         Enter(trigger, train);
         Assert.Same(station.WagonInstance, train.RearTrainCoupler.GetAttachedTrain());
     }
@@ -215,7 +212,6 @@ public class TrainJobTests
         BasicTrain train = NewLoopWithTrain(builderMode, "PaintWorkshopVertical", STUNTS, true);
         CrashWall wall = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<CrashWall>();
         Transform brick = wall.GetComponentInChildren<CrashWallObject>().transform;
-        RunTo(train, wall);
         Enter(wall.GetComponentInChildren<TrackEvent>(), train);
         builderMode.TrainController.SetTargetSpeedWithUIUpdate(0f);
         EngineLoop.Step(30);
