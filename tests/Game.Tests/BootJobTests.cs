@@ -118,7 +118,7 @@ public class BootJobTests
         EngineLoop.Step(30);
 
         // The skip area over the whole screen.
-        TestScene.Tap(TestScene.Field<UIButton>(flow.CurrentView, "m_SkipButtonEnabler"));
+        TestScene.Tap(TestScene.FieldOf<UIButton>(flow.CurrentView, "m_SkipButtonEnabler"));
         EngineLoop.Step(50);
 
         Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);

@@ -17,7 +17,7 @@ public class MainMenuJobTests
 
     private static MainMenuUIController UI(MainMenuView view)
     {
-        return Field<MainMenuUIController>(view, "m_MainMenuUIController");
+        return FieldOf<MainMenuUIController>(view, "m_MainMenuUIController");
     }
 
     // J06
@@ -29,12 +29,12 @@ public class MainMenuJobTests
         MainMenuUIController ui = UI(view);
 
         Assert.Equal("MINI_PACK_1", view.BuilderModeTrayController.SelectedItemId);
-        Assert.False(Field<UIPanel>(ui, "m_ShowcasePlayPanel").IsHidden);
+        Assert.False(FieldOf<UIPanel>(ui, "m_ShowcasePlayPanel").IsHidden);
 
-        Field<UIButton>(ui, "m_AutoScrollRight").OnButtonFire();
+        FieldOf<UIButton>(ui, "m_AutoScrollRight").OnButtonFire();
         EngineLoop.Step(30);
         Assert.Equal("MINI_PACK_2", view.BuilderModeTrayController.SelectedItemId);
-        Field<UIButton>(ui, "m_AutoScrollLeft").OnButtonFire();
+        FieldOf<UIButton>(ui, "m_AutoScrollLeft").OnButtonFire();
         EngineLoop.Step(30);
         Assert.Equal("MINI_PACK_1", view.BuilderModeTrayController.SelectedItemId);
     }
@@ -49,7 +49,7 @@ public class MainMenuJobTests
         MainMenuView view = OpenMainMenu(flow);
         Assert.Equal("4242", view.BuilderModeTrayController.SelectedItemId);
 
-        Field<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
+        FieldOf<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
         EngineLoop.Step(40);
 
         Assert.Equal("GO_TO_GAME_SCENE", flow.LastUsedActionKey);
@@ -59,7 +59,7 @@ public class MainMenuJobTests
         Assert.Equal("4242", played.ID);
         Assert.Single(played.SnapGridObjects);
         Assert.Same(flow.transform, played.transform.parent);
-        Assert.Same(view.RoomEnvironmentHandler, Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")["ROOM_ENVIRONMENT_HANDLER"]);
+        Assert.Same(view.RoomEnvironmentHandler, FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")["ROOM_ENVIRONMENT_HANDLER"]);
     }
 
     // J08
@@ -73,7 +73,7 @@ public class MainMenuJobTests
         EngineLoop.Step(30);
         Assert.Equal("EmptyBuilder", view.BuilderModeTrayController.SelectedItemId);
 
-        Field<UIButton>(Field<NewGridButtonController>(UI(view), "m_NewGridButtonController"), "m_NewGridButton").OnButtonFire();
+        FieldOf<UIButton>(FieldOf<NewGridButtonController>(UI(view), "m_NewGridButtonController"), "m_NewGridButton").OnButtonFire();
         EngineLoop.Step(40);
 
         string id = ToolProvider.SelectedBuilderModeId;
@@ -92,7 +92,7 @@ public class MainMenuJobTests
         SaveMap("4242");
         SaveManager.Instance.Save("LastSavedBuilderId", "4242");
         MainMenuView view = OpenMainMenu(flow);
-        UIButton bomb = Field<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
+        UIButton bomb = FieldOf<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
 
         bomb.OnButtonDown();
         EngineLoop.Step(60);
@@ -121,7 +121,7 @@ public class MainMenuJobTests
         EngineLoop.Step(60);
         Assert.True(booklet.IsBuilderModeLoaded);
 
-        Field<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
+        FieldOf<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
         EngineLoop.Step(40);
 
         Assert.True(SaveManager.Instance.Load("STARTED_BLUEPRINT_COUNTRYSIDE_Blueprint1", false));
@@ -138,11 +138,11 @@ public class MainMenuJobTests
         MainMenuView view = OpenMainMenu(flow);
         Assert.True(GenericFunctions.IsPackLockedInStore("MINI_PACK_1"));
 
-        Field<UIButton>(UI(view), "m_ShowcasePlayButton").OnButtonFire();
+        FieldOf<UIButton>(UI(view), "m_ShowcasePlayButton").OnButtonFire();
         EngineLoop.Step(20);
 
         Assert.Equal("GO_TO_STORE", flow.LastUsedActionKey);
-        Box box = Assert.IsType<Box>(Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")["Product"]);
+        Box box = Assert.IsType<Box>(FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")["Product"]);
         Assert.Equal("MINI_PACK_1", box.PackID);
     }
 
@@ -214,7 +214,7 @@ public class MainMenuJobTests
         SaveMap("4242");
         SaveManager.Instance.Save("LastSavedBuilderId", "4242");
         MainMenuView view = OpenMainMenu(flow);
-        UIButton bomb = Field<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
+        UIButton bomb = FieldOf<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
 
         bomb.OnButtonDown();
         EngineLoop.Step(80);

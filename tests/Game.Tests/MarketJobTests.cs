@@ -44,7 +44,7 @@ public class MarketJobTests : System.IDisposable
     ConfirmDialog(FlowManager flow)
     {
         EngineLoop.Step(2);
-        DialogBuilder dialog = (DialogBuilder)TestScene.Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")[DialogBuilder.DIALOG_KEY];
+        DialogBuilder dialog = (DialogBuilder)TestScene.FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")[DialogBuilder.DIALOG_KEY];
         dialog.Confirm();
         EngineLoop.Step();
         return dialog.MessageText;
@@ -59,7 +59,7 @@ public class MarketJobTests : System.IDisposable
         TestScene.SeedBoxPayoff(7);
 
         StoreLorvoliaView store = OpenStore(flow, MINI);
-        CustomStoreBuyButton buy = TestScene.Field<CustomStoreBuyButton>(store, "m_StoreButton");
+        CustomStoreBuyButton buy = TestScene.FieldOf<CustomStoreBuyButton>(store, "m_StoreButton");
         Assert.Equal(MINI, buy.name);
         Assert.True(TouchManager.Instance.IsHandlingTouches);
 
@@ -85,7 +85,7 @@ public class MarketJobTests : System.IDisposable
     {
         FlowManager flow = TestScene.NewMarketScene();
         StoreLorvoliaView store = OpenStore(flow, MINI);
-        UIButton buy = TestScene.Field<CustomStoreBuyButton>(store, "m_StoreButton").UIButton;
+        UIButton buy = TestScene.FieldOf<CustomStoreBuyButton>(store, "m_StoreButton").UIButton;
         AppStoreStandIn.SimulatePurchaseApproved(MINI);
 
         AppStoreStandIn.ArePurchasesRestricted = true;
@@ -115,7 +115,7 @@ public class MarketJobTests : System.IDisposable
         StoreLorvoliaView store = OpenStore(flow, MINI);
 
         AppStoreStandIn.SimulatePurchaseApproved("UNLOCK_ALL");
-        TestScene.TapOnly(TestScene.Field<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
+        TestScene.TapOnly(TestScene.FieldOf<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
         EngineLoop.Step(2);
         Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(true);
 
@@ -135,7 +135,7 @@ public class MarketJobTests : System.IDisposable
         TestScene.SeedStore("JURASSIC_COVE");
         flow.TriggerAction("GO_TO_STORE");
         EngineLoop.Step(2);
-        Assert.Equal("JURASSIC_COVE", TestScene.Field<CustomStoreBuyButton>(flow.CurrentView, "m_StoreButton").name);
+        Assert.Equal("JURASSIC_COVE", TestScene.FieldOf<CustomStoreBuyButton>(flow.CurrentView, "m_StoreButton").name);
 
         flow = TestScene.NewMarketScene();
         TestScene.SeedStore(MINI);
@@ -156,10 +156,10 @@ public class MarketJobTests : System.IDisposable
         AppStoreStandIn.SetPrice(MINI, 0);
         InAppStore.Instance.UpdateStore();
 
-        CustomStoreBuyButton buy = TestScene.Field<CustomStoreBuyButton>(OpenStore(flow, MINI), "m_StoreButton");
+        CustomStoreBuyButton buy = TestScene.FieldOf<CustomStoreBuyButton>(OpenStore(flow, MINI), "m_StoreButton");
 
         Assert.True(GenericFunctions.IsSeasonalPack(MINI));
-        Assert.Equal("SEASONAL_FREE", TestScene.Field<TextMesh>(buy, "m_BuyText").text);
+        Assert.Equal("SEASONAL_FREE", TestScene.FieldOf<TextMesh>(buy, "m_BuyText").text);
         Assert.True(GenericFunctions.IsPackLockedInStore(MINI));
         BudgeInternetReachability.Instance.IsInternetReachable = false;
         Assert.False(GenericFunctions.IsSeasonalPack(MINI));
@@ -274,7 +274,7 @@ public class MarketJobTests : System.IDisposable
         Assert.Equal(new[] { false, false, true }, shown);
         CustomRateThisAppView rate = Assert.IsType<CustomRateThisAppView>(flow.CurrentView);
         Assert.True(PauseManager.Instance.IsPaused);
-        TestScene.TapOnly(TestScene.Field<UIButton>(rate, "m_RemindLater"));
+        TestScene.TapOnly(TestScene.FieldOf<UIButton>(rate, "m_RemindLater"));
         Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
         Assert.False(PauseManager.Instance.IsPaused);
     }
@@ -316,7 +316,7 @@ public class MarketJobTests : System.IDisposable
         Assert.True(save.Load("CanSpawnARChest", false) && save.Load("GameWasReset", false));
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
         EngineLoop.Step(2);
-        Dictionary<string, object> popup = TestScene.Field<Dictionary<string, object>>(flow.CurrentView, "m_Parameters");
+        Dictionary<string, object> popup = TestScene.FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters");
         ((DialogBuilder)popup[DialogBuilder.DIALOG_KEY]).Confirm();
         Assert.Equal("GO_TO_INTRO", flow.LastUsedActionKey);
     }
@@ -330,7 +330,7 @@ public class MarketJobTests : System.IDisposable
         AppStoreStandIn.SetOwned("UNLOCK_ALL");
         InAppStore.Instance.UpdateStore();
         MainMenuView menu = TestScene.OpenMainMenu(flow);
-        UIButton settings = TestScene.Field<UIButton>(TestScene.Field<MainMenuUIController>(menu, "m_MainMenuUIController"), "m_SettingsButton");
+        UIButton settings = TestScene.FieldOf<UIButton>(TestScene.FieldOf<MainMenuUIController>(menu, "m_MainMenuUIController"), "m_SettingsButton");
 
         foreach (bool passed in new[] { false, true })
         {
@@ -361,11 +361,11 @@ public class MarketJobTests : System.IDisposable
 
         for (int drive = 0; drive < 2; drive++)
         {
-            TestScene.Finger(TestScene.Field<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
+            TestScene.Finger(TestScene.FieldOf<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
             EngineLoop.Step(40);
             Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
-            music.Add(TestScene.Field<string>(AudioManager.Instance, "m_CurrentMusic"));
-            TestScene.Finger(TestScene.Field<UIButton>(gameUI.ReturnPanel, "m_Button"));
+            music.Add(TestScene.FieldOf<string>(AudioManager.Instance, "m_CurrentMusic"));
+            TestScene.Finger(TestScene.FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button"));
             EngineLoop.Step(60);
         }
 

@@ -66,10 +66,10 @@ public static partial class TestScene
         Seed("Prefabs/BuilderModeTray/IpadBuilderModeTrayDataItem", typeof(BuilderModeTrayDataItem), item);
         ScaffoldPrefab<ColorRampBlendHandler>("Prefabs/BuilderModeTray/Table");
         RoomEnvironmentHandler room = ScaffoldPrefab<RoomEnvironmentHandler>("Prefabs/BuilderModeTray/RoomBG");
-        Set(room.ScrollerTextureOffsetter, "m_ConversionFactors", Field<List<Renderer>>(room.ScrollerTextureOffsetter, "m_Renderers").ConvertAll(r => 0.001f));
+        Set(room.ScrollerTextureOffsetter, "m_ConversionFactors", FieldOf<List<Renderer>>(room.ScrollerTextureOffsetter, "m_Renderers").ConvertAll(r => 0.001f));
         ScaffoldPrefab<BuilderTrayHighlights>("Prefabs/ParticleEffects/Blueprint_Highlight");
         Booklet booklet = ScaffoldPrefab<Booklet>("Prefabs/Booklet/Booklets/BaseBooklet");
-        Child(Field<Transform>(booklet, "m_BookletFrontSide").gameObject, "Cover", true).AddComponent<MeshRenderer>();
+        Child(FieldOf<Transform>(booklet, "m_BookletFrontSide").gameObject, "Cover", true).AddComponent<MeshRenderer>();
         foreach (TelraTia.PackDefinitionModule.Pack pack in TelraTia.PackDefinitionModule.PackDefinition.Instance.Packs)
         {
             Seed(Global.MainMenuStoreInfo.GetStoreBoxFolderPath(pack.Name), typeof(GameObject), ScaffoldPrefab<Box>(pack.Name).gameObject);
@@ -121,22 +121,8 @@ public static partial class TestScene
     /// </summary>
     public static List<string> TrayItems(MainMenuView view)
     {
-        return Field<ScrollData>(view.BuilderModeTrayController, "m_ScrollData").ComponentList.ConvertAll(item => item.ItemId);
+        return FieldOf<ScrollData>(view.BuilderModeTrayController, "m_ScrollData").ComponentList.ConvertAll(item => item.ItemId);
     }
 
-    /// <summary>
-    /// A field's value, as the object holds it.
-    /// </summary>
-    public static T Field<T>(object owner, string name)
-    {
-        for (Type type = owner.GetType(); ; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return (T)field.GetValue(owner);
-            }
-        }
-    }
     #endregion
 }
