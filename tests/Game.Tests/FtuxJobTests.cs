@@ -9,18 +9,8 @@ using static TestScene;
 /// Showcase photo and photo frame (J32), AR mode (J33), AR treasure hunt (J34), device camera
 /// capture (J35), the first game's tutorial (J36) and skipping it after a reset (J37).
 /// </summary>
-public class FtuxJobTests : IDisposable
+public class FtuxJobTests
 {
-    /// <summary>
-    /// The game keeps these in memory for the rest of a session; each test is a session of its own.
-    /// </summary>
-    public void Dispose()
-    {
-        Global.FTUXData.FTUX_FINISHED_THIS_GAME_SESSION = false;
-        Global.ARHelper.CanSpawnARChest = true;
-        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
     /// <summary>
     /// The device's camera (the platform's part behind CameraTexture): two cameras, each picture
     /// 640 by 480.

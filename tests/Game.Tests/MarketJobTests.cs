@@ -14,15 +14,12 @@ public class MarketJobTests : System.IDisposable
     private const string MINI = "MINI_PACK_1";
 
     /// <summary>
-    /// What outlives the scene is put back after each test: the store's products, the more-apps
-    /// delay and the menu's tray place kept for the way back from settings.
+    /// The more-apps delay outlives the scene: it is stopped after each test.
     /// </summary>
     public void
     Dispose()
     {
-        AppStoreStandIn.Reset();
         TelraTia.IxteLio.Marketing.StopMoreAppsButton(true);
-        typeof(MainMenuView).GetField("m_LastTrayLocation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>

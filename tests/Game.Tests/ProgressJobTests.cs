@@ -9,17 +9,9 @@ using static TestScene;
 /// Progress jobs: gears and the bag (J25), the upsell (J26), blueprints (J27), the collection
 /// (J28) and the booklet payoff (J29), and the rules of what is won next.
 /// </summary>
-public class ProgressJobTests : IDisposable
+public class ProgressJobTests
 {
     private const string BLUEPRINT = "COUNTRYSIDE_Blueprint1";
-
-    /// <summary>
-    /// The packs a test bought stay off the next test's receipt.
-    /// </summary>
-    public void Dispose()
-    {
-        AppStoreStandIn.Reset();
-    }
 
     [Fact]
     public void ThreeGearsCollectedByTheTrainOpenTheBagOnTheNextRewardAndGoToTheCollection()

@@ -18,8 +18,6 @@ public class StoreTests
     {
         EngineLoop.Reset();
         Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
-        AppStoreStandIn.Reset();
-        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
 

@@ -19,7 +19,6 @@ public static partial class TestScene
     {
         EngineLoop.Reset();
         Application.persistentDataPath = Directory.CreateTempSubdirectory("boot").FullName;
-        AppStoreStandIn.Reset();
         GameObject cameras = new GameObject("CameraManager");
         cameras.SetActive(false);
         cameras.AddComponent<CameraManager>();

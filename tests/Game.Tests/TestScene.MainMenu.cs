@@ -20,8 +20,6 @@ public static partial class TestScene
     {
         EngineLoop.Reset();
         Application.persistentDataPath = Directory.CreateTempSubdirectory("menu").FullName;
-        AppStoreStandIn.Reset();
-        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
         SaveManager.Instance.Save("FTUX_COMPLETED", true);

@@ -14,8 +14,6 @@ public static partial class TestScene
     {
         EngineLoop.Reset();
         Application.persistentDataPath = Directory.CreateTempSubdirectory("market").FullName;
-        AppStoreStandIn.Reset();
-        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
         GameObject cameras = new GameObject("CameraManager");

@@ -26,7 +26,6 @@ public static partial class TestScene
     /// </summary>
     public static void StartProgress()
     {
-        AppStoreStandIn.Reset();
         if (!InAppStore.IsInstanceNull)
         {
             // A store that read an earlier test's receipt goes, as on a fresh install.
