@@ -31,13 +31,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.IPhonePlayer;
         public static bool isPlaying { get { return true; } }
         public static bool isFocused { get; internal set; } = true;
-        public static int targetFrameRate { get; set; } = 30;
-
-        public static void
-        OpenURL(string url)
-        {
-            Debug.Log("Application.OpenURL: " + url);
-        }
 
         public static void
         Quit()
@@ -128,13 +121,10 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.Number ? (int)e.Value.GetDouble() : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.Number ? (float)e.Value.GetDouble() : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.String ? e.Value.GetString() : defaultValue; }
         public static bool HasKey(string key) { return Values().ContainsKey(key); }
-        public static void DeleteKey(string key) { Values().Remove(key); Save(); }
-        public static void DeleteAll() { Values().Clear(); Save(); }
 
         internal static void
         Reload()

@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public void Play() { m_Playing = true; }
         public void Pause() { m_Playing = false; }
-        public void UnPause() { m_Playing = true; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 
         public void
         Stop()

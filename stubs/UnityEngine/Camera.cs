@@ -38,8 +38,11 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-        public int pixelWidth { get { return (int)((targetTexture != null ? targetTexture.width : Screen.width) * rect.width); } }
-        public int pixelHeight { get { return (int)((targetTexture != null ? targetTexture.height : Screen.height) * rect.height); } }
+        /// <summary>The size of what the camera draws into: its target texture, else the screen.</summary>
+        int targetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
+        int targetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+        public int pixelWidth { get { return (int)(targetWidth * rect.width); } }
+        public int pixelHeight { get { return (int)(targetHeight * rect.height); } }
         public float aspect { get { return m_Aspect ?? (float)pixelWidth / pixelHeight; } set { m_Aspect = value; } }
 
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
@@ -66,7 +69,6 @@ namespace UnityEngine
         }
 
         public void ResetWorldToCameraMatrix() { m_WorldToCamera = null; }
-        public void ResetAspect() { m_Aspect = null; }
         public void Render() { }
 
         public Vector3
@@ -89,15 +91,13 @@ namespace UnityEngine
         public Vector3
         ViewportToScreenPoint(Vector3 v)
         {
-            float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-            return new Vector3(rect.x * w + v.x * pixelWidth, rect.y * h + v.y * pixelHeight, v.z);
+            return new Vector3(rect.x * targetWidth + v.x * pixelWidth, rect.y * targetHeight + v.y * pixelHeight, v.z);
         }
 
         public Vector3
         ScreenToViewportPoint(Vector3 p)
         {
-            float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-            return new Vector3((p.x - rect.x * w) / pixelWidth, (p.y - rect.y * h) / pixelHeight, p.z);
+            return new Vector3((p.x - rect.x * targetWidth) / pixelWidth, (p.y - rect.y * targetHeight) / pixelHeight, p.z);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }

@@ -90,7 +90,8 @@ namespace UnityEngine
             return go;
         }
 
-        static object
+        /// <summary>A new object of the type: by its parameterless constructor if it has one (a component sees owner as its object).</summary>
+        internal static object
         Create(Type type, GameObject owner)
         {
             GameObject saved = GameObject.s_Constructing;

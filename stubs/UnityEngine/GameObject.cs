@@ -68,17 +68,7 @@ namespace UnityEngine
                     }
                 }
             }
-            GameObject saved = s_Constructing;
-            s_Constructing = this;
-            Component c;
-            try
-            {
-                c = (Component)Activator.CreateInstance(type, true);
-            }
-            finally
-            {
-                s_Constructing = saved;
-            }
+            Component c = (Component)Cloner.Create(type, this);
             c.m_GameObject = this;
             Cloner.FillSerializedDefaults(c, type, 0);
             m_Components.Add(c);
@@ -171,12 +161,6 @@ namespace UnityEngine
             {
                 m_Transform.parent.gameObject.Collect(found, false, true, includeInactive);
             }
-        }
-
-        public bool
-        CompareTag(string tag)
-        {
-            return this.tag == tag;
         }
 
         /// <summary>Activates or deactivates; Awake/OnEnable or OnDisable follow through the hierarchy.</summary>

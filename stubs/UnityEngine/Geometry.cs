@@ -114,17 +114,5 @@ namespace UnityEngine
                 if (kv.Value == layerName) return kv.Key;
             return -1;
         }
-
-        public static int
-        GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
-        }
     }
 }

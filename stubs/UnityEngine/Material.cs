@@ -68,13 +68,10 @@ namespace UnityEngine
             set { m_Values["_MainTex_ST_Offset"] = value; }
         }
 
-        public bool HasProperty(string name) { return m_Values.ContainsKey(name); }
-
         /// <summary>A colour not set reads white, as most shaders' colours default to.</summary>
         public Color GetColor(string name) { return Get(name, Color.white); }
         public float GetFloat(string name) { return Get(name, 0f); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
         public void SetColor(string name, Color value) { m_Values[name] = value; }
         public void SetFloat(string name, float value) { m_Values[name] = value; }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }

@@ -13,12 +13,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
 
-        public int
-        GetInstanceID()
-        {
-            return m_Id;
-        }
-
         public static implicit operator bool(Object o)
         {
             return !IsNull(o);
@@ -106,11 +100,6 @@ namespace UnityEngine
             {
                 EngineLoop.DestroyNow(obj);
             }
-        }
-
-        public static void
-        DontDestroyOnLoad(Object target)
-        {
         }
 
         public static T

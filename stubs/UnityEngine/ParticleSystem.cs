@@ -62,7 +62,6 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public float remainingLifetime { get; set; }
         }
 
         public struct MainModule
@@ -114,9 +113,6 @@ namespace UnityEngine
 
         public float time { get; set; }
         public bool isPlaying { get { return m_Playing && !m_Paused; } }
-        public bool isPaused { get { return m_Paused; } }
-        public bool isStopped { get { return !m_Playing && !m_Paused; } }
-        public bool isEmitting { get { return isPlaying && m_EmissionEnabled; } }
         public int particleCount { get { return m_Particles.Length; } }
 
         public void

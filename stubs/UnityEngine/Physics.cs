@@ -57,19 +57,7 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
 
         /// <summary>The world axis-aligned box around the oriented box.</summary>
-        public override Bounds bounds
-        {
-            get
-            {
-                Bounds b = new Bounds(transform.TransformPoint(center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                    b.Encapsulate(transform.TransformPoint(center + Vector3.Scale(corner, size)));
-                }
-                return b;
-            }
-        }
+        public override Bounds bounds { get { return transform.TransformBounds(new Bounds(center, size)); } }
 
         /// <summary>Slab test in the box's local space (the box grown by inflate world units for sphere casts); a ray
         /// starting inside the box misses it, as in Unity.</summary>
@@ -168,7 +156,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = -1;
 
         public static bool
         Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -80,19 +80,8 @@ namespace UnityEngine
             get
             {
                 MeshFilter filter = GetComponent<MeshFilter>();
-                if (filter == null || filter.sharedMesh == null)
-                {
-                    return new Bounds(transform.position, Vector3.zero);
-                }
-                Bounds local = filter.sharedMesh.bounds;
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Bounds world = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 corner = new Vector3(i & 1, (i >> 1) & 1, (i >> 2) & 1);
-                    world.Encapsulate(m.MultiplyPoint3x4(local.min + Vector3.Scale(corner, local.size)));
-                }
-                return world;
+                return filter == null || filter.sharedMesh == null ? new Bounds(transform.position, Vector3.zero)
+                    : transform.TransformBounds(filter.sharedMesh.bounds);
             }
         }
     }

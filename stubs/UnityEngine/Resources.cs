@@ -35,7 +35,6 @@ namespace UnityEngine
         }
 
         public string text { get { return new UTF8Encoding(false).GetString(m_Bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return m_Bytes; } }
     }
 
     public static class Resources
@@ -93,9 +92,7 @@ namespace UnityEngine
             }
             else
             {
-                asset = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
-                    ? Activator.CreateInstance(type, true)
-                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+                asset = (Object)Cloner.Create(type, null);
                 asset.name = name;
             }
             return s_Loaded[(path, type)] = asset;

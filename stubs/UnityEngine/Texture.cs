@@ -52,7 +52,6 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        public Color GetPixel(int x, int y) { return m_Pixels[Clamp(y, m_Height) * m_Width + Clamp(x, m_Width)]; }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -157,7 +156,6 @@ namespace UnityEngine
             return true;
         }
 
-        private static int Clamp(int v, int size) { return v < 0 ? 0 : v >= size ? size - 1 : v; }
         private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
         private static int ReadInt(byte[] b, int o) { return b[o] << 24 | b[o + 1] << 16 | b[o + 2] << 8 | b[o + 3]; }
 

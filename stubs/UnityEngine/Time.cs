@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float deltaTime { get { return s_DeltaTime; } }
         public static float unscaledDeltaTime { get { return k_Frame; } }
         public static float time { get { return (float)s_Time; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
         public static int frameCount { get; private set; }
 

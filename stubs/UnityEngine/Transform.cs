@@ -57,8 +57,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
         public Vector3
         TransformPoint(Vector3 p)
         {
@@ -79,22 +77,17 @@ namespace UnityEngine
             return rotation * d;
         }
 
-        public Vector3
-        InverseTransformDirection(Vector3 d)
+        /// <summary>The world axis-aligned box around a box given in this transform's local space.</summary>
+        internal Bounds
+        TransformBounds(Bounds local)
         {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
-        public Vector3
-        TransformVector(Vector3 v)
-        {
-            return TransformPoint(v) - TransformPoint(Vector3.zero);
-        }
-
-        public Vector3
-        InverseTransformVector(Vector3 v)
-        {
-            return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
+            Bounds world = new Bounds(TransformPoint(local.center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f);
+                world.Encapsulate(TransformPoint(local.center + Vector3.Scale(corner, local.extents)));
+            }
+            return world;
         }
 
         static Vector3
@@ -120,15 +113,7 @@ namespace UnityEngine
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool was = gameObject.activeInHierarchy;
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-            }
-            m_Parent = p;
-            if (p != null)
-            {
-                p.m_Children.Add(this);
-            }
+            Link(p);
             if (worldPositionStays)
             {
                 position = pos;
@@ -151,18 +136,6 @@ namespace UnityEngine
             {
                 p.m_Children.Add(this);
             }
-        }
-
-        public void
-        Translate(Vector3 v, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(v) : v;
-        }
-
-        public void
-        Translate(float x, float y, float z, Space relativeTo = Space.Self)
-        {
-            Translate(new Vector3(x, y, z), relativeTo);
         }
 
         public void
@@ -254,43 +227,6 @@ namespace UnityEngine
         IsChildOf(Transform p)
         {
             return this == p || (m_Parent != null && m_Parent.IsChildOf(p));
-        }
-
-        public int
-        GetSiblingIndex()
-        {
-            return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-        }
-
-        public void
-        SetSiblingIndex(int index)
-        {
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-                m_Parent.m_Children.Insert(System.Math.Clamp(index, 0, m_Parent.m_Children.Count), this);
-            }
-        }
-
-        public void
-        SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void
-        SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void
-        DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
         }
 
         public IEnumerator
