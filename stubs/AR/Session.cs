@@ -9,13 +9,18 @@ namespace GoogleARCore
         internal static readonly TrackedPlane s_Floor = new TrackedPlane();
         private static int s_FloorSeenFrame = -1;
 
+        static Session()
+        {
+            // The engine was reset: the floor is seen anew.
+            EngineLoop.Resetting += () => s_FloorSeenFrame = -1;
+        }
+
         /// <summary>Fills the list with the tracked planes; New: the floor only in the frame it is first seen.</summary>
         public static void
         GetTrackables<T>(List<T> trackables, TrackableQueryFilter filter) where T : Trackable
         {
             trackables.Clear();
-            // A frame count lower than the sighting's means the engine was reset: the floor is seen anew.
-            if (s_FloorSeenFrame < 0 || s_FloorSeenFrame > Time.frameCount)
+            if (s_FloorSeenFrame < 0)
             {
                 s_FloorSeenFrame = Time.frameCount;
             }

@@ -9,7 +9,6 @@ namespace DG.Tweening
     public static class DOTween
     {
         private static readonly List<Tween> s_Tweens = new List<Tween>();
-        private static int s_Frame;
 
         static DOTween()
         {
@@ -22,15 +21,13 @@ namespace DG.Tweening
             TweenerCore<Color>.s_Lerp = (a, b, t) => a + (b - a) * t;
             TweenerCore<Color>.s_Add = (a, b) => a + b;
             TweenerCore<Color>.s_Distance = (a, b) => (float)Math.Sqrt((b.r - a.r) * (b.r - a.r) + (b.g - a.g) * (b.g - a.g) + (b.b - a.b) * (b.b - a.b) + (b.a - a.a) * (b.a - a.a));
+            EngineLoop.TweenUpdate += Update;
+            EngineLoop.Resetting += Drop;
         }
 
         internal static void
         Add(Tween t)
         {
-            DropIfReset();
-            // Subscribed again with each new tween, in case the engine loop dropped its subscribers.
-            EngineLoop.TweenUpdate -= Update;
-            EngineLoop.TweenUpdate += Update;
             s_Tweens.Add(t);
         }
 
@@ -38,7 +35,6 @@ namespace DG.Tweening
         private static void
         Update(float deltaTime)
         {
-            DropIfReset();
             int count = s_Tweens.Count;
             for (int i = 0; i < count; i++)
             {
@@ -60,16 +56,12 @@ namespace DG.Tweening
             s_Tweens.RemoveAll(t => !t.m_Active || t.m_Parent != null);
         }
 
-        /// <summary>The frame count going back means the engine loop was reset: the old scene's tweens go with it.</summary>
+        /// <summary>The engine loop was reset: the old scene's tweens go with it.</summary>
         private static void
-        DropIfReset()
+        Drop()
         {
-            if (Time.frameCount < s_Frame)
-            {
-                s_Tweens.ForEach(t => t.m_Active = false);
-                s_Tweens.Clear();
-            }
-            s_Frame = Time.frameCount;
+            s_Tweens.ForEach(t => t.m_Active = false);
+            s_Tweens.Clear();
         }
 
         /// <summary>Top-level tweens whose target, or which themselves, are the given object.</summary>
