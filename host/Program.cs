@@ -8,39 +8,6 @@ using UnityEngine;
 
 public static class Program
 {
-    /// <summary>
-    /// The first scene's managers, in the order the game first uses them. Components get an object
-    /// each; plain singletons are made by asking for their Instance. A class not in the build is
-    /// left out (and said so).
-    /// </summary>
-    private static readonly string[] FIRST_SCENE =
-    {
-        "PauseManager",
-        "SaveManager",
-        "DataServerClient",
-        "LODManager",
-        "ConfigurationManager",
-        "LocalizationManager",
-        "TelraTia.PackDefinitionModule.PackDefinition",
-        "InAppStore",
-        "InAppStoreController",
-        "WinnableObjectManager",
-        "AudioManager",
-        "TelraTia.Voiceovers.VoiceoverManager",
-        "CustomTouchManager",
-        "StaticUIController",
-        "TrackController",
-        "BlueprintController",
-        "RendererResetManager",
-        "TMLoadingScreen",
-        "TelraTia.IxteLio.Marketing",
-        "MoreAppsManager",
-        "BudgeInternetReachability",
-        "SwrveComponent",
-        "RateThisAppManager",
-        "SharingManager",
-    };
-
     public static int
     Main(string[] args)
     {
@@ -88,92 +55,75 @@ public static class Program
         // The background behind the builder cameras, its material shared through ToolProvider.
         GameObject background = new GameObject("CameraBackground");
         background.transform.SetParent(mainCamera.transform, false);
-        SetField(Add(mainCamera, "CameraBackgroundHandler"), "m_BackgroundRenderer", background.AddComponent<MeshRenderer>());
+        SetField(mainCamera.AddComponent<CameraBackgroundHandler>(), "m_BackgroundRenderer", background.AddComponent<MeshRenderer>());
         GameObject guiCamera = new GameObject(CameraManager.GUI_CAMERA_NAME);
         guiCamera.transform.SetParent(cameras.transform, false);
         guiCamera.AddComponent<Camera>();
         AudioListener listener = guiCamera.AddComponent<AudioListener>();
-        Component handler = Add(guiCamera, "AudioListenerHandler");
-        if (handler != null)
-        {
-            SetField(handler, "m_AudioListenerType", Enum.Parse(GameType("GameEnums+eAudioListenerType"), "GUI_CAMERA"));
-            SetField(handler, "m_AudioListener", listener);
-        }
+        AudioListenerHandler handler = guiCamera.AddComponent<AudioListenerHandler>();
+        SetField(handler, "m_AudioListenerType", GameEnums.eAudioListenerType.GUI_CAMERA);
+        SetField(handler, "m_AudioListener", listener);
         cameras.SetActive(true);
 
-        foreach (string typeName in FIRST_SCENE)
-        {
-            Type type = GameType(typeName);
-            if (type == null)
-            {
-                Console.WriteLine("start: " + typeName + " is not in the build, left out");
-            }
-            else if (typeof(Component).IsAssignableFrom(type))
-            {
-                new GameObject(type.Name).AddComponent(type);
-            }
-            else
-            {
-                try
-                {
-                    type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException);
-                }
-            }
-        }
+        // The first scene's managers, in the order the game first uses them: components get an
+        // object each, plain singletons are made by asking for their Instance.
+        Add<PauseManager>();
+        Add<SaveManager>();
+        Add<DataServerClient>();
+        Add<LODManager>();
+        Run(() => _ = ConfigurationManager.Instance);
+        Run(() => _ = LocalizationManager.Instance);
+        Run(() => _ = TelraTia.PackDefinitionModule.PackDefinition.Instance);
+        Add<InAppStore>();
+        Run(() => _ = InAppStoreController.Instance);
+        Run(() => _ = WinnableObjectManager.Instance);
+        Add<AudioManager>();
+        Add<TelraTia.Voiceovers.VoiceoverManager>();
+        Add<CustomTouchManager>();
+        Add<StaticUIController>();
+        Add<TrackController>();
+        Add<BlueprintController>();
+        Add<RendererResetManager>();
+        Add<TMLoadingScreen>();
+        Add<TelraTia.IxteLio.Marketing>();
+        Add<MoreAppsManager>();
+        Add<BudgeInternetReachability>();
+        Add<SwrveComponent>();
+        Add<RateThisAppManager>();
+        Add<SharingManager>();
 
         // No caller in the game does these two: the start does.
-        Call("WinnableObjectManager", "LoadWinnableItems");
-        Call("BuilderMode", "PreloadBuilderModes");
+        Run(() => WinnableObjectManager.Instance.LoadWinnableItems());
+        Run(BuilderMode.PreloadBuilderModes);
 
-        new GameObject("FlowManager").AddComponent<FlowManager>();
+        Add<FlowManager>();
+    }
+
+    private static void
+    Add<T>() where T : Component
+    {
+        new GameObject(typeof(T).Name).AddComponent<T>();
     }
 
     /// <summary>
-    /// A class of the game, or of the stand-ins for outside packages.
+    /// Runs game code as the engine would: an exception is logged and the start goes on.
     /// </summary>
-    private static Type
-    GameType(string name)
+    private static void
+    Run(Action action)
     {
-        return typeof(FlowManager).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType(name);
-    }
-
-    private static Component
-    Add(GameObject gameObject, string typeName)
-    {
-        Type type = GameType(typeName);
-        return type != null ? gameObject.AddComponent(type) : null;
+        try
+        {
+            action();
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
     }
 
     private static void
     SetField(object target, string name, object value)
     {
         target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
-
-    /// <summary>
-    /// Calls a static method, or the method of the class's Instance.
-    /// </summary>
-    private static void
-    Call(string typeName, string method)
-    {
-        Type type = GameType(typeName);
-        if (type == null)
-        {
-            return;
-        }
-        MethodInfo info = type.GetMethod(method, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
-        object instance = info.IsStatic ? null : type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
-        try
-        {
-            info.Invoke(instance, null);
-        }
-        catch (TargetInvocationException e)
-        {
-            Debug.LogException(e.InnerException);
-        }
     }
 }

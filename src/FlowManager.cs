@@ -193,7 +193,7 @@ public class FlowManager : SingletonComponent<FlowManager>
             m_LastActiveViewKey = lastActiveViewKey;
             if (loading)
             {
-                m_LoadingScreen.Hide(null);
+                m_LoadingScreen.Hide();
             }
             m_IsBusy = false;
             RunPendingActions();
@@ -226,7 +226,7 @@ public class FlowManager : SingletonComponent<FlowManager>
 
         if (loading)
         {
-            m_LoadingScreen.Hide(null);
+            m_LoadingScreen.Hide();
         }
         m_IsBusy = false;
 

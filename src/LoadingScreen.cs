@@ -4,12 +4,11 @@ using UnityEngine;
 /// <summary>
 /// Screen shown while the flow swaps views for a *_LOADING action. Show starts the show sequence,
 /// and the caller goes on when OnShown runs (subclasses may hold it back); Hide runs the hiding
-/// sequence, tells the caller and deactivates the screen.
+/// sequence and deactivates the screen.
 /// </summary>
 public class LoadingScreen : MonoBehaviour
 {
     protected Action m_OnShown;
-    protected Action m_OnHidden;
 
     protected virtual void
     Awake()
@@ -20,7 +19,6 @@ public class LoadingScreen : MonoBehaviour
     OnDestroy()
     {
         m_OnShown = null;
-        m_OnHidden = null;
     }
 
     public void
@@ -33,17 +31,10 @@ public class LoadingScreen : MonoBehaviour
     }
 
     public void
-    Hide(Action onHidden)
+    Hide()
     {
-        m_OnHidden = onHidden;
         OnHidingSequenceStarted();
         gameObject.SetActive(false);
-        Action callback = m_OnHidden;
-        m_OnHidden = null;
-        if (callback != null)
-        {
-            callback();
-        }
     }
 
     protected virtual void

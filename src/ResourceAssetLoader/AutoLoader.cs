@@ -1,4 +1,5 @@
 using System;
+using TelraTia.IxteLio;
 using UnityEngine;
 
 namespace ResourceAssetLoader
@@ -49,11 +50,7 @@ namespace ResourceAssetLoader
         protected virtual void
         Start()
         {
-            Loader loader = GetComponent<Loader>();
-            if (loader == null)
-            {
-                loader = gameObject.AddComponent<Loader>();
-            }
+            Loader loader = gameObject.GetOrAddComponentInstance<Loader>(null);
             bool force = m_ForcePrefabToParentScaleAndPosition;
             m_GeneratedGameObject = loader.LoadAndAssignAssetAsChildren(m_ResourceToLoad, transform, force, force, force);
             if (m_GeneratedGameObject == null)

@@ -10,28 +10,13 @@ namespace TelraTia.Settings.Configurations
     public class UserPreferences
     {
         /// <summary>
-        /// The stored value as T, or aDefaultValue (any value convertible to T, an enum value
-        /// included) when the key was never saved.
+        /// The stored value (Save keeps ints) as T, or aDefaultValue (any value convertible to T,
+        /// an enum value included) when the key was never saved.
         /// </summary>
         public static T
         Load<T>(string aKey, object aDefaultValue = null)
         {
-            object value = aDefaultValue;
-            if (PlayerPrefs.HasKey(aKey))
-            {
-                if (typeof(T) == typeof(string))
-                {
-                    value = PlayerPrefs.GetString(aKey);
-                }
-                else if (typeof(T) == typeof(float))
-                {
-                    value = PlayerPrefs.GetFloat(aKey);
-                }
-                else
-                {
-                    value = PlayerPrefs.GetInt(aKey);
-                }
-            }
+            object value = PlayerPrefs.HasKey(aKey) ? PlayerPrefs.GetInt(aKey) : aDefaultValue;
             if (value == null)
             {
                 return default(T);
