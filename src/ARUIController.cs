@@ -1,5 +1,5 @@
-using TelraTia.Extensions;
 using TelraTia.Voiceovers;
+using TelraTia.Extensions;
 using DG.Tweening;
 using System;
 using System.Collections;

@@ -1,8 +1,8 @@
-using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.Extensions;
+using UnityEngine;
 
 public class WinnableObjectManager : Singleton<WinnableObjectManager>
 {
