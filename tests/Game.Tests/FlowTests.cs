@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using TelraTia.Settings.Configurations;
 using UnityEngine;
 using Xunit;
@@ -11,20 +10,6 @@ using Xunit;
 /// </summary>
 public class FlowTests
 {
-    private static FlowManager
-    NewScene()
-    {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("flow").FullName;
-        GameObject cameras = new GameObject("CameraManager");
-        cameras.AddComponent<CameraManager>();
-        GameObject guiCamera = new GameObject(CameraManager.GUI_CAMERA_NAME);
-        guiCamera.transform.SetParent(cameras.transform, false);
-        guiCamera.AddComponent<Camera>();
-        new GameObject("TouchManager").AddComponent<CustomTouchManager>();
-        return new GameObject("FlowManager").AddComponent<FlowManager>();
-    }
-
     private static void
     Touch(Vector2 position, params TouchPhase[] phases)
     {
@@ -39,7 +24,7 @@ public class FlowTests
     public void
     LaunchGoesFromBenchmarkThroughSplashAndVideoToTheIntro()
     {
-        FlowManager flow = NewScene();
+        FlowManager flow = TestScene.NewFirstScene();
         // A stored rating skips the one-second benchmark.
         UserPreferences.Save("ANDROID_QUALITY", 2);
 
@@ -65,7 +50,7 @@ public class FlowTests
     public void
     PhotoframeCloseButtonTouchGoesBackToTheViewUnderIt()
     {
-        FlowManager flow = NewScene();
+        FlowManager flow = TestScene.NewFirstScene();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         bool? saved = null;
@@ -74,14 +59,7 @@ public class FlowTests
 
         PhotoframeView photoframe = Assert.IsType<PhotoframeView>(flow.CurrentView);
         Assert.Equal("DIALOG_PROMPT", flow.LastActiveViewKey);
-        // The close button sits in the middle of the interface camera's view, the accept button aside.
-        foreach (UIButton button in photoframe.GetComponentsInChildren<UIButton>(true))
-        {
-            button.transform.position = new Vector3(button.name == "m_CloseButton" ? 0f : 50f, 0f, 10f);
-            button.gameObject.AddComponent<BoxCollider>();
-        }
-
-        Touch(new Vector2(Screen.width / 2, Screen.height / 2), TouchPhase.Began, TouchPhase.Ended);
+        TestScene.TapOnly(TestScene.FieldOf<UIButton>(photoframe, "m_CloseButton"));
         EngineLoop.Step();
 
         Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
@@ -95,7 +73,7 @@ public class FlowTests
     public void
     MessageBoxConfirmedGivesTheFocusBackToThePhotoframeWhichClosesItself()
     {
-        FlowManager flow = NewScene();
+        FlowManager flow = TestScene.NewFirstScene();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         View under = flow.CurrentView;
@@ -105,9 +83,7 @@ public class FlowTests
         GenericFunctions.ShowMessageBox("TITLE", "MESSAGE");
         EngineLoop.Step(2);
         View dialog = flow.CurrentView;
-        Dictionary<string, object> parameters = (Dictionary<string, object>)typeof(View)
-            .GetField("m_Parameters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
-        DialogBuilder builder = (DialogBuilder)parameters[DialogBuilder.DIALOG_KEY];
+        DialogBuilder builder = (DialogBuilder)TestScene.FieldOf<Dictionary<string, object>>(dialog, "m_Parameters")[DialogBuilder.DIALOG_KEY];
         Assert.Equal("PHOTOFRAME", flow.LastActiveViewKey);
         Assert.Equal("MESSAGE", builder.MessageText);
 
@@ -123,7 +99,7 @@ public class FlowTests
     public void
     AgeGatePassedRunsTheCallbackAndReturnsWithSuccess()
     {
-        FlowManager flow = NewScene();
+        FlowManager flow = TestScene.NewFirstScene();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         bool passed = false;
@@ -151,7 +127,7 @@ public class FlowTests
     public void
     ScreenTouchReachesUITouchHandlerUnlessABlockerOverTheFingerTakesIt()
     {
-        NewScene();
+        TestScene.NewFirstScene();
         UITouchHandler screen = new GameObject("Screen").AddComponent<UITouchHandler>();
         screen.Initialize(true);
         List<string> events = new List<string>();

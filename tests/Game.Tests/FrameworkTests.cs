@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Reflection;
 using ResourceAssetLoader;
 using UnityEngine;
 using Xunit;
@@ -11,21 +9,6 @@ using Xunit;
 /// </summary>
 public class FrameworkTests
 {
-    private static void
-    SetField(object aTarget, string aName, object aValue)
-    {
-        for (Type type = aTarget.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(aName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                field.SetValue(aTarget, aValue);
-                return;
-            }
-        }
-        throw new ArgumentException(aName);
-    }
-
     /// <summary>
     /// A fresh run of the game on the save folder aDirectory, with its SaveManager.
     /// </summary>
@@ -88,11 +71,11 @@ public class FrameworkTests
     {
         EngineLoop.Reset();
         AutoLoader loader = new GameObject("WheelLoader").AddComponent<AutoLoader>();
-        SetField(loader, "m_ResourceToLoad", "Prefabs/Trains/Wheel");
+        TestScene.Set(loader, "m_ResourceToLoad", "Prefabs/Trains/Wheel");
         GameObject train = new GameObject("Train");
         train.SetActive(false);
         TrainWheelAnimator wheelAnimator = train.AddComponent<TrainWheelAnimator>();
-        SetField(wheelAnimator, "m_AutoLoader", loader);
+        TestScene.Set(wheelAnimator, "m_AutoLoader", loader);
         train.SetActive(true);
         Assert.False(wheelAnimator.IsWheelLoaded);
 
@@ -139,8 +122,8 @@ public class FrameworkTests
         boostEffect.SetActive(false);
         TrainVFXController.VFXData boost = new TrainVFXController.VFXData();
         boost.m_TrainVFXType = "BOOST";
-        SetField(boost, "m_GameObjecVFX", boostEffect);
-        SetField(controller, "m_VFXDatas", new System.Collections.Generic.List<TrainVFXController.VFXData> { boost });
+        TestScene.Set(boost, "m_GameObjecVFX", boostEffect);
+        TestScene.Set(controller, "m_VFXDatas", new System.Collections.Generic.List<TrainVFXController.VFXData> { boost });
 
         controller.ActivateVFX(eTrainVFXType.LIGHTNING);
         Assert.False(boostEffect.activeSelf);

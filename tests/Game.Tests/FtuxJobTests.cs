@@ -170,8 +170,7 @@ public class FtuxJobTests
         EngineLoop.Step();
         Assert.True(photoModule.m_SwitchCameraButton.activeSelf);
 
-        takePicture.OnTouchBegan(new TouchEvent());
-        takePicture.OnTouchEnded(new TouchEvent { phase = TouchPhase.Ended });
+        Press(takePicture);
         // The picture is taken at the flash's height, a quarter of a second in.
         EngineLoop.Step(6);
         Assert.Null(photoModule.GetFinalPicture());

@@ -20,6 +20,16 @@ public class MainMenuJobTests
         return FieldOf<MainMenuUIController>(view, "m_MainMenuUIController");
     }
 
+    /// <summary>
+    /// The menu opened on the map 4242, saved and played last.
+    /// </summary>
+    private static MainMenuView OpenOnSavedMap(FlowManager flow)
+    {
+        SaveMap("4242");
+        SaveManager.Instance.Save("LastSavedBuilderId", "4242");
+        return OpenMainMenu(flow);
+    }
+
     // J06
     [Fact]
     public void MenuOpensOnTheFirstStoreBoxAndTheArrowsBrowseTheTray()
@@ -44,9 +54,7 @@ public class MainMenuJobTests
     public void PlayOnASavedMapTakesItIntoTheGameScene()
     {
         FlowManager flow = NewMainMenuScene();
-        SaveMap("4242");
-        SaveManager.Instance.Save("LastSavedBuilderId", "4242");
-        MainMenuView view = OpenMainMenu(flow);
+        MainMenuView view = OpenOnSavedMap(flow);
         Assert.Equal("4242", view.BuilderModeTrayController.SelectedItemId);
 
         FieldOf<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
@@ -89,9 +97,7 @@ public class MainMenuJobTests
     public void HoldingTheBombDeletesTheSavedMapAndFreesItsSlot()
     {
         FlowManager flow = NewMainMenuScene();
-        SaveMap("4242");
-        SaveManager.Instance.Save("LastSavedBuilderId", "4242");
-        MainMenuView view = OpenMainMenu(flow);
+        MainMenuView view = OpenOnSavedMap(flow);
         UIButton bomb = FieldOf<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
 
         bomb.OnButtonDown();
@@ -211,9 +217,7 @@ public class MainMenuJobTests
     public void BombLetGoBeforeTheFuseBurnsDownKeepsTheMap()
     {
         FlowManager flow = NewMainMenuScene();
-        SaveMap("4242");
-        SaveManager.Instance.Save("LastSavedBuilderId", "4242");
-        MainMenuView view = OpenMainMenu(flow);
+        MainMenuView view = OpenOnSavedMap(flow);
         UIButton bomb = FieldOf<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
 
         bomb.OnButtonDown();

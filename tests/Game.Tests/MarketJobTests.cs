@@ -349,7 +349,6 @@ public class MarketJobTests : System.IDisposable
     {
         typeof(Global.MusicData).GetField("LAST_PLAYED_DRIVER_MODE_MUSIC", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
         FlowManager flow = TestScene.NewGameFlow(3, 2);
-        TestScene.NewVehiclePrefab(false);
         TestScene.OpenGameScene(flow);
         GameUIController gameUI = ToolProvider.GetGameUIController();
         TestScene.NewLoopWithTrain(ToolProvider.GetCurrentBuilderMode(), "StraightHorizontal", TestScene.TRACKS);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static TestScene;
@@ -140,7 +139,10 @@ public class ScrollTests
         Seed("Prefabs/BuilderModeTray/Table", typeof(ColorRampBlendHandler), carpet);
         foreach (string pack in packs)
         {
-            BuilderModeTrayDataItem dataItem = NewTrayDataItem();
+            GameObject itemRoot = new GameObject("BuilderModeTrayDataItem");
+            itemRoot.SetActive(false);
+            BuilderModeTrayDataItem dataItem = NewTrayDataItem(itemRoot);
+            itemRoot.SetActive(true);
             dataItem.InitializeWithStoreBox(pack);
             dataItem.transform.SetParent(scrollData.transform);
             scrollData.ComponentList.Add(dataItem);
@@ -232,36 +234,6 @@ public class ScrollTests
         lockIcon.AddComponent<MeshRenderer>();
         Set(prefab, "m_LockSprite", lockIcon.AddComponent<BudgeSprite>());
         return prefab;
-    }
-
-    /// <summary>
-    /// A tray data item as its prefab holds it: containers, colliders and table anchors under the
-    /// object a tray container displays.
-    /// </summary>
-    private static BuilderModeTrayDataItem
-    NewTrayDataItem()
-    {
-        GameObject root = new GameObject("BuilderModeTrayDataItem");
-        root.SetActive(false);
-        BuilderModeTrayDataItem dataItem = root.AddComponent<BuilderModeTrayDataItem>();
-        dataItem.m_ToBeDisplayed = Child(root, "Visual", true);
-        foreach (FieldInfo field in typeof(BuilderModeTrayDataItem).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-        {
-            if (field.GetCustomAttribute<SerializeField>() == null)
-            {
-                continue;
-            }
-            if (field.FieldType == typeof(Transform))
-            {
-                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name, true).transform);
-            }
-            else if (field.FieldType == typeof(Collider))
-            {
-                field.SetValue(dataItem, Child(dataItem.m_ToBeDisplayed, field.Name, true).AddComponent<BoxCollider>());
-            }
-        }
-        root.SetActive(true);
-        return dataItem;
     }
 
     #endregion

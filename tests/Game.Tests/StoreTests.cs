@@ -24,47 +24,15 @@ public class StoreTests
         GameObject root = new GameObject("Store");
         root.SetActive(false);
         StoreLorvoliaView store = root.AddComponent<StoreLorvoliaView>();
-        Fill(store, "m_RemoveAdsText", "m_CloseButton", "m_WhiteScreen", "m_BoxLoader", "m_Foreground", "m_RemoveAdsForeground",
-            "m_CloseButtonUIPanel", "m_PackTitleUIPanel", "m_RemoveAdsPanel", "m_StoreButton", "m_UnlockAll");
-        Fill((Component)Field(store, "m_UnlockAll").GetValue(store), "m_UnlockAllPanel", "m_BackgroundMateriel");
+        TestScene.Fill(store, "m_RemoveAdsText", "m_CloseButton", "m_WhiteScreen", "m_BoxLoader", "m_Foreground", "m_RemoveAdsForeground",
+            "m_CloseButtonUIPanel", "m_PackTitleUIPanel", "m_RemoveAdsPanel", "m_StoreButton", "m_StoreButton.m_Button", "m_UnlockAll",
+            "m_UnlockAll.m_Button", "m_UnlockAll.m_UnlockAllPanel", "m_UnlockAll.m_BackgroundMateriel");
         GameObject box = new GameObject(PACK);
         box.SetActive(false);
-        Field(store, "m_Box").SetValue(store, box.AddComponent<Box>());
+        TestScene.Set(store, "m_Box", box.AddComponent<Box>());
         root.SetActive(true);
         typeof(StoreLorvoliaView).GetMethod("ActivateBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, null);
         EngineLoop.SendApplicationFocus(false);
-    }
-
-    private static FieldInfo
-    Field(object owner, string name)
-    {
-        for (System.Type type = owner.GetType(); ; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return field;
-            }
-        }
-    }
-
-    /// <summary>
-    /// Gives each field a child object holding a component of its type (a buy button's with its UIButton).
-    /// </summary>
-    private static void
-    Fill(Component owner, params string[] fields)
-    {
-        foreach (string name in fields)
-        {
-            FieldInfo field = Field(owner, name);
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(owner.transform, false);
-            if (typeof(TelraTia.StoreFront.StoreBuyButton).IsAssignableFrom(field.FieldType))
-            {
-                child.AddComponent<UIButton>();
-            }
-            field.SetValue(owner, field.FieldType == typeof(Transform) ? (object)child.transform : child.AddComponent(field.FieldType));
-        }
     }
 
     [Fact]

@@ -12,13 +12,13 @@ using UnityEngine;
 public static partial class TestScene
 {
     /// <summary>
-    /// The first scene as the start makes it: a fresh save, a store that owns nothing, the
-    /// cameras, touches and the flow.
+    /// The first scene as the start makes it: a fresh save (or the one kept at dataPath), a store
+    /// that owns nothing, the cameras, touches and the flow.
     /// </summary>
-    public static FlowManager NewFirstScene()
+    public static FlowManager NewFirstScene(string dataPath = null)
     {
         EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("boot").FullName;
+        Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory("boot").FullName;
         GameObject cameras = new GameObject("CameraManager");
         cameras.SetActive(false);
         cameras.AddComponent<CameraManager>();
@@ -38,13 +38,7 @@ public static partial class TestScene
     public static FlowManager NewLaunchScene()
     {
         FlowManager flow = NewFirstScene();
-        BuilderMode builderMode = ScaffoldPrefab<BuilderMode>(BUILDER_MODE_PREFAB);
-        builderMode.Grid.GridVisual.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-        Set(builderMode.GridHandler, "m_Grid", builderMode.Grid);
-        SeedGears(builderMode.GearSpawner);
-        Seed("Prefabs/BuilderMode/BuilderModeIPhone", typeof(BuilderMode), builderMode);
-        BuilderMode.PreloadBuilderModes();
-        ScaffoldPrefab<BuilderCamera>("Prefabs/BuilderMode/BuilderCamera");
+        BuilderModePrefab();
         NewVehiclePrefab(false);
         AmbiencePrefab();
         ScaffoldPrefab<LocalizedAppTitle>(LocalizedAppTitle.GetTitlePrefabLocation());

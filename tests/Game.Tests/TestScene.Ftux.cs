@@ -7,13 +7,12 @@ public static partial class TestScene
 {
     /// <summary>
     /// The first game: the game flow with the tutorial not done, the game scene's tutorial
-    /// controller holding one behaviour of each step and the train prefab an engine.
+    /// controller holding one behaviour of each step.
     /// </summary>
     public static FlowManager NewFtuxFlow(string dataPath = null)
     {
         FlowManager flow = NewGameFlow(dataPath: dataPath);
         SaveManager.Instance.Save("FTUX_COMPLETED", false);
-        NewVehiclePrefab(false);
         BuilderView scene = Resources.Load<GameObject>("Scenes/GameScene").GetComponent<BuilderView>();
         // The skip button's panel starts hidden.
         Set(FieldOf<UIPanel>(FieldOf<SkipFtuxPanel>(FieldOf<GameUIController>(scene, "m_GameUIController"), "m_SkipFtuxPanel"), "m_Panel"), "m_HideOnStart", true);

@@ -18,8 +18,7 @@ public static partial class TestScene
     /// </summary>
     public static FlowManager NewMainMenuScene()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("menu").FullName;
+        FlowManager flow = NewFirstScene();
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
@@ -27,13 +26,6 @@ public static partial class TestScene
         ToolProvider.ClearAllBuilderMode();
         ToolProvider.SelectedBuilderModeId = string.Empty;
 
-        GameObject cameras = new GameObject("CameraManager");
-        cameras.SetActive(false);
-        cameras.AddComponent<CameraManager>();
-        Child(cameras, CameraManager.MAIN_CAMERA_NAME, true).AddComponent<Camera>().tag = "MainCamera";
-        Child(cameras, CameraManager.GUI_CAMERA_NAME, true).AddComponent<Camera>();
-        cameras.SetActive(true);
-        new GameObject("TouchManager").AddComponent<CustomTouchManager>();
         new GameObject("PauseManager").AddComponent<PauseManager>();
         new GameObject("StaticUIController").AddComponent<StaticUIController>();
 
@@ -53,18 +45,10 @@ public static partial class TestScene
 
         GameObject prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
-        BuilderModeTrayDataItem item = Child(prefabs, "IpadBuilderModeTrayDataItem", true).AddComponent<BuilderModeTrayDataItem>();
-        item.m_ToBeDisplayed = Child(item.gameObject, "Display", true);
-        foreach (string kind in new[] { "BuilderMode", "StoreBox", "StoreMiniBox", "Booklet" })
-        {
-            Set(item, "m_" + kind + "Container", Child(item.m_ToBeDisplayed, kind, true).transform);
-            Set(item, "m_" + kind + "TableAnchor", Child(item.m_ToBeDisplayed, kind + "Table", true).transform);
-            Set(item, "m_" + kind + "Collider", item.m_ToBeDisplayed.AddComponent<BoxCollider>());
-        }
+        BuilderModeTrayDataItem item = NewTrayDataItem(Child(prefabs, "IpadBuilderModeTrayDataItem", true));
         Seed("Prefabs/BuilderModeTray/IpadBuilderModeTrayDataItem", typeof(BuilderModeTrayDataItem), item);
         ScaffoldPrefab<ColorRampBlendHandler>("Prefabs/BuilderModeTray/Table");
-        RoomEnvironmentHandler room = ScaffoldPrefab<RoomEnvironmentHandler>("Prefabs/BuilderModeTray/RoomBG");
-        Set(room.ScrollerTextureOffsetter, "m_ConversionFactors", FieldOf<List<Renderer>>(room.ScrollerTextureOffsetter, "m_Renderers").ConvertAll(r => 0.001f));
+        RoomPrefab();
         ScaffoldPrefab<BuilderTrayHighlights>("Prefabs/ParticleEffects/Blueprint_Highlight");
         Booklet booklet = ScaffoldPrefab<Booklet>("Prefabs/Booklet/Booklets/BaseBooklet");
         Child(FieldOf<Transform>(booklet, "m_BookletFrontSide").gameObject, "Cover", true).AddComponent<MeshRenderer>();
@@ -72,12 +56,35 @@ public static partial class TestScene
         {
             Seed(Global.MainMenuStoreInfo.GetStoreBoxFolderPath(pack.Name), typeof(GameObject), ScaffoldPrefab<Box>(pack.Name).gameObject);
         }
-        BuilderMode builderMode = ScaffoldPrefab<BuilderMode>(BUILDER_MODE_PREFAB);
-        builderMode.Grid.GridVisual.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-        SeedGears(builderMode.GearSpawner);
-        BuilderMode.PreloadBuilderModes();
-        ScaffoldPrefab<BuilderCamera>("Prefabs/BuilderMode/BuilderCamera");
-        return new GameObject("FlowManager").AddComponent<FlowManager>();
+        BuilderModePrefab();
+        return flow;
+    }
+
+    /// <summary>
+    /// A tray data item as its prefab holds it: a container, a table anchor and a collider for each
+    /// kind (builder mode, store box, mini box, booklet) on the object a tray container displays.
+    /// </summary>
+    public static BuilderModeTrayDataItem NewTrayDataItem(GameObject root)
+    {
+        BuilderModeTrayDataItem item = root.AddComponent<BuilderModeTrayDataItem>();
+        item.m_ToBeDisplayed = Child(root, "Display", true);
+        foreach (string kind in new[] { "BuilderMode", "StoreBox", "StoreMiniBox", "Booklet" })
+        {
+            Set(item, "m_" + kind + "Container", Child(item.m_ToBeDisplayed, kind, true).transform);
+            Set(item, "m_" + kind + "TableAnchor", Child(item.m_ToBeDisplayed, kind + "Table", true).transform);
+            Set(item, "m_" + kind + "Collider", item.m_ToBeDisplayed.AddComponent<BoxCollider>());
+        }
+        return item;
+    }
+
+    /// <summary>
+    /// The room the menu's tray and the store stand in, its scrolling wallpaper's renderers each
+    /// with a factor.
+    /// </summary>
+    public static void RoomPrefab()
+    {
+        RoomEnvironmentHandler room = ScaffoldPrefab<RoomEnvironmentHandler>("Prefabs/BuilderModeTray/RoomBG");
+        Set(room.ScrollerTextureOffsetter, "m_ConversionFactors", FieldOf<List<Renderer>>(room.ScrollerTextureOffsetter, "m_Renderers").ConvertAll(r => 0.001f));
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Reflection;
 using AppStore;
 using UnityEngine;
@@ -12,15 +11,9 @@ public static partial class TestScene
     /// </summary>
     public static FlowManager NewMarketScene()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("market").FullName;
+        FlowManager flow = NewFirstScene();
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
-        GameObject cameras = new GameObject("CameraManager");
-        cameras.AddComponent<CameraManager>();
-        Child(cameras, CameraManager.GUI_CAMERA_NAME, true).AddComponent<Camera>();
-        new GameObject("TouchManager").AddComponent<CustomTouchManager>();
-        FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         return flow;
@@ -44,15 +37,10 @@ public static partial class TestScene
     /// </summary>
     public static void SeedStore(string pack)
     {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        RoomEnvironmentHandler room = Child(prefabs, "RoomBG", true).AddComponent<RoomEnvironmentHandler>();
-        Fill(room, "m_RoomDecorationContainer", "m_ScrollerTextureOffsetter");
-        Seed("Prefabs/BuilderModeTray/RoomBG", typeof(RoomEnvironmentHandler), room);
-        Box box = Child(prefabs, pack, true).AddComponent<Box>();
-        Fill(box, "m_Trails", "m_BoxAnimationHandler", "m_TopBoxAnchor", "m_BoxAnchor", "m_BoxContainer", "m_ContainerAnchorLoader", "m_ExplosionParticles", "m_BuilderAnchor");
+        RoomPrefab();
+        Box box = ScaffoldPrefab<Box>(pack);
         Seed(pack, typeof(GameObject), box.gameObject);
-        GameObject toys = Child(prefabs, pack + "_TOYS", true);
+        GameObject toys = Child(box.transform.parent.gameObject, pack + "_TOYS", true);
         toys.AddComponent<ToysStoreContainer>();
         Seed(pack + "_TOYS", typeof(GameObject), toys);
     }
@@ -63,15 +51,9 @@ public static partial class TestScene
     /// </summary>
     public static void SeedBoxPayoff(int items)
     {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        BoxPayoff payoff = Child(prefabs, "BoxPayoff", true).AddComponent<BoxPayoff>();
-        Fill(payoff, "m_AdsDisabledText", "m_SemiDarkBackground", "m_Background", "m_BoxGlowSprite", "m_ExplosionParticles", "m_OverallParticles", "m_GodRaysParticles",
-            "m_CollectionButtonContainer", "m_CollectionButtonGlowSprite", "m_CollectionButtonSonicBoom", "m_AdsDisabledParent", "m_GodRays:2", "m_SonicBooms:2", "m_BoxItemsAnchors:" + items);
-        Seed("prefabs/StoreBoxes/BoxPayoff", typeof(BoxPayoff), payoff);
-        BoxPayoff2DItem item = Child(prefabs, "BoxPayoffItem", true).AddComponent<BoxPayoff2DItem>();
-        Fill(item, "m_ItemSprite", "m_GlowSprite");
-        Seed("prefabs/StoreBoxes/BoxPayoffItem", typeof(BoxPayoff2DItem), item);
+        BoxPayoff payoff = ScaffoldPrefab<BoxPayoff>("prefabs/StoreBoxes/BoxPayoff");
+        Fill(payoff, "m_BoxItemsAnchors:" + items);
+        ScaffoldPrefab<BoxPayoff2DItem>("prefabs/StoreBoxes/BoxPayoffItem");
     }
 
     /// <summary>

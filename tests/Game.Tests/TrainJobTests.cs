@@ -49,7 +49,6 @@ public class TrainJobTests
     TrainButtonTakesTheCameraAboardWhereTheLeverStopsAndStartsTheTrainsAndTheWhistleBlows()
     {
         FlowManager flow = NewGameFlow(3, 2);
-        NewVehiclePrefab(false);
         OpenGameScene(flow);
         BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
         GameUIController gameUI = ToolProvider.GetGameUIController();
@@ -86,7 +85,6 @@ public class TrainJobTests
     TrainThroughASpeedBoosterSpeedsUpByTheBoostRuleAndItWearsOff()
     {
         BuilderMode builderMode = NewBuilderMode(3, 2);
-        NewVehiclePrefab(false);
         NewSpeedBoosterPrefab();
         BasicTrain train = NewLoopWithTrain(builderMode, "StandardBoostHorizontal", STUNTS);
         GridObject booster = builderMode.Grid.GetTileFromIndex(2).SnappedObject;
@@ -116,11 +114,7 @@ public class TrainJobTests
     APassingTrainPicksUpTheStationsWagonWhichFollowsIt()
     {
         BuilderMode builderMode = NewBuilderMode(2, 3);
-        NewVehiclePrefab(false);
-        NewVehiclePrefab(true);
-        NewStationPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "FoundryVertical", STUNTS, true);
-        BaseStation station = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<BaseStation>();
+        BasicTrain train = NewStationLoop(builderMode, out BaseStation station);
         Assert.Equal("GOLD_INGOTS", station.StationCraftId);
         Wagon wagon = Assert.IsType<Wagon>(station.WagonInstance);
         Assert.False(wagon.gameObject.activeSelf);
@@ -138,6 +132,19 @@ public class TrainJobTests
         EngineLoop.Step(20);
         Assert.True(Vector3.Distance(start, wagon.transform.position) > 0.5f);
         Assert.True(Vector3.Distance(train.RearTrainCoupler.transform.position, wagon.FrontTrainCoupler.transform.position) < 0.1f);
+    }
+
+    /// <summary>
+    /// A station on a loop round the 2 by 3 grid, an engine running on it.
+    /// </summary>
+    private static BasicTrain
+    NewStationLoop(BuilderMode builderMode, out BaseStation station)
+    {
+        NewVehiclePrefab(true);
+        NewStationPrefab();
+        BasicTrain train = NewLoopWithTrain(builderMode, "FoundryVertical", STUNTS, true);
+        station = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<BaseStation>();
+        return train;
     }
 
     // J24
@@ -174,11 +181,7 @@ public class TrainJobTests
     StationGivesNoSecondWagonToATrainPullingOneAndMakesANewOneWhenItsWagonIsGone()
     {
         BuilderMode builderMode = NewBuilderMode(2, 3);
-        NewVehiclePrefab(false);
-        NewVehiclePrefab(true);
-        NewStationPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "FoundryVertical", STUNTS, true);
-        BaseStation station = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<BaseStation>();
+        BasicTrain train = NewStationLoop(builderMode, out BaseStation station);
         TrackEvent trigger = station.GetComponentInChildren<TrackEvent>();
         Enter(trigger, train);
         BasicTrain wagon = train.RearTrainCoupler.GetAttachedTrain();
@@ -207,7 +210,6 @@ public class TrainJobTests
     CrashWallBurstsOnceAndRebuildsFiveSecondsLaterOnlyWhenNoTrainIsOnIt()
     {
         BuilderMode builderMode = NewBuilderMode(2, 3);
-        NewVehiclePrefab(false);
         NewCrashWallPrefab();
         BasicTrain train = NewLoopWithTrain(builderMode, "PaintWorkshopVertical", STUNTS, true);
         CrashWall wall = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<CrashWall>();
