@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -40,11 +39,6 @@ public class FlowManager : SingletonComponent<FlowManager>
         public bool popup;
         /// <summary>Action triggered as soon as the view is open (views that only hand on).</summary>
         public string next;
-        /// <summary>Other components of the view's object.</summary>
-        public string[] components;
-        /// <summary>Serialized fields given the plainest object ("m_List:3" for a list of three,
-        /// "m_Field.m_Inner" for a field of that object, "m_Name=text" for a text).</summary>
-        public string[] fields;
     }
 
     [Serializable]
@@ -269,9 +263,7 @@ public class FlowManager : SingletonComponent<FlowManager>
     }
 
     /// <summary>
-    /// Creates an entry's object as its scene would hold it: the scene's prefab if there is one, else
-    /// the named object with the entry's components, their listed fields given plain objects before
-    /// the object wakes up.
+    /// Creates an entry's object from its scene (Resources Scenes/&lt;name&gt;) holding its class.
     /// </summary>
     protected Component
     Create(ViewEntry entry)
@@ -282,105 +274,9 @@ public class FlowManager : SingletonComponent<FlowManager>
             Debug.LogError("FlowManager: class " + entry.type + " of " + entry.key + " is not in the build");
             return null;
         }
-
-        // A scene the project holds at Scenes/<name> (a prefab of its objects) is brought in whole.
-        GameObject scene = Resources.Load<GameObject>(SCENES_PATH + entry.name);
-        if (scene.GetComponent(type) != null)
-        {
-            GameObject copy = Instantiate(scene);
-            copy.name = entry.name;
-            return copy.GetComponent(type);
-        }
-
-        GameObject root = new GameObject(entry.name);
-        root.SetActive(false);
-        Component main = root.AddComponent(type);
-        if (entry.components != null)
-        {
-            foreach (string component in entry.components)
-            {
-                Type other = typeof(FlowManager).Assembly.GetType(component);
-                if (other != null)
-                {
-                    root.AddComponent(other);
-                }
-            }
-        }
-        if (entry.fields != null)
-        {
-            foreach (string spec in entry.fields)
-            {
-                FillField(main, spec);
-            }
-        }
-        root.SetActive(true);
-        return main;
-    }
-
-    protected static void
-    FillField(Component owner, string spec)
-    {
-        int dot = spec.IndexOf('.');
-        if (dot > 0)
-        {
-            FillField((Component)FindField(owner, spec.Substring(0, dot)).GetValue(owner), spec.Substring(dot + 1));
-            return;
-        }
-        string[] text = spec.Split('=');
-        if (text.Length > 1)
-        {
-            FindField(owner, text[0]).SetValue(owner, text[1]);
-            return;
-        }
-
-        string[] parts = spec.Split(':');
-        FieldInfo field = FindField(owner, parts[0]);
-        if (field == null)
-        {
-            Debug.LogError("FlowManager: " + owner.GetType().Name + " has no field " + parts[0]);
-            return;
-        }
-
-        Type fieldType = field.FieldType;
-        if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-        {
-            IList list = (IList)Activator.CreateInstance(fieldType);
-            for (int i = 0; i < int.Parse(parts[1]); i++)
-            {
-                list.Add(CreatePlainObject(fieldType.GetGenericArguments()[0], parts[0] + i, owner.transform));
-            }
-            field.SetValue(owner, list);
-        }
-        else
-        {
-            field.SetValue(owner, CreatePlainObject(fieldType, parts[0], owner.transform));
-        }
-    }
-
-    protected static FieldInfo
-    FindField(Component owner, string name)
-    {
-        FieldInfo field = null;
-        for (Type type = owner.GetType(); field == null && type != null; type = type.BaseType)
-        {
-            field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        }
-        return field;
-    }
-
-    protected static object
-    CreatePlainObject(Type type, string name, Transform parent)
-    {
-        GameObject gameObject = new GameObject(name);
-        gameObject.transform.SetParent(parent, false);
-        if (type == typeof(GameObject))
-        {
-            return gameObject;
-        }
-        if (type == typeof(Transform))
-        {
-            return gameObject.transform;
-        }
-        return gameObject.AddComponent(type);
+        Component scene = (Component)Resources.Load(SCENES_PATH + entry.name, type);
+        GameObject copy = Instantiate(scene.gameObject);
+        copy.name = entry.name;
+        return copy.GetComponent(type);
     }
 }

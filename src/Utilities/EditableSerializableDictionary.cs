@@ -9,11 +9,16 @@ namespace Utilities
     /// edits) by OnAfterDeserialize.
     /// </summary>
     [Serializable]
-    public class EditableSerializableDictionary<TKey, TValue, TPair> : Dictionary<TKey, TValue>
+    public class EditableSerializableDictionary<TKey, TValue, TPair> : Dictionary<TKey, TValue>, ISerializationCallbackReceiver
         where TPair : SerializableKeyValuePair<TKey, TValue>
     {
         [SerializeField]
         protected List<TPair> m_KeyValuePairList = new List<TPair>();
+
+        public void
+        OnBeforeSerialize()
+        {
+        }
 
         /// <summary>
         /// Rebuilds the dictionary from the list; a key seen again keeps its first value.
