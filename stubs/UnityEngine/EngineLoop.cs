@@ -20,7 +20,7 @@ namespace UnityEngine
         public static int FrameCount { get { return Time.frameCount; } }
 
         /// <summary>One frame: Start for the new, Update, trigger messages (Physics, on where Update left things), coroutines,
-        /// TweenUpdate, LateUpdate, end of frame, destroys.</summary>
+        /// TweenUpdate, LateUpdate, OnGUI, end of frame, destroys.</summary>
         public static void
         Step()
         {
@@ -39,6 +39,7 @@ namespace UnityEngine
             Coroutine.Tick(false);
             TweenUpdate?.Invoke(Time.deltaTime);
             SendRunning("LateUpdate");
+            SendRunning("OnGUI");
             Coroutine.Tick(true);
             for (int i = 0; i < s_Destroys.Count; i++)
             {

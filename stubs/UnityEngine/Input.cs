@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: Input, the touch screen; the host or a test queues touches for the next frame.
+// Stands in for the Unity engine: Input, the touch screen and the keys; the host or a test queues touches and key
+// presses for the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +11,12 @@ namespace UnityEngine
         Stationary,
         Ended,
         Canceled
+    }
+
+    /// <summary>The keys the game reads (Android's back button comes as Escape).</summary>
+    public enum KeyCode
+    {
+        Escape = 27
     }
 
     public struct Touch
@@ -26,6 +33,8 @@ namespace UnityEngine
         static List<Touch> s_Queued = new List<Touch>();
         static Touch[] s_Touches = new Touch[0];
         static Dictionary<int, Vector2> s_LastPositions = new Dictionary<int, Vector2>();
+        static List<KeyCode> s_QueuedKeys = new List<KeyCode>();
+        static List<KeyCode> s_KeysDown = new List<KeyCode>();
 
         /// <summary>A touch seen by touches/GetTouch/touchCount during the next EngineLoop.Step only.</summary>
         public static void
@@ -35,6 +44,19 @@ namespace UnityEngine
             Vector2 delta = phase != TouchPhase.Began && s_LastPositions.TryGetValue(fingerId, out last) ? screenPosition - last : Vector2.zero;
             s_LastPositions[fingerId] = screenPosition;
             s_Queued.Add(new Touch { fingerId = fingerId, position = screenPosition, deltaPosition = delta, phase = phase, tapCount = 1 });
+        }
+
+        /// <summary>A key pressed during the next EngineLoop.Step only.</summary>
+        public static void
+        QueueKey(KeyCode key)
+        {
+            s_QueuedKeys.Add(key);
+        }
+
+        public static bool
+        GetKeyDown(KeyCode key)
+        {
+            return s_KeysDown.Contains(key);
         }
 
         public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
@@ -60,6 +82,8 @@ namespace UnityEngine
         {
             s_Touches = s_Queued.ToArray();
             s_Queued.Clear();
+            s_KeysDown = new List<KeyCode>(s_QueuedKeys);
+            s_QueuedKeys.Clear();
             if (s_Touches.Length > 0)
             {
                 mousePosition = s_Touches[0].position;
@@ -72,6 +96,8 @@ namespace UnityEngine
             s_Queued.Clear();
             s_Touches = new Touch[0];
             s_LastPositions.Clear();
+            s_QueuedKeys.Clear();
+            s_KeysDown.Clear();
             mousePosition = Vector3.zero;
         }
     }
