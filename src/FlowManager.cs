@@ -133,6 +133,18 @@ public class FlowManager : SingletonComponent<FlowManager>
     }
 
     /// <summary>
+    /// The device's back button (Escape on Android) does what the current view set.
+    /// </summary>
+    protected virtual void
+    Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape) && OnBackButtonPressed != null)
+        {
+            OnBackButtonPressed();
+        }
+    }
+
+    /// <summary>
     /// Leaves the game for the device's home screen.
     /// </summary>
     public void
