@@ -1,6 +1,11 @@
 // The start: does Unity's part. It creates the first scene's objects from the game's own classes,
-// triggers the flow's first view and steps the player loop frame by frame.
-// Usage: dotnet run --project host -- [frames (default 300)] [--save DIR (default ~/.train-track-builder)]
+// triggers the flow's first view and steps the player loop frame by frame, playing the player's input.
+// Usage: dotnet run --project host -- [frames] [--input FILE|-] [--screen WxH (default 2048x1536)]
+//        [--save DIR (default ~/.train-track-builder)]
+// Input lines (HostDevice) are played from FILE, from the standard input with "-", or from the
+// standard input when it is not a terminal and no frame count is given; the frames given (none by
+// default) are stepped first. With no input it steps the frames given (default 300). At quit or
+// at the input's end the app quits, so the save is written.
 using System;
 using System.IO;
 using System.Reflection;
@@ -11,7 +16,8 @@ public static class Program
     public static int
     Main(string[] args)
     {
-        int frames = 300;
+        int? frames = null;
+        string input = null;
         string saveDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".train-track-builder");
         for (int i = 0; i < args.Length; i++)
         {
@@ -19,20 +25,56 @@ public static class Program
             {
                 saveDir = args[++i];
             }
+            else if (args[i] == "--input" && i + 1 < args.Length)
+            {
+                input = args[++i];
+            }
+            else if (args[i] == "--screen" && i + 1 < args.Length)
+            {
+                string[] size = args[++i].Split('x');
+                Screen.width = int.Parse(size[0]);
+                Screen.height = int.Parse(size[1]);
+            }
             else
             {
                 frames = int.Parse(args[i]);
             }
         }
+        if (input == null && frames == null && Console.IsInputRedirected)
+        {
+            input = "-";
+        }
 
         Setup(saveDir);
         FlowManager.Instance.TriggerAction("START");
-        EngineLoop.Step(frames);
+        EngineLoop.Step(frames ?? (input == null ? 300 : 0));
+
+        bool quit = false;
+        if (input != null)
+        {
+            TextReader reader = input == "-" ? Console.In : new StreamReader(input);
+            HostDevice device = new HostDevice(Console.Out);
+            string line;
+            for (int number = 1; !quit && (line = reader.ReadLine()) != null; number++)
+            {
+                try
+                {
+                    quit = !device.Play(line);
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                {
+                    Console.Error.WriteLine("input line " + number + " not understood (" + e.Message + "): " + line);
+                }
+            }
+        }
 
         View view = FlowManager.Instance.CurrentView;
-        Console.WriteLine("start: " + frames + " frames stepped, current view " + (view != null ? view.ViewKey : "none"));
-        // The app is closed: what keeps state saves it.
-        EngineLoop.SendApplicationQuit();
+        Console.WriteLine("start: " + Time.frameCount + " frames stepped, current view " + (view != null ? view.ViewKey : "none"));
+        if (!quit)
+        {
+            // The app is closed: what keeps state saves it.
+            EngineLoop.SendApplicationQuit();
+        }
         return 0;
     }
 
