@@ -66,7 +66,7 @@ public class MainMenuJobTests
         BuilderMode played = ToolProvider.GetCurrentBuilderMode();
         Assert.Equal("4242", played.ID);
         Assert.Single(played.SnapGridObjects);
-        Assert.Same(flow.transform, played.transform.parent);
+        Assert.True(played.transform.IsChildOf(flow.CurrentView.transform));
         Assert.Same(view.RoomEnvironmentHandler, FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")["ROOM_ENVIRONMENT_HANDLER"]);
     }
 

@@ -21,16 +21,10 @@ public class StoreTests
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
 
-        GameObject root = new GameObject("Store");
-        root.SetActive(false);
-        StoreLorvoliaView store = root.AddComponent<StoreLorvoliaView>();
-        TestScene.Fill(store, "m_RemoveAdsText", "m_CloseButton", "m_WhiteScreen", "m_BoxLoader", "m_Foreground", "m_RemoveAdsForeground",
-            "m_CloseButtonUIPanel", "m_PackTitleUIPanel", "m_RemoveAdsPanel", "m_StoreButton", "m_StoreButton.m_Button", "m_UnlockAll",
-            "m_UnlockAll.m_Button", "m_UnlockAll.m_UnlockAllPanel", "m_UnlockAll.m_BackgroundMateriel");
+        StoreLorvoliaView store = Object.Instantiate(Resources.Load<StoreLorvoliaView>("Scenes/Store"));
         GameObject box = new GameObject(PACK);
         box.SetActive(false);
         TestScene.Set(store, "m_Box", box.AddComponent<Box>());
-        root.SetActive(true);
         typeof(StoreLorvoliaView).GetMethod("ActivateBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, null);
         EngineLoop.SendApplicationFocus(false);
     }

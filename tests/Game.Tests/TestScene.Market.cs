@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using AppStore;
 using UnityEngine;
@@ -17,18 +18,6 @@ public static partial class TestScene
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         return flow;
-    }
-
-    /// <summary>
-    /// Gives the listed serialized fields plain objects, as the flow table's "fields" do.
-    /// </summary>
-    public static void Fill(Component owner, params string[] specs)
-    {
-        MethodInfo fill = typeof(FlowManager).GetMethod("FillField", BindingFlags.NonPublic | BindingFlags.Static);
-        foreach (string spec in specs)
-        {
-            fill.Invoke(null, new object[] { owner, spec });
-        }
     }
 
     /// <summary>
@@ -52,7 +41,12 @@ public static partial class TestScene
     public static void SeedBoxPayoff(int items)
     {
         BoxPayoff payoff = ScaffoldPrefab<BoxPayoff>("prefabs/StoreBoxes/BoxPayoff");
-        Fill(payoff, "m_BoxItemsAnchors:" + items);
+        List<Transform> anchors = new List<Transform>();
+        for (int i = 0; i < items; i++)
+        {
+            anchors.Add(Child(payoff.gameObject, "Anchor" + i, true).transform);
+        }
+        Set(payoff, "m_BoxItemsAnchors", anchors);
         ScaffoldPrefab<BoxPayoff2DItem>("prefabs/StoreBoxes/BoxPayoffItem");
     }
 
