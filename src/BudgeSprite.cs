@@ -4,6 +4,7 @@ using UnityEngine;
 /// A sprite drawn on this object's mesh (MeshRenderer): one of its atlas's sprites, tinted by a
 /// colour (vertex colours, so the material is shared).
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class BudgeSprite : MonoBehaviour
 {
     [SerializeField]

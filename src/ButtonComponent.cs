@@ -3,8 +3,9 @@ using UnityEngine;
 /// <summary>
 /// A button pressed by touch: a touch starting on it presses it (OnButtonDown), one leaving it
 /// cancels the press, one ending on it releases (OnButtonUp) and fires it (OnButtonFire). Each
-/// change of State is sent to its observers.
+/// change of State is sent to its observers. It is touched on its collider.
 /// </summary>
+[RequireComponent(typeof(BoxCollider))]
 public class ButtonComponent : Subject, ITouchable
 {
     public enum ButtonState
