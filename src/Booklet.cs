@@ -743,6 +743,7 @@ public class Booklet : MonoBehaviour
         }
 
         m_BuilderMode = BuilderMode.GetEmptyBuilderMode();
+        ToolProvider.SetCurrentBuilderMode(m_BuilderMode);
         m_BuilderMode.Initialize(BlueprintId,true, true);
         m_BuilderMode.LoadGrid(false, true);
 

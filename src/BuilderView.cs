@@ -312,6 +312,7 @@ public class BuilderView : View
 			isComingFromMainMenu = false;
 
 			m_BuilderMode = BuilderMode.GetEmptyBuilderMode();
+			ToolProvider.SetCurrentBuilderMode(m_BuilderMode);
 			m_BuilderMode.Initialize(SaveManager.Instance.Load("LastSavedBuilderId", "EmptyBuilder"), false, true);
 
 			//This will load the last savedBuilder.

@@ -309,8 +309,8 @@ public class GearSpawner : MonoBehaviour
 
 	public void StopAllGearTimer()
 	{
-		m_SpawnTimer?.Stop();
-		m_ReminderTimer?.Stop();
+		m_SpawnTimer.Stop();
+		m_ReminderTimer.Stop();
 	}
 
 	public void RestartTimer()
@@ -462,10 +462,6 @@ public class GearSpawner : MonoBehaviour
 	/// </summary>
 	private void UpdateTimersWithGameMode(GameEnums.eGameMode newGameMode)
 	{
-		if (!m_IsInit)
-		{
-			return;
-		}
 		if (newGameMode == GameEnums.eGameMode.BUILD_MODE)
 		{
 			ResumeTimers();

@@ -40,6 +40,32 @@ public class ProgressJobTests
     }
 
     [Fact]
+    public void GearsSpawnOnABookletPlayedFromTheMenuAndAgainBackFromTheCollection()
+    {
+        // J10, J25, J28
+        FlowManager flow = NewMainMenuScene(NewGameFlow());
+        SeedTabs();
+        SeedCollection("COUNTRYSIDE", "Lorvolia", "LorvoliaClassic");
+        SeedBlueprint(BLUEPRINT, 2, 1, (1, "StraightHorizontal"), (2, "StraightHorizontal"));
+        SaveManager.Instance.Save("LastSavedBuilderId", BLUEPRINT);
+        OpenMainMenu(flow);
+        EngineLoop.Step(60);
+        FieldOf<UIButton>(ToolProvider.GetMainMenuUIController(), "m_PlayButton").OnButtonFire();
+        EngineLoop.Step(60);
+        Assert.IsType<BuilderView>(flow.CurrentView);
+        Drop(ToolProvider.GetCurrentBuilderMode(), "StraightHorizontal", TRACKS, 1);
+        NextGear(ToolProvider.GetCurrentBuilderMode().GearSpawner);
+
+        flow.TriggerAction("GO_TO_COLLECTION");
+        EngineLoop.Step(30);
+        Press(FieldOf<UIButton>(Assert.IsType<Collection>(flow.CurrentView), "m_BackButton"));
+        EngineLoop.Step(5);
+
+        Assert.IsType<BuilderView>(flow.CurrentView);
+        NextGear(ToolProvider.GetCurrentBuilderMode().GearSpawner);
+    }
+
+    [Fact]
     public void WithNothingLeftToWinForFreeTheBagIsLockedAndTappingItOpensTheStoreOnTheTopPack()
     {
         // J26

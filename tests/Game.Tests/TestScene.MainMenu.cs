@@ -14,11 +14,12 @@ public static partial class TestScene
     /// <summary>
     /// A save past the FTUX on a device rated HIGH, a store that owns nothing, the first scene's managers, and the main
     /// menu's scene and the prefabs its tray loads (tray item, table, room, booklet, store boxes,
-    /// builder mode), as the project holds them. Returns the flow, no view open yet.
+    /// builder mode), as the project holds them, in the first scene given or a new one. Returns the
+    /// flow, no view open yet.
     /// </summary>
-    public static FlowManager NewMainMenuScene()
+    public static FlowManager NewMainMenuScene(FlowManager flow = null)
     {
-        FlowManager flow = NewFirstScene();
+        flow = flow ?? NewFirstScene();
         InAppStore.Instance.UpdateStore();
         WinnableObjectManager.Instance.LoadWinnableItems();
         SaveManager.Instance.Save("FTUX_COMPLETED", true);

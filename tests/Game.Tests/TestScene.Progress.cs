@@ -91,13 +91,11 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// The map the main menu hands the game scene: made from the builder mode prefab (its gears
-    /// seeded), current, initialized, its grid loaded (a blueprint's as its booklet loads it, else
-    /// empty).
+    /// The map the main menu hands the game scene: made from the builder mode prefab, current,
+    /// initialized, its grid loaded (a blueprint's as its booklet loads it, else empty).
     /// </summary>
     public static BuilderMode SelectMap(string id)
     {
-        SeedGears(Resources.Load<BuilderMode>(BUILDER_MODE_PREFAB).GearSpawner);
         BuilderMode map = BuilderMode.GetEmptyBuilderMode();
         ToolProvider.SetCurrentBuilderMode(map);
         map.Initialize(id, true, true);
