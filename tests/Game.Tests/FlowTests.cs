@@ -106,15 +106,14 @@ public class FlowTests
 
         GenericFunctions.ShowAgeGate(() => passed = true, "Store");
         EngineLoop.Step(2);
-        TelraTia.AgeGates.AgeGateView gate = Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView);
-        gate.Answer(false);
+        TestScene.AnswerAgeGate(flow, false);
         EngineLoop.Step();
         Assert.False(passed);
         Assert.Equal("CLOSE", flow.LastUsedActionKey);
 
         GenericFunctions.ShowAgeGate(() => passed = true, "Store");
         EngineLoop.Step(2);
-        ((TelraTia.AgeGates.AgeGateView)flow.CurrentView).Answer(true);
+        TestScene.AnswerAgeGate(flow, true);
         EngineLoop.Step();
 
         Assert.True(passed);

@@ -63,7 +63,7 @@ public class MarketJobTests : System.IDisposable
         AppStoreStandIn.SimulatePurchaseApproved(MINI);
         TestScene.TapOnly(buy.UIButton);
         EngineLoop.Step(2);
-        ((TelraTia.AgeGates.AgeGateView)flow.CurrentView).Answer(true);
+        TestScene.AnswerAgeGate(flow, true);
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
         Assert.Equal(MINI, SaveManager.Instance.Load("NewItemsInCollection", ""));
         EngineLoop.Step(30 * 5);
@@ -95,7 +95,7 @@ public class MarketJobTests : System.IDisposable
         BudgeInternetReachability.Instance.IsInternetReachable = true;
         TestScene.TapOnly(buy);
         EngineLoop.Step(2);
-        Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(false);
+        TestScene.AnswerAgeGate(flow, false);
         EngineLoop.Step(60);
 
         Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
@@ -114,7 +114,7 @@ public class MarketJobTests : System.IDisposable
         AppStoreStandIn.SimulatePurchaseApproved("UNLOCK_ALL");
         TestScene.TapOnly(TestScene.FieldOf<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
         EngineLoop.Step(2);
-        Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(true);
+        TestScene.AnswerAgeGate(flow, true);
 
         Assert.False(GenericFunctions.IsPackLockedInStore("WINTER_WONDERLAND"));
         Assert.Contains("IceBridgeVertical", WinnableObjectManager.Instance.FreeAndUnlockedItems);
@@ -333,7 +333,7 @@ public class MarketJobTests : System.IDisposable
         {
             TestScene.TapOnly(settings);
             EngineLoop.Step(15);
-            Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView).Answer(passed);
+            TestScene.AnswerAgeGate(flow, passed);
             EngineLoop.Step(3);
         }
 

@@ -78,6 +78,17 @@ public static partial class TestScene
     }
 
     /// <summary>
+    /// The adult reads the age gate's sum and taps the right number, or a wrong one.
+    /// </summary>
+    public static void AnswerAgeGate(FlowManager flow, bool right)
+    {
+        TelraTia.AgeGates.AgeGateView gate = Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView);
+        string[] sum = gate.transform.Find("Question").GetComponent<TextMesh>().text.Split(' ');
+        string answer = (int.Parse(sum[0]) * int.Parse(sum[2])).ToString();
+        Touch(OnScreen(System.Array.Find(gate.GetComponentsInChildren<UIButton>(), b => b.name.StartsWith("Number") && (b.GetComponent<TextMesh>().text == answer) == right)));
+    }
+
+    /// <summary>
     /// The app starts again on the same device: the save is written and read back.
     /// </summary>
     public static void Relaunch()

@@ -13,7 +13,8 @@ namespace TelraTia.AgeGates
         {
             SUCCESS,
             PASSED = SUCCESS,
-            FAILED
+            FAILED,
+            CANCELLED
         }
     }
 }
