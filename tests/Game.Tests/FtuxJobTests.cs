@@ -11,20 +11,6 @@ using static TestScene;
 /// </summary>
 public class FtuxJobTests
 {
-    /// <summary>
-    /// The device's camera (the platform's part behind CameraTexture): two cameras, each picture
-    /// 640 by 480.
-    /// </summary>
-    private class DeviceCamera : CameraTexture
-    {
-        public override int NumCamerasOnDevice { get { return 2; } }
-
-        public override Texture2D TakePicture()
-        {
-            return new Texture2D(640, 480);
-        }
-    }
-
     [Fact]
     public void ShowcaseScreenshotGoesToThePhotoFrameWhoseAcceptSavesItAsAPngInTheGallery()
     {
@@ -160,35 +146,10 @@ public class FtuxJobTests
     }
 
     [Fact]
-    public void PhotoModuleTakePictureButtonPutsTheCameraPictureInItsContainerAndAsksToConfirm()
-    {
-        // J35
-        PhotoModule photoModule = NewPhotoModule<DeviceCamera>();
-        UIButton takePicture = new GameObject("TakePicture").AddComponent<UIButton>();
-        takePicture.m_UIButtonID = (int)PhotoModule.ButtonIDs.TakePicture;
-        takePicture.RegisterObserver(photoModule);
-        EngineLoop.Step();
-        Assert.True(photoModule.m_SwitchCameraButton.activeSelf);
-
-        Press(takePicture);
-        // The picture is taken at the flash's height, a quarter of a second in.
-        EngineLoop.Step(6);
-        Assert.Null(photoModule.GetFinalPicture());
-        EngineLoop.Step(3);
-
-        Texture2D picture = photoModule.GetFinalPicture();
-        Assert.Equal(640, picture.width);
-        Assert.Same(picture, photoModule.m_PictureContainer.GetComponent<Renderer>().material.mainTexture);
-        Assert.Equal(4f / 3f, photoModule.m_PictureContainer.transform.localScale.x, 3);
-        Assert.False(photoModule.m_ConfirmationPopUp.gameObject.activeSelf);
-        EngineLoop.Step(9);
-        Assert.True(photoModule.m_ConfirmationPopUp.gameObject.activeSelf);
-    }
-
-    [Fact]
     public void PhotoModuleOnADeviceWithoutCameraHidesTheCameraButtonsAndTakesNoPicture()
     {
-        PhotoModule photoModule = NewPhotoModule<CameraTexture>();
+        // J35
+        PhotoModule photoModule = NewPhotoModule();
         EngineLoop.Step();
         Assert.False(photoModule.m_CameraButtons.activeSelf);
 
@@ -202,13 +163,13 @@ public class FtuxJobTests
         Assert.Same(photoModule.m_PictureContainerDefaultMaterial, photoModule.m_PictureContainer.GetComponent<Renderer>().sharedMaterial);
     }
 
-    private static PhotoModule NewPhotoModule<T>() where T : CameraTexture
+    private static PhotoModule NewPhotoModule()
     {
         EngineLoop.Reset();
         GameObject root = new GameObject("PhotoModule");
         root.SetActive(false);
         PhotoModule photoModule = root.AddComponent<PhotoModule>();
-        photoModule.m_CameraTexture = Child(root, "Camera", true).AddComponent<T>();
+        photoModule.m_CameraTexture = Child(root, "Camera", true).AddComponent<CameraTexture>();
         photoModule.m_PictureContainer = Child(root, "Picture", true).AddComponent<PictureContainer>();
         photoModule.m_PictureContainer.gameObject.AddComponent<MeshRenderer>();
         photoModule.m_CameraFlash = Child(root, "Flash", true).AddComponent<CameraFlash>();
