@@ -1,3 +1,4 @@
+// Stands in for the network (in src because it derives from the game's SingletonComponent).
 using UnityEngine;
 
 /// <summary>

@@ -1,3 +1,4 @@
+// Stands in for the remote configuration service (in src because it derives from the game's Singleton).
 /// <summary>
 /// Remote configuration values. The remote service can't be reached here, so each value is the
 /// default its caller passes.

@@ -32,12 +32,6 @@ namespace DG.Tweening
         }
 
         public static bool
-        IsActive(this Tween t)
-        {
-            return t.m_Active;
-        }
-
-        public static bool
         IsPlaying(this Tween t)
         {
             return t.m_Active && t.m_Playing && !t.m_Complete;

@@ -1,4 +1,4 @@
-// Stand-in for the OS permissions plug-in: a device whose user has granted every permission.
+// Stand-in for the OS permissions plug-in: a device whose user has granted the camera (the one permission the game asks).
 public static class Permissions
 {
     public enum eMediaType

@@ -120,10 +120,7 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.Number ? (int)e.Value.GetDouble() : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.Number ? (float)e.Value.GetDouble() : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { JsonElement? e = Get(key); return e?.ValueKind == JsonValueKind.String ? e.Value.GetString() : defaultValue; }
         public static bool HasKey(string key) { return Values().ContainsKey(key); }
 
         internal static void
@@ -145,12 +142,6 @@ namespace UnityEngine
         Log(object message, Object context = null)
         {
             Console.WriteLine(message);
-        }
-
-        public static void
-        LogFormat(string format, params object[] args)
-        {
-            Console.WriteLine(string.Format(format, args));
         }
 
         public static void

@@ -40,12 +40,6 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
-        public T[]
-        GetComponents<T>()
-        {
-            return m_GameObject.GetComponents<T>();
-        }
-
         public T
         GetComponentInChildren<T>(bool includeInactive = false)
         {

@@ -41,42 +41,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_End;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            m_End = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_End; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         enum Wait { NextFrame, Seconds, EndOfFrame, Other }

@@ -17,8 +17,6 @@ namespace UnityEngine
         /// <summary>Ticked once a frame after the coroutines with the frame's deltaTime (DOTween's hook).</summary>
         public static event Action<float> TweenUpdate;
 
-        public static int FrameCount { get { return Time.frameCount; } }
-
         /// <summary>One frame: Start for the new, Update, trigger messages (Physics, on where Update left things), coroutines,
         /// TweenUpdate, LateUpdate, end of frame, destroys.</summary>
         public static void

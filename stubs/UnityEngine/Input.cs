@@ -27,7 +27,7 @@ namespace UnityEngine
         static Touch[] s_Touches = new Touch[0];
         static Dictionary<int, Vector2> s_LastPositions = new Dictionary<int, Vector2>();
 
-        /// <summary>A touch seen by touches/GetTouch/touchCount during the next EngineLoop.Step only.</summary>
+        /// <summary>A touch seen by touches/touchCount during the next EngineLoop.Step only.</summary>
         public static void
         QueueTouch(int fingerId, Vector2 screenPosition, TouchPhase phase)
         {
@@ -42,12 +42,6 @@ namespace UnityEngine
 
         /// <summary>Where the first touch of the latest frame that had one was (the mouse follows touch 0).</summary>
         public static Vector3 mousePosition { get; private set; }
-
-        public static Touch
-        GetTouch(int index)
-        {
-            return s_Touches[index];
-        }
 
         public static bool
         GetMouseButton(int button)

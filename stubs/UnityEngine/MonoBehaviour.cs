@@ -75,12 +75,6 @@ namespace UnityEngine
         {
             Coroutine.StopWhere(c => c.m_Owner == this);
         }
-
-        public static void
-        print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public class ScriptableObject : Object

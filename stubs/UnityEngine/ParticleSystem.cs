@@ -21,12 +21,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private bool m_Playing;
-        private bool m_Paused;
         private Particle[] m_Particles = new Particle[0];
         private MinMaxGradient m_StartColor = Color.white;
         private MinMaxCurve m_StartDelay = 0f;
         private MinMaxCurve m_StartLifetime = 5f;
-        private bool m_EmissionEnabled = true;
         private MinMaxCurve m_RateOverTime = 10f;
         private Burst[] m_Bursts = new Burst[0];
         private bool m_ShapeEnabled = true;
@@ -34,7 +32,6 @@ namespace UnityEngine
         private Mesh m_ShapeMesh;
         private MeshRenderer m_ShapeMeshRenderer;
         private float m_ShapeRadius = 1f;
-        private bool m_RotationEnabled;
         private Vector3 m_RotationMultiplier;
 
         public struct MinMaxCurve
@@ -61,7 +58,6 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
         }
 
         public struct MainModule
@@ -77,7 +73,6 @@ namespace UnityEngine
         {
             private readonly ParticleSystem m_System;
             internal EmissionModule(ParticleSystem system) { m_System = system; }
-            public bool enabled { get { return m_System.m_EmissionEnabled; } set { m_System.m_EmissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return m_System.m_RateOverTime; } set { m_System.m_RateOverTime = value; } }
             public void SetBursts(Burst[] bursts) { m_System.m_Bursts = (Burst[])bursts.Clone(); }
         }
@@ -97,7 +92,6 @@ namespace UnityEngine
         {
             private readonly ParticleSystem m_System;
             internal RotationOverLifetimeModule(ParticleSystem system) { m_System = system; }
-            public bool enabled { get { return m_System.m_RotationEnabled; } set { m_System.m_RotationEnabled = value; } }
             public float xMultiplier { get { return m_System.m_RotationMultiplier.x; } set { m_System.m_RotationMultiplier.x = value; } }
             public float yMultiplier { get { return m_System.m_RotationMultiplier.y; } set { m_System.m_RotationMultiplier.y = value; } }
             public float zMultiplier { get { return m_System.m_RotationMultiplier.z; } set { m_System.m_RotationMultiplier.z = value; } }
@@ -112,29 +106,20 @@ namespace UnityEngine
         public float emissionRate { get { return m_RateOverTime.constant; } set { m_RateOverTime = value; } }
 
         public float time { get; set; }
-        public bool isPlaying { get { return m_Playing && !m_Paused; } }
+        public bool isPlaying { get { return m_Playing; } }
         public int particleCount { get { return m_Particles.Length; } }
 
         public void
         Play(bool withChildren = true)
         {
             m_Playing = true;
-            m_Paused = false;
             ForChildren(withChildren, p => p.Play(false));
-        }
-
-        public void
-        Pause(bool withChildren = true)
-        {
-            m_Paused = m_Playing;
-            ForChildren(withChildren, p => p.Pause(false));
         }
 
         public void
         Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             m_Playing = false;
-            m_Paused = false;
             time = 0f;
             if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
             {

@@ -43,10 +43,9 @@ namespace UnityEngine
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         internal virtual bool
-        Raycast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        Raycast(Ray ray, float inflate, out float distance)
         {
             distance = 0f;
-            normal = Vector3.zero;
             return false;
         }
     }
@@ -62,15 +61,13 @@ namespace UnityEngine
         /// <summary>Slab test in the box's local space (the box grown by inflate world units for sphere casts); a ray
         /// starting inside the box misses it, as in Unity.</summary>
         internal override bool
-        Raycast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        Raycast(Ray ray, float inflate, out float distance)
         {
             Vector3 o = transform.InverseTransformPoint(ray.origin);
             Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
             Vector3 scale = transform.lossyScale;
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            int axis = 0;
             distance = 0f;
-            normal = Vector3.zero;
             for (int i = 0; i < 3; i++)
             {
                 float half = size[i] * 0.5f + (scale[i] == 0f ? 0f : inflate / Math.Abs(scale[i]));
@@ -84,11 +81,7 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
-                if (Math.Min(t1, t2) > tMin)
-                {
-                    tMin = Math.Min(t1, t2);
-                    axis = i;
-                }
+                tMin = Math.Max(tMin, Math.Min(t1, t2));
                 tMax = Math.Min(tMax, Math.Max(t1, t2));
             }
             if (tMax < Math.Max(tMin, 0f) || (tMin < 0f && inflate == 0f))
@@ -96,9 +89,6 @@ namespace UnityEngine
                 return false;
             }
             distance = Math.Max(tMin, 0f);
-            Vector3 n = Vector3.zero;
-            n[axis] = d[axis] > 0f ? -1f : 1f;
-            normal = (transform.rotation * n).normalized;
             return true;
         }
     }
@@ -146,11 +136,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
@@ -176,12 +163,6 @@ namespace UnityEngine
         Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        }
-
-        public static RaycastHit[]
-        RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Cast(ray, 0f, maxDistance, layerMask);
         }
 
         /// <summary>A ray cast against the boxes grown by the radius.</summary>
@@ -264,9 +245,9 @@ namespace UnityEngine
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0
-                    && c.Raycast(ray, radius, out float distance, out Vector3 normal) && distance <= maxDistance)
+                    && c.Raycast(ray, radius, out float distance) && distance <= maxDistance)
                 {
-                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), normal = normal, distance = distance, collider = c });
+                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = c });
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));

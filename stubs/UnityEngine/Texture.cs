@@ -46,11 +46,8 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            format = textureFormat;
             m_Pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get; private set; }
 
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
         public void Apply() { }
@@ -197,13 +194,8 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
         public static RenderTexture active { get; set; }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
     }
 }
