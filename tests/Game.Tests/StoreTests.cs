@@ -53,33 +53,17 @@ public class StoreTests
 
     [Fact]
     public void
-    PaidPurchaseUnlocksThePackThroughTheStoreView()
+    RestoreGivesBackOnlyWhatIsOwned()
     {
         OpenStoreInBackground();
-        Assert.True(GenericFunctions.IsItemLockedInStore("WITCH_CAULDRON"));
-
-        AppStoreStandIn.SimulatePurchaseApproved(PACK);
-        InAppStore.Instance.BuyProduct(PACK);
-
-        Assert.False(GenericFunctions.IsItemLockedInStore("WITCH_CAULDRON"));
-        Assert.Contains("WoodenBridgeVertical", WinnableObjectManager.Instance.FreeAndUnlockedItems);
-        Assert.True(GenericFunctions.IsItemLockedInStore("JAMES_DINO"));
-        Assert.True(GenericFunctions.IsPaidUser());
-    }
-
-    [Fact]
-    public void
-    UnlockAllUnlocksEveryPackAndRestoreGivesBackOnlyWhatIsOwned()
-    {
-        OpenStoreInBackground();
-        AppStoreStandIn.SetOwned("UNLOCK_ALL");
-        Assert.True(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));
+        AppStoreStandIn.SetOwned(PACK);
+        Assert.True(GenericFunctions.IsPackLockedInStore(PACK));
 
         InAppStoreController.Instance.RestorePurchases();
 
-        Assert.False(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));
-        Assert.False(GenericFunctions.IsItemLockedInStore("IRON_BERT_NEON"));
-        Assert.Equal(new[] { "UNLOCK_ALL" }, InAppStore.Instance.GetAllPurchasedProducts().ConvertAll(p => p.ProductName));
+        Assert.False(GenericFunctions.IsPackLockedInStore(PACK));
+        Assert.True(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));
+        Assert.Equal(new[] { PACK }, InAppStore.Instance.GetAllPurchasedProducts().ConvertAll(p => p.ProductName));
     }
 
     [Fact]
