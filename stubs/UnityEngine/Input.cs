@@ -36,7 +36,7 @@ namespace UnityEngine
         static List<KeyCode> s_QueuedKeys = new List<KeyCode>();
         static List<KeyCode> s_KeysDown = new List<KeyCode>();
 
-        /// <summary>A touch seen by touches/GetTouch/touchCount during the next EngineLoop.Step only.</summary>
+        /// <summary>A touch seen by touches/touchCount during the next EngineLoop.Step only.</summary>
         public static void
         QueueTouch(int fingerId, Vector2 screenPosition, TouchPhase phase)
         {
@@ -64,12 +64,6 @@ namespace UnityEngine
 
         /// <summary>Where the first touch of the latest frame that had one was (the mouse follows touch 0).</summary>
         public static Vector3 mousePosition { get; private set; }
-
-        public static Touch
-        GetTouch(int index)
-        {
-            return s_Touches[index];
-        }
 
         public static bool
         GetMouseButton(int button)
