@@ -100,7 +100,11 @@ public static class Program
         SetField(mainCamera.AddComponent<CameraBackgroundHandler>(), "m_BackgroundRenderer", background.AddComponent<MeshRenderer>());
         GameObject guiCamera = new GameObject(CameraManager.GUI_CAMERA_NAME);
         guiCamera.transform.SetParent(cameras.transform, false);
-        guiCamera.AddComponent<Camera>();
+        // The interface camera sees a pixel as a unit, its interface in front of it, far from the board.
+        Camera gui = guiCamera.AddComponent<Camera>();
+        gui.orthographic = true;
+        gui.orthographicSize = Screen.height / 2f;
+        guiCamera.transform.position = new Vector3(0f, 0f, -5500f);
         AudioListener listener = guiCamera.AddComponent<AudioListener>();
         AudioListenerHandler handler = guiCamera.AddComponent<AudioListenerHandler>();
         SetField(handler, "m_AudioListenerType", GameEnums.eAudioListenerType.GUI_CAMERA);

@@ -138,14 +138,14 @@ namespace UnityEngine
     /// what no such rule knows: a field's value by its name (a number, text, enum name, [x, y, z] vector, a resource path
     /// for an asset, "#child/path" for a part elsewhere in the prefab, an object for a part with its own values, an array
     /// for a list, a count for a list of plain parts), and an object's "position", "rotation" (Euler), "scale", "layer"
-    /// (number or name), "tag", "active", "collider" or "trigger" (a box collider's size), "type" (the component, or a subclass of the
+    /// (number or name), "tag", "active", "collider" or "trigger" (a box collider's size), "mesh" (its blank mesh's size), "type" (the component, or a subclass of the
     /// field's type), "components" and "children" (objects no field names, by name, each with its "type").
     /// </summary>
     internal static class Placeholder
     {
         const int k_Depth = 6;
         const int k_ListParts = 3;
-        static readonly string[] k_ObjectKeys = { "type", "components", "position", "rotation", "scale", "layer", "tag", "active", "collider", "trigger", "children" };
+        static readonly string[] k_ObjectKeys = { "type", "components", "position", "rotation", "scale", "layer", "tag", "active", "collider", "trigger", "mesh", "children" };
 
         /// <summary>Part references ("#path") resolved once the prefab is built.</summary>
         [ThreadStatic] static List<Action> s_Links;
@@ -255,8 +255,9 @@ namespace UnityEngine
             MeshRenderer renderer = go.GetComponent<MeshRenderer>();
             if (renderer != null && go.GetComponent<MeshFilter>() == null)
             {
-                // Blank art: an empty mesh drawn with a plain material.
-                go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+                // Blank art: an empty mesh (of the data's "mesh" size) drawn with a plain material.
+                Vector3 size = data.HasValue && data.Value.TryGetProperty("mesh", out JsonElement mesh) ? (Vector3)Read(mesh, typeof(Vector3), null, null, 0) : Vector3.zero;
+                go.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, size) };
                 renderer.sharedMaterial = new Material((Shader)null);
             }
             foreach (Component c in go.m_Components.ToArray())
@@ -419,31 +420,23 @@ namespace UnityEngine
                 : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
             if (item != null)
             {
-                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(item));
-                if (v.ValueKind == JsonValueKind.Number)
+                int count = v.ValueKind == JsonValueKind.Number ? v.GetInt32() : v.GetArrayLength();
+                IList list = t.IsArray ? Array.CreateInstance(item, count) : (IList)Activator.CreateInstance(t);
+                for (int i = 0; i < count; i++)
                 {
-                    for (int i = 0; i < v.GetInt32() && Part(owner, item, name + i, null, depth) is object part; i++)
+                    int index = i;
+                    object part = v.ValueKind == JsonValueKind.Number ? Part(owner, item, name + i, null, depth)
+                        : Read(v[i], item, owner, name + i, depth, null, x => list[index] = x);
+                    if (t.IsArray)
+                    {
+                        list[i] = part;
+                    }
+                    else
                     {
                         list.Add(part);
                     }
                 }
-                else
-                {
-                    int i = 0;
-                    foreach (JsonElement e in v.EnumerateArray())
-                    {
-                        int index = list.Count;
-                        list.Add(null);
-                        list[index] = Read(e, item, owner, name + i++, depth, null, x => list[index] = x);
-                    }
-                }
-                if (!t.IsArray)
-                {
-                    return list;
-                }
-                Array a = Array.CreateInstance(item, list.Count);
-                list.CopyTo(a, 0);
-                return a;
+                return list;
             }
             object o = t.IsValueType || current == null ? Activator.CreateInstance(t, true) : current;
             if (v.ValueKind == JsonValueKind.Array)
