@@ -293,12 +293,12 @@ public class VOController
     //helper methods
 
     private static VoiceoverResource GetVOResource(string resourceName) {
-        // Empty names would otherwise be handed to VoiceoverResources.Load and cached.
+        // Empty names would otherwise be handed to Resources.Load and cached.
         if (resourceName == null || string.IsNullOrEmpty(resourceName)) {
             return null;
         }
         if (!m_VoiceOverResources.Keys.Contains(resourceName)) {
-            VoiceoverResource vRes = VoiceoverResources.Load(resourceName);
+            VoiceoverResource vRes = Resources.Load(VO_Path + resourceName) as VoiceoverResource;
             m_VoiceOverResources.Add(resourceName, vRes);
         }
         return m_VoiceOverResources[resourceName];
