@@ -55,8 +55,9 @@ public class BuildingJobTests
         TapTab(GameEnums.eGridObjectType.TRAIN);
 
         Assert.Equal(GameEnums.eGridObjectType.TRAIN, ui.CurrentTrayID);
-        // Skins not won are left out; the classic engine of a pack not bought is shown locked, last.
-        Assert.Equal(new[] { "LorvoliaClassic", "LorvoliaSpooky", "PercyClassic" }, TrayItems().ConvertAll(item => item.ItemId));
+        // Skins not won are left out; the classic engines of packs not bought are shown locked, last.
+        Assert.Equal(new[] { "LorvoliaClassic", "LorvoliaSpooky", "PercyClassic", "VictorClassic", "SpencerClassic", "JamesClassic", "GordonClassic",
+            "HiroClassic", "MillieClassic", "TobyClassic", "IronBertClassic" }, TrayItems().ConvertAll(item => item.ItemId));
         Assert.True(FieldOf<bool>(TrayItems()[2], "m_IsLocked"));
 
         // The container refuses a touch on an engine locked in the store.
