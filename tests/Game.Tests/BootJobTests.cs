@@ -13,12 +13,6 @@ using Xunit;
 /// </summary>
 public class BootJobTests
 {
-    /// <summary>
-    /// A map of two straight tracks.
-    /// </summary>
-    private const string TWO_TRACKS = "{\"GridWidth\":2,\"GridDepth\":1,\"RoamingIndexCount\":0,\"TrainCount\":0,"
-        + "\"TileIndex1\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},\"TileIndex2\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0}}";
-
     // J01
     [Fact]
     public void
@@ -78,12 +72,11 @@ public class BootJobTests
     IntroDropsTheThemedMapInThenGoesToFirstInstall()
     {
         FlowManager flow = TestScene.NewLaunchScene();
-        // The first boot's theme map.
-        TestScene.Seed(Global.BuilderModeSaveData.IntroMapPath + "IntroMapCountrySide", typeof(TextAsset), new TextAsset(TWO_TRACKS));
 
+        // The first boot's theme map: its loop's first straight.
         flow.TriggerAction("GO_TO_INTRO");
         EngineLoop.Step(2);
-        Tile tile = ToolProvider.GetCurrentBuilderMode().Grid.GetTileFromIndex(2);
+        Tile tile = ToolProvider.GetCurrentBuilderMode().Grid.GetTileFromIndex(12);
         Transform piece = tile.SnappedObject.transform;
         Assert.Equal(tile.transform.position.y + 11f, piece.position.y, 3);
         bool landed = false;
@@ -108,7 +101,6 @@ public class BootJobTests
         SaveManager.Instance.Save("SkipIntroPossible", true);
         SaveManager.Instance.Save("IntroTheme", (int)GameEnums.eTheme.WINTER);
         Global.Blueprints.BlueprintIds.ForEach(id => SaveManager.Instance.Save(id + FirstInstallView.BLUEPRINT_SCREENSHOT_SAVED, true));
-        TestScene.Seed(Global.BuilderModeSaveData.IntroMapPath + "IntroMapWinter", typeof(TextAsset), new TextAsset(TWO_TRACKS));
         // A later intro's train wears one of the theme's skins.
         foreach (string skin in new[] { "VICTOR_NIGHTTIME", "MILLIE_NIGHTTIME", "GORDON_CHILLIN", "TOBY_ADVENT" })
         {
@@ -163,7 +155,6 @@ public class BootJobTests
     {
         string blueprint = Global.Blueprints.BlueprintIds[0];
         Global.Blueprints.BlueprintIds.ForEach(id => SaveManager.Instance.Save(id + FirstInstallView.BLUEPRINT_SCREENSHOT_SAVED, id != blueprint));
-        TestScene.Seed(Global.BuilderModeSaveData.BlueprintMapPath + blueprint, typeof(TextAsset), new TextAsset(TWO_TRACKS));
 
         flow.TriggerAction("GO_TO_FIRST_INSTALL");
         for (int i = 0; i < 300 && flow.LastUsedActionKey != "GO_TO_MAIN_MENU"; i++)
