@@ -101,7 +101,7 @@ namespace TelraTia.AgeGates
             Camera camera = CameraManager.Instance.GUICamera;
             float depth = camera.nearClipPlane + 1f;
             float width = Vector3.Distance(camera.ScreenToWorldPoint(new Vector3(x, y, depth)), camera.ScreenToWorldPoint(new Vector3(x + BUTTON_SIZE, y, depth)));
-            part.AddComponent<BoxCollider>().size = new Vector3(width, width, width);
+            part.AddComponent<BoxCollider>().size = new Vector3(width, width, 1f);
             UIButton button = part.AddComponent<UIButton>();
             button.RegisterObserver(this);
             return button;
