@@ -54,7 +54,7 @@ public class CustomRateThisAppView : RateThisAppView
 	public override void GainFocus(Dictionary<string,object> parameters)
 	{
 		base.GainFocus(parameters);
-
+		OnReturnFromRateThisAppAgeGate(true);
 	}
 
 	public override void OnViewLoaded(Dictionary<string, object> parameters)

@@ -51,12 +51,19 @@ public class DialogBuilder
         }
     }
 
+    /// <summary>
+    /// The dialog's close button: its listeners, or with none the flow's CLOSE takes the dialog away.
+    /// </summary>
     public void
     Close()
     {
         if (Closed != null)
         {
             Closed();
+        }
+        else
+        {
+            FlowManager.Instance.TriggerAction("CLOSE");
         }
     }
 }

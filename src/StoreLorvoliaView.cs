@@ -191,6 +191,8 @@ public class StoreLorvoliaView : StoreView {
 
         m_CloseButton.gameObject.SetActive(false);
         m_CloseButton.RegisterObserver(this);
+        if (m_RestoreButton != null)
+            m_RestoreButton.RegisterObserver(this);
 
         // The material is copied so that the white fade changes only this renderer and not the
         // shared material.

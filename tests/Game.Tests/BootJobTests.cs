@@ -183,7 +183,6 @@ public class BootJobTests
         try
         {
             UserPreferences.Save("ANDROID_QUALITY", (int)Benchmark.BenchmarkQuality.LOW);
-            TestScene.SeedStore("SPOOKY_FOREST");
             flow.TriggerAction("GO_TO_DIALOG_PROMPT");
             EngineLoop.Step(2);
 

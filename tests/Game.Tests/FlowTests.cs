@@ -50,16 +50,16 @@ public class FlowTests
     public void
     PhotoframeCloseButtonTouchGoesBackToTheViewUnderIt()
     {
-        FlowManager flow = TestScene.NewFirstScene();
+        FlowManager flow = TestScene.NewMarketScene();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         bool? saved = null;
         flow.TriggerAction("GO_TO_PHOTOFRAME", new Dictionary<string, object> { { PhotoframeView.PHOTOFRAME_CALLBACK_KEY, (Action<bool>)(s => saved = s) } });
-        EngineLoop.Step(2);
+        EngineLoop.Step(30);
 
         PhotoframeView photoframe = Assert.IsType<PhotoframeView>(flow.CurrentView);
         Assert.Equal("DIALOG_PROMPT", flow.LastActiveViewKey);
-        TestScene.TapOnly(TestScene.FieldOf<UIButton>(photoframe, "m_CloseButton"));
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(photoframe, "m_CloseButton"));
         EngineLoop.Step();
 
         Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);

@@ -16,16 +16,12 @@ public class HostTests
     public void
     TapWhereTheScreenShowsTheCloseButtonClosesThePhotoframe()
     {
-        FlowManager flow = TestScene.NewFirstScene();
+        FlowManager flow = TestScene.NewMarketScene();
         flow.TriggerAction("GO_TO_DIALOG_PROMPT");
         EngineLoop.Step(2);
         bool? saved = null;
         flow.TriggerAction("GO_TO_PHOTOFRAME", new Dictionary<string, object> { { PhotoframeView.PHOTOFRAME_CALLBACK_KEY, (Action<bool>)(s => saved = s) } });
-        EngineLoop.Step(2);
-        // The close button's collider in front of the interface camera, as the photoframe's layout has it.
-        UIButton close = TestScene.FieldOf<UIButton>(flow.CurrentView, "m_CloseButton");
-        close.transform.position = CameraManager.Instance.GUICamera.ScreenToWorldPoint(new Vector3(300f, 200f, 50f));
-        close.gameObject.AddComponent<BoxCollider>();
+        EngineLoop.Step(30);
 
         StringWriter screen = new StringWriter();
         HostDevice device = new HostDevice(screen);
@@ -44,16 +40,14 @@ public class HostTests
     BackKeyClosesTheStore()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        TestScene.SeedStore(MINI);
-        flow.TriggerAction("GO_TO_STORE", new Dictionary<string, object> { { StoreLorvoliaView.STORE_PRODUCT_KEY, MINI } });
-        EngineLoop.Step(90);
-        View store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
+        View store = TestScene.OpenStoreBox(flow, menu, MINI);
 
         HostDevice device = new HostDevice(TextWriter.Null);
         device.Play("back");
-        device.Play("wait 60");
+        device.Play("wait 90");
 
         Assert.True(store == null);
-        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.Same(menu, flow.CurrentView);
     }
 }

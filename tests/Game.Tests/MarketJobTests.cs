@@ -22,46 +22,21 @@ public class MarketJobTests : System.IDisposable
         TelraTia.IxteLio.Marketing.StopMoreAppsButton(true);
     }
 
-    /// <summary>
-    /// GO_TO_STORE on the pack, its box opened.
-    /// </summary>
-    private static StoreLorvoliaView
-    OpenStore(FlowManager flow, string pack)
-    {
-        TestScene.SeedStore(pack);
-        flow.TriggerAction("GO_TO_STORE", new Dictionary<string, object> { { StoreLorvoliaView.STORE_PRODUCT_KEY, pack } });
-        EngineLoop.Step(90);
-        return Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
-    }
-
-    /// <summary>
-    /// The message of the dialog popup on top, which the player then confirms.
-    /// </summary>
-    private static string
-    ConfirmDialog(FlowManager flow)
-    {
-        EngineLoop.Step(2);
-        DialogBuilder dialog = (DialogBuilder)TestScene.FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters")[DialogBuilder.DIALOG_KEY];
-        dialog.Confirm();
-        EngineLoop.Step();
-        return dialog.MessageText;
-    }
-
     // J30
     [Fact]
     public void
     StoreOpensOnThePackAndAnApprovedPurchaseEndsInThePayoff()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        TestScene.SeedBoxPayoff(7);
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
 
-        StoreLorvoliaView store = OpenStore(flow, MINI);
+        StoreLorvoliaView store = TestScene.OpenStoreBox(flow, menu, MINI);
         CustomStoreBuyButton buy = TestScene.FieldOf<CustomStoreBuyButton>(store, "m_StoreButton");
         Assert.Equal(MINI, buy.name);
         Assert.True(TouchManager.Instance.IsHandlingTouches);
 
         AppStoreStandIn.SimulatePurchaseApproved(MINI);
-        TestScene.TapOnly(buy.UIButton);
+        TestScene.TapAt(buy.UIButton);
         EngineLoop.Step(2);
         TestScene.AnswerAgeGate(flow, true);
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
@@ -71,7 +46,7 @@ public class MarketJobTests : System.IDisposable
         Assert.NotNull(Object.FindObjectOfType<BoxPayoff>());
         EngineLoop.Step(30 * 10);
 
-        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.Same(menu, flow.CurrentView);
         Assert.Equal("STORE", flow.LastActiveViewKey);
         Assert.True(store == null);
     }
@@ -81,24 +56,25 @@ public class MarketJobTests : System.IDisposable
     BuyIsRefusedWhileRestrictedOrOfflineAndAFailedAgeGateClosesTheStoreUnpaid()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        StoreLorvoliaView store = OpenStore(flow, MINI);
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
+        StoreLorvoliaView store = TestScene.OpenStoreBox(flow, menu, MINI);
         UIButton buy = TestScene.FieldOf<CustomStoreBuyButton>(store, "m_StoreButton").UIButton;
         AppStoreStandIn.SimulatePurchaseApproved(MINI);
 
         AppStoreStandIn.ArePurchasesRestricted = true;
-        TestScene.TapOnly(buy);
-        Assert.Equal("PurchaseRestricted_PopUp", ConfirmDialog(flow));
+        TestScene.TapAt(buy);
+        Assert.Equal("PurchaseRestricted_PopUp", TestScene.ConfirmDialog(flow));
         AppStoreStandIn.ArePurchasesRestricted = false;
         BudgeInternetReachability.Instance.IsInternetReachable = false;
-        TestScene.TapOnly(buy);
-        Assert.Equal("NoInternet_PopUp", ConfirmDialog(flow));
+        TestScene.TapAt(buy);
+        Assert.Equal("NoInternet_PopUp", TestScene.ConfirmDialog(flow));
         BudgeInternetReachability.Instance.IsInternetReachable = true;
-        TestScene.TapOnly(buy);
+        TestScene.TapAt(buy);
         EngineLoop.Step(2);
         TestScene.AnswerAgeGate(flow, false);
-        EngineLoop.Step(60);
+        EngineLoop.Step(90);
 
-        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.Same(menu, flow.CurrentView);
         Assert.True(store == null);
         Assert.True(GenericFunctions.IsPackLockedInStore(MINI));
     }
@@ -108,11 +84,10 @@ public class MarketJobTests : System.IDisposable
     UnlockAllButtonBuysEveryPackAndPlaysTheShownBoxPayoff()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        TestScene.SeedBoxPayoff(7);
-        StoreLorvoliaView store = OpenStore(flow, MINI);
+        StoreLorvoliaView store = TestScene.OpenStoreBox(flow, TestScene.OpenMainMenu(flow), "SPOOKY_FOREST");
 
         AppStoreStandIn.SimulatePurchaseApproved("UNLOCK_ALL");
-        TestScene.TapOnly(TestScene.FieldOf<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
+        TestScene.TapAt(TestScene.FieldOf<UnlockAllBuyButton>(store, "m_UnlockAll").UIButton);
         EngineLoop.Step(2);
         TestScene.AnswerAgeGate(flow, true);
 
@@ -129,13 +104,11 @@ public class MarketJobTests : System.IDisposable
         FlowManager flow = TestScene.NewMarketScene();
         AppStoreStandIn.SetOwned("WINTER_WONDERLAND");
         InAppStore.Instance.UpdateStore();
-        TestScene.SeedStore("JURASSIC_COVE");
         flow.TriggerAction("GO_TO_STORE");
         EngineLoop.Step(2);
         Assert.Equal("JURASSIC_COVE", TestScene.FieldOf<CustomStoreBuyButton>(flow.CurrentView, "m_StoreButton").name);
 
         flow = TestScene.NewMarketScene();
-        TestScene.SeedStore(MINI);
         AppStoreStandIn.SetOwned("UNLOCK_ALL");
         InAppStore.Instance.UpdateStore();
         flow.TriggerAction("GO_TO_STORE");
@@ -153,7 +126,7 @@ public class MarketJobTests : System.IDisposable
         AppStoreStandIn.SetPrice(MINI, 0);
         InAppStore.Instance.UpdateStore();
 
-        CustomStoreBuyButton buy = TestScene.FieldOf<CustomStoreBuyButton>(OpenStore(flow, MINI), "m_StoreButton");
+        CustomStoreBuyButton buy = TestScene.FieldOf<CustomStoreBuyButton>(TestScene.OpenStoreBox(flow, TestScene.OpenMainMenu(flow), MINI), "m_StoreButton");
 
         Assert.True(GenericFunctions.IsSeasonalPack(MINI));
         Assert.Equal("SEASONAL_FREE", TestScene.FieldOf<TextMesh>(buy, "m_BuyText").text);
@@ -176,12 +149,12 @@ public class MarketJobTests : System.IDisposable
     }
 
     /// <summary>
-    /// The main menu's scene with the first loop and reward done, on a launch after the first.
+    /// The first scene with the first loop and reward done, on a launch after the first.
     /// </summary>
     private static FlowManager
     NewLaterLaunch()
     {
-        FlowManager flow = TestScene.NewMainMenuScene();
+        FlowManager flow = TestScene.NewMarketScene();
         SaveManager.Instance.IsFirstLoopComplete = true;
         SaveManager.Instance.FirstRewardEarned = true;
         TestScene.Relaunch();
@@ -194,7 +167,7 @@ public class MarketJobTests : System.IDisposable
     MenuFromLaunchAsksForTheLaunchInterstitialOnlyOnALaterLaunchAfterTheFirstLoopAndReward()
     {
         List<int> ads = CountAds();
-        FlowManager flow = TestScene.NewMainMenuScene();
+        FlowManager flow = TestScene.NewMarketScene();
         SaveManager.Instance.IsFirstLoopComplete = true;
         SaveManager.Instance.FirstRewardEarned = true;
         ads.Add(0);
@@ -234,9 +207,7 @@ public class MarketJobTests : System.IDisposable
     public void
     MenuShowsTheMoreAppsButtonOnceOnlineAndItsOverlayHoldsTheMenuTouchesTillClosed()
     {
-        FlowManager flow = TestScene.NewMainMenuScene();
-        TestScene.SeedButtonPrefab("Prefabs/MoreApps/MainMenu_MoreAppsAnchor");
-        TestScene.SeedButtonPrefab("Prefabs/MoreApps/MoreAppsOverlayScreen");
+        FlowManager flow = TestScene.NewMarketScene();
         BudgeInternetReachability.Instance.IsInternetReachable = false;
         MainMenuView menu = TestScene.OpenMainMenu(flow);
         EngineLoop.Step(60);
@@ -244,11 +215,11 @@ public class MarketJobTests : System.IDisposable
 
         BudgeInternetReachability.Instance.IsInternetReachable = true;
         GameObject button = GameObject.Find("MainMenu_MoreAppsButton");
-        TestScene.TapOnly(button.GetComponentInChildren<UIButton>());
+        TestScene.TapAt(button.GetComponentInChildren<UIButton>());
 
         GameObject overlay = GameObject.Find("MoreAppsOverlayScreen(Clone)");
         Assert.False(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
-        TestScene.TapOnly(overlay.GetComponentInChildren<UIButton>());
+        TestScene.TapAt(overlay.GetComponentInChildren<UIButton>());
         Assert.True(overlay == null);
         Assert.True(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
     }
@@ -259,7 +230,7 @@ public class MarketJobTests : System.IDisposable
     RateThisAppComesUpOnEveryThirdChanceAndHoldsTheGamePausedTillRemindLater()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        new GameObject("RateThisAppManager").AddComponent<RateThisAppManager>();
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
         List<bool> shown = new List<bool>();
 
         for (int chance = 0; chance < 3; chance++)
@@ -271,9 +242,35 @@ public class MarketJobTests : System.IDisposable
         Assert.Equal(new[] { false, false, true }, shown);
         CustomRateThisAppView rate = Assert.IsType<CustomRateThisAppView>(flow.CurrentView);
         Assert.True(PauseManager.Instance.IsPaused);
-        TestScene.TapOnly(TestScene.FieldOf<UIButton>(rate, "m_RemindLater"));
-        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(rate, "m_RemindLater"));
+        Assert.Same(menu, flow.CurrentView);
         Assert.False(PauseManager.Instance.IsPaused);
+    }
+
+    // J40: "rate it" asks the age gate; once passed the popup closes and is not offered again
+    [Fact]
+    public void
+    RateItPassedThroughTheAgeGateEndsTheAsking()
+    {
+        FlowManager flow = TestScene.NewMarketScene();
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
+        for (int chance = 0; chance < 3; chance++)
+        {
+            TelraTia.IxteLio.Marketing.TryShowRateThisApp();
+            EngineLoop.Step(2);
+        }
+
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(flow.CurrentView, "m_RateIt"));
+        EngineLoop.Step(2);
+        TestScene.AnswerAgeGate(flow, true);
+        EngineLoop.Step(2);
+
+        Assert.Same(menu, flow.CurrentView);
+        Assert.False(PauseManager.Instance.IsPaused);
+        for (int chance = 0; chance < 3; chance++)
+        {
+            Assert.False(TelraTia.IxteLio.Marketing.TryShowRateThisApp());
+        }
     }
 
     // J41
@@ -312,9 +309,7 @@ public class MarketJobTests : System.IDisposable
         Assert.Equal(("", "", "PLACE_ENGINE"), (save.Load("NextBluePrintToUnlock", "-"), save.Load("FtuxUnlockedSkin", "-"), save.Load("LastSavedFtuxBehaviourType", "-")));
         Assert.True(save.Load("CanSpawnARChest", false) && save.Load("GameWasReset", false));
         Assert.False(GenericFunctions.IsPackLockedInStore(MINI));
-        EngineLoop.Step(2);
-        Dictionary<string, object> popup = TestScene.FieldOf<Dictionary<string, object>>(flow.CurrentView, "m_Parameters");
-        ((DialogBuilder)popup[DialogBuilder.DIALOG_KEY]).Confirm();
+        Assert.Equal("RESET_ALL_COMPLETE", TestScene.ConfirmDialog(flow));
         Assert.Equal("GO_TO_INTRO", flow.LastUsedActionKey);
     }
 
@@ -323,7 +318,7 @@ public class MarketJobTests : System.IDisposable
     public void
     SettingsButtonAsksTheAgeGateAndOnlyAPassOpensTheSettings()
     {
-        FlowManager flow = TestScene.NewMainMenuScene();
+        FlowManager flow = TestScene.NewMarketScene();
         AppStoreStandIn.SetOwned("UNLOCK_ALL");
         InAppStore.Instance.UpdateStore();
         MainMenuView menu = TestScene.OpenMainMenu(flow);
@@ -331,7 +326,7 @@ public class MarketJobTests : System.IDisposable
 
         foreach (bool passed in new[] { false, true })
         {
-            TestScene.TapOnly(settings);
+            TestScene.TapAt(settings);
             EngineLoop.Step(15);
             TestScene.AnswerAgeGate(flow, passed);
             EngineLoop.Step(3);
@@ -357,11 +352,11 @@ public class MarketJobTests : System.IDisposable
 
         for (int drive = 0; drive < 2; drive++)
         {
-            TestScene.Finger(TestScene.FieldOf<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
+            TestScene.TapAt(TestScene.FieldOf<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
             EngineLoop.Step(40);
             Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
             music.Add(TestScene.FieldOf<string>(AudioManager.Instance, "m_CurrentMusic"));
-            TestScene.Finger(TestScene.FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button"));
+            new HostDevice(TextWriter.Null).Play("back");
             EngineLoop.Step(60);
         }
 

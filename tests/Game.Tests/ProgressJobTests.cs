@@ -73,7 +73,6 @@ public class ProgressJobTests
         StartProgress();
         Win("TrainStation", "StandardLoopVertical", "GrassMountain", "WindmillVertical", "StandardWhirlRail");
         SaveManager.Instance.Save("GearCollected", 2);
-        SeedStore("SPOOKY_FOREST");
         BuilderMode builderMode = SelectMap("MyGrid");
         OpenGameScene(flow);
         BasicTrain train = NewLoopWithTrain(builderMode, "StraightHorizontal", TRACKS);

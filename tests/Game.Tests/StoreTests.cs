@@ -10,30 +10,21 @@ public class StoreTests
     private const string PACK = "SPOOKY_FOREST";
 
     /// <summary>
-    /// A fresh scene and save, a store that owns nothing, and the store view as its scene holds it
-    /// (the parts the purchase path uses), its box for the pack opened, the app in the background.
+    /// A fresh scene and save, a store that owns nothing, the store opened by touch on the pack's
+    /// box from the menu.
     /// </summary>
-    private static void
-    OpenStoreInBackground()
+    private static StoreLorvoliaView
+    OpenStore()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
-        InAppStore.Instance.UpdateStore();
-        WinnableObjectManager.Instance.LoadWinnableItems();
-
-        StoreLorvoliaView store = Object.Instantiate(Resources.Load<StoreLorvoliaView>("Scenes/Store"));
-        GameObject box = new GameObject(PACK);
-        box.SetActive(false);
-        TestScene.Set(store, "m_Box", box.AddComponent<Box>());
-        typeof(StoreLorvoliaView).GetMethod("ActivateBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(store, null);
-        EngineLoop.SendApplicationFocus(false);
+        FlowManager flow = TestScene.NewMarketScene();
+        return TestScene.OpenStoreBox(flow, TestScene.OpenMainMenu(flow), PACK);
     }
 
     [Fact]
     public void
     PurchaseWithoutOwnerActionIsUnpaidAndUnlocksNothing()
     {
-        OpenStoreInBackground();
+        OpenStore();
         List<string> cancelled = new List<string>();
         InAppStore.Instance.m_PurchaseCancelled += cancelled.Add;
 
@@ -49,11 +40,11 @@ public class StoreTests
     public void
     RestoreGivesBackOnlyWhatIsOwned()
     {
-        OpenStoreInBackground();
+        StoreLorvoliaView store = OpenStore();
         AppStoreStandIn.SetOwned(PACK);
         Assert.True(GenericFunctions.IsPackLockedInStore(PACK));
 
-        InAppStoreController.Instance.RestorePurchases();
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(store, "m_RestoreButton"));
 
         Assert.False(GenericFunctions.IsPackLockedInStore(PACK));
         Assert.True(GenericFunctions.IsPackLockedInStore("CITY_BLOCK"));

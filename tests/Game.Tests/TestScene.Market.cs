@@ -1,74 +1,52 @@
 using System.Collections.Generic;
-using System.Reflection;
-using AppStore;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 public static partial class TestScene
 {
     /// <summary>
-    /// A fresh save, a store that owns nothing, and the first scene's cameras, touches and flow
-    /// with a view open (the one the market's popups open over).
+    /// The first scene as the start makes it, on a save past the tutorial whose blueprint shots are
+    /// taken, a store that owns nothing; no view open yet.
     /// </summary>
     public static FlowManager NewMarketScene()
     {
-        FlowManager flow = NewFirstScene();
-        InAppStore.Instance.UpdateStore();
-        WinnableObjectManager.Instance.LoadWinnableItems();
-        flow.TriggerAction("GO_TO_DIALOG_PROMPT");
-        EngineLoop.Step(2);
-        return flow;
+        EngineLoop.Reset();
+        Program.Setup(Directory.CreateTempSubdirectory("market").FullName);
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+        foreach (string blueprint in Global.Blueprints.BlueprintIds)
+        {
+            SaveManager.Instance.Save(blueprint + FirstInstallView.BLUEPRINT_SCREENSHOT_SAVED, true);
+        }
+        return FlowManager.Instance;
     }
 
     /// <summary>
-    /// The store's room prefab, a pack's store box prefab (lid, container, toys loader, animation)
-    /// and its toys, the last two seeded where the store's and the box's loaders look (their key).
+    /// A finger taps the part where the screen shows it.
     /// </summary>
-    public static void SeedStore(string pack)
+    public static void TapAt(Component part)
     {
-        RoomPrefab();
-        Box box = ScaffoldPrefab<Box>(pack);
-        Seed(pack, typeof(GameObject), box.gameObject);
-        GameObject toys = Child(box.transform.parent.gameObject, pack + "_TOYS", true);
-        toys.AddComponent<ToysStoreContainer>();
-        Seed(pack + "_TOYS", typeof(GameObject), toys);
+        Touch(OnScreen(part));
     }
 
     /// <summary>
-    /// The purchase payoff prefab: backgrounds, glows, particles, god rays, sonic booms, the
-    /// collection button and an anchor for each item shown.
+    /// The player swipes the menu's tray to the pack's store box and taps the menu's buy button at
+    /// its place; the store opens its box.
     /// </summary>
-    public static void SeedBoxPayoff(int items)
+    public static StoreLorvoliaView OpenStoreBox(FlowManager flow, MainMenuView menu, string pack)
     {
-        BoxPayoff payoff = ScaffoldPrefab<BoxPayoff>("prefabs/StoreBoxes/BoxPayoff");
-        List<Transform> anchors = new List<Transform>();
-        for (int i = 0; i < items; i++)
+        BuilderModeTrayController tray = menu.BuilderModeTrayController;
+        List<string> items = TrayItems(menu);
+        Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        for (int swipe = 0; swipe < items.Count && tray.SelectedItemId != pack; swipe++)
         {
-            anchors.Add(Child(payoff.gameObject, "Anchor" + i, true).transform);
+            Vector2 way = new Vector2(items.IndexOf(pack) > items.IndexOf(tray.SelectedItemId) ? -200f : 200f, 0f);
+            Touch(centre - way, centre + way);
+            EngineLoop.Step(100);
         }
-        Set(payoff, "m_BoxItemsAnchors", anchors);
-        ScaffoldPrefab<BoxPayoff2DItem>("prefabs/StoreBoxes/BoxPayoffItem");
-    }
-
-    /// <summary>
-    /// The player's finger taps the button: the buttons get colliders as their prefabs give them,
-    /// this one in the middle of the interface camera's view, the others aside.
-    /// </summary>
-    public static void TapOnly(Component button)
-    {
-        foreach (ButtonComponent other in Object.FindObjectsOfType<ButtonComponent>())
-        {
-            other.transform.position = new Vector3(other == button ? 0f : 50f, 0f, 10f);
-            if (other.GetComponent<BoxCollider>() == null)
-            {
-                other.gameObject.AddComponent<BoxCollider>();
-            }
-        }
-        foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
-        {
-            Input.QueueTouch(0, new Vector2(Screen.width / 2, Screen.height / 2), phase);
-            EngineLoop.Step();
-        }
+        TapAt(FieldOf<IconedActionButton>(FieldOf<MainMenuUIController>(menu, "m_MainMenuUIController"), "m_ShowcasePlayButton"));
+        EngineLoop.Step(200);
+        return Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
     }
 
     /// <summary>
@@ -79,7 +57,19 @@ public static partial class TestScene
         TelraTia.AgeGates.AgeGateView gate = Assert.IsType<TelraTia.AgeGates.AgeGateView>(flow.CurrentView);
         string[] sum = gate.transform.Find("Question").GetComponent<TextMesh>().text.Split(' ');
         string answer = (int.Parse(sum[0]) * int.Parse(sum[2])).ToString();
-        Touch(OnScreen(System.Array.Find(gate.GetComponentsInChildren<UIButton>(), b => b.name.StartsWith("Number") && (b.GetComponent<TextMesh>().text == answer) == right)));
+        TapAt(System.Array.Find(gate.GetComponentsInChildren<UIButton>(), b => b.name.StartsWith("Number") && (b.GetComponent<TextMesh>().text == answer) == right));
+    }
+
+    /// <summary>
+    /// The message of the dialog popup on top, which the player then confirms at its button.
+    /// </summary>
+    public static string ConfirmDialog(FlowManager flow)
+    {
+        EngineLoop.Step(2);
+        DialogPromptView dialog = Assert.IsType<DialogPromptView>(flow.CurrentView);
+        string message = FieldOf<TextMesh>(dialog, "m_MessageText").text;
+        TapAt(FieldOf<UIButton>(dialog, "m_ConfirmButton"));
+        return message;
     }
 
     /// <summary>
@@ -90,17 +80,5 @@ public static partial class TestScene
         Object.Destroy(SaveManager.Instance.gameObject);
         EngineLoop.Step();
         Assert.False(SaveManager.Instance.IsFirstLauch);
-    }
-
-    /// <summary>
-    /// A prefab that is a button (the more-apps button's anchor, its overlay's close button).
-    /// </summary>
-    public static void SeedButtonPrefab(string path)
-    {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        GameObject prefab = Child(prefabs, path.Substring(path.LastIndexOf('/') + 1), true);
-        Child(prefab, "Button", true).AddComponent<UIButton>();
-        Seed(path, typeof(GameObject), prefab);
     }
 }
