@@ -142,7 +142,10 @@ public class HostDevice
             }
             if (shownBy != null)
             {
-                m_Out.WriteLine("touch " + Place(shown) + " " + Path(collider.transform) + " [" + shownBy.name + "]");
+                // The picture it shows, if it is a sprite.
+                BudgeSprite sprite = collider.GetComponentInChildren<BudgeSprite>();
+                string picture = sprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite) ? " \"" + sprite.CurrentSprite + "\"" : "";
+                m_Out.WriteLine("touch " + Place(shown) + " " + Path(collider.transform) + " [" + shownBy.name + "]" + picture);
             }
         }
 
@@ -162,11 +165,23 @@ public class HostDevice
         foreach (Grid grid in grids)
         {
             m_Out.WriteLine("board " + grid.GridSizeParameters.GridWidth + "x" + grid.GridSizeParameters.GridDepth + " " + Path(grid.transform));
-            foreach (Tile tile in grid.TileList.Where(t => t != null && t.SnappedObject != null))
+            // Where the tiles are on the screen, through the camera that shows the board: each piece on a line, the
+            // empty tiles on one.
+            Camera camera = cameras.FirstOrDefault(c => c.GetComponentInParent<BuilderCamera>() != null);
+            List<string> empty = new List<string>();
+            foreach (Tile tile in grid.TileList.Where(t => t != null))
             {
-                m_Out.WriteLine("  tile " + tile.TileIndex + " " + tile.SnappedObject.ObjectID + " rotation " + Mathf.Round(tile.SnappedObject.transform.eulerAngles.y)
-                    + (tile.IsInGhostState ? " (ghost)" : ""));
+                Rect? place = camera != null ? OnScreen(camera, new Bounds(tile.transform.position, Vector3.zero)) : null;
+                string at = place != null ? Mathf.Round(place.Value.x) + " " + Mathf.Round(place.Value.y) : "off screen";
+                if (tile.SnappedObject == null)
+                {
+                    empty.Add(tile.TileIndex + " at " + at);
+                    continue;
+                }
+                m_Out.WriteLine("  tile " + tile.TileIndex + " at " + at + " " + tile.SnappedObject.ObjectID + " rotation "
+                    + Mathf.Round(tile.SnappedObject.transform.eulerAngles.y) + (tile.IsInGhostState ? " (ghost)" : ""));
             }
+            m_Out.WriteLine("  empty tiles: " + string.Join(", ", empty));
         }
         foreach (BasicTrain train in UnityEngine.Object.FindObjectsOfType<BasicTrain>())
         {
