@@ -79,7 +79,7 @@ namespace UnityEngine
             {
                 return asset;
             }
-            string file = Array.Find(Array.ConvertAll(k_TextExtensions, e => Path.Combine(RootPath, path + e)), File.Exists);
+            string file = Array.Find(Array.ConvertAll(k_TextExtensions, e => Find(path + e)), f => f != null);
             string name = path.Substring(path.LastIndexOf('/') + 1);
             JsonElement? data = null;
             if (file != null && type != typeof(TextAsset) && file.EndsWith(".json"))
@@ -114,6 +114,27 @@ namespace UnityEngine
                 asset = Placeholder.Asset(name, type, data);
             }
             return s_Loaded[(path, type)] = asset;
+        }
+
+        /// <summary>The file at the path under RootPath, its folders and name matched without regard to case, as Unity does.</summary>
+        static string
+        Find(string path)
+        {
+            string found = RootPath;
+            foreach (string part in path.Split('/'))
+            {
+                string next = Path.Combine(found, part);
+                if (!Directory.Exists(next) && !File.Exists(next))
+                {
+                    next = Directory.Exists(found) ? Array.Find(Directory.GetFileSystemEntries(found), e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase)) : null;
+                }
+                if (next == null)
+                {
+                    return null;
+                }
+                found = next;
+            }
+            return File.Exists(found) ? found : null;
         }
 
         public static AsyncOperation
