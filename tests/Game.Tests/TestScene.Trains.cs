@@ -1,76 +1,188 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The train, wagon and track-piece prefabs the train jobs (J20-J24) ride on.
+/// The game scene as the start opens it on a map of the test's, and the player's touches on its
+/// tray, board and driver controls, for the train jobs (J20-J24).
 /// </summary>
 public static partial class TestScene
 {
-    public const string STUNTS = "Prefabs/GridObjects/Stunts/";
-    public const string WAGON_PREFAB = "Prefabs/GridObjects/Wagons/BaseWagon";
+    public const string TRAIN_MAP = "TrainMap";
 
     /// <summary>
-    /// The BaseTrain (an Engine with its camera anchors and whistle) or BaseWagon prefab, put where
-    /// the game loads it.
+    /// A map of the shipped 9 by 6 board holding the pieces (tile index, item), as the game saves
+    /// a map.
+    /// </summary>
+    public static string Map(params (int tile, string item)[] pieces)
+    {
+        List<string> entries = new List<string> { "\"GridWidth\":9", "\"GridDepth\":6", "\"RoamingIndexCount\":0", "\"TrainCount\":0", "\"GearSpawnedNumber\":0" };
+        for (int i = 1; i <= 54; i++)
+        {
+            (int tile, string item) piece = Array.Find(pieces, p => p.tile == i);
+            entries.Add("\"TileIndex" + i + "\":{\"SnapObject\":\"" + (piece.item ?? "None") + "\",\"SnapObjectOrientation\":0}");
+        }
+        return "{" + string.Join(",", entries) + "}";
+    }
+
+    /// <summary>
+    /// A loop round the board's tiles 1-3 and 10-12, the piece on tile 2 and a straight on tile
+    /// 11; or, vertical, round tiles 1-2, 10-11 and 19-20, the piece on tile 10 and a straight on
+    /// tile 11.
+    /// </summary>
+    public static string LoopMap(string piece, bool vertical = false)
+    {
+        return vertical
+            ? Map((1, "TopRightTurn"), (2, "TopLeftTurn"), (10, piece), (11, "StraightVertical"), (19, "BottomRightTurn"), (20, "BottomLeftTurn"))
+            : Map((1, "TopRightTurn"), (2, piece), (3, "TopLeftTurn"), (10, "BottomRightTurn"), (11, "StraightHorizontal"), (12, "BottomLeftTurn"));
+    }
+
+    /// <summary>
+    /// The player drags the classic engine from the trains' tray onto the tile's track: it runs.
+    /// </summary>
+    public static BasicTrain PlaceEngine(int tile)
+    {
+        DragFromTray(GameEnums.eGridObjectType.TRAIN, "LorvoliaClassic", tile);
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        BasicTrain engine = builderMode.TrainController.TrainsOnGrid.Find(train => train is Engine);
+        Assert.Same(builderMode.Grid.GetTileFromIndex(tile), builderMode.GridHandler.GetTileFromWorldPosition(engine.transform.position));
+        return engine;
+    }
+
+    /// <summary>
+    /// The start on a tablet without AR, the tutorial done, the map last played the test's; the
+    /// flow opens the game scene on it, which is ready when its tray shows.
+    /// </summary>
+    public static BuilderMode OpenMap(string map)
+    {
+        EngineLoop.Reset();
+        string save = Directory.CreateTempSubdirectory("trains").FullName;
+        File.WriteAllText(Path.Combine(save, TRAIN_MAP + ".json"), map);
+        File.WriteAllText(Path.Combine(save, "SaveData.json"), "{ \"FTUX_COMPLETED\": true, \"LastSavedBuilderId\": \"" + TRAIN_MAP + "\" }");
+        Program.Setup(save);
+        Set(new GameObject("BravoVik").AddComponent<BravoVik>(), "m_IsSupported", false);
+        // What a launch first plays is played afresh.
+        Global.VOData.FIRST_LOOP_FOUND = false;
+        FlowManager.Instance.TriggerAction("GO_TO_GAME_SCENE");
+        EngineLoop.Step(60);
+        for (int i = 0; i < 1200 && !Array.Exists(UnityEngine.Object.FindObjectsOfType<BuilderDraggableItemContainer>(), item => OnScreen(item).y > 0f); i++)
+        {
+            EngineLoop.Step();
+        }
+        Assert.IsType<BuilderView>(FlowManager.Instance.CurrentView);
+        return ToolProvider.GetCurrentBuilderMode();
+    }
+
+    /// <summary>
+    /// Where the tile is on the screen, as the builder camera sees it now.
+    /// </summary>
+    public static Vector2 TileOnScreen(int tile)
+    {
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        return builderMode.BuilderCamera.Camera.WorldToScreenPoint(builderMode.Grid.GetTileFromIndex(tile).transform.position);
+    }
+
+    /// <summary>
+    /// Where the tray's tab of the type is on the screen, if it shows.
+    /// </summary>
+    static Vector2? TabOnScreen(GameEnums.eGridObjectType tray)
+    {
+        foreach (CustomUIToggleButton tab in UnityEngine.Object.FindObjectsOfType<CustomUIToggleButton>())
+        {
+            if (tab.gameObject.activeInHierarchy && TrayTabsController.BUTTON_ID_TO_TRAY_ID.TryGetValue(tab.m_UIButtonID, out GameEnums.eGridObjectType type) && type == tray)
+            {
+                Vector2 place = OnScreen(tab);
+                return place.y > 0f && place.y < Screen.height ? place : null;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Where the tray shows the item, if it does, well inside the screen.
+    /// </summary>
+    static Vector2? ItemOnScreen(string itemId)
+    {
+        foreach (BuilderDraggableItemContainer container in UnityEngine.Object.FindObjectsOfType<BuilderDraggableItemContainer>())
+        {
+            Vector2 place = OnScreen(container);
+            if (container.m_ItemId == itemId && place.x > 150f && place.x < Screen.width - 150f && place.y > 0f)
+            {
+                return place;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The player opens the item's tray at its tab (unless it is open), scrolls the tray along
+    /// until it shows the item, and drags the item up onto the tile; the game takes a frame to put
+    /// it down.
+    /// </summary>
+    public static void DragFromTray(GameEnums.eGridObjectType tray, string itemId, int tile)
+    {
+        EngineLoop.Step(30);
+        if (ToolProvider.GetGameUIController().CurrentTrayID != tray)
+        {
+            Touch(TabOnScreen(tray).Value);
+            EngineLoop.Step(60);
+        }
+        for (int i = 0; i < 12 && !ItemOnScreen(itemId).HasValue; i++)
+        {
+            // A finger on the tray's last shown item swipes it left (then, past the end, right).
+            List<Vector2> shown = new List<Vector2>();
+            foreach (BuilderDraggableItemContainer container in UnityEngine.Object.FindObjectsOfType<BuilderDraggableItemContainer>())
+            {
+                Vector2 place = OnScreen(container);
+                if (place.x > 150f && place.x < Screen.width - 150f && place.y > 0f)
+                {
+                    shown.Add(place);
+                }
+            }
+            shown.Sort((a, b) => a.x.CompareTo(b.x));
+            Vector2 last = i < 6 ? shown[shown.Count - 1] : shown[0];
+            Vector2 way = new Vector2(i < 6 ? -1f : 1f, 0f);
+            Touch(last, last + way * 100f, last + way * 700f);
+            EngineLoop.Step(20);
+        }
+        Vector2 item = ItemOnScreen(itemId).Value;
+        Drag(item, item + new Vector2(0f, 300f));
+        // The board's camera settles before the finger heads for the tile.
+        Vector2 target = TileOnScreen(tile);
+        for (int i = 0; i < 120 && (i < 2 || Vector2.Distance(target, TileOnScreen(tile)) > 0.5f); i++)
+        {
+            target = TileOnScreen(tile);
+            Input.QueueTouch(0, item + new Vector2(0f, 300f), TouchPhase.Stationary);
+            EngineLoop.Step();
+        }
+        Vector2 from = item + new Vector2(0f, 300f), to = TileOnScreen(tile);
+        int steps = (int)Math.Ceiling(Vector2.Distance(from, to) / 20f);
+        for (int i = 1; i <= steps; i++)
+        {
+            Input.QueueTouch(0, from + (to - from) * ((float)i / steps), TouchPhase.Moved);
+            EngineLoop.Step();
+        }
+        Input.QueueTouch(0, to, TouchPhase.Ended);
+        EngineLoop.Step(2);
+    }
+
+    /// <summary>
+    /// The placed piece's part of the type.
+    /// </summary>
+    public static T PartOf<T>(BuilderMode builderMode, int tile) where T : Component
+    {
+        return builderMode.Grid.GetTileFromIndex(tile).SnappedObject.GetComponentInChildren<T>();
+    }
+
+    /// <summary>
+    /// The prefab the game loads for every engine (or wagon), as it ships.
     /// </summary>
     public static GridObjectVehicle NewVehiclePrefab(bool wagon)
     {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        GameObject root = Child(prefabs, wagon ? "BaseWagon" : "BaseTrain", true);
-        root.layer = 17;
-        root.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.6f);
-        GridObjectVehicle vehicle = root.AddComponent<GridObjectVehicle>();
-        BasicTrain train = wagon ? root.AddComponent<Wagon>() : root.AddComponent<Engine>();
-        Set(vehicle, "m_GridObjectType", wagon ? GameEnums.eGridObjectType.WAGON : GameEnums.eGridObjectType.TRAIN);
-        Set(vehicle, "m_Vehicle", train);
-        foreach (string coupler in new[] { "Front", "Rear" })
-        {
-            TrainCoupler trainCoupler = Child(root, coupler, true).AddComponent<TrainCoupler>();
-            trainCoupler.transform.localPosition = Vector3.forward * (coupler == "Front" ? 0.3f : -0.3f);
-            Set(trainCoupler, "m_ParentTrain", train);
-            Set(train, "m_" + coupler + "TrainCoupler", trainCoupler);
-        }
-        GameObject parts = Child(root, "Parts", false);
-        Set(train, "m_TrainWheelsController", parts.AddComponent<TrainWheelsAnimationController>());
-        Set(train, "m_TrainAnimationController", parts.AddComponent<TrainAnimationController>());
-        Set(train, "m_TrainVFXController", parts.AddComponent<TrainVFXController>());
-        GameObject body = Child(root, "Body", true);
-        TrainBuilder builder = wagon ? body.AddComponent<WagonBuilder>() : body.AddComponent<TrainBuilder>();
-        Set(builder, "m_BodyAnchor", body.transform);
-        Set(builder, "m_BodyLoader", body.AddComponent<ResourceAssetLoader.Loader>());
-        Set(vehicle, "m_TrainBuilder", builder);
-        PhysicsComponent physicsComponent = Child(root, "Physics", true).AddComponent<PhysicsComponent>();
-        Set(physicsComponent, "m_Rigidbody", root.AddComponent<Rigidbody>());
-        physicsComponent.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
-        Set(physicsComponent, "m_PhysicsPreset", PhysicsComponent.ePhysicsPreset.TRAIN);
-        Set(train, "m_PhysicComponent", physicsComponent);
-        if (wagon)
-        {
-            // A station's wagon is coupled on without being put on the track: it comes driving.
-            Set(train, "m_CurrentTrainState", BasicTrain.eTrainState.DRIVING);
-        }
-        else
-        {
-            TrainCameraAnchors anchors = Child(root, "CameraAnchors", true).AddComponent<TrainCameraAnchors>();
-            foreach (string anchor in new[] { "TrainCenter", "CameraPosition", "CameraLookAt", "FarCameraPosition", "FarCameraLookAt", "AnticipatedCameraLookAt", "BumpingCamera" })
-            {
-                Set(anchors, "m_" + anchor + "Anchor", Child(anchors.gameObject, anchor, true).transform);
-            }
-            Set(train, "m_TrainCameraAnchors", anchors);
-            // The whistle of a Lorvolia engine: its notes play on every whistle.
-            WhistleComponent whistle = Child(root, "Whistle", true).AddComponent<WhistleComponent>();
-            WhistleComponent.EngineWhistleSmokeParticleSystemDictionary smoke = new WhistleComponent.EngineWhistleSmokeParticleSystemDictionary();
-            smoke.Add(GameEnums.eEngineArcheType.LORVOLIA, new WhistleComponent.sWhistleParticleSystems { NotesParticleSystem = whistle.gameObject.AddComponent<ParticleSystem>() });
-            Set(whistle, "m_ParentTrain", train);
-            Set(whistle, "m_ParticleSystems", smoke);
-        }
-        Seed("Materials/Trains/LorvoliaClassic", typeof(UnityEngine.Object), new Material((Shader)null));
-        Seed(wagon ? WAGON_PREFAB : TRAIN_PREFAB, typeof(GridObject), vehicle);
-        Seed(wagon ? WAGON_PREFAB : TRAIN_PREFAB, typeof(GridObjectVehicle), vehicle);
-        return vehicle;
+        return Resources.Load<GridObjectVehicle>(wagon ? "Prefabs/GridObjects/Wagons/BaseWagon" : TRAIN_PREFAB);
     }
 
     /// <summary>
@@ -124,21 +236,6 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// As Drop, but the drag from the tray lasts a frame, so the piece has started (and loaded its
-    /// visuals) when it is dropped.
-    /// </summary>
-    public static GridObject Drag(BuilderMode builderMode, string itemId, string folder, int tileIndex)
-    {
-        GridObject gridObject = BuilderItemLoader.LoadGridObject(itemId, folder);
-        gridObject.IsDragged = true;
-        EngineLoop.Step();
-        gridObject.transform.position = builderMode.Grid.GetTileFromIndex(tileIndex).transform.position;
-        gridObject.OnTouchEnded(new TouchEvent());
-        Assert.Same(gridObject, builderMode.Grid.GetTileFromIndex(tileIndex).SnappedObject);
-        return gridObject;
-    }
-
-    /// <summary>
     /// A loop round a 3 by 2 grid (2 by 3 if vertical): turns in the corners, the piece on the
     /// first straight (tile 2, or 3), a straight on the second (tile 5, or 4) with an engine dropped
     /// on it, running.
@@ -148,138 +245,13 @@ public static partial class TestScene
         string straight = vertical ? "StraightVertical" : "StraightHorizontal";
         string[] pieces = vertical ? new[] { "TopRightTurn", "TopLeftTurn", id, straight, "BottomRightTurn", "BottomLeftTurn" }
             : new[] { "TopRightTurn", id, "TopLeftTurn", "BottomRightTurn", straight, "BottomLeftTurn" };
-        int special = vertical ? 3 : 2;
         for (int i = 1; i <= 6; i++)
         {
-            if (i == special)
-            {
-                Drag(builderMode, id, folder, i);
-                continue;
-            }
-            Drop(builderMode, pieces[i - 1], TRACKS, i);
+            Drop(builderMode, pieces[i - 1], i == (vertical ? 3 : 2) ? folder : TRACKS, i);
         }
         BasicTrain train = SpawnTrain(builderMode, builderMode.Grid.GetTileFromIndex(vertical ? 4 : 5).transform.position, vertical ? Vector3.back : Vector3.left);
         Assert.True(train.GridObject.SnapToGrid());
         builderMode.TrainController.SetTargetSpeedWithUIUpdate(2f);
         return train;
-    }
-
-    /// <summary>
-    /// The night-time switch piece: a vertical track whose loaded visual is the lever.
-    /// </summary>
-    public static GridObject NewNightTimeSwitchPrefab()
-    {
-        GridObject piece = NewTrackPrefab("NightTimeSwitchVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
-        TrackPieceComponent track = piece.GetComponentInChildren<TrackPieceComponent>(true);
-        ResourceAssetLoader.AutoLoader loader = Child(track.gameObject, "Visual", true).AddComponent<ResourceAssetLoader.AutoLoader>();
-        Set(loader, "m_ResourceToLoad", STUNTS + "Visuals/NightTimeSwitch");
-        Set(track, "m_AutoLoader", loader);
-        NightTimeSwitchComponent component = Child(piece.gameObject, "Switch", true).AddComponent<NightTimeSwitchComponent>();
-        Set(component, "m_Trigger", NewTrackEvent(component));
-        Set(component, "m_TrackPieceComponent", track);
-
-        NightTimeSwitch lever = Child(piece.transform.parent.gameObject, "NightTimeSwitch", true).AddComponent<NightTimeSwitch>();
-        foreach (string part in new[] { "Screw", "Side", "Switch" })
-        {
-            Set(lever, "m_" + part, Child(lever.gameObject, part, true).transform);
-        }
-        Seed(STUNTS + "Visuals/NightTimeSwitch", typeof(GameObject), lever.gameObject);
-        return piece;
-    }
-
-    /// <summary>
-    /// The loop payoff prop the builder mode prefab's loader brings in, riding at 2 units a second.
-    /// </summary>
-    public static LoopPayoffProb NewLoopPayoffPrefab()
-    {
-        Set(Resources.Load<BuilderMode>(BUILDER_MODE_PREFAB).GetComponentInChildren<ResourceAssetLoader.AutoLoader>(true), "m_ResourceToLoad", "Prefabs/LoopPayoff/LoopPayoffProb");
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        LoopPayoffProb prop = Child(prefabs, "LoopPayoffProb", true).AddComponent<LoopPayoffProb>();
-        Set(prop, "m_Velocity", 2f);
-        Set(prop, "m_PayoffParticles", prop.gameObject.AddComponent<ParticleSystem>());
-        Seed("Prefabs/LoopPayoff/LoopPayoffProb", typeof(GameObject), prop.gameObject);
-        return prop;
-    }
-
-    /// <summary>
-    /// The player's finger on the interface component (at a corner of the screen, its collider
-    /// under it; the other buttons' art is elsewhere, the screen's touch area behind them all): down,
-    /// the moves, up.
-    /// </summary>
-    public static void Finger(Component target, params Vector2[] moves)
-    {
-        foreach (ButtonComponent button in UnityEngine.Object.FindObjectsOfType<ButtonComponent>())
-        {
-            if (button.GetComponent<Collider>() == null)
-            {
-                button.gameObject.AddComponent<BoxCollider>();
-            }
-        }
-        foreach (UITouchHandler screen in UnityEngine.Object.FindObjectsOfType<UITouchHandler>())
-        {
-            if (screen.GetComponent<Collider>() == null)
-            {
-                screen.transform.position = Vector3.forward * 400f;
-                screen.gameObject.AddComponent<BoxCollider>().size = new Vector3(Screen.width, Screen.height, 1f);
-            }
-        }
-        Vector2 finger = new Vector2(200f, 200f);
-        target.transform.position = CameraManager.Instance.GUICamera.ScreenToWorldPoint(new Vector3(finger.x, finger.y, 50f));
-        BoxCollider collider = target.GetComponent<BoxCollider>() ?? target.gameObject.AddComponent<BoxCollider>();
-        collider.size = new Vector3(100f, 100f, 1f);
-        Input.QueueTouch(0, finger, TouchPhase.Began);
-        EngineLoop.Step();
-        foreach (Vector2 move in moves)
-        {
-            finger += move;
-            Input.QueueTouch(0, finger, TouchPhase.Moved);
-            EngineLoop.Step();
-        }
-        Input.QueueTouch(0, finger, TouchPhase.Ended);
-        EngineLoop.Step();
-        target.transform.position = Vector3.zero;
-    }
-
-    /// <summary>
-    /// A speed booster on a straight: one boost a train.
-    /// </summary>
-    public static GridObject NewSpeedBoosterPrefab()
-    {
-        GridObject piece = NewTrackPrefab("StandardBoostHorizontal", "StraightHorizontal", STUNTS, GameEnums.eGridObjectType.STUNT);
-        SpeedBooster booster = Child(piece.gameObject, "Booster", true).AddComponent<SpeedBooster>();
-        Set(booster, "m_TrackEvent", NewTrackEvent(booster));
-        booster.m_TrainVFX = "BOOST";
-        return piece;
-    }
-
-    /// <summary>
-    /// A crash wall whose one brick flies off when it bursts.
-    /// </summary>
-    public static GridObject NewCrashWallPrefab()
-    {
-        GridObject piece = NewTrackPrefab("PaintWorkshopVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
-        CrashWall wall = Child(piece.gameObject, "Wall", true).AddComponent<CrashWall>();
-        Set(wall, "m_TrackEvent", NewTrackEvent(wall));
-        Set(wall, "m_Track", piece.GetComponentInChildren<TrackPath>(true));
-        Set(wall, "m_CrashObjects", new List<CrashWallObject> { Child(wall.gameObject, "Brick", true).AddComponent<CrashWallObject>() });
-        return piece;
-    }
-
-    /// <summary>
-    /// A station whose every wagon carries gold ingots.
-    /// </summary>
-    public static GridObject NewStationPrefab()
-    {
-        GridObject piece = NewTrackPrefab("FoundryVertical", "StraightVertical", STUNTS, GameEnums.eGridObjectType.STUNT);
-        BaseStation station = Child(piece.gameObject, "Station", true).AddComponent<BaseStation>();
-        Set(station, "m_TrackEvent", NewTrackEvent(station));
-        StationCraftLoader craft = Child(station.gameObject, "Craft", true).AddComponent<StationCraftLoader>();
-        Set(craft, "m_Loader", craft.gameObject.AddComponent<ResourceAssetLoader.Loader>());
-        Set(station, "m_StationCraftLoader", craft);
-        DictionaryOfWagonsConfigs wagons = new DictionaryOfWagonsConfigs();
-        wagons.Add(GameEnums.eWagonId.GOLD_INGOTS, 1f);
-        Set(station, "m_Wagons", wagons);
-        return piece;
     }
 }

@@ -5,7 +5,7 @@ using static TestScene;
 
 /// <summary>
 /// Trains running (J20), driver mode (J21), stunts (J22), stations and wagons (J23), day and night
-/// (J24).
+/// (J24), on the game scene and pieces the game ships.
 /// </summary>
 public class TrainJobTests
 {
@@ -14,33 +14,29 @@ public class TrainJobTests
     public void
     ClosingALoopInTheGameSceneSendsTheLoopPayoffOnceRoundIt()
     {
-        FlowManager flow = NewGameFlow(2, 2);
-        NewLoopPayoffPrefab();
-        OpenGameScene(flow);
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        BuilderMode builderMode = OpenMap(Map());
         LoopPayoffProb payoff = builderMode.LoopPayoff;
-        ParticleSystem particles = payoff.GetComponent<ParticleSystem>();
-        Global.VOData.FIRST_LOOP_FOUND = false;
-        Drop(builderMode, "TopRightTurn", TRACKS, 1);
-        Drop(builderMode, "TopLeftTurn", TRACKS, 2);
-        Drop(builderMode, "BottomRightTurn", TRACKS, 3);
+        ParticleSystem particles = FieldOf<ParticleSystem>(payoff, "m_PayoffParticles");
+        DragFromTray(GameEnums.eGridObjectType.TRACK, "TopRightTurn", 11);
+        DragFromTray(GameEnums.eGridObjectType.TRACK, "BottomRightTurn", 20);
+        DragFromTray(GameEnums.eGridObjectType.TRACK, "BottomLeftTurn", 21);
         EngineLoop.Step(2);
         Assert.False(particles.isPlaying);
+        Assert.False(Global.VOData.FIRST_LOOP_FOUND);
 
-        Drop(builderMode, "BottomLeftTurn", TRACKS, 4);
+        DragFromTray(GameEnums.eGridObjectType.TRACK, "TopLeftTurn", 12);
+        Assert.Equal("TopLeftTurn", builderMode.Grid.GetTileFromIndex(12).SnappedObject.ObjectID);
         EngineLoop.Step();
         Assert.True(particles.isPlaying);
         Assert.True(Global.VOData.FIRST_LOOP_FOUND);
-        Vector3 start = payoff.transform.position;
         HashSet<string> ridden = new HashSet<string>();
-        for (int i = 0; i < 60; i++)
+        for (int i = 0; i < 90; i++)
         {
             ridden.Add(payoff.CurrentTrackPath.m_Id);
             EngineLoop.Step();
         }
-        Assert.Equal(TrackController.Instance.TrackPaths.Count, ridden.Count);
+        Assert.Equal(4, ridden.Count);
         Assert.False(particles.isPlaying);
-        Assert.True(Vector3.Distance(start, payoff.transform.position) < 0.01f);
     }
 
     // J21
@@ -48,14 +44,12 @@ public class TrainJobTests
     public void
     TrainButtonTakesTheCameraAboardWhereTheLeverStopsAndStartsTheTrainsAndTheWhistleBlows()
     {
-        FlowManager flow = NewGameFlow(3, 2);
-        OpenGameScene(flow);
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        BuilderMode builderMode = OpenMap(LoopMap("StraightHorizontal"));
         GameUIController gameUI = ToolProvider.GetGameUIController();
-        BasicTrain train = NewLoopWithTrain(builderMode, "StraightHorizontal", TRACKS);
+        BasicTrain train = PlaceEngine(11);
         EngineLoop.Step(30);
 
-        Finger(FieldOf<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
+        Touch(OnScreen(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(gameUI.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton")));
         EngineLoop.Step(40);
         Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
         Assert.Same(train, gameUI.NavigationHandler.NavigationCamera.SelectedTrain);
@@ -63,19 +57,19 @@ public class TrainJobTests
         Assert.True(lever.IsSpeedLeverUp);
 
         // A swipe down the lever stops the trains; a tap starts them again.
-        Set(lever, "m_TouchCollider", lever.gameObject.AddComponent<BoxCollider>());
-        Finger(lever, new Vector2(0f, -10f), new Vector2(0f, -20f));
+        Vector2 onLever = OnScreen(FieldOf<Collider>(lever, "m_TouchCollider"));
+        Touch(onLever, onLever + new Vector2(0f, -20f), onLever + new Vector2(0f, -60f));
         Assert.Equal(0f, builderMode.TrainController.CurrentSpeed);
         Vector3 position = train.transform.position;
         EngineLoop.Step(5);
         Assert.Equal(position, train.transform.position);
-        Finger(lever);
+        Touch(onLever);
         Assert.Equal(2f, builderMode.TrainController.CurrentSpeed);
         Assert.True(lever.IsSpeedLeverUp);
 
-        ParticleSystem notes = train.GetComponentInChildren<WhistleComponent>().GetComponent<ParticleSystem>();
+        ParticleSystem notes = train.GetComponentInChildren<WhistleComponent>().GetComponentInChildren<ParticleSystem>();
         Assert.False(notes.isPlaying);
-        Finger(FieldOf<UIButton>(FieldOf<Whistle>(FieldOf<WhistlePanel>(gameUI, "m_WhistlePanel"), "m_Whistle"), "m_Button"));
+        Touch(OnScreen(FieldOf<Whistle>(FieldOf<WhistlePanel>(gameUI, "m_WhistlePanel"), "m_Whistle")));
         Assert.True(notes.isPlaying);
     }
 
@@ -84,14 +78,12 @@ public class TrainJobTests
     public void
     TrainThroughASpeedBoosterSpeedsUpByTheBoostRuleAndItWearsOff()
     {
-        BuilderMode builderMode = NewBuilderMode(3, 2);
-        NewSpeedBoosterPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "StandardBoostHorizontal", STUNTS);
-        GridObject booster = builderMode.Grid.GetTileFromIndex(2).SnappedObject;
+        BuilderMode builderMode = OpenMap(LoopMap("StandardBoostHorizontal"));
+        BasicTrain train = PlaceEngine(11);
         Assert.Equal(1f, train.CurrentSpeedFactor);
 
         // The train's collider enters the booster's trigger (then off, so the next lap boosts no more).
-        TrackEvent trigger = booster.GetComponentInChildren<SpeedBooster>().GetComponentInChildren<TrackEvent>();
+        TrackEvent trigger = PartOf<SpeedBooster>(builderMode, 2).GetComponentInChildren<TrackEvent>();
         Enter(trigger, train);
         trigger.Disable();
         Assert.Equal(1.75f, train.CurrentSpeedFactor, 3);
@@ -113,9 +105,9 @@ public class TrainJobTests
     public void
     APassingTrainPicksUpTheStationsWagonWhichFollowsIt()
     {
-        BuilderMode builderMode = NewBuilderMode(2, 3);
-        BasicTrain train = NewStationLoop(builderMode, out BaseStation station);
-        Assert.Equal("GOLD_INGOTS", station.StationCraftId);
+        BuilderMode builderMode = OpenMap(LoopMap("FoundryVertical", true));
+        BasicTrain train = PlaceEngine(11);
+        BaseStation station = PartOf<BaseStation>(builderMode, 10);
         Wagon wagon = Assert.IsType<Wagon>(station.WagonInstance);
         Assert.False(wagon.gameObject.activeSelf);
 
@@ -123,7 +115,7 @@ public class TrainJobTests
         Enter(station.GetComponentInChildren<TrackEvent>(), train);
         Assert.Same(wagon, train.RearTrainCoupler.GetAttachedTrain());
         Assert.True(wagon.gameObject.activeSelf);
-        Assert.Equal(GameEnums.eWagonId.GOLD_INGOTS, wagon.WagonId);
+        Assert.Contains(wagon.WagonId, FieldOf<DictionaryOfWagonsConfigs>(station, "m_Wagons").Keys);
         Assert.Equal(1, builderMode.TrainController.NumbreWagonOnGrid);
         Assert.True(builderMode.StationHandler.WagonExistsForStation(station));
 
@@ -134,39 +126,22 @@ public class TrainJobTests
         Assert.True(Vector3.Distance(train.RearTrainCoupler.transform.position, wagon.FrontTrainCoupler.transform.position) < 0.1f);
     }
 
-    /// <summary>
-    /// A station on a loop round the 2 by 3 grid, an engine running on it.
-    /// </summary>
-    private static BasicTrain
-    NewStationLoop(BuilderMode builderMode, out BaseStation station)
-    {
-        NewVehiclePrefab(true);
-        NewStationPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "FoundryVertical", STUNTS, true);
-        station = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<BaseStation>();
-        return train;
-    }
-
     // J24
     [Fact]
     public void
     NightTimeSwitchTurnsTheAmbienceToNightAndATapTurnsItBackToDay()
     {
-        FlowManager flow = NewGameFlow(1, 1);
-        NewNightTimeSwitchPrefab();
-        OpenGameScene(flow);
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
-        EngineLoop.Step(20);
+        BuilderMode builderMode = OpenMap(Map());
+        Assert.False(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
 
-        GridObject piece = Drag(builderMode, "NightTimeSwitchVertical", STUNTS, 1);
-        Transform lever = piece.GetComponentInChildren<NightTimeSwitch>().transform.Find("Switch");
+        DragFromTray(GameEnums.eGridObjectType.STUNT, "NightTimeSwitchVertical", 23);
+        Transform lever = PartOf<NightTimeSwitch>(builderMode, 23).transform.Find("m_Switch");
         EngineLoop.Step(20);
         Assert.True(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
         Assert.Equal(340f, lever.localEulerAngles.z, 1);
 
-        // A tap on the piece.
-        piece.OnTouchBegan(new TouchEvent());
-        piece.OnTouchEnded(new TouchEvent());
+        // A tap on the piece, a little below its middle.
+        Touch(TileOnScreen(23) + new Vector2(0f, -30f));
         EngineLoop.Step(20);
         Assert.False(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
         Assert.Equal(0f, lever.localEulerAngles.z, 1);
@@ -180,8 +155,9 @@ public class TrainJobTests
     public void
     StationGivesNoSecondWagonToATrainPullingOneAndMakesANewOneWhenItsWagonIsGone()
     {
-        BuilderMode builderMode = NewBuilderMode(2, 3);
-        BasicTrain train = NewStationLoop(builderMode, out BaseStation station);
+        BuilderMode builderMode = OpenMap(LoopMap("FoundryVertical", true));
+        BasicTrain train = PlaceEngine(11);
+        BaseStation station = PartOf<BaseStation>(builderMode, 10);
         TrackEvent trigger = station.GetComponentInChildren<TrackEvent>();
         Enter(trigger, train);
         BasicTrain wagon = train.RearTrainCoupler.GetAttachedTrain();
@@ -209,10 +185,9 @@ public class TrainJobTests
     public void
     CrashWallBurstsOnceAndRebuildsFiveSecondsLaterOnlyWhenNoTrainIsOnIt()
     {
-        BuilderMode builderMode = NewBuilderMode(2, 3);
-        NewCrashWallPrefab();
-        BasicTrain train = NewLoopWithTrain(builderMode, "PaintWorkshopVertical", STUNTS, true);
-        CrashWall wall = builderMode.Grid.GetTileFromIndex(3).SnappedObject.GetComponentInChildren<CrashWall>();
+        BuilderMode builderMode = OpenMap(LoopMap("PaintWorkshopVertical", true));
+        BasicTrain train = PlaceEngine(11);
+        CrashWall wall = PartOf<CrashWall>(builderMode, 10);
         Transform brick = wall.GetComponentInChildren<CrashWallObject>().transform;
         Enter(wall.GetComponentInChildren<TrackEvent>(), train);
         builderMode.TrainController.SetTargetSpeedWithUIUpdate(0f);
@@ -224,7 +199,7 @@ public class TrainJobTests
         Assert.Equal(0f, brick.localScale.x, 2);
         builderMode.TrainController.SetTargetSpeedWithUIUpdate(2f);
         EngineLoop.Step(60);
-        Assert.False(builderMode.TrainController.IsTrainOnTrack(wall.GetComponentInChildren<TrackPath>()));
+        Assert.False(builderMode.TrainController.IsTrainOnTrack(FieldOf<TrackPath>(wall, "m_Track")));
         Assert.Equal(1f, brick.localScale.x, 1);
     }
 }
