@@ -51,18 +51,17 @@ public class FlowTests
     PhotoframeCloseButtonTouchGoesBackToTheViewUnderIt()
     {
         FlowManager flow = TestScene.NewMarketScene();
-        flow.TriggerAction("GO_TO_DIALOG_PROMPT");
-        EngineLoop.Step(2);
+        TestScene.OpenMainMenu(flow);
         bool? saved = null;
         flow.TriggerAction("GO_TO_PHOTOFRAME", new Dictionary<string, object> { { PhotoframeView.PHOTOFRAME_CALLBACK_KEY, (Action<bool>)(s => saved = s) } });
         EngineLoop.Step(30);
 
         PhotoframeView photoframe = Assert.IsType<PhotoframeView>(flow.CurrentView);
-        Assert.Equal("DIALOG_PROMPT", flow.LastActiveViewKey);
+        Assert.Equal("MAIN_MENU", flow.LastActiveViewKey);
         TestScene.TapAt(TestScene.FieldOf<UIButton>(photoframe, "m_CloseButton"));
         EngineLoop.Step();
 
-        Assert.Equal("DIALOG_PROMPT", flow.CurrentView.ViewKey);
+        Assert.Equal("MAIN_MENU", flow.CurrentView.ViewKey);
         Assert.Equal("PHOTOFRAME", flow.LastActiveViewKey);
         Assert.Equal("CLOSE", flow.LastUsedActionKey);
         Assert.False(saved);

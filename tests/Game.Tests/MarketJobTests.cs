@@ -276,7 +276,7 @@ public class MarketJobTests : System.IDisposable
     // J41
     [Fact]
     public void
-    ResetWipesTheProgressButNotThePurchasesAndItsPopupLeadsToTheIntro()
+    ResetInTheSettingsWipesTheProgressButNotThePurchasesAndItsPopupLeadsToTheIntro()
     {
         FlowManager flow = TestScene.NewMarketScene();
         AppStoreStandIn.SetOwned(MINI);
@@ -297,7 +297,13 @@ public class MarketJobTests : System.IDisposable
         save.Save("FtuxUnlockedSkin", "LorvoliaSpooky");
         save.Save("CanSpawnARChest", false);
 
-        GenericFunctions.Reset();
+        // The player's reset, in the settings past the parental gate.
+        MainMenuView menu = TestScene.OpenMainMenu(flow);
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(TestScene.FieldOf<MainMenuUIController>(menu, "m_MainMenuUIController"), "m_SettingsButton"));
+        EngineLoop.Step(15);
+        TestScene.AnswerAgeGate(flow, true);
+        EngineLoop.Step(3);
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(flow.CurrentView, "m_ResetButton"));
 
         Assert.Equal(new[] { "SaveData.json" }, System.Array.ConvertAll(Directory.GetFiles(Application.persistentDataPath), Path.GetFileName));
         foreach (string key in new[] { "PercySpooky", "FTUX_COMPLETED", "COUNTRYSIDE_Blueprint1", "Rewarded_COUNTRYSIDE_Blueprint1", "Aquired_COUNTRYSIDE_Blueprint1" })
@@ -332,8 +338,9 @@ public class MarketJobTests : System.IDisposable
             EngineLoop.Step(3);
         }
 
-        Assert.Contains("STORE", TelraTia.Settings.Configurations.SettingsConfiguration.CustomDisabledSectionIds);
-        Assert.Equal("SETTINGS", flow.LastActiveViewKey);
+        // Everything is owned: the settings leave their store section out.
+        TelraTia.Settings.SettingsView view = Assert.IsType<TelraTia.Settings.SettingsView>(flow.CurrentView);
+        Assert.False(TestScene.FieldOf<GameObject>(view, "m_StoreSection").activeSelf);
         Assert.True(menu == null);
     }
 
