@@ -71,7 +71,7 @@ public class BootJobTests
     public void
     IntroDropsTheThemedMapInThenGoesToFirstInstall()
     {
-        FlowManager flow = TestScene.NewLaunchScene();
+        FlowManager flow = TestScene.NewFirstScene();
 
         // The first boot's theme map: its loop's first straight.
         flow.TriggerAction("GO_TO_INTRO");
@@ -97,20 +97,15 @@ public class BootJobTests
     public void
     LaterIntroSkippedByATapGoesToTheMainMenuOnceEveryPictureIsTakenAndItsThemeWrapsRound()
     {
-        FlowManager flow = TestScene.NewLaunchScene();
+        FlowManager flow = TestScene.NewFirstScene();
         SaveManager.Instance.Save("SkipIntroPossible", true);
         SaveManager.Instance.Save("IntroTheme", (int)GameEnums.eTheme.WINTER);
         Global.Blueprints.BlueprintIds.ForEach(id => SaveManager.Instance.Save(id + FirstInstallView.BLUEPRINT_SCREENSHOT_SAVED, true));
-        // A later intro's train wears one of the theme's skins.
-        foreach (string skin in new[] { "VICTOR_NIGHTTIME", "MILLIE_NIGHTTIME", "GORDON_CHILLIN", "TOBY_ADVENT" })
-        {
-            TestScene.Seed("Materials/Trains/" + skin.EnumToAssetName(), typeof(Object), new Material((Shader)null));
-        }
         flow.TriggerAction("GO_TO_INTRO");
         EngineLoop.Step(30);
 
         // The skip area over the whole screen.
-        TestScene.Tap(TestScene.FieldOf<UIButton>(flow.CurrentView, "m_SkipButtonEnabler"));
+        TestScene.Touch(new Vector2(Screen.width / 2f, Screen.height / 2f));
         EngineLoop.Step(50);
 
         Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
@@ -122,7 +117,7 @@ public class BootJobTests
     public void
     FirstInstallPhotographsTheBlueprintsNotYetSavedThenGoesToTheMainMenu()
     {
-        FlowManager flow = TestScene.NewLaunchScene();
+        FlowManager flow = TestScene.NewFirstScene();
 
         Texture2D picture = TakeFirstBlueprintPicture(flow);
 
@@ -136,7 +131,7 @@ public class BootJobTests
     public void
     PhoneScreenTakesTheBlueprintPictureFromThePhoneMapAtTheDevicesDetailLevel()
     {
-        FlowManager flow = TestScene.NewLaunchScene();
+        FlowManager flow = TestScene.NewFirstScene();
         Screen.width = 2436;
         Screen.height = 1125;
 
@@ -169,10 +164,11 @@ public class BootJobTests
     public void
     LowQualityStoreOpensBehindTheLoadingScreenHeldLongerOnALowEndDevice()
     {
-        FlowManager flow = TestScene.NewFirstScene();
+        // An Android device, so a low-end one.
         Application.platform = RuntimePlatform.Android;
         try
         {
+            FlowManager flow = TestScene.NewFirstScene();
             UserPreferences.Save("ANDROID_QUALITY", (int)Benchmark.BenchmarkQuality.LOW);
             flow.TriggerAction("GO_TO_DIALOG_PROMPT");
             EngineLoop.Step(2);

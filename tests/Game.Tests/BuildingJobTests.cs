@@ -26,7 +26,7 @@ public class BuildingJobTests
         Assert.Empty(builderMode.SnapGridObjects);
         Drop(builderMode, "StraightHorizontal", TRACKS, 2);
 
-        TapButton(FieldOf<UIButton>(ui.ReturnPanel, "m_Button"));
+        Touch(OnScreen(FieldOf<UIButton>(ui.ReturnPanel, "m_Button")));
         EngineLoop.Step(30);
 
         Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
@@ -84,6 +84,22 @@ public class BuildingJobTests
         Assert.True(builderMode.HasBuilderModeChanged);
         // The tray keeps the item.
         Assert.NotNull(TrayContainer("StraightVertical"));
+    }
+
+    [Fact]
+    public void ToyDraggedFromItsTrayStandsOnItsTileAndATapTurnsIt()
+    {
+        // J14
+        OpenGameScene(NewGameFlow());
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+
+        DragFromTray(GameEnums.eGridObjectType.TOY, "RoundTree", 6);
+        GridObject toy = Assert.Single(builderMode.FreeGridObjects);
+        Assert.Equal(6, toy.AssociatedTile.TileIndex);
+        Touch(TileOnScreen(6));
+        EngineLoop.Step(30);
+
+        Assert.Equal(45f, toy.transform.eulerAngles.y, 1);
     }
 
     [Fact]
@@ -189,7 +205,7 @@ public class BuildingJobTests
         Assert.Equal(4f * sin, camera.position.y, 2);
 
         GameUIController ui = ToolProvider.GetGameUIController();
-        TapButton(FieldOf<UIButton>(FieldOf<ShowcaseUIHandler>(ui, "m_ShowcaseUIHandler"), "m_ShowcaseButton"));
+        Touch(OnScreen(FieldOf<UIButton>(FieldOf<ShowcaseUIHandler>(ui, "m_ShowcaseUIHandler"), "m_ShowcaseButton")));
         EngineLoop.Step(60);
         Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, ui.GameMode);
         Assert.True(builderMode.BuilderCamera.IsInShowCase);
@@ -211,26 +227,27 @@ public class BuildingJobTests
         BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
         GameUIController ui = ToolProvider.GetGameUIController();
         string file = Path.Combine(Application.persistentDataPath, builderMode.ID + ".json");
+        string saved = File.ReadAllText(file);
         SaveManager.Instance.Save("LastSavedBuilderId", "Other");
 
         // Nothing changed: only the map's id is kept.
         EngineLoop.SendApplicationPause(true);
-        Assert.False(File.Exists(file));
+        Assert.Equal(saved, File.ReadAllText(file));
         Assert.Equal(builderMode.ID, SaveManager.Instance.Load("LastSavedBuilderId", string.Empty));
 
         Drop(builderMode, "StraightHorizontal", TRACKS, 6);
         ui.GameMode = GameEnums.eGameMode.AR_MODE;
         EngineLoop.SendApplicationPause(true);
-        Assert.False(File.Exists(file));
+        Assert.Equal(saved, File.ReadAllText(file));
 
         ui.GameMode = GameEnums.eGameMode.BUILD_MODE;
         SaveManager.Instance.Save("FTUX_COMPLETED", false);
         EngineLoop.SendApplicationPause(true);
-        Assert.False(File.Exists(file));
+        Assert.Equal(saved, File.ReadAllText(file));
         // The tutorial saves its own steps.
         builderMode.SaveGrid(true, true);
-        Assert.True(File.Exists(file));
-        File.Delete(file);
+        Assert.Contains("StraightHorizontal", File.ReadAllText(file));
+        File.WriteAllText(file, saved);
 
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
         EngineLoop.SendApplicationPause(true);
@@ -372,17 +389,8 @@ public class BuildingJobTests
 
     private static void TapTab(GameEnums.eGridObjectType tray)
     {
-        TapButton(ToolProvider.GetGameUIController().TrayTabsController.ToggleButtonGroup.m_ToggleBtnList[TrayTabsController.TRAY_ID_TO_BUTTON_ID[tray]]);
+        Touch(OnScreen(ToolProvider.GetGameUIController().TrayTabsController.ToggleButtonGroup.m_ToggleBtnList[TrayTabsController.TRAY_ID_TO_BUTTON_ID[tray]]));
         EngineLoop.Step(60);
-    }
-
-    /// <summary>
-    /// Where the board's tile is on the screen, seen from the builder camera.
-    /// </summary>
-    private static Vector2 TileOnScreen(int tileIndex)
-    {
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
-        return builderMode.BuilderCamera.Camera.WorldToScreenPoint(builderMode.Grid.GetTileFromIndex(tileIndex).transform.position);
     }
 
     /// <summary>

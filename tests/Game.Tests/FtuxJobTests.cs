@@ -69,13 +69,14 @@ public class FtuxJobTests
         Assert.True(hit.IsLocked);
         Assert.Equal(0f, Vector3.Distance(Vector3.zero, map.transform.parent.position), 2);
         EngineLoop.SendApplicationPause(true);
-        Assert.False(GridLoader.DoesBuilderModeIdExist("MyGrid", true));
+        string saved = Path.Combine(Application.persistentDataPath, "MyGrid.json");
+        Assert.DoesNotContain("StraightHorizontal", File.ReadAllText(saved));
 
         Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton"));
         Assert.Equal(GameEnums.eGameMode.BUILD_MODE, gameUI.GameMode);
         Assert.False(ar.IsActive);
         EngineLoop.SendApplicationPause(true);
-        Assert.True(GridLoader.DoesBuilderModeIdExist("MyGrid", true));
+        Assert.Contains("StraightHorizontal", File.ReadAllText(saved));
     }
 
     [Fact]

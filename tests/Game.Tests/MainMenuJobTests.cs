@@ -41,10 +41,10 @@ public class MainMenuJobTests
         Assert.Equal("MINI_PACK_1", view.BuilderModeTrayController.SelectedItemId);
         Assert.False(FieldOf<UIPanel>(ui, "m_ShowcasePlayPanel").IsHidden);
 
-        FieldOf<UIButton>(ui, "m_AutoScrollRight").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(ui, "m_AutoScrollRight")));
         EngineLoop.Step(30);
         Assert.Equal("MINI_PACK_2", view.BuilderModeTrayController.SelectedItemId);
-        FieldOf<UIButton>(ui, "m_AutoScrollLeft").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(ui, "m_AutoScrollLeft")));
         EngineLoop.Step(30);
         Assert.Equal("MINI_PACK_1", view.BuilderModeTrayController.SelectedItemId);
     }
@@ -57,7 +57,7 @@ public class MainMenuJobTests
         MainMenuView view = OpenOnSavedMap(flow);
         Assert.Equal("4242", view.BuilderModeTrayController.SelectedItemId);
 
-        FieldOf<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(UI(view), "m_PlayButton")));
         EngineLoop.Step(40);
 
         Assert.Equal("GO_TO_GAME_SCENE", flow.LastUsedActionKey);
@@ -81,7 +81,7 @@ public class MainMenuJobTests
         EngineLoop.Step(30);
         Assert.Equal("EmptyBuilder", view.BuilderModeTrayController.SelectedItemId);
 
-        FieldOf<UIButton>(FieldOf<NewGridButtonController>(UI(view), "m_NewGridButtonController"), "m_NewGridButton").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(FieldOf<NewGridButtonController>(UI(view), "m_NewGridButtonController"), "m_NewGridButton")));
         EngineLoop.Step(40);
 
         string id = ToolProvider.SelectedBuilderModeId;
@@ -118,7 +118,6 @@ public class MainMenuJobTests
     public void BookletOpensOnSnapAndPlayStartsItsBlueprint()
     {
         FlowManager flow = NewMainMenuScene();
-        Seed("Configs/BlueprintMaps/IpadMode/COUNTRYSIDE_Blueprint1", typeof(TextAsset), new TextAsset(MAP_JSON));
         SaveManager.Instance.Save("LastSavedBuilderId", "COUNTRYSIDE_Blueprint1");
         MainMenuView view = OpenMainMenu(flow);
         Assert.Equal("COUNTRYSIDE_Blueprint1", view.BuilderModeTrayController.SelectedItemId);
@@ -127,7 +126,7 @@ public class MainMenuJobTests
         EngineLoop.Step(60);
         Assert.True(booklet.IsBuilderModeLoaded);
 
-        FieldOf<UIButton>(UI(view), "m_PlayButton").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(UI(view), "m_PlayButton")));
         EngineLoop.Step(40);
 
         Assert.True(SaveManager.Instance.Load("STARTED_BLUEPRINT_COUNTRYSIDE_Blueprint1", false));
@@ -144,7 +143,7 @@ public class MainMenuJobTests
         MainMenuView view = OpenMainMenu(flow);
         Assert.True(GenericFunctions.IsPackLockedInStore("MINI_PACK_1"));
 
-        FieldOf<UIButton>(UI(view), "m_ShowcasePlayButton").OnButtonFire();
+        Touch(OnScreen(FieldOf<UIButton>(UI(view), "m_ShowcasePlayButton")));
         EngineLoop.Step(20);
 
         Assert.Equal("GO_TO_STORE", flow.LastUsedActionKey);

@@ -6,22 +6,12 @@ using UnityEngine;
 public static partial class TestScene
 {
     /// <summary>
-    /// The first game: the game flow with the tutorial not done, the game scene's tutorial
-    /// controller holding one behaviour of each step.
+    /// The first game: the game flow with the tutorial not done.
     /// </summary>
     public static FlowManager NewFtuxFlow(string dataPath = null)
     {
         FlowManager flow = NewGameFlow(dataPath: dataPath);
         SaveManager.Instance.Save("FTUX_COMPLETED", false);
-        BuilderView scene = Resources.Load<GameObject>("Scenes/GameScene").GetComponent<BuilderView>();
-        // The skip button's panel starts hidden.
-        Set(FieldOf<UIPanel>(FieldOf<SkipFtuxPanel>(FieldOf<GameUIController>(scene, "m_GameUIController"), "m_SkipFtuxPanel"), "m_Panel"), "m_HideOnStart", true);
-        BuilderModeFtuxController ftux = FieldOf<BuilderModeFtuxController>(scene, "m_FtuxController");
-        List<BaseBuilderModeFtuxBehaviour> behaviours = FieldOf<List<BaseBuilderModeFtuxBehaviour>>(ftux, "m_FtuxBehaviours");
-        foreach (Type type in typeof(BuilderView).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseBuilderModeFtuxBehaviour)) && !t.IsAbstract))
-        {
-            behaviours.Add((BaseBuilderModeFtuxBehaviour)Scaffold(Child(ftux.gameObject, type.Name, true).AddComponent(type)));
-        }
         return flow;
     }
 

@@ -99,14 +99,12 @@ public static partial class TestScene
         BuilderMode map = BuilderMode.GetEmptyBuilderMode();
         ToolProvider.SetCurrentBuilderMode(map);
         map.Initialize(id, true, true);
-        if (Global.Blueprints.BlueprintIds.Contains(id))
+        if (!Global.Blueprints.BlueprintIds.Contains(id))
         {
-            map.LoadGrid(false, true);
+            // A map the player saved: as empty as the game flow's.
+            File.Copy(Path.Combine(Application.persistentDataPath, "TestGrid.json"), Path.Combine(Application.persistentDataPath, id + ".json"), true);
         }
-        else
-        {
-            map.LoadEmptyGrid();
-        }
+        map.LoadGrid(false, true);
         return map;
     }
 
