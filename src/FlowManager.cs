@@ -215,6 +215,11 @@ public class FlowManager : SingletonComponent<FlowManager>
         }
         view.ViewKey = entry.key;
         view.FromViewKey = fromKey;
+        // A view opens taking touches; one that blocks them while it starts turns them off itself.
+        if (!TouchManager.IsInstanceNull)
+        {
+            TouchManager.Instance.IsHandlingTouches = true;
+        }
         view.OnViewLoaded(parameters);
 
         // One frame lets the view's Start run; a view still loading is waited for.

@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Hands one ITouchable the touches TouchManager gives it. A touch is offered (FingerBegin) only
 /// while the handler is enabled and its object active; if the object has colliders, only a touch
-/// whose ray hits one of them is offered (the GUI camera's ray for an interface object, another
-/// camera's for an object of the 3D world).
+/// whose ray hits one of them is offered (the GUI camera's ray for an interface object, any
+/// camera's for an object of the 3D world, which may be shown in front of the interface).
 /// </summary>
 public class TouchHandler : ITouchHandler
 {
@@ -130,7 +130,7 @@ public class TouchHandler : ITouchHandler
         Camera guiCamera = CameraManager.IsInstanceNull ? null : CameraManager.Instance.GUICamera;
         foreach (Camera camera in Camera.allCameras)
         {
-            if ((camera == guiCamera) == m_IsWorldObject)
+            if (camera != guiCamera && !m_IsWorldObject)
             {
                 continue;
             }
