@@ -160,6 +160,11 @@ public class FlowManager : SingletonComponent<FlowManager>
         m_Views.Remove(closing);
         closing.CloseView(parameters);
         Debug.Log("FlowManager: " + m_LastUsedActionKey + " -> back to " + CurrentView.ViewKey);
+        // The view regaining focus hears which view it comes back from, as an opening view does.
+        if (!parameters.ContainsKey(FROM_KEY))
+        {
+            parameters[FROM_KEY] = closing.ViewKey;
+        }
         CurrentView.GainFocus(parameters);
     }
 
