@@ -13,25 +13,22 @@ public class ProgressJobTests
 {
     private const string BLUEPRINT = "COUNTRYSIDE_Blueprint1";
 
+    /// <summary>
+    /// What the free pack's bags hold, all won: nothing more to win for free.
+    /// </summary>
+    private static readonly string[] FREE_PACK_WON = { "TrainStation", "StandardLoopVertical", "GrassMountain", "WindmillVertical", "StandardWhirlRail" };
+
     [Fact]
     public void ThreeGearsCollectedByTheTrainOpenTheBagOnTheNextRewardAndGoToTheCollection()
     {
         // J25
-        FlowManager flow = NewGameFlow(3, 2);
-        StartProgress();
-        BuilderMode builderMode = SelectMap("MyGrid");
-        OpenGameScene(flow);
-        BasicTrain train = NewLoopWithTrain(builderMode, "StraightHorizontal", TRACKS);
+        FlowManager flow = NewGame(LOOP_MAP);
+        SaveManager.Instance.Save("GearCollected", 1);
+        PushSpeedLever(PlayFromMenu(OpenMainMenu(flow), "MyGrid"));
 
-        for (int i = 0; i < 2; i++)
-        {
-            DriveOver(train, NextGear(builderMode.GearSpawner));
-            EngineLoop.Step(30 * 6);
-        }
-        Assert.Equal(2, builderMode.GearController.CollectedGears);
+        StepUntil(() => ToolProvider.GetCurrentBuilderMode().GearController.CollectedGears == 2, 90f);
         Assert.False(SaveManager.Instance.Load("TrainStation", false));
-        DriveOver(train, NextGear(builderMode.GearSpawner));
-        EngineLoop.Step(30 * 6);
+        StepUntil(() => flow.CurrentView is Collection, 90f);
 
         Assert.Equal("GO_TO_COLLECTION", flow.LastUsedActionKey);
         Assert.Equal("TrainStation", WinnableObjectManager.Instance.WinnableItem);
@@ -40,152 +37,138 @@ public class ProgressJobTests
     }
 
     [Fact]
-    public void GearsSpawnOnABookletPlayedFromTheMenuAndAgainBackFromTheCollection()
-    {
-        // J10, J25, J28
-        FlowManager flow = NewMainMenuScene(NewGameFlow());
-        SeedTabs();
-        SeedCollection("COUNTRYSIDE", "Lorvolia", "LorvoliaClassic");
-        SeedBlueprint(BLUEPRINT, 2, 1, (1, "StraightHorizontal"), (2, "StraightHorizontal"));
-        SaveManager.Instance.Save("LastSavedBuilderId", BLUEPRINT);
-        OpenMainMenu(flow);
-        EngineLoop.Step(60);
-        FieldOf<UIButton>(ToolProvider.GetMainMenuUIController(), "m_PlayButton").OnButtonFire();
-        EngineLoop.Step(60);
-        Assert.IsType<BuilderView>(flow.CurrentView);
-        Drop(ToolProvider.GetCurrentBuilderMode(), "StraightHorizontal", TRACKS, 1);
-        NextGear(ToolProvider.GetCurrentBuilderMode().GearSpawner);
-
-        flow.TriggerAction("GO_TO_COLLECTION");
-        EngineLoop.Step(30);
-        Press(FieldOf<UIButton>(Assert.IsType<Collection>(flow.CurrentView), "m_BackButton"));
-        EngineLoop.Step(5);
-
-        Assert.IsType<BuilderView>(flow.CurrentView);
-        NextGear(ToolProvider.GetCurrentBuilderMode().GearSpawner);
-    }
-
-    [Fact]
-    public void WithNothingLeftToWinForFreeTheBagIsLockedAndTappingItOpensTheStoreOnTheTopPack()
+    public void WithNothingLeftToWinForFreeTheBagIsLockedTappingItOpensTheStoreOnTheTopPackAndClosingItBreaksTheGears()
     {
         // J26
-        FlowManager flow = NewGameFlow(3, 2);
-        StartProgress();
-        Win("TrainStation", "StandardLoopVertical", "GrassMountain", "WindmillVertical", "StandardWhirlRail");
+        FlowManager flow = NewGame(LOOP_MAP, FREE_PACK_WON);
         SaveManager.Instance.Save("GearCollected", 2);
-        BuilderMode builderMode = SelectMap("MyGrid");
-        OpenGameScene(flow);
-        BasicTrain train = NewLoopWithTrain(builderMode, "StraightHorizontal", TRACKS);
         Assert.True(Global.UpsellHelper.IsInUpsell);
+        PushSpeedLever(PlayFromMenu(OpenMainMenu(flow), "MyGrid"));
 
-        DriveOver(train, NextGear(builderMode.GearSpawner));
-        EngineLoop.Step(30 * 6);
         Bag bag = ToolProvider.GetGameUIController().GearPanel.Bag;
+        StepUntil(() => FieldOf<Collider>(bag, "m_TouchCollider").enabled, 90f);
         Assert.True(FieldOf<Transform>(bag, "m_LockedDisplay").gameObject.activeSelf);
-        Assert.Equal("GO_TO_GAME_SCENE", flow.LastUsedActionKey);
-
-        Press(bag);
-        EngineLoop.Step(30 * 3);
+        Assert.IsType<BuilderView>(flow.CurrentView);
+        Tap(bag, 30 * 3);
 
         StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
         Assert.Equal("SPOOKY_FOREST", FieldOf<Component>(store, "m_StoreButton").name);
         Assert.True(SaveManager.Instance.Load("UPSELL_SEEN_KEY", false));
-        Assert.Equal(3, builderMode.GearController.CollectedGears);
+        Assert.Equal(3, ToolProvider.GetCurrentBuilderMode().GearController.CollectedGears);
+        UIPanel close = FieldOf<UIPanel>(store, "m_CloseButtonUIPanel");
+        StepUntil(() => close.GetComponentInChildren<Collider>() != null, 5f);
+        Tap(close, 0);
+        StepUntil(() => SaveManager.Instance.Load("GearCollected", -1) == 0, 20f);
+        Assert.IsType<BuilderView>(flow.CurrentView);
     }
 
     [Fact]
-    public void PlacingTheLastBlueprintPieceCompletesItAndRewardsItsTrainSkin()
+    public void BuildingABookletsBlueprintPieceByPieceCompletesItAndRewardsItsTrainSkinInTheCollection()
     {
-        // J27
-        FlowManager flow = NewGameFlow();
-        StartProgress();
-        SeedTabs();
-        SeedCollection("COUNTRYSIDE", "Lorvolia", "LorvoliaConstruction");
-        SeedBlueprint(BLUEPRINT, 2, 1, (1, "StraightHorizontal"), (2, "StraightHorizontal"));
-        BuilderMode builderMode = SelectMap(BLUEPRINT);
-        OpenGameScene(flow);
-        Assert.Equal(new[] { "StraightHorizontal" }, BlueprintController.Instance.ValidTrackItems);
+        // J10, J27
+        FlowManager flow = NewGame(LOOP_MAP);
+        // The booklet's map: two straights on a two-tile board.
+        Seed(Global.BuilderModeSaveData.BlueprintMapPath + BLUEPRINT, typeof(TextAsset), new TextAsset("{\"GridWidth\":2,\"GridDepth\":1,"
+            + "\"TileIndex1\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},\"TileIndex2\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},"
+            + "\"RoamingIndexCount\":0,\"TrainCount\":0}"));
+        PlayFromMenu(OpenMainMenu(flow), BLUEPRINT);
+        Assert.True(ToolProvider.GetCurrentBuilderMode().IsBlueprint);
 
-        Drop(builderMode, "StraightHorizontal", TRACKS, 1);
+        // The ground first, then the track.
+        DragFromTray("ShortGreenGrass", 1);
+        DragFromTray("ShortGreenGrass", 2);
+        Assert.Equal(new[] { "StraightHorizontal" }, BlueprintController.Instance.ValidTrackItems);
+        DragFromTray("StraightHorizontal", 1);
         Assert.False(SaveManager.Instance.Load(BLUEPRINT, false));
-        Drop(builderMode, "StraightHorizontal", TRACKS, 2);
+        DragFromTray("StraightHorizontal", 2);
         Assert.True(SaveManager.Instance.Load(BLUEPRINT, false));
-        Assert.False(Global.Blueprints.IsRewarded(BLUEPRINT));
-        EngineLoop.Step(30 * 12);
+        StepUntil(() => flow.CurrentView is Collection, 20f);
 
         Assert.True(Global.Blueprints.IsRewarded(BLUEPRINT));
         Assert.Equal("LorvoliaConstruction", WinnableObjectManager.Instance.WinnableItem);
         Assert.Equal(GameEnums.eRewardType.TRAIN_SKIN, WinnableObjectManager.Instance.RewardType);
-        Assert.IsType<Collection>(flow.CurrentView);
     }
 
     [Fact]
-    public void TheCollectionShowsTheWonSkinOnItsShelfAndBackInTheGameItsPackHasNewItems()
+    public void TheCollectionRevealsTheWonSkinOnItsShelfAndBackInTheGameItsPackHasNewItems()
     {
         // J28
-        FlowManager flow = NewGameFlow();
-        StartProgress();
-        SeedCollection("COUNTRYSIDE", "Lorvolia", "LorvoliaClassic", "LorvoliaConstruction");
-        SelectMap("MyGrid");
-        OpenGameScene(flow);
+        FlowManager flow = NewGame(LOOP_MAP, FREE_PACK_WON);
+        AppStoreStandIn.SetOwned("MINI_PACK_1");
+        InAppStoreController.Instance.RestorePurchases();
+        WinnableObjectManager.Instance.LoadWinnableItems();
+        SaveManager.Instance.Save("GearCollected", 2);
+        PushSpeedLever(PlayFromMenu(OpenMainMenu(flow), "MyGrid"));
+        StepUntil(() => flow.CurrentView is Collection, 90f);
+        Collection collection = (Collection)flow.CurrentView;
+        Assert.Equal("IronBertNeon", WinnableObjectManager.Instance.WinnableItem);
+        Assert.DoesNotContain("IronBertNeon", WinnableObjectManager.Instance.FreeAndUnlockedItems);
 
-        // A completed blueprint's reward; the bag flies to the collection.
-        WinnableObjectManager.Instance.FindNextBlueprintReward(BLUEPRINT);
-        ToolProvider.GetGameUIController().ActivateBag();
-        EngineLoop.Step(60);
-        Collection collection = Assert.IsType<Collection>(flow.CurrentView);
-        ShelfItem shelfItem = collection.GetComponentsInChildren<ShelfItem>().First(item => item.ItemName == "LorvoliaConstruction");
-        Assert.True(shelfItem.IsItemLocked);
         OpenBag(collection);
 
-        Assert.True(SaveManager.Instance.Load("LorvoliaConstruction", false));
-        Assert.Contains("LorvoliaConstruction", WinnableObjectManager.Instance.FreeAndUnlockedItems);
-        Assert.False(shelfItem.IsItemLocked);
-        UIButton back = FieldOf<UIButton>(collection, "m_BackButton");
-        Assert.True(back.gameObject.activeSelf);
-        Press(back);
-        EngineLoop.Step(5);
-
+        Assert.True(SaveManager.Instance.Load("IronBertNeon", false));
+        Assert.Contains("IronBertNeon", WinnableObjectManager.Instance.FreeAndUnlockedItems);
+        Assert.False(collection.GetComponentsInChildren<ShelfItem>(true).Single(item => item.ItemName == "IronBertNeon").IsItemLocked);
+        Tap(FieldOf<UIButton>(collection, "m_BackButton"), 60);
         Assert.IsType<BuilderView>(flow.CurrentView);
-        Assert.Equal("COUNTRYSIDE", SaveManager.Instance.Load("NewItemsInCollection", ""));
+        Assert.Equal("MINI_PACK_1", SaveManager.Instance.Load("NewItemsInCollection", ""));
         Assert.Equal("", WinnableObjectManager.Instance.WinnableItem);
     }
 
     [Fact]
-    public void AnItemCompletingABlueprintOpensItsBookletPayoffAndTheCollectionCarriesOnAfter()
+    public void FromTheMenuTheCollectionShowcasesAnItemAndALockedShelfLeadsToItsPackInTheStore()
+    {
+        // J28
+        FlowManager flow = NewGame(LOOP_MAP);
+        Tap(FieldOf<UIButton>(FieldOf<MainMenuUIController>(OpenMainMenu(flow), "m_MainMenuUIController"), "m_CollectionButton"), 120);
+        Collection collection = Assert.IsType<Collection>(flow.CurrentView);
+
+        Tap(collection.GetComponentsInChildren<ShelfItem>().First(item => item.ItemName == "LorvoliaClassic"), 60);
+        Assert.True(ShowcaseManager.Instance.TrainShowcase.IsShowcasing);
+        Tap(FieldOf<UIButton>(ShowcaseManager.Instance.TrainShowcase, "m_Button"), 60);
+        Assert.False(ShowcaseManager.Instance.IsShowcasing);
+
+        // A swipe along the bottom of the shelves, to the next one: the winter pack's, locked.
+        Bounds area = collection.ShelfTrayController.GetComponentInChildren<ScrollTouchController>().GetComponent<Collider>().bounds;
+        float bottom = CameraManager.Instance.GUICamera.WorldToScreenPoint(area.min).y + 50f;
+        Swipe(new Vector2(Screen.width - 100f, bottom), new Vector2(100f, bottom));
+        EngineLoop.Step(60);
+        Shelf winter = collection.GetComponentsInChildren<Shelf>().Single(shelf => shelf.PackName == "WINTER_WONDERLAND");
+        Assert.True(winter.IsLocked);
+        Tap(FieldOf<UIButton>(winter, "m_UIButton"), 120);
+
+        StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
+        Assert.Equal("WINTER_WONDERLAND", FieldOf<Component>(store, "m_StoreButton").name);
+    }
+
+    [Fact]
+    public void AnItemCompletingABlueprintOpensItsBookletPayoffAndTheGameGetsGearsAgainAfter()
     {
         // J29
-        FlowManager flow = NewGameFlow();
-        StartProgress();
-        AppStoreStandIn.SetOwned("SPOOKY_FOREST");
-        InAppStoreController.Instance.RestorePurchases();
-        Win("TrainStation", "StandardLoopVertical", "SpookyCastleRampRight", "PileOfDeadLeavesVertical", "HollowLogTunnelVertical", "PirateShip");
-        SeedCollection("SPOOKY_FOREST", "Percy", "PercyClassic", "PercyDino");
-        SeedView("BookletPayoff");
-        SelectMap("MyGrid");
-        OpenGameScene(flow);
-        // The gear bag's payoff picks the reward and goes to the collection.
-        Assert.True(WinnableObjectManager.Instance.FindNextWinnableObject(true));
-        Assert.Equal("PercyDino", WinnableObjectManager.Instance.WinnableItem);
-        flow.TriggerAction("GO_TO_COLLECTION");
-        EngineLoop.Step(2);
-        Collection collection = Assert.IsType<Collection>(flow.CurrentView);
+        FlowManager flow = NewGame(LOOP_MAP, "TrainStation");
+        SaveManager.Instance.Save("GearCollected", 2);
+        PushSpeedLever(PlayFromMenu(OpenMainMenu(flow), "MyGrid"));
+        StepUntil(() => flow.CurrentView is Collection, 90f);
+        Collection collection = (Collection)flow.CurrentView;
+        Assert.Equal("StandardLoopVertical", WinnableObjectManager.Instance.WinnableItem);
 
         OpenBag(collection);
 
-        Assert.True(Global.Blueprints.BlueprintRequirementsCompleted("SPOOKY_FOREST_Blueprint2"));
-        Assert.Equal("SPOOKY_FOREST", OpenedWith.Parameters["PackIDKey"]);
-        Assert.Equal(2, OpenedWith.Parameters["PackLevelKey"]);
+        Assert.True(Global.Blueprints.BlueprintRequirementsCompleted("COUNTRYSIDE_Blueprint2"));
         Assert.Same(collection, flow.CurrentView);
         Assert.Equal("BOOKLET_PAYOFF", flow.LastActiveViewKey);
-        Assert.True(FieldOf<UIButton>(collection, "m_BackButton").gameObject.activeSelf);
         Assert.Equal("", SaveManager.Instance.Load("NextBluePrintToUnlock", "?"));
+        UIButton back = FieldOf<UIButton>(collection, "m_BackButton");
+        Assert.True(back.gameObject.activeSelf);
+        Tap(back, 60);
+        Assert.IsType<BuilderView>(flow.CurrentView);
+        StepUntil(() => ToolProvider.GetCurrentBuilderMode().GearSpawner.GearsOnGrid.Count > 0, 60f);
     }
 
     [Fact]
     public void NextWinnableIsTheBlueprintsNextPieceThenTheNextLevelsBlueprintThenAnOwnedPacksSkin()
     {
-        NewProgress();
+        NewGame(null);
         WinnableObjectManager winnables = WinnableObjectManager.Instance;
 
         // Level 1 of the free pack is complete from the start; level 2's first pieces are given.
@@ -216,7 +199,7 @@ public class ProgressJobTests
     [Fact]
     public void LockedPacksHaveNoBlueprintLevelAndTheGameIsFinishedOnlyWhileEveryRewardIsWon()
     {
-        NewProgress();
+        NewGame(null);
         Assert.Equal(1, Global.Blueprints.CurrentBlueprintLevel("COUNTRYSIDE"));
         Assert.Equal(0, Global.Blueprints.CurrentBlueprintLevel("SPOOKY_FOREST"));
         Assert.False(Global.Blueprints.BlueprintRequirementsCompleted("SPOOKY_FOREST_Blueprint1"));
@@ -244,11 +227,11 @@ public class ProgressJobTests
     [Fact]
     public void GearsSpawnOnlyInTheGameSceneInBuildModeAfterTheTutorialUntilEverythingIsWon()
     {
-        FlowManager flow = NewGameFlow();
-        StartProgress();
-        GearSpawner spawner = SelectMap("MyGrid").GearSpawner;
+        FlowManager flow = NewGame(LOOP_MAP);
+        MainMenuView menu = OpenMainMenu(flow);
+        GearSpawner spawner = ToolProvider.GetBuilderMode("MyGrid").GearSpawner;
         Assert.False(spawner.CanSpawnGear());
-        OpenGameScene(flow);
+        PlayFromMenu(menu, "MyGrid");
         Assert.True(spawner.CanSpawnGear());
 
         ToolProvider.GetGameUIController().GameMode = GameEnums.eGameMode.AR_MODE;

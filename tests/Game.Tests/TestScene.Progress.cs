@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
-using System.Reflection;
-using AppStore;
+using System.Linq;
 using TelraTia.Extensions;
 using UnityEngine;
 using Xunit;
@@ -11,38 +11,41 @@ public static partial class TestScene
 {
     #region Progress
     /// <summary>
-    /// A fresh save with the tutorial done, a store that owns nothing and the winnable items loaded
-    /// as the game's start loads them.
+    /// The player's map as the game saves it: a loop round a 3 by 2 board, an engine on its lower
+    /// straight heading left.
     /// </summary>
-    public static void NewProgress()
-    {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("progress").FullName;
-        StartProgress();
-    }
+    public const string LOOP_MAP = "{\"GridWidth\":3,\"GridDepth\":2,"
+        + "\"TileIndex1\":{\"SnapObject\":\"TopRightTurn\",\"SnapObjectOrientation\":0},\"TileIndex2\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},"
+        + "\"TileIndex3\":{\"SnapObject\":\"TopLeftTurn\",\"SnapObjectOrientation\":0},\"TileIndex4\":{\"SnapObject\":\"BottomRightTurn\",\"SnapObjectOrientation\":0},"
+        + "\"TileIndex5\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},\"TileIndex6\":{\"SnapObject\":\"BottomLeftTurn\",\"SnapObjectOrientation\":0},"
+        + "\"RoamingIndexCount\":0,\"TrainCount\":1,\"TrainIndex0\":{\"TrainObjectType\":\"LorvoliaClassic\",\"TrainId\":\"LORVOLIA_CLASSIC\","
+        + "\"TrainPosX\":1,\"TrainPosY\":0,\"TrainPosZ\":1,\"TrainRotationY\":270}}";
+
+    private static readonly HostDevice s_Player = new HostDevice(TextWriter.Null);
 
     /// <summary>
-    /// The tutorial done, a store that owns nothing, the winnable items loaded afresh from the save.
+    /// The game as the start makes it, on a device without AR and a save past the tutorial whose
+    /// blueprint shots are taken, the items won and the map (if any) the last one played; no view
+    /// open yet.
     /// </summary>
-    public static void StartProgress()
+    public static FlowManager NewGame(string map, params string[] won)
     {
-        if (!InAppStore.IsInstanceNull)
-        {
-            // A store that read an earlier test's receipt goes, as on a fresh install.
-            UnityEngine.Object.DestroyImmediate(InAppStore.Instance.gameObject);
-        }
-        // The atlases the game keeps once read are read afresh, as at a start.
-        foreach (FieldInfo atlas in typeof(GenericFunctions).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-        {
-            if (atlas.FieldType == typeof(BudgeSpriteAtlasData))
-            {
-                atlas.SetValue(null, null);
-            }
-        }
+        EngineLoop.Reset();
+        Program.Setup(Directory.CreateTempSubdirectory("progress").FullName);
+        Set(new GameObject("BravoVik").AddComponent<BravoVik>(), "m_IsSupported", false);
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
-        typeof(Singleton<WinnableObjectManager>).GetField("s_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        InAppStore.Instance.UpdateStore();
-        WinnableObjectManager.Instance.LoadWinnableItems();
+        foreach (string blueprint in Global.Blueprints.BlueprintIds)
+        {
+            SaveManager.Instance.Save(blueprint + FirstInstallView.BLUEPRINT_SCREENSHOT_SAVED, true);
+        }
+        if (map != null)
+        {
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "MyGrid.json"), map);
+            SaveManager.Instance.Save("SavedBuilderModeData", "MyGrid,");
+            SaveManager.Instance.Save("LastSavedBuilderId", "MyGrid");
+        }
+        Win(won);
+        return FlowManager.Instance;
     }
 
     /// <summary>
@@ -67,6 +70,105 @@ public static partial class TestScene
             requirements.ForEach(item => GenericFunctions.SaveUnlockedItem(item.EnumToAssetName()));
         }
         Global.Blueprints.NonBlueprintItems.ForEach(item => GenericFunctions.SaveUnlockedItem(item.EnumToAssetName()));
+    }
+
+    /// <summary>
+    /// In the main menu, the player taps its arrows until the item is the chosen one, then its
+    /// play button, and the game scene's intro ends.
+    /// </summary>
+    public static BuilderView PlayFromMenu(MainMenuView menu, string item)
+    {
+        MainMenuUIController ui = FieldOf<MainMenuUIController>(menu, "m_MainMenuUIController");
+        BuilderModeTrayController tray = menu.BuilderModeTrayController;
+        for (int i = 0; i < 10 && tray.ScrollData.GetIndex(item) != tray.CurrentDataItemIndex; i++)
+        {
+            Tap(FieldOf<UIButton>(ui, tray.ScrollData.GetIndex(item) < tray.CurrentDataItemIndex ? "m_AutoScrollLeft" : "m_AutoScrollRight"), 90);
+        }
+        Tap(FieldOf<UIButton>(ui, "m_PlayButton"), 300);
+        return Assert.IsType<BuilderView>(FlowManager.Instance.CurrentView);
+    }
+
+    /// <summary>
+    /// The player pushes the game scene's speed lever up: the engines run.
+    /// </summary>
+    public static void PushSpeedLever(BuilderView game)
+    {
+        Vector2 lever = OnScreen(game.GetComponentInChildren<SpeedLever>().GetComponentInChildren<Collider>(), CameraManager.Instance.GUICamera);
+        Swipe(lever - new Vector2(0f, 100f), lever + new Vector2(0f, 100f));
+    }
+
+    /// <summary>
+    /// Steps frames until the condition holds (at most the seconds given).
+    /// </summary>
+    public static void StepUntil(Func<bool> condition, float seconds)
+    {
+        for (int i = 0; !condition(); i++)
+        {
+            Assert.True(i < seconds * 30f, "still waiting after " + seconds + " s");
+            EngineLoop.Step();
+        }
+    }
+
+    /// <summary>
+    /// The player's finger taps where the screen shows the part (its collider, or the first one
+    /// below it), then the frames go by.
+    /// </summary>
+    public static void Tap(Component part, int frames)
+    {
+        Collider collider = part as Collider ?? part.GetComponentInChildren<Collider>();
+        Vector2 at = OnScreen(collider, CameraManager.Instance.GUICamera);
+        s_Player.Play(Invariant("tap {0} {1}", at.x, at.y));
+        EngineLoop.Step(frames);
+    }
+
+    /// <summary>
+    /// The player's finger swipes across the screen.
+    /// </summary>
+    public static void Swipe(Vector2 from, Vector2 to)
+    {
+        s_Player.Play(Invariant("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
+    }
+
+    /// <summary>
+    /// The player drags the tray's item onto the board's tile.
+    /// </summary>
+    public static void DragFromTray(string item, int tile)
+    {
+        ItemContainer container = ToolProvider.GetGameUIController().TrayController.GetComponentsInChildren<ItemContainer>().First(c => c.m_ItemId == item);
+        Vector2 from = OnScreen(container.GetComponentsInChildren<Collider>().First(c => c.enabled), CameraManager.Instance.GUICamera);
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
+        Vector2 to = map.BuilderCamera.Camera.WorldToScreenPoint(map.Grid.GetTileFromIndex(tile).transform.position);
+        Swipe(from, to);
+        EngineLoop.Step(30);
+    }
+
+    /// <summary>
+    /// The player taps the collection's reward bag open (four taps), then, once the reward is
+    /// shown, its showcase's exit button.
+    /// </summary>
+    public static void OpenBag(Collection collection)
+    {
+        Bag bag = collection.GetComponentsInChildren<Bag>().Single();
+        for (int i = 0; i < 4; i++)
+        {
+            Tap(bag, 20);
+        }
+        StepUntil(() => ShowcaseManager.Instance.IsShowcasing, 5f);
+        CollectionShowcase showcase = ShowcaseManager.Instance.GetComponentsInChildren<CollectionShowcase>().First(s => s.IsShowcasing);
+        Tap(FieldOf<UIButton>(showcase, "m_Button"), 30 * 5);
+    }
+
+    /// <summary>
+    /// Where the camera shows the collider's centre on the screen.
+    /// </summary>
+    private static Vector2 OnScreen(Collider collider, Camera camera)
+    {
+        return camera.WorldToScreenPoint(collider.bounds.center);
+    }
+
+    private static string Invariant(string format, params object[] args)
+    {
+        return string.Format(CultureInfo.InvariantCulture, format, args);
     }
 
     /// <summary>
@@ -109,177 +211,5 @@ public static partial class TestScene
         }
         return map;
     }
-
-    /// <summary>
-    /// A blueprint's original map, where the game finds it: a width by depth grid holding the
-    /// pieces (tile index, item) as ghosts to build over.
-    /// </summary>
-    public static void SeedBlueprint(string id, int width, int depth, params (int tile, string item)[] pieces)
-    {
-        List<string> entries = new List<string> { "\"GridWidth\":" + width, "\"GridDepth\":" + depth, "\"RoamingIndexCount\":0", "\"TrainCount\":0" };
-        for (int i = 1; i <= width * depth; i++)
-        {
-            (int tile, string item) piece = Array.Find(pieces, p => p.tile == i);
-            entries.Add("\"TileIndex" + i + "\":{\"SnapObject\":\"" + (piece.item ?? "None") + "\",\"SnapObjectOrientation\":0}");
-        }
-        Seed(Global.BuilderModeSaveData.BlueprintMapPath + id, typeof(TextAsset), new TextAsset("{" + string.Join(",", entries) + "}"));
-    }
-
-    /// <summary>
-    /// The tray layout's five tabs (terrain, track, stunt, toy, train: button, panel, anchor), as
-    /// its prefab holds them.
-    /// </summary>
-    public static void SeedTabs()
-    {
-        TrayTabsController tabs = Resources.Load<BuilderTrayData>(Global.TrayItemData.BUILDER_TRAY_LAYOUT_LOCATIONS[Global.Device.BuilderTrayLayoutMode]).m_TrayTabsController;
-        List<UIPanel> panels = FieldOf<List<UIPanel>>(tabs, "m_TabButtonPanels");
-        List<Transform> anchors = FieldOf<List<Transform>>(tabs, "m_TabAnchors");
-        List<UIToggleButton> buttons = tabs.ToggleButtonGroup.m_ToggleBtnList;
-        panels.Clear();
-        anchors.Clear();
-        buttons.Clear();
-        for (int i = 0; i < 5; i++)
-        {
-            GameObject tab = Child(tabs.gameObject, "Tab" + i, true);
-            panels.Add(Scaffold(tab.AddComponent<UIPanel>()));
-            anchors.Add(tab.transform);
-            buttons.Add(Scaffold(Child(tab, "Button", true).AddComponent<CustomUIToggleButton>()));
-        }
-    }
-
-    /// <summary>
-    /// Steps frames until the spawner's timer has dropped a gear and it has landed (at most
-    /// 90 s), and returns it.
-    /// </summary>
-    public static Gear NextGear(GearSpawner spawner)
-    {
-        for (int i = 0; i < 90 * 30; i++)
-        {
-            EngineLoop.Step();
-            Gear landed = spawner.GearsOnGrid.Find(gear => gear.GetComponentInChildren<TrackEvent>() != null);
-            if (landed != null)
-            {
-                // Its trigger starts the next frame.
-                EngineLoop.Step();
-                return landed;
-            }
-        }
-        throw new TimeoutException("no gear landed");
-    }
-
-    /// <summary>
-    /// The train runs on until its collider enters the gear's trigger (at most 10 s).
-    /// </summary>
-    public static void DriveOver(BasicTrain train, Gear gear)
-    {
-        Enter(gear.GetComponentInChildren<TrackEvent>(), train);
-    }
-
-    /// <summary>
-    /// A bag as its prefab holds it: four layers, four light rays, two sonic booms.
-    /// </summary>
-    public static void FillBag(Bag bag)
-    {
-        foreach (string parts in new[] { "m_CoreBagPieces", "m_LightsRays" })
-        {
-            FieldOf<List<GameObject>>(bag, parts).Clear();
-            for (int i = 0; i < 4; i++)
-            {
-                FieldOf<List<GameObject>>(bag, parts).Add(Child(bag.gameObject, parts + i, true));
-            }
-        }
-        FieldOf<List<Transform>>(bag, "m_SonicBooms").Clear();
-        for (int i = 0; i < 2; i++)
-        {
-            FieldOf<List<Transform>>(bag, "m_SonicBooms").Add(Child(bag.gameObject, "SonicBoom" + i, true).transform);
-        }
-    }
-
-    /// <summary>
-    /// The collection scene as a scene prefab the flow opens: its payoffs and showcases, and one
-    /// shelf (its id) of the pack holding the items.
-    /// </summary>
-    public static void SeedCollection(string pack, string shelfId, params string[] items)
-    {
-        GameObject scenes = new GameObject("Scenes");
-        scenes.SetActive(false);
-        Collection collection = Child(scenes, "Collection", true).AddComponent<Collection>();
-        ShowcaseManager showcases = Scaffold(collection.gameObject.AddComponent<ShowcaseManager>());
-        Scaffold(collection);
-        PayoffSkin payoff = FieldOf<PayoffSkin>(collection, "m_PayoffSkin");
-        Set(payoff, "m_CollectionShowcase", showcases.TrainShowcase);
-        FillBag(FieldOf<Bag>(payoff, "m_Bag"));
-        ScrollData scrollData = collection.ShelfTrayController.ScrollData;
-        ShelfScrollerDataItem shelfData = Child(scrollData.gameObject, shelfId, true).AddComponent<ShelfScrollerDataItem>();
-        shelfData.m_ItemId = shelfId;
-        Shelf shelf = Scaffold(Child(shelfData.gameObject, "Shelf", true).AddComponent<Shelf>());
-        Set(shelf, "m_PackName", pack);
-        Set(shelfData, "m_Shelf", shelf);
-        foreach (string item in items)
-        {
-            ShelfItem shelfItem = (ShelfItem)Child(shelf.gameObject, item, true).AddComponent(GenericFunctions.IsItemATrain(item) ? typeof(ShelfTrainItem) : typeof(ShelfToyItem));
-            Set(shelfItem, "m_ItemName", item);
-            shelf.ShelfItems.Add(Scaffold(shelfItem));
-            // A skin's material, for the train shown.
-            Seed("Materials/Trains/" + item, typeof(UnityEngine.Object), new Material((Shader)null));
-        }
-        scrollData.m_ComponentList.Add(shelfData);
-        Seed("Scenes/Collection", typeof(GameObject), collection.gameObject);
-    }
-
-    /// <summary>
-    /// The player taps the collection's reward bag open (four taps) and, once the reward is
-    /// shown, leaves its showcase.
-    /// </summary>
-    public static void OpenBag(Collection collection)
-    {
-        EngineLoop.Step(30);
-        Bag bag = FieldOf<Bag>(FieldOf<PayoffSkin>(collection, "m_PayoffSkin"), "m_Bag");
-        for (int i = 0; i < 4; i++)
-        {
-            Press(bag);
-            EngineLoop.Step(20);
-        }
-        EngineLoop.Step(60);
-        Assert.True(ShowcaseManager.Instance.IsShowcasing);
-        Press(FieldOf<UIButton>(ShowcaseManager.Instance.TrainShowcase, "m_Button"));
-        EngineLoop.Step(30 * 5);
-    }
-
-    /// <summary>
-    /// A part of a view that keeps the parameters the view was last opened with.
-    /// </summary>
-    public class OpenedWith : ViewComponent
-    {
-        public static Dictionary<string, object> Parameters;
-
-        public override void OnViewLoaded(Dictionary<string, object> parameters)
-        {
-            Parameters = parameters;
-        }
-    }
-
-    /// <summary>
-    /// The view's scene as a prefab holding the view and its <see cref="OpenedWith"/>.
-    /// </summary>
-    public static void SeedView(string name)
-    {
-        GameObject scenes = new GameObject("Scenes");
-        scenes.SetActive(false);
-        View view = Child(scenes, name, true).AddComponent<View>();
-        view.gameObject.AddComponent<OpenedWith>();
-        OpenedWith.Parameters = null;
-        Seed("Scenes/" + name, typeof(GameObject), view.gameObject);
-    }
-
-    /// <summary>
-    /// The player's finger goes down and up on the object.
-    /// </summary>
-    public static void Press(ITouchable touched)
-    {
-        touched.OnTouchBegan(new TouchEvent { phase = TouchPhase.Began });
-        touched.OnTouchEnded(new TouchEvent { phase = TouchPhase.Ended });
-    }
-
     #endregion
 }
