@@ -160,10 +160,15 @@ public class FlowManager : SingletonComponent<FlowManager>
         m_Views.Remove(closing);
         closing.CloseView(parameters);
         Debug.Log("FlowManager: " + m_LastUsedActionKey + " -> back to " + CurrentView.ViewKey);
-        // The view regaining focus hears which view it comes back from, as an opening view does.
+        // The view regaining focus hears which view it comes back from and takes touches, as an
+        // opening view does.
         if (!parameters.ContainsKey(FROM_KEY))
         {
             parameters[FROM_KEY] = closing.ViewKey;
+        }
+        if (!TouchManager.IsInstanceNull)
+        {
+            TouchManager.Instance.IsHandlingTouches = true;
         }
         CurrentView.GainFocus(parameters);
     }

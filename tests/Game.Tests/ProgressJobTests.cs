@@ -116,7 +116,7 @@ public class ProgressJobTests
     }
 
     [Fact]
-    public void FromTheMenuTheCollectionShowcasesAnItemAndALockedShelfLeadsToItsPackInTheStore()
+    public void FromTheMenuTheCollectionShowcasesAnItemALockedShelfLeadsToItsPackInTheStoreAndBackLeadsToTheMenu()
     {
         // J28
         FlowManager flow = NewGame(LOOP_MAP);
@@ -139,6 +139,14 @@ public class ProgressJobTests
 
         StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
         Assert.Equal("WINTER_WONDERLAND", FieldOf<Component>(store, "m_StoreButton").name);
+
+        // Closed, the store hands the collection back, whose back button leads to the menu.
+        UIPanel close = FieldOf<UIPanel>(store, "m_CloseButtonUIPanel");
+        StepUntil(() => close.GetComponentInChildren<Collider>() != null, 5f);
+        Tap(close, 0);
+        StepUntil(() => flow.CurrentView is Collection, 10f);
+        Tap(FieldOf<UIButton>(collection, "m_BackButton"), 120);
+        Assert.IsType<MainMenuView>(flow.CurrentView);
     }
 
     [Fact]
