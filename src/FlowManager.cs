@@ -160,6 +160,16 @@ public class FlowManager : SingletonComponent<FlowManager>
         m_Views.Remove(closing);
         closing.CloseView(parameters);
         Debug.Log("FlowManager: " + m_LastUsedActionKey + " -> back to " + CurrentView.ViewKey);
+        // The view regaining focus hears which view it comes back from and takes touches, as an
+        // opening view does.
+        if (!parameters.ContainsKey(FROM_KEY))
+        {
+            parameters[FROM_KEY] = closing.ViewKey;
+        }
+        if (!TouchManager.IsInstanceNull)
+        {
+            TouchManager.Instance.IsHandlingTouches = true;
+        }
         CurrentView.GainFocus(parameters);
     }
 
@@ -215,6 +225,11 @@ public class FlowManager : SingletonComponent<FlowManager>
         }
         view.ViewKey = entry.key;
         view.FromViewKey = fromKey;
+        // A view opens taking touches; one that blocks them while it starts turns them off itself.
+        if (!TouchManager.IsInstanceNull)
+        {
+            TouchManager.Instance.IsHandlingTouches = true;
+        }
         view.OnViewLoaded(parameters);
 
         // One frame lets the view's Start run; a view still loading is waited for.
