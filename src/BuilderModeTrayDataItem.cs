@@ -302,6 +302,7 @@ public class BuilderModeTrayDataItem : ScrollDataItem
         {
             builderModeIdToLoad = "DefaultBuilder";
         }
+        ToolProvider.SetCurrentBuilderMode(m_BuilderMode);
         m_BuilderMode.Initialize(builderModeIdToLoad, true, true);
 
         if (GridLoader.DoesBuilderModeIdExist(builderModeIdToLoad, false) == true)
