@@ -4,6 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The AR rig: the camera the AR session moves, the prefab showing a tracked plane and the
 /// camera's world scale. A rig made without them gets its own camera and the plane placeholder.
+/// The camera is off until the session runs (BravoVik.Resume).
 /// </summary>
 public class BudgeARCore : SingletonComponent<BudgeARCore>
 {
@@ -40,6 +41,7 @@ public class BudgeARCore : SingletonComponent<BudgeARCore>
             m_Camera = new GameObject("ARCamera").AddComponent<Camera>();
             m_Camera.transform.SetParent(transform, false);
         }
+        m_Camera.enabled = false;
         if (m_TrackedPlanePrefab == null)
         {
             m_TrackedPlanePrefab = Resources.Load<TrackedPlaneVisualizer>(TRACKED_PLANE_PREFAB_PATH).gameObject;
