@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static TestScene;
@@ -15,24 +16,21 @@ public class FtuxJobTests
     public void ShowcaseScreenshotGoesToThePhotoFrameWhoseAcceptSavesItAsAPngInTheGallery()
     {
         // J32
-        FlowManager flow = NewGameFlow();
-        // A session that did not just finish the tutorial (the game keeps that in memory).
-        Global.FTUXData.FTUX_FINISHED_THIS_GAME_SESSION = false;
-        BuilderMode map = SelectMap("MyGrid");
-        OpenGameScene(flow);
-        Drop(map, "StraightHorizontal", TRACKS, 2);
-        ShowcaseUIHandler showcase = FieldOf<ShowcaseUIHandler>(ToolProvider.GetGameUIController(), "m_ShowcaseUIHandler");
+        FlowManager flow = StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"), (15, "StraightHorizontal"));
+        GameUIController gameUI = ToolProvider.GetGameUIController();
+        ShowcaseUIHandler showcase = FieldOf<ShowcaseUIHandler>(gameUI, "m_ShowcaseUIHandler");
 
-        Tap(FieldOf<UIButton>(showcase, "m_ShowcaseButton"));
-        Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, ToolProvider.GetGameUIController().GameMode);
+        Tap(OnInterface(FieldOf<UIButton>(showcase, "m_ShowcaseButton")));
+        Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, gameUI.GameMode);
         EngineLoop.Step(40);
-        Tap(FieldOf<UIButton>(showcase, "m_ScreenshotButton"));
+        Tap(OnInterface(FieldOf<UIButton>(showcase, "m_ScreenshotButton")));
         EngineLoop.Step(20);
 
         PhotoframeView photoframe = Assert.IsType<PhotoframeView>(flow.CurrentView);
         Texture2D photo = FieldOf<Texture2D>(photoframe, "m_PhotoTexture");
         Assert.Equal(new[] { 2048, 1536 }, new[] { photo.width, photo.height });
-        Tap(FieldOf<UIButton>(photoframe, "m_AcceptButton"));
+        EngineLoop.Step(40);
+        Tap(OnInterface(FieldOf<UIButton>(photoframe, "m_AcceptButton")));
         EngineLoop.Step(20);
 
         string png = Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Gallery")));
@@ -43,52 +41,55 @@ public class FtuxJobTests
     }
 
     [Fact]
-    public void ARButtonShowsOnceAPieceIsOnTheMapAndTakesItIntoARWhereItIsNotSavedTillTheReturnButton()
+    public void ARButtonShowsOnceAPieceIsAddedAndTakesTheMapIntoARWhereItIsNotSavedTillTheReturnButton()
     {
         // J33
-        FlowManager flow = NewARFlow();
-        BuilderMode map = SelectMap("MyGrid");
-        OpenGameScene(flow);
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        string saved = Path.Combine(Application.persistentDataPath, "MyGrid.json");
+        string before = File.ReadAllText(saved);
         ARController ar = ARController.Instance;
         GameUIController gameUI = ToolProvider.GetGameUIController();
-        Assert.False(ar.IsARActivationPossible());
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
         Assert.False(ar.ARUIController.IsActivationPanelShown);
-        Drop(map, "StraightHorizontal", TRACKS, 2);
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
         Assert.True(ar.ARUIController.IsActivationPanelShown);
 
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton"));
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
 
         Assert.Equal(GameEnums.eGameMode.AR_MODE, gameUI.GameMode);
         Assert.True(ar.IsActive);
         Assert.True(BudgeARCore.Instance.Camera.enabled);
-        // The device finds the floor where it points; the lock button puts the map there.
-        EngineLoop.Step(2);
+        // The device finds the floor where it points; the lock button shows and puts the map there.
+        EngineLoop.Step(30);
         ARHitController hit = ar.ARToolsController.ARHitController;
         Assert.True(hit.IsLockable);
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton"));
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         Assert.True(hit.IsLocked);
         Assert.Equal(0f, Vector3.Distance(Vector3.zero, map.transform.parent.position), 2);
         EngineLoop.SendApplicationPause(true);
-        Assert.False(GridLoader.DoesBuilderModeIdExist("MyGrid", true));
+        Assert.Equal(before, File.ReadAllText(saved));
 
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton"));
+        EngineLoop.SendApplicationPause(false);
+        EngineLoop.Step(30);
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton")));
         Assert.Equal(GameEnums.eGameMode.BUILD_MODE, gameUI.GameMode);
         Assert.False(ar.IsActive);
         EngineLoop.SendApplicationPause(true);
-        Assert.True(GridLoader.DoesBuilderModeIdExist("MyGrid", true));
+        Assert.NotEqual(before, File.ReadAllText(saved));
     }
 
     [Fact]
     public void LeavingTheAppWhileTheMapIsLockedInARUnlocksIt()
     {
-        FlowManager flow = NewARFlow();
-        BuilderMode map = SelectMap("MyGrid");
-        OpenGameScene(flow);
-        Drop(map, "StraightHorizontal", TRACKS, 2);
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
         ARController ar = ARController.Instance;
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton"));
-        EngineLoop.Step(2);
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton"));
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        EngineLoop.Step(30);
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         Assert.True(ar.ARToolsController.ARHitController.IsLocked);
 
         EngineLoop.SendApplicationPause(true);
@@ -103,31 +104,26 @@ public class FtuxJobTests
     public void TreasureFoundAtTheScreenCentreInARFillsTheGaugeAndPaysAGear()
     {
         // J34
-        FlowManager flow = NewARFlow();
-        // The track holds a spot for a chest.
-        GameObject anchors = Child(NewTrackPrefab("StraightHorizontal", "StraightHorizontal", TRACKS, GameEnums.eGridObjectType.TRACK).gameObject, "TreasureAnchors", true);
-        TreasureAnchorComponent.TreasureAnchor spot = new TreasureAnchorComponent.TreasureAnchor();
-        Set(spot, "m_Anchor", Child(anchors, "Spot", true).transform);
-        anchors.AddComponent<TreasureAnchorComponent>().TreasureAnchors.Add(spot);
-        BuilderMode map = SelectMap("MyGrid");
-        OpenGameScene(flow);
-        Drop(map, "StraightHorizontal", TRACKS, 2);
+        // The map's straight track holds a spot for a chest.
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"), (15, "StraightHorizontal"));
         ARController ar = ARController.Instance;
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
+        TreasureHuntController hunt = ar.ARToolsController.TreasureHuntController;
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(16).transform.position));
 
         // The gear timer offers a hunt instead of a gear.
-        for (int i = 0; i < 60 * 30 && !ar.IsTreasurePanelShown; i++)
-        {
-            EngineLoop.Step();
-        }
-        Assert.True(ar.IsTreasurePanelShown);
+        StepUntil(() => ar.IsTreasurePanelShown, 90 * 30);
         Assert.Empty(map.GearSpawner.GearsOnGrid);
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton"));
-        TreasureHuntController hunt = ar.ARToolsController.TreasureHuntController;
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
         Assert.True(hunt.IsTreasureActive);
-        EngineLoop.Step(2);
-        Tap(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton"));
-        // The chest shows itself and flies into the map.
-        EngineLoop.Step(20 * 30);
+        EngineLoop.Step(30);
+        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        // The chest shows itself and flies into the map; a hint shows how to look for it, which a
+        // tap skips.
+        UIButton skipHint = FieldOf<UIButton>(FieldOf<ARIpadHint>(hunt.TreasurePayoff, "m_ARIpadHint"), "m_CancelButton");
+        StepUntil(() => skipHint.enabled, 20 * 30);
+        Tap(OnInterface(skipHint));
+        StepUntil(() => hunt.RandomActivatedChest != null, 5 * 30);
 
         // The player points the device at the chest until the gauge is full.
         Transform chest = hunt.RandomActivatedChest.transform;
@@ -182,124 +178,190 @@ public class FtuxJobTests
     }
 
     [Fact]
-    public void FirstGameTutorialStartsAtPlacingTheEngineAdvancesWhenItIsOnTheTrackAndResumesThereAfterARestart()
+    public void FirstGameTutorialIsPlayedByTouchFromPlacingTheEngineToDrivingItAndEndsInTheMainMenu()
     {
         // J36
-        OpenGameScene(NewFtuxFlow(), "GO_TO_GAME_SCENE_FTUX");
+        FlowManager flow = StartGame();
+        // The main menu of a first game goes on to the tutorial by itself.
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
         BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
+        GameUIController gameUI = ToolProvider.GetGameUIController();
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
         Assert.Equal(GameEnums.eBuilderModeFTUXType.PLACE_ENGINE, ftux.CurrentFtuxType);
         Assert.True(SaveManager.Instance.Load("FTUX_STARTED", false));
-        LayTrackAndEngine();
-        EngineLoop.Step(150);
 
-        Assert.Equal(GameEnums.eBuilderModeFTUXType.TAP_TRACKS_TRAY, ftux.CurrentFtuxType);
-        Assert.Equal(GameEnums.eBuilderModeFTUXType.PLACE_ENGINE, ftux.LastCompletedFtuxBehaviourTypeThisGameSession);
+        // The engine, from its tray onto the track.
+        StepUntil(() => InTray("LorvoliaClassic") != null, 10 * 30);
+        EngineLoop.Step(60);
+        DragTo(InTray("LorvoliaClassic").Value, OnBoard(TileOf(15).transform.position));
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_TRACKS_TRAY);
+        TapTabUntil(ftux, GameEnums.eGridObjectType.TRACK, GameEnums.eBuilderModeFTUXType.FIRST_PLACE_TRACKS);
+
+        // A piece the step does not ask for is refused, with a voice-over.
+        StepUntil(() => Ghosts().Count == 3 && InTray("StraightVertical") != null && !VOController.IsPlaying, 20 * 30);
+        EngineLoop.Step(30);
+        DragTo(InTray("StraightVertical").Value, OnBoard(TileOf(13).transform.position));
+        EngineLoop.Step(10);
+        Assert.Null(TileOf(13).SnappedObject);
+        Assert.Equal("FTUX_FAIL_RANDOM", VOController.CurrentVoiceOver);
+
+        // Three times the tracks to the next gear, laid over their ghosts; the train collects it.
+        PlaceGhosts();
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.SECOND_PLACE_TRACKS, 90 * 30);
+        PlaceGhosts();
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.THIRD_PLACE_TRACKS, 90 * 30);
+        PlaceGhosts();
+        // The third gear fills the bag: tapped open, it shows the engine won.
+        PayoffSkin payoff = null;
+        StepUntil(() => (payoff = UnityEngine.Object.FindObjectOfType<PayoffSkin>()) != null && FieldOf<Bag>(payoff, "m_Bag").gameObject.activeInHierarchy, 60 * 30);
+        Collider bag = FieldOf<Collider>(FieldOf<Bag>(payoff, "m_Bag"), "m_TouchCollider");
+        UIButton showcaseExit = FieldOf<UIButton>(FieldOf<CollectionTrainShowcase>(payoff, "m_CollectionShowcase"), "m_Button");
+        for (int tap = 0; tap < 10 && !showcaseExit.gameObject.activeInHierarchy; tap++)
+        {
+            Tap(OnBoard(bag.bounds.center));
+            EngineLoop.Step(30);
+        }
+        StepUntil(() => showcaseExit.gameObject.activeInHierarchy, 5 * 30);
+        EngineLoop.Step(30);
+        Tap(OnInterface(showcaseExit));
+        Assert.Equal("LorvoliaSpooky", SaveManager.Instance.Load("FtuxUnlockedSkin", string.Empty));
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_STUNTS_TRAY);
+
+        TapTabUntil(ftux, GameEnums.eGridObjectType.STUNT, GameEnums.eBuilderModeFTUXType.PLACE_STUNTS_TRAY);
+        // Three stunts over straight tracks.
+        for (int i = 0; i < 3; i++)
+        {
+            StepUntil(() => TrayOffers().Count > 0, 5 * 30);
+            Tile straight = map.Grid.TileList.First(tile => tile.SnappedObject != null && tile.SnappedObject.ObjectID == "StraightVertical");
+            DragTo(InTray(TrayOffers()[0]).Value, OnBoard(straight.transform.position));
+            EngineLoop.Step(30);
+        }
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_DECORATION_TRAY);
+
+        TapTabUntil(ftux, GameEnums.eGridObjectType.TOY, GameEnums.eBuilderModeFTUXType.PLACE_DECORATIONS);
+        // Three toys on the grass the step lays inside the loop.
+        for (int i = 0; i < 3; i++)
+        {
+            StepUntil(() => TrayOffers().Count > 0 && gameUI.CurrentTrayID == GameEnums.eGridObjectType.TOY, 10 * 30);
+            Tile grass = map.Grid.TileList.Where(tile => tile.SnappedObject != null && tile.SnappedObject.ObjectID == "ShortGreenGrass").ElementAt(i);
+            DragTo(InTray(TrayOffers()[i % TrayOffers().Count]).Value, OnBoard(grass.transform.position));
+            EngineLoop.Step(30);
+        }
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_TERRAIN_TRAY);
+
+        TapTabUntil(ftux, GameEnums.eGridObjectType.TERRAIN, GameEnums.eBuilderModeFTUXType.PLACE_TERRAINS);
+        // Three strokes of paint over the board's free edges.
+        EngineLoop.Step(60);
+        foreach ((int from, int to) in new[] { (1, 9), (9, 54), (1, 46) })
+        {
+            Stroke(OnBoard(TileOf(from).transform.position), OnBoard(TileOf(to).transform.position));
+            EngineLoop.Step(30);
+        }
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.FREE_FORM);
+
+        // A drive with the engine, and back.
+        EngineLoop.Step(30);
+        Tap(OnInterface(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(gameUI.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton")));
+        Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
+        EngineLoop.Step(120);
         Assert.False(SaveManager.Instance.Load("FTUX_COMPLETED", false));
+        Tap(OnInterface(FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button")));
+        EngineLoop.Step(300);
 
-        // The game is quit and started again on the same device.
-        string saves = Application.persistentDataPath;
-        EngineLoop.SendApplicationQuit();
-        OpenGameScene(NewFtuxFlow(saves), "GO_TO_GAME_SCENE_FTUX");
+        Assert.True(SaveManager.Instance.Load("FTUX_COMPLETED", false));
+        Assert.Equal(GameEnums.eBuilderModeFTUXType.FREE_FORM, ftux.LastCompletedFtuxBehaviourTypeThisGameSession);
+        Assert.True(TelraTia.IxteLio.Marketing.IsFirstLoopCompleted);
+        Assert.True(SaveManager.Instance.Load("LorvoliaSpooky", false));
+        Assert.Equal("MAIN_MENU", flow.CurrentView.ViewKey);
+    }
+
+    /// <summary>
+    /// The track pieces the step shows as ghosts, each from the tray onto its ghost.
+    /// </summary>
+    private static void PlaceGhosts()
+    {
+        StepUntil(() => Ghosts().Count > 0 && Ghosts().Any(ghost => InTray(ghost.ObjectID) != null), 20 * 30);
+        EngineLoop.Step(30);
+        while (Ghosts().Count > 0)
+        {
+            GridObject ghost = Ghosts().First(g => InTray(g.ObjectID) != null);
+            DragTo(InTray(ghost.ObjectID).Value, OnBoard(ghost.transform.position));
+            EngineLoop.Step(30);
+        }
+    }
+
+    /// <summary>
+    /// The tab the step unlocks, tapped (again while the step waits to unlock it) until the next step.
+    /// </summary>
+    private static void TapTabUntil(BuilderModeFtuxController ftux, GameEnums.eGridObjectType tray, GameEnums.eBuilderModeFTUXType next)
+    {
+        for (int i = 0; i < 30 && ftux.CurrentFtuxType != next; i++)
+        {
+            Tap(OnInterface(Tab(tray)));
+            EngineLoop.Step(30);
+        }
+        StepOn(ftux, next);
+    }
+
+    private static List<GridObject> Ghosts()
+    {
+        return UnityEngine.Object.FindObjectsOfType<GridObject>().Where(gridObject => gridObject.IsInGhostState && gridObject.gameObject.activeInHierarchy).ToList();
+    }
+
+    private static void StepOn(BuilderModeFtuxController ftux, GameEnums.eBuilderModeFTUXType step, int frames = 30 * 30)
+    {
+        StepUntil(() => ftux.CurrentFtuxType == step, frames);
+    }
+
+    [Fact]
+    public void TutorialResumesAtTheSavedStepWithItsEngineOnTheTrackAfterARestart()
+    {
+        // J36, a later launch
+        FlowManager flow = StartGame();
+        SaveManager.Instance.Save("LastSavedFtuxBehaviourType", "TAP_TRACKS_TRAY");
+
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
 
         Assert.Equal(GameEnums.eBuilderModeFTUXType.TAP_TRACKS_TRAY, ToolProvider.GetBuilderModeFtuxController().CurrentFtuxType);
         Assert.Contains(GameEnums.eEngineId.LORVOLIA_CLASSIC, ToolProvider.GetCurrentBuilderMode().TrainController.EnginesOnTrackIds);
     }
 
     [Fact]
-    public void TutorialsLastStepEndsWhenThePlayerComesBackFromDrivingAndThenGoesToTheMainMenu()
-    {
-        // J36, its end
-        FlowManager flow = NewFtuxFlow();
-        SaveManager.Instance.Save("LastSavedFtuxBehaviourType", "FREE_FORM");
-        OpenGameScene(flow, "GO_TO_GAME_SCENE_FTUX");
-        BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
-        Assert.Equal(GameEnums.eBuilderModeFTUXType.FREE_FORM, ftux.CurrentFtuxType);
-        LayTrackAndEngine();
-        GameUIController gameUI = ToolProvider.GetGameUIController();
-
-        Tap(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(gameUI.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton"));
-        EngineLoop.Step(120);
-        Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
-        Assert.False(SaveManager.Instance.Load("FTUX_COMPLETED", false));
-        TapButton(FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button"));
-        EngineLoop.Step(300);
-
-        Assert.True(SaveManager.Instance.Load("FTUX_COMPLETED", false));
-        Assert.Equal(GameEnums.eBuilderModeFTUXType.FREE_FORM, ftux.LastCompletedFtuxBehaviourTypeThisGameSession);
-        Assert.True(TelraTia.IxteLio.Marketing.IsFirstLoopCompleted);
-        Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
-    }
-
-    [Fact]
-    public void DuringTheTutorialAPieceItsStepDoesNotAskForIsRefusedWithAFailVoiceOver()
-    {
-        OpenGameScene(NewFtuxFlow(), "GO_TO_GAME_SCENE_FTUX");
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
-        Tile tile = builderMode.Grid.GetTileFromIndex(3);
-
-        // Some time into the engine step, a track dragged out onto the ground.
-        EngineLoop.Step(330);
-        GridObject track = BuilderItemLoader.LoadGridObject("StraightHorizontal", TRACKS);
-        track.transform.position = tile.transform.position;
-        track.IsDragged = true;
-        track.OnTouchEnded(new TouchEvent());
-        EngineLoop.Step(40);
-
-        Assert.Null(tile.SnappedObject);
-        Assert.Empty(builderMode.SnapGridObjects);
-        Assert.True(track == null);
-        Assert.Equal("FTUX_FAIL_RANDOM", VOController.CurrentVoiceOver);
-    }
-
-    /// <summary>
-    /// The tutorial map's track, and the engine dragged out of the tray dropped on it.
-    /// </summary>
-    private static void LayTrackAndEngine()
-    {
-        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
-        Vector3 tile = builderMode.Grid.GetTileFromIndex(2).transform.position;
-        GridObject track = BuilderItemLoader.LoadGridObject("StraightHorizontal", TRACKS);
-        track.BuilderMode = builderMode;
-        track.transform.position = tile;
-        track.LoadToGrid();
-        GridObject engine = SpawnTrain(builderMode, tile, Vector3.right).GridObject;
-        engine.IsDragged = true;
-        engine.OnTouchEnded(new TouchEvent());
-    }
-
-    [Fact]
     public void AfterAGameResetTheSkipButtonEndsTheTutorialAndUnlocksItsSpookyEngine()
     {
         // J37
-        FlowManager flow = NewFtuxFlow();
+        FlowManager flow = StartGame();
         SaveManager.Instance.Save("GameWasReset", true);
-        OpenGameScene(flow, "GO_TO_GAME_SCENE_FTUX");
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
         BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
         SkipFtuxPanel skip = ToolProvider.GetGameUIController().SkipFtuxPanel;
+        EngineLoop.Step(30);
         Assert.False(FieldOf<UIPanel>(skip, "m_Panel").IsHidden);
 
-        TapButton(FieldOf<UIButton>(skip, "m_Button"));
+        Tap(OnInterface(FieldOf<UIButton>(skip, "m_Button")));
         EngineLoop.Step(60);
 
         Assert.False(ftux.FtuxActivated);
         Assert.True(SaveManager.Instance.Load("FTUX_COMPLETED", false));
         Assert.Equal("LorvoliaSpooky", SaveManager.Instance.Load("FtuxUnlockedSkin", string.Empty));
         Assert.True(SaveManager.Instance.Load("LorvoliaSpooky", false));
-        Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
+        Assert.StartsWith("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
     }
 
     [Fact]
-    public void WithoutAGameResetTheSkipButtonIsNotShownAndDoesNothing()
+    public void WithoutAGameResetTheSkipButtonIsNotOnTheScreen()
     {
-        OpenGameScene(NewFtuxFlow(), "GO_TO_GAME_SCENE_FTUX");
+        FlowManager flow = StartGame();
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
+        EngineLoop.Step(30);
         SkipFtuxPanel skip = ToolProvider.GetGameUIController().SkipFtuxPanel;
+
         Assert.True(FieldOf<UIPanel>(skip, "m_Panel").IsHidden);
-
-        TapButton(FieldOf<UIButton>(skip, "m_Button"));
-        EngineLoop.Step(60);
-
-        Assert.True(ToolProvider.GetBuilderModeFtuxController().FtuxActivated);
-        Assert.False(SaveManager.Instance.Load("FTUX_COMPLETED", false));
-        Assert.Equal(string.Empty, SaveManager.Instance.Load("FtuxUnlockedSkin", string.Empty));
+        Vector2 place = OnInterface(FieldOf<UIButton>(skip, "m_Button"));
+        Assert.False(place.x >= 0f && place.x <= Screen.width && place.y >= 0f && place.y <= Screen.height);
     }
 }

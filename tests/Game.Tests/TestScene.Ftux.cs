@@ -1,28 +1,66 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
+using Xunit;
 
+/// <summary>
+/// The start as the player runs it, on the shipped scenes, prefabs and maps, for the photo, AR and
+/// tutorial jobs; touches go through the device at the places the layout puts things.
+/// </summary>
 public static partial class TestScene
 {
     /// <summary>
-    /// The first game: the game flow with the tutorial not done, the game scene's tutorial
-    /// controller holding one behaviour of each step.
+    /// The device's touch screen.
     /// </summary>
-    public static FlowManager NewFtuxFlow(string dataPath = null)
+    static readonly HostDevice s_Device = new HostDevice(TextWriter.Null);
+
+    /// <summary>
+    /// The first scene as the start makes it on a device with a fresh save.
+    /// </summary>
+    public static FlowManager StartGame()
     {
-        FlowManager flow = NewGameFlow(dataPath: dataPath);
-        SaveManager.Instance.Save("FTUX_COMPLETED", false);
-        BuilderView scene = Resources.Load<GameObject>("Scenes/GameScene").GetComponent<BuilderView>();
-        // The skip button's panel starts hidden.
-        Set(FieldOf<UIPanel>(FieldOf<SkipFtuxPanel>(FieldOf<GameUIController>(scene, "m_GameUIController"), "m_SkipFtuxPanel"), "m_Panel"), "m_HideOnStart", true);
-        BuilderModeFtuxController ftux = FieldOf<BuilderModeFtuxController>(scene, "m_FtuxController");
-        List<BaseBuilderModeFtuxBehaviour> behaviours = FieldOf<List<BaseBuilderModeFtuxBehaviour>>(ftux, "m_FtuxBehaviours");
-        foreach (Type type in typeof(BuilderView).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseBuilderModeFtuxBehaviour)) && !t.IsAbstract))
+        EngineLoop.Reset();
+        Program.Setup(Directory.CreateTempSubdirectory("game").FullName);
+        return FlowManager.Instance;
+    }
+
+    /// <summary>
+    /// The start after the tutorial, on a map the player saved (a width by depth board holding the
+    /// pieces at their tiles), which the game scene opens as the last map played.
+    /// </summary>
+    public static FlowManager StartOnSavedMap(string id, int width, int depth, params (int tile, string item)[] pieces)
+    {
+        FlowManager flow = StartGame();
+        List<string> entries = new List<string> { "\"GridWidth\":" + width, "\"GridDepth\":" + depth, "\"RoamingIndexCount\":0", "\"TrainCount\":0", "\"GearSpawnedNumber\":0" };
+        for (int i = 1; i <= width * depth; i++)
         {
-            behaviours.Add((BaseBuilderModeFtuxBehaviour)Scaffold(Child(ftux.gameObject, type.Name, true).AddComponent(type)));
+            string item = pieces.Where(piece => piece.tile == i).Select(piece => piece.item).FirstOrDefault();
+            entries.Add("\"TileIndex" + i + "\":" + (item == null ? "{\"SnapObject\":\"None\"}" : "{\"SnapObject\":\"" + item + "\",\"SnapObjectOrientation\":0}"));
         }
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, id + ".json"), "{" + string.Join(",", entries) + "}");
+        SaveManager.Instance.Save("FTUX_COMPLETED", true);
+        SaveManager.Instance.Save("LastSavedBuilderId", id);
+        flow.TriggerAction("GO_TO_GAME_SCENE_LOADING");
+        StepUntil(() => ToolProvider.GetCurrentBuilderMode() != null && ToolProvider.GetGameUIController() != null
+            && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE, 300);
+        // The interface settles in.
+        EngineLoop.Step(300);
         return flow;
+    }
+
+    /// <summary>
+    /// Steps frames until the condition holds (at most the given number).
+    /// </summary>
+    public static void StepUntil(Func<bool> condition, int frames)
+    {
+        for (int i = 0; i < frames && !condition(); i++)
+        {
+            EngineLoop.Step();
+        }
+        Assert.True(condition(), "not reached in " + frames + " frames");
     }
 
     /// <summary>
@@ -34,43 +72,82 @@ public static partial class TestScene
         button.transform.position = Vector3.one * 10000f;
     }
 
-    /// <summary>
-    /// The game flow on a device with AR: its AR rig (camera and world scale) and the AR prefabs
-    /// the game scene loads.
-    /// </summary>
-    public static FlowManager NewARFlow()
+    public static void Tap(Vector2 place)
     {
-        FlowManager flow = NewGameFlow();
-        Set(BravoVik.Instance, "m_IsSupported", true);
-        // No chest paid yet (the game keeps this flag in memory across scenes).
-        Global.ARHelper.CanSpawnARChest = true;
-        GameObject rig = new GameObject("BudgeARCore");
-        rig.SetActive(false);
-        BudgeARCore core = rig.AddComponent<BudgeARCore>();
-        // The device held 1.5 m above the floor, 1.5 m back, looking at the floor's origin.
-        Camera camera = Child(rig, "ARCamera", true).AddComponent<Camera>();
-        camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0f, 1.5f, -1.5f);
-        camera.transform.LookAt(Vector3.zero);
-        Set(core, "m_Camera", camera);
-        Set(core, "m_ARCameraWorldScale", Scaffold(camera.gameObject.AddComponent<ARCameraWorldScale>()));
-        rig.SetActive(true);
-        // The hunt's chests: colliders on the Treasure layer its casts look for, those not in use
-        // kept out of sight under the floor.
-        TreasureHuntController hunt = ScaffoldPrefab<ARToolsController>("Prefabs/AR/ARToolsController").TreasureHuntController;
-        hunt.transform.localPosition = Vector3.down * 100f;
-        Set(hunt, "m_TreasureLayer", (LayerMask)(1 << 20));
-        Set(hunt, "m_RayCastLayerMask", (LayerMask)(1 << 20));
-        foreach (Treasure treasure in hunt.Treasures)
+        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", place.x, place.y));
+    }
+
+    /// <summary>
+    /// A finger put down, moved up out of the tray, then to the place, and lifted.
+    /// </summary>
+    public static void DragTo(Vector2 from, Vector2 to)
+    {
+        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {0} {2} {3} {4}", from.x, from.y, from.y + 150f, to.x, to.y));
+    }
+
+    /// <summary>
+    /// A finger drawn across the screen from one place to the other.
+    /// </summary>
+    public static void Stroke(Vector2 from, Vector2 to)
+    {
+        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
+    }
+
+    /// <summary>
+    /// Where the interface part is on the screen.
+    /// </summary>
+    public static Vector2 OnInterface(Component part)
+    {
+        return CameraManager.Instance.GUICamera.WorldToScreenPoint(part.transform.position);
+    }
+
+    /// <summary>
+    /// Where the point of the board is on the screen, through the builder camera.
+    /// </summary>
+    public static Vector2 OnBoard(Vector3 point)
+    {
+        return ToolProvider.GetCurrentBuilderMode().BuilderCamera.Camera.WorldToScreenPoint(point);
+    }
+
+    public static Tile TileOf(int index)
+    {
+        return ToolProvider.GetCurrentBuilderMode().Grid.GetTileFromIndex(index);
+    }
+
+    /// <summary>
+    /// Where the tray shows the item, if it is there to be dragged.
+    /// </summary>
+    public static Vector2? InTray(string itemId)
+    {
+        BuilderScrollItemController scroller = ToolProvider.GetGameUIController().TrayController.ScrollItemController;
+        foreach (BuilderDraggableItemContainer container in FieldOf<List<BuilderDraggableItemContainer>>(scroller, "m_BuilderItemContainers"))
         {
-            treasure.gameObject.layer = 20;
-            treasure.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+            BuilderScrollDataItem item = container != null ? container.ScrollDataItem as BuilderScrollDataItem : null;
+            if (item != null && item.ItemId == itemId && item.IsItemAvailable && container.gameObject.activeInHierarchy)
+            {
+                return OnInterface(container);
+            }
         }
-        // The AR interface starts hidden.
-        foreach (UIPanel panel in ScaffoldPrefab<ARUIController>("Prefabs/AR/ARUIController").GetComponentsInChildren<UIPanel>(true))
-        {
-            Set(panel, "m_HideOnStart", true);
-        }
-        return flow;
+        return null;
+    }
+
+    /// <summary>
+    /// The items the tray offers now.
+    /// </summary>
+    public static List<string> TrayOffers()
+    {
+        BuilderScrollItemController scroller = ToolProvider.GetGameUIController().TrayController.ScrollItemController;
+        return FieldOf<List<BuilderDraggableItemContainer>>(scroller, "m_BuilderItemContainers")
+            .Select(container => container != null ? container.ScrollDataItem as BuilderScrollDataItem : null)
+            .Where(item => item != null && InTray(item.ItemId) != null).Select(item => item.ItemId).ToList();
+    }
+
+    /// <summary>
+    /// The tab of the tray of that type.
+    /// </summary>
+    public static UIToggleButton Tab(GameEnums.eGridObjectType tray)
+    {
+        return ToolProvider.GetGameUIController().TrayTabsController.ToggleButtonGroup.m_ToggleBtnList
+            .Single(button => button.m_UIButtonID == TrayTabsController.TRAY_ID_TO_BUTTON_ID[tray]);
     }
 }
