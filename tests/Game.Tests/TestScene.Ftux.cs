@@ -63,15 +63,6 @@ public static partial class TestScene
         Assert.True(condition(), "not reached in " + frames + " frames");
     }
 
-    /// <summary>
-    /// Taps the button, then takes it out of the finger's way.
-    /// </summary>
-    public static void Tap(UIButton button)
-    {
-        TapButton(button);
-        button.transform.position = Vector3.one * 10000f;
-    }
-
     public static void Tap(Vector2 place)
     {
         s_Device.Play(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", place.x, place.y));

@@ -32,7 +32,7 @@ public static partial class TestScene
     {
         EngineLoop.Reset();
         Program.Setup(Directory.CreateTempSubdirectory("progress").FullName);
-        Set(new GameObject("BravoVik").AddComponent<BravoVik>(), "m_IsSupported", false);
+        DeviceWithoutAR();
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
         foreach (string blueprint in Global.Blueprints.BlueprintIds)
         {
@@ -171,43 +171,5 @@ public static partial class TestScene
         return string.Format(CultureInfo.InvariantCulture, format, args);
     }
 
-    /// <summary>
-    /// The gear spawner's prefabs, as the builder mode prefab holds them: the gear that falls on
-    /// the grid (its pick-up trigger, collider, trail and particles) and the one flown to the panel.
-    /// </summary>
-    public static void SeedGears(GearSpawner spawner)
-    {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        Gear gear = Child(prefabs, "Gear", true).AddComponent<Gear>();
-        TrackEvent trigger = NewTrackEvent(gear);
-        ((BoxCollider)trigger.GetComponent<Collider>()).size = new Vector3(0.5f, 2.5f, 0.5f);
-        Set(gear, "m_TrackEvent", trigger);
-        Set(gear, "m_TrackEventCollider", trigger.GetComponent<Collider>());
-        Set(gear, "m_Collider", gear.gameObject.AddComponent<BoxCollider>());
-        Scaffold(gear);
-        GameObject gearForAnim = Child(prefabs, "GearForAnim", true);
-        Child(gearForAnim, "Particles", true).AddComponent<ParticleSystem>();
-        Set(spawner, "m_GearForGridPrefab", gear.gameObject);
-        Set(spawner, "m_GearForAnimPrefab", gearForAnim);
-    }
-
-    /// <summary>
-    /// The map the main menu hands the game scene: made from the builder mode prefab, current,
-    /// initialized, its grid loaded (a blueprint's as its booklet loads it, else empty).
-    /// </summary>
-    public static BuilderMode SelectMap(string id)
-    {
-        BuilderMode map = BuilderMode.GetEmptyBuilderMode();
-        ToolProvider.SetCurrentBuilderMode(map);
-        map.Initialize(id, true, true);
-        if (!Global.Blueprints.BlueprintIds.Contains(id))
-        {
-            // A map the player saved: as empty as the game flow's.
-            File.Copy(Path.Combine(Application.persistentDataPath, "TestGrid.json"), Path.Combine(Application.persistentDataPath, id + ".json"), true);
-        }
-        map.LoadGrid(false, true);
-        return map;
-    }
     #endregion
 }

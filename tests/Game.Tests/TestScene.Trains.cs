@@ -63,7 +63,7 @@ public static partial class TestScene
         File.WriteAllText(Path.Combine(save, TRAIN_MAP + ".json"), map);
         File.WriteAllText(Path.Combine(save, "SaveData.json"), "{ \"FTUX_COMPLETED\": true, \"LastSavedBuilderId\": \"" + TRAIN_MAP + "\" }");
         Program.Setup(save);
-        Set(new GameObject("BravoVik").AddComponent<BravoVik>(), "m_IsSupported", false);
+        DeviceWithoutAR();
         // What a launch first plays is played afresh.
         Global.VOData.FIRST_LOOP_FOUND = false;
         FlowManager.Instance.TriggerAction("GO_TO_GAME_SCENE");
@@ -175,43 +175,6 @@ public static partial class TestScene
     public static T PartOf<T>(BuilderMode builderMode, int tile) where T : Component
     {
         return builderMode.Grid.GetTileFromIndex(tile).SnappedObject.GetComponentInChildren<T>();
-    }
-
-    /// <summary>
-    /// The prefab the game loads for every engine (or wagon), as it ships.
-    /// </summary>
-    public static GridObjectVehicle NewVehiclePrefab(bool wagon)
-    {
-        return Resources.Load<GridObjectVehicle>(wagon ? "Prefabs/GridObjects/Wagons/BaseWagon" : TRAIN_PREFAB);
-    }
-
-    /// <summary>
-    /// A piece whose track is laid as Configs/GridObjects lays trackId's, of the given type, put
-    /// where the game loads it; the test adds the part that makes it what it is.
-    /// </summary>
-    public static GridObject NewTrackPrefab(string id, string trackId, string folder, GameEnums.eGridObjectType type)
-    {
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        GridObject gridObject = Child(prefabs, trackId, true).AddComponent<GridObject>();
-        typeof(GridObject).GetMethod("BuildFromData", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gridObject, null);
-        gridObject.name = id;
-        Set(gridObject, "m_ObjectID", id);
-        Set(gridObject, "m_GridObjectType", type);
-        Seed(folder + id, typeof(GridObject), gridObject);
-        return gridObject;
-    }
-
-    /// <summary>
-    /// A trigger zone on the piece, as its stunt or station part holds it.
-    /// </summary>
-    public static TrackEvent NewTrackEvent(Component owner)
-    {
-        GameObject trigger = Child(owner.gameObject, "Trigger", true);
-        BoxCollider collider = trigger.AddComponent<BoxCollider>();
-        collider.isTrigger = true;
-        collider.size = Vector3.one * 0.5f;
-        return trigger.AddComponent<TrackEvent>();
     }
 
     /// <summary>
