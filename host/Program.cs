@@ -131,10 +131,10 @@ public static class Program
         Add<BlueprintController>();
         Add<RendererResetManager>();
         Add<TMLoadingScreen>();
-        Add<TelraTia.IxteLio.Marketing>();
         Add<MoreAppsManager>();
         Add<BudgeInternetReachability>();
         Add<SwrveComponent>();
+        Add<TelraTia.IxteLio.Marketing>();
         Add<RateThisAppManager>();
         Add<SharingManager>();
 
