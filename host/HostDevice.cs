@@ -21,12 +21,12 @@ public class HostDevice
 
     /// <summary>
     /// Plays one line: tap X Y | drag X1 Y1 X2 Y2 … | hold X Y FRAMES | wait FRAMES | back | pause | resume |
-    /// screen | quit. Screen pixels, origin bottom left. Returns false on quit.
+    /// screen | quit; what follows a # is a comment. Screen pixels, origin bottom left. Returns false on quit.
     /// </summary>
     public bool
     Play(string line)
     {
-        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        string[] words = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0)
         {
             return true;
