@@ -80,6 +80,8 @@ public class ProgressJobTests
         Assert.Equal(new[] { "StraightHorizontal" }, BlueprintController.Instance.ValidTrackItems);
         DragFromTray("StraightHorizontal", 1);
         Assert.False(SaveManager.Instance.Load(BLUEPRINT, false));
+        // The booklet's map, played from the menu, gets its gears.
+        StepUntil(() => ToolProvider.GetCurrentBuilderMode().GearSpawner.GearsOnGrid.Count > 0, 90f);
         DragFromTray("StraightHorizontal", 2);
         Assert.True(SaveManager.Instance.Load(BLUEPRINT, false));
         StepUntil(() => flow.CurrentView is Collection, 20f);
