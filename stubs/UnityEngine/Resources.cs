@@ -107,7 +107,7 @@ namespace UnityEngine
             {
                 bool untyped = type == typeof(Object) || type == typeof(GameObject);
                 Component main = Placeholder.Prefab(name, untyped || named != null && type.IsAssignableFrom(named) ? named : type, data);
-                asset = type == typeof(Object) || type == typeof(GameObject) ? main.gameObject : main;
+                asset = untyped ? main.gameObject : main;
             }
             else
             {
