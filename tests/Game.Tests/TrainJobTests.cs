@@ -100,6 +100,29 @@ public class TrainJobTests
         Assert.Equal(1f, train.CurrentSpeedFactor);
     }
 
+    // J22
+    [Fact]
+    public void
+    TrainDrivenUpARampJumpsTheGapAndLandsOnTheTrackBeyond()
+    {
+        BuilderMode builderMode = OpenMap(Map((10, "StraightHorizontal"), (11, "StraightHorizontal"), (12, "StandardRampRight"), (13, "StraightHorizontal"), (14, "StraightHorizontal")));
+        BasicTrain train = PlaceEngine(11);
+        RampComponent ramp = PartOf<RampComponent>(builderMode, 12);
+
+        // Launched at the ramp's edge: in the air on its small jump, a flip playing.
+        Enter(FieldOf<TrackEvent>(ramp, "m_LaunchTrigger"), train);
+        EngineLoop.Step(8);
+        Assert.Same(FieldOf<CustomTrackPath>(ramp, "m_SmallJumpFlat"), train.CurrentTrackPath);
+        Assert.True(train.transform.position.y > ramp.RampEdgeAnchor.position.y);
+        Assert.StartsWith("JUMP_", FieldOf<GameEnums.eTrainAnimationId>(train.TrainAnimationController, "m_CurrentAnimationId").ToString());
+
+        // Down on the next tile's track, driving on.
+        EngineLoop.Step(15);
+        Assert.Contains(train.CurrentTrackPath.m_Id, PartOf<TrackPiece>(builderMode, 13).PathIDs);
+        Assert.Equal(BasicTrain.eTrainState.DRIVING, train.CurrentState);
+        Assert.Equal(0f, train.transform.position.y, 3);
+    }
+
     // J23
     [Fact]
     public void
