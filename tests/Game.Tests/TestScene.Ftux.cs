@@ -34,13 +34,7 @@ public static partial class TestScene
     public static FlowManager StartOnSavedMap(string id, int width, int depth, params (int tile, string item)[] pieces)
     {
         FlowManager flow = StartGame();
-        List<string> entries = new List<string> { "\"GridWidth\":" + width, "\"GridDepth\":" + depth, "\"RoamingIndexCount\":0", "\"TrainCount\":0", "\"GearSpawnedNumber\":0" };
-        for (int i = 1; i <= width * depth; i++)
-        {
-            string item = pieces.Where(piece => piece.tile == i).Select(piece => piece.item).FirstOrDefault();
-            entries.Add("\"TileIndex" + i + "\":" + (item == null ? "{\"SnapObject\":\"None\"}" : "{\"SnapObject\":\"" + item + "\",\"SnapObjectOrientation\":0}"));
-        }
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, id + ".json"), "{" + string.Join(",", entries) + "}");
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, id + ".json"), Map(width, depth, pieces));
         SaveManager.Instance.Save("FTUX_COMPLETED", true);
         SaveManager.Instance.Save("LastSavedBuilderId", id);
         flow.TriggerAction("GO_TO_GAME_SCENE_LOADING");

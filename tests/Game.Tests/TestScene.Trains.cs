@@ -15,12 +15,17 @@ public static partial class TestScene
 
     /// <summary>
     /// A map of the shipped 9 by 6 board holding the pieces (tile index, item), as the game saves
-    /// a map.
+    /// a map; or of a width by depth board.
     /// </summary>
     public static string Map(params (int tile, string item)[] pieces)
     {
-        List<string> entries = new List<string> { "\"GridWidth\":9", "\"GridDepth\":6", "\"RoamingIndexCount\":0", "\"TrainCount\":0", "\"GearSpawnedNumber\":0" };
-        for (int i = 1; i <= 54; i++)
+        return Map(9, 6, pieces);
+    }
+
+    public static string Map(int width, int depth, params (int tile, string item)[] pieces)
+    {
+        List<string> entries = new List<string> { "\"GridWidth\":" + width, "\"GridDepth\":" + depth, "\"RoamingIndexCount\":0", "\"TrainCount\":0", "\"GearSpawnedNumber\":0" };
+        for (int i = 1; i <= width * depth; i++)
         {
             (int tile, string item) piece = Array.Find(pieces, p => p.tile == i);
             entries.Add("\"TileIndex" + i + "\":{\"SnapObject\":\"" + (piece.item ?? "None") + "\",\"SnapObjectOrientation\":0}");
