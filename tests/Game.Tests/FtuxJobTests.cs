@@ -20,17 +20,17 @@ public class FtuxJobTests
         GameUIController gameUI = ToolProvider.GetGameUIController();
         ShowcaseUIHandler showcase = FieldOf<ShowcaseUIHandler>(gameUI, "m_ShowcaseUIHandler");
 
-        Tap(OnInterface(FieldOf<UIButton>(showcase, "m_ShowcaseButton")));
+        Tap(OnScreen(FieldOf<UIButton>(showcase, "m_ShowcaseButton")));
         Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, gameUI.GameMode);
         EngineLoop.Step(40);
-        Tap(OnInterface(FieldOf<UIButton>(showcase, "m_ScreenshotButton")));
+        Tap(OnScreen(FieldOf<UIButton>(showcase, "m_ScreenshotButton")));
         EngineLoop.Step(20);
 
         PhotoframeView photoframe = Assert.IsType<PhotoframeView>(flow.CurrentView);
         Texture2D photo = FieldOf<Texture2D>(photoframe, "m_PhotoTexture");
         Assert.Equal(new[] { 2048, 1536 }, new[] { photo.width, photo.height });
         EngineLoop.Step(40);
-        Tap(OnInterface(FieldOf<UIButton>(photoframe, "m_AcceptButton")));
+        Tap(OnScreen(FieldOf<UIButton>(photoframe, "m_AcceptButton")));
         EngineLoop.Step(20);
 
         string png = Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Gallery")));
@@ -55,7 +55,7 @@ public class FtuxJobTests
         EngineLoop.Step(30);
         Assert.True(ar.ARUIController.IsActivationPanelShown);
 
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
 
         Assert.Equal(GameEnums.eGameMode.AR_MODE, gameUI.GameMode);
         Assert.True(ar.IsActive);
@@ -64,7 +64,7 @@ public class FtuxJobTests
         EngineLoop.Step(30);
         ARHitController hit = ar.ARToolsController.ARHitController;
         Assert.True(hit.IsLockable);
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         Assert.True(hit.IsLocked);
         Assert.Equal(0f, Vector3.Distance(Vector3.zero, map.transform.parent.position), 2);
         EngineLoop.SendApplicationPause(true);
@@ -72,7 +72,7 @@ public class FtuxJobTests
 
         EngineLoop.SendApplicationPause(false);
         EngineLoop.Step(30);
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton")));
         Assert.Equal(GameEnums.eGameMode.BUILD_MODE, gameUI.GameMode);
         Assert.False(ar.IsActive);
         EngineLoop.SendApplicationPause(true);
@@ -87,9 +87,9 @@ public class FtuxJobTests
         EngineLoop.Step(30);
         ARController ar = ARController.Instance;
         BuilderMode map = ToolProvider.GetCurrentBuilderMode();
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
         EngineLoop.Step(30);
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         Assert.True(ar.ARToolsController.ARHitController.IsLocked);
 
         EngineLoop.SendApplicationPause(true);
@@ -112,18 +112,18 @@ public class FtuxJobTests
         DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(16).transform.position));
 
         // The gear timer offers a hunt instead of a gear.
-        StepUntil(() => ar.IsTreasurePanelShown, 90 * 30);
+        StepUntil(() => ar.IsTreasurePanelShown, 90f);
         Assert.Empty(map.GearSpawner.GearsOnGrid);
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
         Assert.True(hunt.IsTreasureActive);
         EngineLoop.Step(30);
-        Tap(OnInterface(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         // The chest shows itself and flies into the map; a hint shows how to look for it, which a
         // tap skips.
         UIButton skipHint = FieldOf<UIButton>(FieldOf<ARIpadHint>(hunt.TreasurePayoff, "m_ARIpadHint"), "m_CancelButton");
-        StepUntil(() => skipHint.enabled, 20 * 30);
-        Tap(OnInterface(skipHint));
-        StepUntil(() => hunt.RandomActivatedChest != null, 5 * 30);
+        StepUntil(() => skipHint.enabled, 20f);
+        Tap(OnScreen(skipHint));
+        StepUntil(() => hunt.RandomActivatedChest != null, 5f);
 
         // The player points the device at the chest until the gauge is full.
         Transform chest = hunt.RandomActivatedChest.transform;
@@ -184,7 +184,7 @@ public class FtuxJobTests
         FlowManager flow = StartGame();
         // The main menu of a first game goes on to the tutorial by itself.
         flow.TriggerAction("GO_TO_MAIN_MENU");
-        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20f);
         BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
         GameUIController gameUI = ToolProvider.GetGameUIController();
         BuilderMode map = ToolProvider.GetCurrentBuilderMode();
@@ -192,14 +192,14 @@ public class FtuxJobTests
         Assert.True(SaveManager.Instance.Load("FTUX_STARTED", false));
 
         // The engine, from its tray onto the track.
-        StepUntil(() => InTray("LorvoliaClassic") != null, 10 * 30);
+        StepUntil(() => InTray("LorvoliaClassic") != null, 10f);
         EngineLoop.Step(60);
         DragTo(InTray("LorvoliaClassic").Value, OnBoard(TileOf(15).transform.position));
         StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_TRACKS_TRAY);
         TapTabUntil(ftux, GameEnums.eGridObjectType.TRACK, GameEnums.eBuilderModeFTUXType.FIRST_PLACE_TRACKS);
 
         // A piece the step does not ask for is refused, with a voice-over.
-        StepUntil(() => Ghosts().Count == 3 && InTray("StraightVertical") != null && !VOController.IsPlaying, 20 * 30);
+        StepUntil(() => Ghosts().Count == 3 && InTray("StraightVertical") != null && !VOController.IsPlaying, 20f);
         EngineLoop.Step(30);
         DragTo(InTray("StraightVertical").Value, OnBoard(TileOf(13).transform.position));
         EngineLoop.Step(10);
@@ -214,7 +214,7 @@ public class FtuxJobTests
         PlaceGhosts();
         // The third gear fills the bag: tapped open, it shows the engine won.
         PayoffSkin payoff = null;
-        StepUntil(() => (payoff = UnityEngine.Object.FindObjectOfType<PayoffSkin>()) != null && FieldOf<Bag>(payoff, "m_Bag").gameObject.activeInHierarchy, 60 * 30);
+        StepUntil(() => (payoff = UnityEngine.Object.FindObjectOfType<PayoffSkin>()) != null && FieldOf<Bag>(payoff, "m_Bag").gameObject.activeInHierarchy, 60f);
         Collider bag = FieldOf<Collider>(FieldOf<Bag>(payoff, "m_Bag"), "m_TouchCollider");
         UIButton showcaseExit = FieldOf<UIButton>(FieldOf<CollectionTrainShowcase>(payoff, "m_CollectionShowcase"), "m_Button");
         for (int tap = 0; tap < 10 && !showcaseExit.gameObject.activeInHierarchy; tap++)
@@ -222,9 +222,9 @@ public class FtuxJobTests
             Tap(OnBoard(bag.bounds.center));
             EngineLoop.Step(30);
         }
-        StepUntil(() => showcaseExit.gameObject.activeInHierarchy, 5 * 30);
+        StepUntil(() => showcaseExit.gameObject.activeInHierarchy, 5f);
         EngineLoop.Step(30);
-        Tap(OnInterface(showcaseExit));
+        Tap(OnScreen(showcaseExit));
         Assert.Equal("LorvoliaSpooky", SaveManager.Instance.Load("FtuxUnlockedSkin", string.Empty));
         StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_STUNTS_TRAY);
 
@@ -232,7 +232,7 @@ public class FtuxJobTests
         // Three stunts over straight tracks.
         for (int i = 0; i < 3; i++)
         {
-            StepUntil(() => TrayOffers().Count > 0, 5 * 30);
+            StepUntil(() => TrayOffers().Count > 0, 5f);
             Tile straight = map.Grid.TileList.First(tile => tile.SnappedObject != null && tile.SnappedObject.ObjectID == "StraightVertical");
             DragTo(InTray(TrayOffers()[0]).Value, OnBoard(straight.transform.position));
             EngineLoop.Step(30);
@@ -243,7 +243,7 @@ public class FtuxJobTests
         // Three toys on the grass the step lays inside the loop.
         for (int i = 0; i < 3; i++)
         {
-            StepUntil(() => TrayOffers().Count > 0 && gameUI.CurrentTrayID == GameEnums.eGridObjectType.TOY, 10 * 30);
+            StepUntil(() => TrayOffers().Count > 0 && gameUI.CurrentTrayID == GameEnums.eGridObjectType.TOY, 10f);
             Tile grass = map.Grid.TileList.Where(tile => tile.SnappedObject != null && tile.SnappedObject.ObjectID == "ShortGreenGrass").ElementAt(i);
             DragTo(InTray(TrayOffers()[i % TrayOffers().Count]).Value, OnBoard(grass.transform.position));
             EngineLoop.Step(30);
@@ -255,18 +255,18 @@ public class FtuxJobTests
         EngineLoop.Step(60);
         foreach ((int from, int to) in new[] { (1, 9), (9, 54), (1, 46) })
         {
-            Stroke(OnBoard(TileOf(from).transform.position), OnBoard(TileOf(to).transform.position));
+            Swipe(OnBoard(TileOf(from).transform.position), OnBoard(TileOf(to).transform.position));
             EngineLoop.Step(30);
         }
         StepOn(ftux, GameEnums.eBuilderModeFTUXType.FREE_FORM);
 
         // A drive with the engine, and back.
         EngineLoop.Step(30);
-        Tap(OnInterface(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(gameUI.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton")));
+        Tap(OnScreen(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(gameUI.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton")));
         Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
         EngineLoop.Step(120);
         Assert.False(SaveManager.Instance.Load("FTUX_COMPLETED", false));
-        Tap(OnInterface(FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button")));
+        Tap(OnScreen(FieldOf<UIButton>(gameUI.ReturnPanel, "m_Button")));
         EngineLoop.Step(300);
 
         Assert.True(SaveManager.Instance.Load("FTUX_COMPLETED", false));
@@ -281,7 +281,7 @@ public class FtuxJobTests
     /// </summary>
     private static void PlaceGhosts()
     {
-        StepUntil(() => Ghosts().Count > 0 && Ghosts().Any(ghost => InTray(ghost.ObjectID) != null), 20 * 30);
+        StepUntil(() => Ghosts().Count > 0 && Ghosts().Any(ghost => InTray(ghost.ObjectID) != null), 20f);
         EngineLoop.Step(30);
         while (Ghosts().Count > 0)
         {
@@ -298,7 +298,7 @@ public class FtuxJobTests
     {
         for (int i = 0; i < 30 && ftux.CurrentFtuxType != next; i++)
         {
-            Tap(OnInterface(Tab(tray)));
+            Tap(OnScreen(Tab(tray)));
             EngineLoop.Step(30);
         }
         StepOn(ftux, next);
@@ -311,7 +311,7 @@ public class FtuxJobTests
 
     private static void StepOn(BuilderModeFtuxController ftux, GameEnums.eBuilderModeFTUXType step, int frames = 30 * 30)
     {
-        StepUntil(() => ftux.CurrentFtuxType == step, frames);
+        StepUntil(() => ftux.CurrentFtuxType == step, frames / 30f);
     }
 
     [Fact]
@@ -322,7 +322,7 @@ public class FtuxJobTests
         SaveManager.Instance.Save("LastSavedFtuxBehaviourType", "TAP_TRACKS_TRAY");
 
         flow.TriggerAction("GO_TO_MAIN_MENU");
-        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20f);
 
         Assert.Equal(GameEnums.eBuilderModeFTUXType.TAP_TRACKS_TRAY, ToolProvider.GetBuilderModeFtuxController().CurrentFtuxType);
         Assert.Contains(GameEnums.eEngineId.LORVOLIA_CLASSIC, ToolProvider.GetCurrentBuilderMode().TrainController.EnginesOnTrackIds);
@@ -335,13 +335,13 @@ public class FtuxJobTests
         FlowManager flow = StartGame();
         SaveManager.Instance.Save("GameWasReset", true);
         flow.TriggerAction("GO_TO_MAIN_MENU");
-        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20f);
         BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
         SkipFtuxPanel skip = ToolProvider.GetGameUIController().SkipFtuxPanel;
         EngineLoop.Step(30);
         Assert.False(FieldOf<UIPanel>(skip, "m_Panel").IsHidden);
 
-        Tap(OnInterface(FieldOf<UIButton>(skip, "m_Button")));
+        Tap(OnScreen(FieldOf<UIButton>(skip, "m_Button")));
         EngineLoop.Step(60);
 
         Assert.False(ftux.FtuxActivated);
@@ -356,12 +356,12 @@ public class FtuxJobTests
     {
         FlowManager flow = StartGame();
         flow.TriggerAction("GO_TO_MAIN_MENU");
-        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20 * 30);
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20f);
         EngineLoop.Step(30);
         SkipFtuxPanel skip = ToolProvider.GetGameUIController().SkipFtuxPanel;
 
         Assert.True(FieldOf<UIPanel>(skip, "m_Panel").IsHidden);
-        Vector2 place = OnInterface(FieldOf<UIButton>(skip, "m_Button"));
+        Vector2 place = OnScreen(FieldOf<UIButton>(skip, "m_Button"));
         Assert.False(place.x >= 0f && place.x <= Screen.width && place.y >= 0f && place.y <= Screen.height);
     }
 }

@@ -13,11 +13,6 @@ using Xunit;
 public static partial class TestScene
 {
     /// <summary>
-    /// The device's touch screen.
-    /// </summary>
-    static readonly HostDevice s_Device = new HostDevice(TextWriter.Null);
-
-    /// <summary>
     /// The first scene as the start makes it on a device with a fresh save.
     /// </summary>
     public static FlowManager StartGame()
@@ -39,27 +34,10 @@ public static partial class TestScene
         SaveManager.Instance.Save("LastSavedBuilderId", id);
         flow.TriggerAction("GO_TO_GAME_SCENE_LOADING");
         StepUntil(() => ToolProvider.GetCurrentBuilderMode() != null && ToolProvider.GetGameUIController() != null
-            && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE, 300);
+            && ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.BUILD_MODE, 10f);
         // The interface settles in.
         EngineLoop.Step(300);
         return flow;
-    }
-
-    /// <summary>
-    /// Steps frames until the condition holds (at most the given number).
-    /// </summary>
-    public static void StepUntil(Func<bool> condition, int frames)
-    {
-        for (int i = 0; i < frames && !condition(); i++)
-        {
-            EngineLoop.Step();
-        }
-        Assert.True(condition(), "not reached in " + frames + " frames");
-    }
-
-    public static void Tap(Vector2 place)
-    {
-        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", place.x, place.y));
     }
 
     /// <summary>
@@ -68,22 +46,6 @@ public static partial class TestScene
     public static void DragTo(Vector2 from, Vector2 to)
     {
         s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {0} {2} {3} {4}", from.x, from.y, from.y + 150f, to.x, to.y));
-    }
-
-    /// <summary>
-    /// A finger drawn across the screen from one place to the other.
-    /// </summary>
-    public static void Stroke(Vector2 from, Vector2 to)
-    {
-        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
-    }
-
-    /// <summary>
-    /// Where the interface part is on the screen.
-    /// </summary>
-    public static Vector2 OnInterface(Component part)
-    {
-        return CameraManager.Instance.GUICamera.WorldToScreenPoint(part.transform.position);
     }
 
     /// <summary>
@@ -110,7 +72,7 @@ public static partial class TestScene
             BuilderScrollDataItem item = container != null ? container.ScrollDataItem as BuilderScrollDataItem : null;
             if (item != null && item.ItemId == itemId && item.IsItemAvailable && container.gameObject.activeInHierarchy)
             {
-                return OnInterface(container);
+                return OnScreen(container);
             }
         }
         return null;

@@ -21,8 +21,6 @@ public static partial class TestScene
         + "\"RoamingIndexCount\":0,\"TrainCount\":1,\"TrainIndex0\":{\"TrainObjectType\":\"LorvoliaClassic\",\"TrainId\":\"LORVOLIA_CLASSIC\","
         + "\"TrainPosX\":1,\"TrainPosY\":0,\"TrainPosZ\":1,\"TrainRotationY\":270}}";
 
-    private static readonly HostDevice s_Player = new HostDevice(TextWriter.Null);
-
     /// <summary>
     /// The game as the start makes it, on a device without AR and a save past the tutorial whose
     /// blueprint shots are taken, the items won and the map (if any) the last one played; no view
@@ -98,18 +96,6 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// Steps frames until the condition holds (at most the seconds given).
-    /// </summary>
-    public static void StepUntil(Func<bool> condition, float seconds)
-    {
-        for (int i = 0; !condition(); i++)
-        {
-            Assert.True(i < seconds * 30f, "still waiting after " + seconds + " s");
-            EngineLoop.Step();
-        }
-    }
-
-    /// <summary>
     /// The player's finger taps where the screen shows the part (its collider, or the first one
     /// below it), then the frames go by.
     /// </summary>
@@ -117,16 +103,8 @@ public static partial class TestScene
     {
         Collider collider = part as Collider ?? part.GetComponentInChildren<Collider>();
         Vector2 at = OnScreen(collider, CameraManager.Instance.GUICamera);
-        s_Player.Play(Invariant("tap {0} {1}", at.x, at.y));
+        Tap(at);
         EngineLoop.Step(frames);
-    }
-
-    /// <summary>
-    /// The player's finger swipes across the screen.
-    /// </summary>
-    public static void Swipe(Vector2 from, Vector2 to)
-    {
-        s_Player.Play(Invariant("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
     }
 
     /// <summary>
@@ -164,11 +142,6 @@ public static partial class TestScene
     private static Vector2 OnScreen(Collider collider, Camera camera)
     {
         return camera.WorldToScreenPoint(collider.bounds.center);
-    }
-
-    private static string Invariant(string format, params object[] args)
-    {
-        return string.Format(CultureInfo.InvariantCulture, format, args);
     }
 
     #endregion
