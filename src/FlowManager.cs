@@ -166,11 +166,20 @@ public class FlowManager : SingletonComponent<FlowManager>
         {
             parameters[FROM_KEY] = closing.ViewKey;
         }
+        TakeTouches();
+        CurrentView.GainFocus(parameters);
+    }
+
+    /// <summary>
+    /// The current view takes touches again; one that blocks them while it starts turns them off itself.
+    /// </summary>
+    protected static void
+    TakeTouches()
+    {
         if (!TouchManager.IsInstanceNull)
         {
             TouchManager.Instance.IsHandlingTouches = true;
         }
-        CurrentView.GainFocus(parameters);
     }
 
     protected IEnumerator
@@ -225,11 +234,8 @@ public class FlowManager : SingletonComponent<FlowManager>
         }
         view.ViewKey = entry.key;
         view.FromViewKey = fromKey;
-        // A view opens taking touches; one that blocks them while it starts turns them off itself.
-        if (!TouchManager.IsInstanceNull)
-        {
-            TouchManager.Instance.IsHandlingTouches = true;
-        }
+        // A view opens taking touches.
+        TakeTouches();
         view.OnViewLoaded(parameters);
 
         // One frame lets the view's Start run; a view still loading is waited for.
