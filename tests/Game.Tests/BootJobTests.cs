@@ -104,8 +104,8 @@ public class BootJobTests
         flow.TriggerAction("GO_TO_INTRO");
         EngineLoop.Step(30);
 
-        // The skip area over the whole screen.
-        TestScene.Touch(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        // The skip area over the whole screen, to its corner.
+        TestScene.Tap(new Vector2(Screen.width - 144f, 128f));
         EngineLoop.Step(50);
 
         Assert.Equal("GO_TO_MAIN_MENU", flow.LastUsedActionKey);
