@@ -20,8 +20,9 @@ public class HostDevice
     }
 
     /// <summary>
-    /// Plays one line: tap X Y | drag X1 Y1 X2 Y2 … | hold X Y FRAMES | wait FRAMES | back | pause | resume |
-    /// screen | quit; what follows a # is a comment. Screen pixels, origin bottom left. Returns false on quit.
+    /// Plays one line: tap X Y | drag X1 Y1 X2 Y2 … | pinch X Y FROM TO | hold X Y FRAMES | wait FRAMES | back |
+    /// pause | resume | screen | quit; what follows a # is a comment. Screen pixels, origin bottom left. Returns
+    /// false on quit.
     /// </summary>
     public bool
     Play(string line)
@@ -44,6 +45,9 @@ public class HostDevice
                     points[i] = new Vector2(n[2 * i], n[2 * i + 1]);
                 }
                 Drag(points);
+                break;
+            case "pinch":
+                Pinch(new Vector2(n[0], n[1]), n[2], n[3]);
                 break;
             case "hold":
                 Vector2 finger = new Vector2(n[0], n[1]);
@@ -102,6 +106,27 @@ public class HostDevice
             }
         }
         Input.QueueTouch(0, points[points.Length - 1], TouchPhase.Ended);
+        EngineLoop.Step();
+    }
+
+    /// <summary>
+    /// Two fingers put down from pixels apart on either side of the centre, moved apart or together DRAG_STEP
+    /// pixels a frame until they are to pixels apart, lifted.
+    /// </summary>
+    protected void
+    Pinch(Vector2 centre, float from, float to)
+    {
+        int steps = Math.Max(1, (int)Math.Ceiling(Math.Abs(to - from) / DRAG_STEP));
+        for (int i = 0; i <= steps; i++)
+        {
+            Vector2 half = new Vector2((from + (to - from) * i / steps) / 2f, 0f);
+            TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+            Input.QueueTouch(0, centre - half, phase);
+            Input.QueueTouch(1, centre + half, phase);
+            EngineLoop.Step();
+        }
+        Input.QueueTouch(0, centre - new Vector2(to / 2f, 0f), TouchPhase.Ended);
+        Input.QueueTouch(1, centre + new Vector2(to / 2f, 0f), TouchPhase.Ended);
         EngineLoop.Step();
     }
 

@@ -199,9 +199,13 @@ public class BuildingJobTests
         float sin = Mathf.Sin(68f * Mathf.Deg2Rad);
         Assert.Equal(4f * sin, camera.position.y, 2);
 
-        Pinch(900f, 100f);
+        // Two fingers above the board's pieces.
+        Vector2 centre = new Vector2(Screen.width / 2f, Screen.height * 0.9f);
+        Pinch(centre, 900f, 100f);
+        EngineLoop.Step(60);
         Assert.Equal(12f * sin, camera.position.y, 2);
-        Pinch(200f, 1800f);
+        Pinch(centre, 200f, 1800f);
+        EngineLoop.Step(60);
         Assert.Equal(4f * sin, camera.position.y, 2);
 
         GameUIController ui = ToolProvider.GetGameUIController();
@@ -393,25 +397,5 @@ public class BuildingJobTests
         EngineLoop.Step(60);
     }
 
-    /// <summary>
-    /// Two fingers on the screen above the board's pieces, from the first gap to the second, 40
-    /// pixels a frame.
-    /// </summary>
-    private static void Pinch(float fromGap, float toGap)
-    {
-        Vector2 centre = new Vector2(Screen.width / 2f, Screen.height * 0.9f);
-        int steps = (int)Math.Ceiling(Math.Abs(toGap - fromGap) / 40f);
-        for (int i = 0; i <= steps; i++)
-        {
-            float gap = fromGap + (toGap - fromGap) * i / steps;
-            TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
-            Input.QueueTouch(0, centre - new Vector2(gap / 2f, 0f), phase);
-            Input.QueueTouch(1, centre + new Vector2(gap / 2f, 0f), phase);
-            EngineLoop.Step();
-        }
-        Input.QueueTouch(0, centre - new Vector2(toGap / 2f, 0f), TouchPhase.Ended);
-        Input.QueueTouch(1, centre + new Vector2(toGap / 2f, 0f), TouchPhase.Ended);
-        EngineLoop.Step(60);
-    }
     #endregion
 }
