@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The "more apps" button: made from its anchor prefab at a location, hidden on request. A tap
-/// opens the overlay screen and tells moreAppsTappedCallback; closing the overlay tells
+/// opens the content verification (GameConstants.GO_TO_MORE_APPS_KEY); once it is passed, the
+/// overlay screen opens and tells moreAppsTappedCallback; closing the overlay tells
 /// moreAppsFinishedCallback. The button's and overlay's UIButtons (if their prefabs have one) do
 /// the tapping and closing.
 /// </summary>
@@ -65,6 +67,14 @@ public class MoreAppsManager : SingletonComponent<MoreAppsManager>
 
     private void
     OnMoreAppsButtonTapped()
+    {
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
+        parameters.Add("PARAMETER", (Action)OpenOverlay);
+        FlowManager.Instance.TriggerAction(GameConstants.GO_TO_MORE_APPS_KEY, parameters);
+    }
+
+    private void
+    OpenOverlay()
     {
         if (m_Overlay == null)
         {

@@ -205,7 +205,7 @@ public class MarketJobTests : System.IDisposable
     // J39
     [Fact]
     public void
-    MenuShowsTheMoreAppsButtonOnceOnlineAndItsOverlayHoldsTheMenuTouchesTillClosed()
+    MenuShowsTheMoreAppsButtonOnceOnlineAndItsOverlayPastTheVerificationHoldsTheMenuTouchesTillClosed()
     {
         FlowManager flow = TestScene.NewMarketScene();
         BudgeInternetReachability.Instance.IsInternetReachable = false;
@@ -216,9 +216,20 @@ public class MarketJobTests : System.IDisposable
         BudgeInternetReachability.Instance.IsInternetReachable = true;
         GameObject button = GameObject.Find("MainMenu_MoreAppsButton");
         TestScene.TapAt(button.GetComponentInChildren<UIButton>());
+        EngineLoop.Step(2);
+        Assert.Equal("MORE_APPS_CONTENT_VERIFICATION", flow.CurrentView.ViewKey);
+        Assert.Null(GameObject.Find("MoreAppsOverlayScreen(Clone)"));
+        TestScene.AnswerAgeGate(flow, true);
 
         GameObject overlay = GameObject.Find("MoreAppsOverlayScreen(Clone)");
         Assert.False(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
+        // The menu's arrow and settings under the overlay.
+        string selected = menu.BuilderModeTrayController.SelectedItemId;
+        MainMenuUIController ui = TestScene.FieldOf<MainMenuUIController>(menu, "m_MainMenuUIController");
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(ui, "m_AutoScrollRight"));
+        TestScene.TapAt(TestScene.FieldOf<UIButton>(ui, "m_SettingsButton"));
+        EngineLoop.Step(60);
+        Assert.Equal((selected, "SUCCESS"), (menu.BuilderModeTrayController.SelectedItemId, flow.LastUsedActionKey));
         TestScene.TapAt(overlay.GetComponentInChildren<UIButton>());
         Assert.True(overlay == null);
         Assert.True(menu.BuilderModeTrayController.TouchControllerCollider.enabled);
