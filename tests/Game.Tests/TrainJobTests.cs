@@ -149,6 +149,24 @@ public class TrainJobTests
         Assert.True(Vector3.Distance(train.RearTrainCoupler.transform.position, wagon.FrontTrainCoupler.transform.position) < 0.1f);
     }
 
+    // J23
+    [Fact]
+    public void
+    TrainPullingTheStationsWagonTurnsAtTheLineEndTheWagonLeadingItBack()
+    {
+        BuilderMode builderMode = OpenMap(Map((5, "StraightVertical"), (14, "FoundryVertical"), (23, "StraightVertical"), (32, "StraightVertical")));
+        BasicTrain train = PlaceEngine(23);
+        Enter(PartOf<BaseStation>(builderMode, 14).GetComponentInChildren<TrackEvent>(), train);
+        BasicTrain wagon = train.RearTrainCoupler.GetAttachedTrain();
+
+        // Turned round at the end beyond the station, the wagon in front drives the two back.
+        StepUntil(() => wagon.IsDriver && wagon.CurrentState == BasicTrain.eTrainState.DRIVING, 10f);
+        Vector3 position = train.transform.position;
+        EngineLoop.Step(30);
+        Assert.Equal(2f, Vector3.Distance(position, train.transform.position), 1);
+        Assert.Same(wagon, train.FrontTrainCoupler.GetAttachedTrain());
+    }
+
     // J24
     [Fact]
     public void
