@@ -1,12 +1,14 @@
 // The start: does Unity's part. It creates the first scene's objects from the game's own classes,
 // triggers the flow's first view and steps the player loop frame by frame, playing the player's input.
 // Usage: dotnet run --project host -- [frames] [--input FILE|-] [--screen WxH (default 2048x1536)]
-//        [--save DIR (default ~/.train-track-builder)]
+//        [--save DIR (default ~/.train-track-builder)] [--price PRODUCT=AMOUNT ...]
 // Input lines (HostDevice) are played from FILE, from the standard input with "-", or from the
 // standard input when it is not a terminal and no frame count is given; the frames given (none by
 // default) are stepped first. With no input it steps the frames given (default 300). At quit or
-// at the input's end the app quits, so the save is written.
+// at the input's end the app quits, so the save is written. --price sets the price the app store
+// lists the product at.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -34,6 +36,11 @@ public static class Program
                 string[] size = args[++i].Split('x');
                 Screen.width = int.Parse(size[0]);
                 Screen.height = int.Parse(size[1]);
+            }
+            else if (args[i] == "--price" && i + 1 < args.Length)
+            {
+                string[] price = args[++i].Split('=');
+                AppStore.AppStoreStandIn.SetPrice(price[0], double.Parse(price[1], CultureInfo.InvariantCulture));
             }
             else
             {

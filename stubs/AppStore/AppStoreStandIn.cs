@@ -56,7 +56,7 @@ namespace AppStore
         }
 
         /// <summary>
-        /// Test hook: the store lists the product at this price from now on (0: a free pack).
+        /// The store lists the product at this price from now on (0: a free pack): the start's --price, or a test.
         /// </summary>
         public static void
         SetPrice(string productId, double price)
