@@ -101,6 +101,26 @@ public class FtuxJobTests
     }
 
     [Fact]
+    public void ARControlsGoneAfterFiveSecondsComeBackByATapAnywhere()
+    {
+        // J33
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
+        ARController ar = ARController.Instance;
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        EngineLoop.Step(30);
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        UIButtonPanel returnPanel = FieldOf<UIButtonPanel>(ar.ARUIController, "m_ARReturnUIPanel");
+        EngineLoop.Step(180);
+        Assert.True(returnPanel.IsHidden);
+
+        Tap(new Vector2(Screen.width * 0.3f, Screen.height * 0.7f));
+
+        Assert.False(returnPanel.IsHidden);
+    }
+
+    [Fact]
     public void TreasureFoundAtTheScreenCentreInARFillsTheGaugeAndPaysAGear()
     {
         // J34
