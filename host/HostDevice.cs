@@ -21,8 +21,8 @@ public class HostDevice
 
     /// <summary>
     /// Plays one line: tap X Y | drag X1 Y1 X2 Y2 … | pinch X Y FROM TO | hold X Y FRAMES | wait FRAMES | back |
-    /// pause | resume | screen | quit; what follows a # is a comment. Screen pixels, origin bottom left. Returns
-    /// false on quit.
+    /// link URL | pause | resume | screen | quit; what follows a # is a comment. Screen pixels, origin bottom left.
+    /// Returns false on quit.
     /// </summary>
     public bool
     Play(string line)
@@ -30,6 +30,12 @@ public class HostDevice
         string[] words = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0)
         {
+            return true;
+        }
+        if (words[0] == "link")
+        {
+            Application.OpenDeepLink(words[1]);
+            EngineLoop.Step();
             return true;
         }
         float[] n = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();

@@ -144,6 +144,7 @@ public static class Program
         Add<TelraTia.IxteLio.Marketing>();
         Add<RateThisAppManager>();
         Add<SharingManager>();
+        Add<TelraTia.Utilities.DeepLinks.DeepLinkListener>();
 
         // No caller in the game does these two: the start does.
         Run(() => WinnableObjectManager.Instance.LoadWinnableItems());

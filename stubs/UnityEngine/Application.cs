@@ -32,6 +32,20 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static bool isFocused { get; internal set; } = true;
 
+        /// <summary>The link the app was last opened with, or "".</summary>
+        public static string absoluteURL { get; internal set; } = string.Empty;
+
+        /// <summary>Raised when the running app is opened with a link.</summary>
+        public static event Action<string> deepLinkActivated;
+
+        /// <summary>The device opens the app with the link (the host or a test), as Unity reports it.</summary>
+        public static void
+        OpenDeepLink(string url)
+        {
+            absoluteURL = url;
+            deepLinkActivated?.Invoke(url);
+        }
+
         public static void
         Quit()
         {

@@ -87,6 +87,7 @@ namespace UnityEngine
             Screen.width = 2048;
             Screen.height = 1536;
             Application.isFocused = true;
+            Application.absoluteURL = string.Empty;
             Resetting?.Invoke();
         }
 

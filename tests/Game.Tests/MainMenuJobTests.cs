@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using AppStore;
-using TelraTia.Utilities.DeepLinks;
 using UnityEngine;
 using Xunit;
 using static TestScene;
@@ -158,7 +157,7 @@ public class MainMenuJobTests
         FlowManager flow = NewMainMenuScene();
         MainMenuView view = OpenMainMenu(flow);
 
-        Assert.True(DeepLinkRouter.Open("exampleapp://SELECT_MAIN_MENU_PACK?pack=CITY_BLOCK&snapToTarget=true"));
+        Link("exampleapp://SELECT_MAIN_MENU_PACK?pack=CITY_BLOCK&snapToTarget=true");
         EngineLoop.Step(10);
 
         Assert.Equal("CITY_BLOCK", view.BuilderModeTrayController.SelectedItemId);
