@@ -164,10 +164,17 @@ public class ProgressJobTests
 
         OpenBag(collection);
 
+        // The booklet shows until a tap.
         Assert.True(Global.Blueprints.BlueprintRequirementsCompleted("COUNTRYSIDE_Blueprint2"));
+        BookletPayoffView payoff = Assert.IsType<BookletPayoffView>(flow.CurrentView);
+        Assert.Equal("COUNTRYSIDE_Blueprint2", payoff.GetComponentInChildren<Booklet>().BlueprintId);
+        Assert.Equal("", SaveManager.Instance.Load("NextBluePrintToUnlock", "?"));
+        EngineLoop.Step(300);
+        Assert.Same(payoff, flow.CurrentView);
+        Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        EngineLoop.Step(2);
         Assert.Same(collection, flow.CurrentView);
         Assert.Equal("BOOKLET_PAYOFF", flow.LastActiveViewKey);
-        Assert.Equal("", SaveManager.Instance.Load("NextBluePrintToUnlock", "?"));
         UIButton back = FieldOf<UIButton>(collection, "m_BackButton");
         Assert.True(back.gameObject.activeSelf);
         Tap(back, 60);
