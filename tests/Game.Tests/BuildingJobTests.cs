@@ -68,6 +68,36 @@ public class BuildingJobTests
     }
 
     [Fact]
+    public void EveryItemOfEachTrayIsBroughtInBySwipesStartedBetweenItsIcons()
+    {
+        // J13
+        OpenGameScene(NewGameFlow());
+        BuilderScrollItemController tray = ToolProvider.GetGameUIController().TrayController.ScrollItemController;
+        foreach (GameEnums.eGridObjectType type in new[] { GameEnums.eGridObjectType.TRAIN, GameEnums.eGridObjectType.TRACK,
+            GameEnums.eGridObjectType.STUNT, GameEnums.eGridObjectType.TOY, GameEnums.eGridObjectType.TERRAIN })
+        {
+            TapTab(type);
+            for (int index = 0; index < TrayItems().Count; index++)
+            {
+                string itemId = TrayItems()[index].ItemId;
+                for (int i = 0; i < 8 && !InTray(tray, itemId); i++)
+                {
+                    // From half way between the two icons nearest the tray's middle, along towards the item.
+                    List<Vector2> icons = new List<Vector2>(Array.ConvertAll(tray.GetComponentInParent<TrayController>().GetComponentsInChildren<BuilderDraggableItemContainer>(), OnScreen));
+                    icons.Sort((a, b) => Vector2.Distance(a, OnScreen(tray)).CompareTo(Vector2.Distance(b, OnScreen(tray))));
+                    Vector2 gap = (icons[0] + icons[1]) / 2f;
+                    Touch(gap, gap + (Vector2)tray.Axis * (index < tray.CurrentDataItemIndex ? 400f : -400f));
+                    EngineLoop.Step(30);
+                }
+                Assert.True(InTray(tray, itemId), itemId);
+            }
+        }
+
+        DragFromTray(GameEnums.eGridObjectType.TOY, "Cottage1", 6);
+        Assert.Equal("Cottage1", Assert.Single(ToolProvider.GetCurrentBuilderMode().FreeGridObjects).ObjectID);
+    }
+
+    [Fact]
     public void PieceDraggedFromTheTrayOntoATileSnapsThere()
     {
         // J14
@@ -389,6 +419,16 @@ public class BuildingJobTests
     private static BuilderDraggableItemContainer TrayContainer(string itemId)
     {
         return Array.Find(UnityEngine.Object.FindObjectsOfType<BuilderDraggableItemContainer>(), container => container.ScrollDataItem != null && container.ScrollDataItem.ItemId == itemId);
+    }
+
+    /// <summary>
+    /// The tray shows the item between its clipping points, where its icon takes a touch.
+    /// </summary>
+    private static bool InTray(BuilderScrollItemController tray, string itemId)
+    {
+        BuilderDraggableItemContainer container = TrayContainer(itemId);
+        float place = container != null ? Vector3.Dot(container.transform.position, tray.Axis) : float.NaN;
+        return place > Vector3.Dot(tray.BeginClippingPoint.position, tray.Axis) && place < Vector3.Dot(tray.EndClippingPoint.position, tray.Axis);
     }
 
     private static void TapTab(GameEnums.eGridObjectType tray)
