@@ -123,9 +123,9 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// The player opens the item's tray at its tab (unless it is open), scrolls the tray along
-    /// until it shows the item, and drags the item up onto the tile; the game takes a frame to put
-    /// it down.
+    /// The player opens the item's tray at its tab (unless it is open) and lets it settle, scrolls
+    /// the tray along until it shows the item, and drags the item up onto the tile; the game takes
+    /// a frame to put it down.
     /// </summary>
     public static void DragFromTray(GameEnums.eGridObjectType tray, string itemId, int tile)
     {
@@ -134,6 +134,7 @@ public static partial class TestScene
         {
             Touch(TabOnScreen(tray).Value);
             EngineLoop.Step(60);
+            StepUntil(() => !ToolProvider.GetGameUIController().TrayController.ScrollItemController.IsScrolling, 5f);
         }
         for (int i = 0; i < 12 && !ItemOnScreen(itemId).HasValue; i++)
         {
