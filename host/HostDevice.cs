@@ -21,8 +21,8 @@ public class HostDevice
 
     /// <summary>
     /// Plays one line: tap X Y | drag X1 Y1 X2 Y2 … | pinch X Y FROM TO | hold X Y FRAMES | wait FRAMES | back |
-    /// link URL | pause | resume | screen | quit; what follows a # is a comment. Screen pixels, origin bottom left.
-    /// Returns false on quit.
+    /// link URL | aim X Y | pause | resume | screen | quit; what follows a # is a comment. Screen pixels, origin
+    /// bottom left. Returns false on quit.
     /// </summary>
     public bool
     Play(string line)
@@ -65,6 +65,10 @@ public class HostDevice
                     EngineLoop.Step();
                 }
                 Input.QueueTouch(0, finger, TouchPhase.Ended);
+                EngineLoop.Step();
+                break;
+            case "aim":
+                ARDevice.Aim(n[0], n[1]);
                 EngineLoop.Step();
                 break;
             case "wait":

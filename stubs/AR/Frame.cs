@@ -11,6 +11,12 @@ namespace GoogleARCore
             get { return new LightEstimate(1f); }
         }
 
+        /// <summary>Where the device's camera is and where it looks, in world coordinates.</summary>
+        public static Pose Pose
+        {
+            get { return ARDevice.Pose; }
+        }
+
         /// <summary>Hits the tracked floor (y = 0) along the main camera's ray through the screen point.</summary>
         public static bool
         Raycast(float x, float y, TrackableHitFlags filter, out TrackableHit hitResult)

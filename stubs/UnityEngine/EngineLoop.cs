@@ -134,7 +134,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The most-derived method of that name (any visibility) declared by the script's own classes.</summary>
+        /// <summary>The most-derived method of that name (any visibility) declared by the script's own classes (the game's or a
+        /// plug-in's, not the engine's).</summary>
         internal static MethodInfo
         FindMethod(Type type, string name, Type[] args)
         {
@@ -143,7 +144,7 @@ namespace UnityEngine
             {
                 return found;
             }
-            for (Type t = type; found == null && t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = type; found == null && t != null && !(t.Assembly == typeof(Object).Assembly && t.Namespace == "UnityEngine"); t = t.BaseType)
             {
                 found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == name

@@ -145,10 +145,8 @@ public class FtuxJobTests
         Tap(OnScreen(skipHint));
         StepUntil(() => hunt.RandomActivatedChest != null, 5f);
 
-        // The player points the device at the chest until the gauge is full.
-        Transform chest = hunt.RandomActivatedChest.transform;
-        Vector3 origin = ar.ARToolsController.ARHitController.HitTransform.position;
-        BudgeARCore.Instance.Camera.transform.LookAt(origin + (chest.position - origin) * BudgeARCore.Instance.ARCameraWorldScale.WorldScale);
+        // The player turns the device to the chest on the screen and holds it there until the gauge is full.
+        Aim(BudgeARCore.Instance.Camera.WorldToScreenPoint(hunt.RandomActivatedChest.transform.position));
         Assert.Equal(0, map.GearController.CollectedGears);
         EngineLoop.Step(3 * 30);
         Assert.Equal(0, map.GearController.CollectedGears);
