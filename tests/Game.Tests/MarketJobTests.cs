@@ -214,8 +214,9 @@ public class MarketJobTests : System.IDisposable
         Assert.Null(GameObject.Find("MainMenu_MoreAppsButton"));
 
         BudgeInternetReachability.Instance.IsInternetReachable = true;
+        // The button's top left corner, beside the settings button.
         GameObject button = GameObject.Find("MainMenu_MoreAppsButton");
-        TestScene.TapAt(button.GetComponentInChildren<UIButton>());
+        TestScene.Touch(TestScene.OnScreen(button.transform) + new Vector2(-60f, 60f));
         EngineLoop.Step(2);
         Assert.Equal("MORE_APPS_CONTENT_VERIFICATION", flow.CurrentView.ViewKey);
         Assert.Null(GameObject.Find("MoreAppsOverlayScreen(Clone)"));
