@@ -318,6 +318,7 @@ public class BuilderModeTrayDataItem : ScrollDataItem
             ++MainMenuView.LoadingPositionIndex;
 
             m_BuilderMode.LoadGrid(false, true, true);
+            m_BuilderMode.GearSpawner.StopAllGearTimer();
             // Waits one frame per engine and wagon, plus one more, before moving the layout back
             // to the origin. Example: 2 engines and 3 wagons wait 6 frames.
             int waitCounter = m_BuilderMode.TrainController.NumbreEnginOnGrid + m_BuilderMode.TrainController.NumbreWagonOnGrid + 1;

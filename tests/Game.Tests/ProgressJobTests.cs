@@ -37,6 +37,19 @@ public class ProgressJobTests
     }
 
     [Fact]
+    public void AMapPlayedAfterAWaitInTheMenuGetsItsFirstGearAfterTheSpawnTimeNotAsTheSceneOpens()
+    {
+        // J25: the visit's gear timer starts when the game scene's controls are set up.
+        FlowManager flow = NewGame(LOOP_MAP);
+        MainMenuView menu = OpenMainMenu(flow);
+        EngineLoop.Step(30 * 12);
+        GearSpawner spawner = PlayFromMenu(menu, "MyGrid").GetComponentInChildren<GearSpawner>();
+
+        Assert.Empty(spawner.GearsOnGrid);
+        StepUntil(() => spawner.GearsOnGrid.Count > 0, 45f);
+    }
+
+    [Fact]
     public void WithNothingLeftToWinForFreeTheBagIsLockedTappingItOpensTheStoreOnTheTopPackAndClosingItBreaksTheGears()
     {
         // J26
