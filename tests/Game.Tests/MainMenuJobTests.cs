@@ -150,6 +150,19 @@ public class MainMenuJobTests
         Assert.Equal("MINI_PACK_1", box.PackID);
     }
 
+    // J11
+    [Fact]
+    public void BigPacksBoxReachedPastAnOpenBookletShowsItsPacksMapInTheStore()
+    {
+        FlowManager flow = NewMainMenuScene();
+        StoreLorvoliaView store = OpenStoreBox(flow, OpenOnSavedMap(flow), "WINTER_WONDERLAND");
+
+        Box box = FieldOf<Box>(store, "m_Box");
+        BuilderMode map = FieldOf<BuilderMode>(box, "m_BuilderMode");
+        Assert.Same(FieldOf<Transform>(box, "m_BuilderAnchor"), map.transform.parent);
+        Assert.Contains(map.SnapGridObjects, piece => piece.ObjectID == "IceBridgeVertical");
+    }
+
     // J42
     [Fact]
     public void SelectPackDeepLinkScrollsTheMenuToThePack()
