@@ -141,8 +141,8 @@ public class HostDevice
     }
 
     /// <summary>
-    /// What the player sees, found in the scene by type: the open views, the parts a touch reaches, the texts, the
-    /// boards and the trains.
+    /// What the player sees and hears, found in the scene by type: the open views, the parts a touch reaches, the texts,
+    /// the boards, the trains, the sounds and the lights.
     /// </summary>
     public void
     PrintScreen()
@@ -225,6 +225,25 @@ public class HostDevice
             m_Out.WriteLine("train " + train.TrainId + " tile " + (nearest != null ? nearest.TileIndex.ToString() : "none")
                 + " speed " + train.CurrentSpeed.ToString("0.###", CultureInfo.InvariantCulture));
         }
+
+        // What the player hears: each clip a source started since the previous screen, then what keeps playing.
+        AudioSource[] sources = UnityEngine.Object.FindObjectsOfType<AudioSource>();
+        foreach (AudioSource source in sources)
+        {
+            foreach (AudioClip clip in source.TakeStartedClips().Where(c => c != null))
+            {
+                m_Out.WriteLine("sound " + clip.name + " " + Path(source.transform));
+            }
+        }
+        foreach (AudioSource source in sources.Where(s => s.isPlaying && s.loop))
+        {
+            m_Out.WriteLine("playing " + source.clip.name + " " + Path(source.transform));
+        }
+        foreach (Light light in UnityEngine.Object.FindObjectsOfType<Light>().Where(l => l.isActiveAndEnabled))
+        {
+            m_Out.WriteLine("light " + Path(light.transform) + " intensity " + Number(light.intensity) + " colour "
+                + Number(light.color.r) + " " + Number(light.color.g) + " " + Number(light.color.b));
+        }
         m_Out.Flush();
     }
 
@@ -281,6 +300,12 @@ public class HostDevice
     {
         Vector2 c = Centre(rect);
         return "at " + Mathf.Round(c.x) + " " + Mathf.Round(c.y) + " size " + Mathf.Round(rect.width) + "x" + Mathf.Round(rect.height);
+    }
+
+    protected static string
+    Number(float value)
+    {
+        return value.ToString("0.##", CultureInfo.InvariantCulture);
     }
 
     protected static string

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Music, sound effects (2D and 3D) and looping effects. There is no sound device: what plays is
-/// kept as state (the current music, the looping effects by tag and owner, the last effect), and
-/// clips are Resources "Audio/&lt;name&gt;".
+/// Music, sound effects (2D and 3D) and looping effects. The music plays on its own source, every
+/// effect on the effects' source; the looping effects (by tag and owner) and the last effect are
+/// kept as state, and clips are Resources "Audio/&lt;name&gt;".
 /// </summary>
 public class AudioManager : SingletonComponent<AudioManager>
 {
@@ -82,9 +82,19 @@ public class AudioManager : SingletonComponent<AudioManager>
     private bool m_IsMusicMuted;
     private bool m_IsSFXMuted;
     private bool m_IsMusicLooping = true;
-    private string m_CurrentMusic;
-    private float m_MusicVolume = 1f;
     private string m_LastSFX;
+    private AudioSource m_MusicSource;
+    private AudioSource m_SFXSource;
+
+    protected override void
+    Initialize()
+    {
+        base.Initialize();
+        m_MusicSource = new GameObject("Music").AddComponent<AudioSource>();
+        m_MusicSource.transform.SetParent(transform, false);
+        m_SFXSource = new GameObject("SFX").AddComponent<AudioSource>();
+        m_SFXSource.transform.SetParent(transform, false);
+    }
 
     public bool IsMusicMuted
     {
@@ -127,8 +137,10 @@ public class AudioManager : SingletonComponent<AudioManager>
     public void
     PlayMusic(string musicName, bool fadeIn, float volume = 1f)
     {
-        m_CurrentMusic = musicName;
-        m_MusicVolume = volume;
+        m_MusicSource.clip = GetSFXClip(musicName);
+        m_MusicSource.loop = m_IsMusicLooping;
+        m_MusicSource.volume = volume;
+        m_MusicSource.Play();
     }
 
     /// <summary>
@@ -144,7 +156,7 @@ public class AudioManager : SingletonComponent<AudioManager>
     public void
     StopMusic(bool fadeOut = false)
     {
-        m_CurrentMusic = null;
+        m_MusicSource.Stop();
     }
 
     #endregion
@@ -166,6 +178,7 @@ public class AudioManager : SingletonComponent<AudioManager>
         if (!m_IsSFXMuted && !string.IsNullOrEmpty(clipName))
         {
             m_LastSFX = clipName;
+            m_SFXSource.PlayOneShot(GetSFXClip(clipName), volume);
         }
     }
 

@@ -374,8 +374,12 @@ public class MarketJobTests : System.IDisposable
             TestScene.TapAt(TestScene.FieldOf<UIButton>(gameUI.TrainButtonsPanelController.GetComponentInChildren<TrainButtonsPanel>(), "m_UIButton"));
             EngineLoop.Step(40);
             Assert.Equal(GameEnums.eGameMode.NAVIGATION_MODE, gameUI.GameMode);
-            music.Add(TestScene.FieldOf<string>(AudioManager.Instance, "m_CurrentMusic"));
-            new HostDevice(TextWriter.Null).Play("back");
+            // What the screen says keeps playing on the music's source.
+            StringWriter screen = new StringWriter();
+            HostDevice device = new HostDevice(screen);
+            device.Play("screen");
+            music.Add(System.Array.Find(screen.ToString().Split('\n'), l => l.StartsWith("playing ") && l.EndsWith("/Music")).Split(' ')[1]);
+            device.Play("back");
             EngineLoop.Step(60);
         }
 

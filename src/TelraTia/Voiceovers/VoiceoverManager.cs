@@ -6,7 +6,7 @@ using UnityEngine;
 namespace TelraTia.Voiceovers
 {
     /// <summary>
-    /// Plays voice-overs one at a time. There is no sound device: a line "plays" for its clip's
+    /// Plays voice-overs one at a time, each line's clip on the manager's source, for its clip's
     /// length in game time, and at least one frame. While one plays, a queueable voice-over waits
     /// its turn and any other is dropped. A sequence plays its lines in order, calling the end
     /// callback after each; a random voice-over plays one of its variants.
@@ -24,6 +24,14 @@ namespace TelraTia.Voiceovers
         private Request m_Current;
         private float m_TimeLeft;
         private bool m_IsPaused;
+        private AudioSource m_AudioSource;
+
+        protected override void
+        Initialize()
+        {
+            base.Initialize();
+            m_AudioSource = gameObject.AddComponent<AudioSource>();
+        }
 
         public bool IsPlaying
         {
@@ -74,6 +82,7 @@ namespace TelraTia.Voiceovers
         {
             m_Queue.Clear();
             m_Current = null;
+            m_AudioSource.Stop();
         }
 
         /// <summary>
@@ -83,6 +92,7 @@ namespace TelraTia.Voiceovers
         StopCurrent()
         {
             m_Current = null;
+            m_AudioSource.Stop();
             PlayNextQueued();
         }
 
@@ -118,7 +128,7 @@ namespace TelraTia.Voiceovers
             else if (m_Current == ended)
             {
                 sequence.CurrentIndex++;
-                m_TimeLeft = sequence.Voiceovers[sequence.CurrentIndex].PlaybackDuration;
+                Say(sequence.Voiceovers[sequence.CurrentIndex]);
             }
         }
 
@@ -136,11 +146,19 @@ namespace TelraTia.Voiceovers
             {
                 line = ((RandomVoiceover)line).PickVoiceover();
             }
-            m_TimeLeft = line.PlaybackDuration;
+            Say(line);
             if (request.m_OnStart != null)
             {
                 request.m_OnStart(request.m_Resource);
             }
+        }
+
+        private void
+        Say(VoiceoverResource line)
+        {
+            m_TimeLeft = line.PlaybackDuration;
+            m_AudioSource.clip = line.AudioClip;
+            m_AudioSource.Play();
         }
 
         private void
