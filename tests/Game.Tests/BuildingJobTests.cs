@@ -117,9 +117,9 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void ToyDraggedFromItsTrayStandsOnItsTileAndATapTurnsIt()
+    public void ToyDraggedFromItsTrayStandsOnItsTileAndATapTurnsItWhichTheMapKeeps()
     {
-        // J14
+        // J14, J19
         OpenGameScene(NewGameFlow());
         BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
 
@@ -130,6 +130,13 @@ public class BuildingJobTests
         EngineLoop.Step(30);
 
         Assert.Equal(45f, toy.transform.eulerAngles.y, 1);
+
+        // On a later visit a tap is all that changes; the map keeps the turn.
+        LeaveAndComeBack();
+        Touch(TileOnScreen(6));
+        EngineLoop.Step(30);
+        LeaveAndComeBack();
+        Assert.Equal(90f, Assert.Single(ToolProvider.GetCurrentBuilderMode().FreeGridObjects).transform.eulerAngles.y, 1);
     }
 
     [Fact]
@@ -429,6 +436,16 @@ public class BuildingJobTests
         BuilderDraggableItemContainer container = TrayContainer(itemId);
         float place = container != null ? Vector3.Dot(container.transform.position, tray.Axis) : float.NaN;
         return place > Vector3.Dot(tray.BeginClippingPoint.position, tray.Axis) && place < Vector3.Dot(tray.EndClippingPoint.position, tray.Axis);
+    }
+
+    /// <summary>
+    /// The return button saves the map; the next launch opens it.
+    /// </summary>
+    private static void LeaveAndComeBack()
+    {
+        Touch(OnScreen(FieldOf<UIButton>(ToolProvider.GetGameUIController().ReturnPanel, "m_Button")));
+        EngineLoop.Step(30);
+        OpenGameScene(NewGameFlow(dataPath: Application.persistentDataPath));
     }
 
     private static void TapTab(GameEnums.eGridObjectType tray)
