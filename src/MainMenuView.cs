@@ -398,7 +398,8 @@ public class MainMenuView : View
             && FlowManager.Instance.LastUsedActionKey != "GO_TO_MORE_APPS_CONTENT_VERIFICATION"
             && FlowManager.Instance.LastUsedActionKey != "GO_TO_CHARTBOOST_AGE_GATE_POPUP"
             && FlowManager.Instance.LastUsedActionKey != "GO_TO_CHARTBOOST_PARENT_VERIFICATION_POPUP"
-            && FlowManager.Instance.LastUsedActionKey != "GO_TO_DIALOG_PROMPT")
+            && FlowManager.Instance.LastUsedActionKey != "GO_TO_DIALOG_PROMPT"
+            && FlowManager.Instance.LastUsedActionKey != "GO_TO_RATE_THIS_APP")
         {
             // The camera goes off after 0.15 s and the tray after 1.5 s. The tray outlives the
             // camera by 1.35 s.

@@ -239,7 +239,7 @@ public class MarketJobTests : System.IDisposable
     // J40, from the menu's call on its way back from the game after the first loop
     [Fact]
     public void
-    RateThisAppComesUpOnEveryThirdChanceAndHoldsTheGamePausedTillRemindLater()
+    RateThisAppComesUpOnEveryThirdChanceAndHoldsTheGamePausedTillRemindLaterOverTheLitMenu()
     {
         FlowManager flow = TestScene.NewMarketScene();
         MainMenuView menu = TestScene.OpenMainMenu(flow);
@@ -257,6 +257,9 @@ public class MarketJobTests : System.IDisposable
         TestScene.TapAt(TestScene.FieldOf<UIButton>(rate, "m_RemindLater"));
         Assert.Same(menu, flow.CurrentView);
         Assert.False(PauseManager.Instance.IsPaused);
+        // The menu under it keeps its maps and its tray.
+        EngineLoop.Step(60);
+        Assert.True(menu.BuilderModeTrayController.gameObject.activeInHierarchy);
     }
 
     // J40: "rate it" asks the age gate; once passed the popup closes and is not offered again
