@@ -80,6 +80,39 @@ public class FtuxJobTests
     }
 
     [Fact]
+    public void LockingAgainAfterAnUnlockOrAfterLeavingARPutsTheMapWhereTheFirstLockDid()
+    {
+        // J33
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
+        ARController ar = ARController.Instance;
+        Transform anchor = ToolProvider.GetCurrentBuilderMode().transform.parent;
+        UIButton activation = FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton"), lockButton = FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton");
+        Tap(OnScreen(activation));
+        EngineLoop.Step(30);
+        Tap(OnScreen(lockButton));
+        Vector3 place = anchor.position;
+        Vector3 facing = anchor.forward;
+
+        // Unlocked a while, then locked again; then out of AR and back in.
+        for (int i = 0; i < 2; i++)
+        {
+            Tap(OnScreen(i == 0 ? lockButton : FieldOf<UIButton>(ar.ARUIController, "m_ARReturnButton")));
+            EngineLoop.Step(30);
+            if (i == 1)
+            {
+                Tap(OnScreen(activation));
+                EngineLoop.Step(30);
+            }
+            Tap(OnScreen(lockButton));
+            Assert.True(ar.ARToolsController.ARHitController.IsLocked);
+            Assert.Equal(0f, Vector3.Distance(place, anchor.position), 2);
+            Assert.Equal(0f, Vector3.Distance(facing, anchor.forward), 2);
+        }
+    }
+
+    [Fact]
     public void LeavingTheAppWhileTheMapIsLockedInARUnlocksIt()
     {
         StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
