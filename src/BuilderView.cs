@@ -104,14 +104,18 @@ public class BuilderView : View
 	}
 
 	/// <summary>
-	/// In showcase mode back returns the camera to build mode; in every other mode it goes to the
-	/// return panel.
+	/// In showcase mode back returns the camera to build mode, in AR mode it leaves AR; in every
+	/// other mode it goes to the return panel.
 	/// </summary>
 	protected void OnModeSwitch(GameEnums.eGameMode mode)
 	{
 		if (mode == GameEnums.eGameMode.SHOW_CASE_MODE)
 		{
 			FlowManager.Instance.OnBackButtonPressed = m_BuilderMode.BuilderCamera.ReturnToBuildMode;
+		}
+		else if (mode == GameEnums.eGameMode.AR_MODE)
+		{
+			FlowManager.Instance.OnBackButtonPressed = m_GameUIController.GoToBuilderModeFromARMode;
 		}
 		else
 		{

@@ -113,6 +113,29 @@ public class FtuxJobTests
     }
 
     [Fact]
+    public void BackKeyLeavesARAfterAnARPhoto()
+    {
+        // J33
+        FlowManager flow = StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
+        ARController ar = ARController.Instance;
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        EngineLoop.Step(30);
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARPictureButton")));
+        StepUntil(() => flow.CurrentView is PhotoframeView, 5f);
+        EngineLoop.Step(40);
+        Tap(OnScreen(FieldOf<UIButton>(flow.CurrentView, "m_CloseButton")));
+        EngineLoop.Step(20);
+
+        new HostDevice(TextWriter.Null).Play("back");
+
+        Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ToolProvider.GetGameUIController().GameMode);
+        Assert.False(ar.IsActive);
+    }
+
+    [Fact]
     public void LeavingTheAppWhileTheMapIsLockedInARUnlocksIt()
     {
         StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
