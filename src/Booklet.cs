@@ -833,7 +833,7 @@ public class Booklet : MonoBehaviour
         // After this the registry holds only the builder mode being played.
         ToolProvider.RemoveBuilderMode(m_BuilderMode.ID);
         ToolProvider.ClearAllBuilderMode();
-        ToolProvider.AddBuilderMode(m_BuilderMode.ID, m_BuilderMode);
+        ToolProvider.AddBuilderMode(m_BuilderMode.ID, m_BuilderMode, true);
         
         m_BuilderMode.transform.SetParent(FlowManager.Instance.transform, true);
         BuilderMode.IsDisplayingDebugButtons = true;

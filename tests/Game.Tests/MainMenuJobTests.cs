@@ -134,6 +134,22 @@ public class MainMenuJobTests
         Assert.Equal("GO_TO_GAME_SCENE", flow.LastUsedActionKey);
     }
 
+    // J10
+    [Fact]
+    public void BookletPlayedAgainPlaysTheMapItBroughtBackFromTheGame()
+    {
+        FlowManager flow = NewGame(null);
+        PlayFromMenu(OpenMainMenu(flow), "COUNTRYSIDE_Blueprint1");
+        Touch(OnScreen(FieldOf<UIButton>(ToolProvider.GetGameUIController().ReturnPanel, "m_Button")));
+        EngineLoop.Step(400);
+        BuilderMode broughtBack = ToolProvider.GetBuilderMode("COUNTRYSIDE_Blueprint1");
+
+        PlayFromMenu(Assert.IsType<MainMenuView>(flow.CurrentView), "COUNTRYSIDE_Blueprint1");
+
+        Assert.Same(broughtBack, ToolProvider.GetCurrentBuilderMode());
+        Assert.Single(Object.FindObjectsOfType<BuilderMode>());
+    }
+
     // J11
     [Fact]
     public void BuyOnALockedStoreBoxOpensTheStoreWithThatBox()
