@@ -900,7 +900,7 @@ public class BuilderMode : SubjectObserver
 	{
 		// Nothing is saved in AR mode or before FTUX ends unless forced. The grid is written only
 		// if changed, but the last builder ID is always recorded.
-		if (ToolProvider.GetGameUIController().GameMode == GameEnums.eGameMode.AR_MODE)
+		if (m_GameUIControllerToListen.GameMode == GameEnums.eGameMode.AR_MODE)
 		{
 			return;
 		}

@@ -210,4 +210,20 @@ public class BootJobTests
         Assert.Contains("StraightHorizontal", File.ReadAllText(grid));
         Assert.Contains("GearCollected", File.ReadAllText(Path.Combine(Application.persistentDataPath, "SaveData.json")));
     }
+
+    // J45, while the game scene's intro still plays
+    [Fact]
+    public void
+    GameSceneSavesTheMapPlayedFromTheMenuWhenTheAppIsPausedDuringItsIntro()
+    {
+        FlowManager flow = TestScene.NewGame(TestScene.LOOP_MAP);
+        TestScene.OpenMainMenu(flow);
+        SaveManager.Instance.Save("LastSavedBuilderId", "EmptyBuilder");
+        TestScene.Tap(TestScene.FieldOf<UIButton>(ToolProvider.GetMainMenuUIController(), "m_PlayButton"), 0);
+        TestScene.StepUntil(() => flow.CurrentView is BuilderView, 5f);
+
+        EngineLoop.SendApplicationPause(true);
+
+        Assert.Equal("MyGrid", SaveManager.Instance.Load("LastSavedBuilderId", ""));
+    }
 }
