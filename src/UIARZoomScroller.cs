@@ -54,6 +54,8 @@ public class UIARZoomScroller : UIPanel
     /// <param name="diff">Pinch zoom difference</param>
     public void OnPinchZoom(float diff)
     {
+        m_Slider.Ratio += diff;
+        m_ARUIController.OnZoomSliderMoved(m_Slider.Ratio);
     }
 
     /// <summary>

@@ -157,7 +157,7 @@ public class FtuxJobTests
     }
 
     [Fact]
-    public void ARControlsGoneAfterFiveSecondsComeBackByATapAnywhere()
+    public void ARControlsGoneAfterFiveSecondsComeBackByATapAnywhereAndAPinchScalesTheMap()
     {
         // J33
         StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
@@ -174,6 +174,14 @@ public class FtuxJobTests
         Tap(new Vector2(Screen.width * 0.3f, Screen.height * 0.7f));
 
         Assert.False(returnPanel.IsHidden);
+        // Two fingers spread the locked map bigger, and closed make it smaller.
+        ARCameraWorldScale worldScale = ar.ARToolsController.ARCameraWorldScale;
+        float scale = worldScale.WorldScale;
+        Pinch(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), 200f, 800f);
+        Assert.True(worldScale.WorldScale > scale);
+        scale = worldScale.WorldScale;
+        Pinch(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), 800f, 400f);
+        Assert.True(worldScale.WorldScale < scale);
     }
 
     [Fact]
