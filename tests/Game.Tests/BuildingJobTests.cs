@@ -246,7 +246,13 @@ public class BuildingJobTests
         Assert.Equal(4f * sin, camera.position.y, 2);
 
         GameUIController ui = ToolProvider.GetGameUIController();
-        Touch(OnScreen(FieldOf<UIButton>(FieldOf<ShowcaseUIHandler>(ui, "m_ShowcaseUIHandler"), "m_ShowcaseButton")));
+        PlaceEngine(6);
+        EngineLoop.Step(30);
+        UIButton showcaseButton = FieldOf<UIButton>(FieldOf<ShowcaseUIHandler>(ui, "m_ShowcaseUIHandler"), "m_ShowcaseButton");
+        Vector2 showcase = OnScreen(showcaseButton);
+        Vector2 tab = OnScreen(ui.TrayTabsController.ToggleButtonGroup.m_ToggleBtnList[TrayTabsController.TRAY_ID_TO_BUTTON_ID[GameEnums.eGridObjectType.TRACK]]);
+        Vector2 train = OnScreen(FieldOf<UIButton>(FieldOf<List<TrainButtonsPanel>>(ui.TrainButtonsPanelController, "m_TrainButtonPanels")[0], "m_UIButton"));
+        Touch(showcase);
         EngineLoop.Step(60);
         Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, ui.GameMode);
         Assert.True(builderMode.BuilderCamera.IsInShowCase);
@@ -258,6 +264,21 @@ public class BuildingJobTests
         Assert.False(builderMode.BuilderCamera.IsInShowCase);
         Assert.False(ui.TrayController.IsHidden);
         Assert.Equal(4f * sin, camera.position.y, 2);
+
+        // The showcase button is back; in the showcase only its own parts answer: a tap where the
+        // track tab or the train's button stood ends the showcase and does nothing else.
+        foreach (Vector2 place in new[] { tab, train })
+        {
+            Assert.Equal(showcase, OnScreen(showcaseButton));
+            Assert.True(showcase.x < Screen.width && showcase.y < Screen.height);
+            Touch(showcase);
+            EngineLoop.Step(60);
+            Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, ui.GameMode);
+            Touch(place);
+            EngineLoop.Step(60);
+            Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ui.GameMode);
+            Assert.Equal(GameEnums.eGridObjectType.TRAIN, ui.CurrentTrayID);
+        }
     }
 
     [Fact]
