@@ -294,19 +294,7 @@ public class FtuxJobTests
         PlaceGhosts();
         StepOn(ftux, GameEnums.eBuilderModeFTUXType.THIRD_PLACE_TRACKS, 90 * 30);
         PlaceGhosts();
-        // The third gear fills the bag: tapped open, it shows the engine won.
-        PayoffSkin payoff = null;
-        StepUntil(() => (payoff = UnityEngine.Object.FindObjectOfType<PayoffSkin>()) != null && FieldOf<Bag>(payoff, "m_Bag").gameObject.activeInHierarchy, 60f);
-        Collider bag = FieldOf<Collider>(FieldOf<Bag>(payoff, "m_Bag"), "m_TouchCollider");
-        UIButton showcaseExit = FieldOf<UIButton>(FieldOf<CollectionTrainShowcase>(payoff, "m_CollectionShowcase"), "m_Button");
-        for (int tap = 0; tap < 10 && !showcaseExit.gameObject.activeInHierarchy; tap++)
-        {
-            Tap(OnBoard(bag.bounds.center));
-            EngineLoop.Step(30);
-        }
-        StepUntil(() => showcaseExit.gameObject.activeInHierarchy, 5f);
-        EngineLoop.Step(30);
-        Tap(OnScreen(showcaseExit));
+        Tap(OnScreen(OpenPayoff()));
         Assert.Equal("LorvoliaSpooky", SaveManager.Instance.Load("FtuxUnlockedSkin", string.Empty));
         StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_STUNTS_TRAY);
 
@@ -356,6 +344,48 @@ public class FtuxJobTests
         Assert.True(TelraTia.IxteLio.Marketing.IsFirstLoopCompleted);
         Assert.True(SaveManager.Instance.Load("LorvoliaSpooky", false));
         Assert.Equal("MAIN_MENU", flow.CurrentView.ViewKey);
+    }
+
+    [Fact]
+    public void OnAPhoneTheTutorialsPayoffIsLeftByATapAndItsTabsStandBesideTheTray()
+    {
+        // J36, on a phone
+        FlowManager flow = StartGame(2436, 1125);
+        SaveManager.Instance.Save("LastSavedFtuxBehaviourType", "THIRD_PLACE_TRACKS");
+        SaveManager.Instance.Save("GearCollected", 2);
+        flow.TriggerAction("GO_TO_MAIN_MENU");
+        StepUntil(() => ToolProvider.GetBuilderModeFtuxController() != null && ToolProvider.GetBuilderModeFtuxController().FtuxActivated, 20f);
+        BuilderModeFtuxController ftux = ToolProvider.GetBuilderModeFtuxController();
+
+        PlaceGhosts();
+        Vector2 exit = OnScreen(OpenPayoff());
+        Assert.InRange(exit.y, 0f, Screen.height);
+        Tap(exit);
+        StepOn(ftux, GameEnums.eBuilderModeFTUXType.TAP_STUNTS_TRAY);
+
+        Vector2 tray = OnScreen(ToolProvider.GetGameUIController().TrayController.ScrollItemController);
+        Assert.InRange(OnScreen(Tab(GameEnums.eGridObjectType.STUNT)).x - tray.x, 0f, 300f);
+        TapTabUntil(ftux, GameEnums.eGridObjectType.STUNT, GameEnums.eBuilderModeFTUXType.PLACE_STUNTS_TRAY);
+    }
+
+    /// <summary>
+    /// The third gear fills the bag: tapped open, it shows the engine won; returns the showcase's
+    /// exit button, once it takes a tap.
+    /// </summary>
+    private static UIButton OpenPayoff()
+    {
+        PayoffSkin payoff = null;
+        StepUntil(() => (payoff = UnityEngine.Object.FindObjectOfType<PayoffSkin>()) != null && FieldOf<Bag>(payoff, "m_Bag").gameObject.activeInHierarchy, 60f);
+        Collider bag = FieldOf<Collider>(FieldOf<Bag>(payoff, "m_Bag"), "m_TouchCollider");
+        UIButton showcaseExit = FieldOf<UIButton>(FieldOf<CollectionTrainShowcase>(payoff, "m_CollectionShowcase"), "m_Button");
+        for (int tap = 0; tap < 10 && !showcaseExit.gameObject.activeInHierarchy; tap++)
+        {
+            Tap(OnBoard(bag.bounds.center));
+            EngineLoop.Step(30);
+        }
+        StepUntil(() => showcaseExit.gameObject.activeInHierarchy, 5f);
+        EngineLoop.Step(30);
+        return showcaseExit;
     }
 
     /// <summary>

@@ -13,11 +13,14 @@ using Xunit;
 public static partial class TestScene
 {
     /// <summary>
-    /// The first scene as the start makes it on a device with a fresh save.
+    /// The first scene as the start makes it on a device (a tablet unless a screen size is given)
+    /// with a fresh save.
     /// </summary>
-    public static FlowManager StartGame()
+    public static FlowManager StartGame(int width = 2048, int height = 1536)
     {
         EngineLoop.Reset();
+        Screen.width = width;
+        Screen.height = height;
         Program.Setup(Directory.CreateTempSubdirectory("game").FullName);
         return FlowManager.Instance;
     }
@@ -41,11 +44,12 @@ public static partial class TestScene
     }
 
     /// <summary>
-    /// A finger put down, moved up out of the tray, then to the place, and lifted.
+    /// A finger put down, moved across the tray out of it, then to the place, and lifted.
     /// </summary>
     public static void DragTo(Vector2 from, Vector2 to)
     {
-        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {0} {2} {3} {4}", from.x, from.y, from.y + 150f, to.x, to.y));
+        Vector2 across = from + (ToolProvider.GetGameUIController().TrayController.ScrollItemController.IsVertical ? new Vector2(150f, 0f) : new Vector2(0f, 150f));
+        s_Device.Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} {4} {5}", from.x, from.y, across.x, across.y, to.x, to.y));
     }
 
     /// <summary>
