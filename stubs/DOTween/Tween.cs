@@ -84,7 +84,7 @@ namespace DG.Tweening
             {
                 m_Started = true;
                 Startup();
-                if (m_OnStart != null) m_OnStart();
+                Call(m_OnStart);
             }
             int loops = m_Loops < 0 && m_Duration <= 0f ? 1 : m_Loops;
             float total = loops < 0 ? float.PositiveInfinity : m_Duration * loops;
@@ -116,15 +116,15 @@ namespace DG.Tweening
                 pos = 1f - pos;
             }
             Apply(Evaluate(pos), m_LoopType == LoopType.Incremental ? loop : 0, newLoop);
-            if (changed && m_OnUpdate != null) m_OnUpdate();
+            if (changed) Call(m_OnUpdate);
             if (!m_Active) return;
             for (int i = 0; i < passed && m_OnStepComplete != null; i++)
             {
-                m_OnStepComplete();
+                Call(m_OnStepComplete);
             }
             if (complete && !wasComplete)
             {
-                if (m_OnComplete != null) m_OnComplete();
+                Call(m_OnComplete);
                 if (m_Parent == null) Kill();
             }
         }
@@ -144,7 +144,21 @@ namespace DG.Tweening
         {
             if (!m_Active) return;
             m_Active = false;
-            if (m_OnKill != null) m_OnKill();
+            Call(m_OnKill);
+        }
+
+        /// <summary>As the plug-in's safe mode: an error inside a callback is logged as a warning and the tween goes on.</summary>
+        private static void
+        Call(TweenCallback callback)
+        {
+            try
+            {
+                if (callback != null) callback();
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogWarning("An error inside a tween callback was taken care of (" + e.TargetSite + "): " + e.Message);
+            }
         }
 
         /// <summary>The eased position for linear position t in [0, 1].</summary>
