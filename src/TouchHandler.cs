@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -58,14 +59,6 @@ public class TouchHandler : ITouchHandler
         }
     }
 
-    /// <summary>
-    /// An interface object with colliders of its own (not one that takes touches anywhere).
-    /// </summary>
-    public bool IsInterfaceElement
-    {
-        get { return !m_IsWorldObject && Owner != null && Owner.GetComponentInChildren<Collider>(true) != null; }
-    }
-
     public bool
     FingerBegin(TouchEvent evt)
     {
@@ -116,30 +109,55 @@ public class TouchHandler : ITouchHandler
     public bool
     IsUnderFinger(Vector2 position)
     {
-        GameObject owner = Owner;
-        if (owner == null)
-        {
-            return true;
-        }
-        Collider[] colliders = owner.GetComponentsInChildren<Collider>(true);
-        if (colliders.Length == 0)
-        {
-            return true;
-        }
+        List<Collider> hits = FirstHits(position);
+        return HitOrder(hits) <= hits.Count;
+    }
 
+    /// <summary>
+    /// Each camera's first collider on the ray through the position (null where it meets none),
+    /// the interface camera's first.
+    /// </summary>
+    public static List<Collider>
+    FirstHits(Vector2 position)
+    {
         Camera guiCamera = CameraManager.IsInstanceNull ? null : CameraManager.Instance.GUICamera;
+        List<Collider> hits = new List<Collider> { null };
         foreach (Camera camera in Camera.allCameras)
         {
-            if (camera != guiCamera && !m_IsWorldObject)
-            {
-                continue;
-            }
             RaycastHit hit;
-            if (Physics.Raycast(camera.ScreenPointToRay(position), out hit) && hit.collider.transform.IsChildOf(owner.transform))
+            Collider first = Physics.Raycast(camera.ScreenPointToRay(position), out hit) ? hit.collider : null;
+            if (camera == guiCamera)
             {
-                return true;
+                hits[0] = first;
+            }
+            else
+            {
+                hits.Add(first);
             }
         }
-        return false;
+        return hits;
+    }
+
+    /// <summary>
+    /// The place among the first hits of the first that is the owner's (only the interface
+    /// camera's counts for an interface object); after them all if the owner has no collider (it
+    /// takes touches anywhere), further still if none of them is its.
+    /// </summary>
+    public int
+    HitOrder(List<Collider> hits)
+    {
+        GameObject owner = Owner;
+        if (owner == null || owner.GetComponentInChildren<Collider>(true) == null)
+        {
+            return hits.Count;
+        }
+        for (int i = 0; i < (m_IsWorldObject ? hits.Count : 1); i++)
+        {
+            if (hits[i] != null && hits[i].transform.IsChildOf(owner.transform))
+            {
+                return i;
+            }
+        }
+        return hits.Count + 1;
     }
 }

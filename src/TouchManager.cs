@@ -5,8 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Reads the touch screen each frame and hands each touch to the registered handlers. A new touch
-/// is offered to the handlers in priority order until one that swallows touches takes it; its
-/// moves and its end go to every handler that took it.
+/// is offered to the handlers in the order the finger's ray meets them until one that swallows
+/// touches takes it; its moves and its end go to every handler that took it.
 /// </summary>
 public class TouchManager : SingletonComponent<TouchManager>
 {
@@ -110,9 +110,11 @@ public class TouchManager : SingletonComponent<TouchManager>
             takers = new List<TouchHandler>();
             m_TouchTakers[evt.fingerId] = takers;
             m_LastEvents[evt.fingerId] = evt;
-            // A touch on an interface element goes to it before the 3D world behind it and before
-            // handlers that take touches anywhere; then priority decides.
-            foreach (TouchHandler handler in m_Handlers.OrderBy(h => !h.IsInterfaceElement).ThenBy(h => h.priority).ToList())
+            // The touch goes to what the finger's ray meets first, through the interface camera (it
+            // draws over the others) before the others, then to handlers that take touches
+            // anywhere; priority decides between equals.
+            List<Collider> hits = TouchHandler.FirstHits(evt.position);
+            foreach (TouchHandler handler in m_Handlers.OrderBy(h => h.HitOrder(hits)).ThenBy(h => h.priority).ToList())
             {
                 if (!handler.FingerBegin(evt))
                 {

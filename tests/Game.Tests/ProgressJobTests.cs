@@ -53,7 +53,12 @@ public class ProgressJobTests
     public void WithNothingLeftToWinForFreeTheBagIsLockedTappingItOpensTheStoreOnTheTopPackAndClosingItBreaksTheGears()
     {
         // J26
-        FlowManager flow = NewGame(LOOP_MAP, FREE_PACK_WON);
+        // A loop in the middle of the board and a tree below it, where the bag shows.
+        string map = Map(9, 6, (22, "TopRightTurn"), (23, "TopLeftTurn"), (31, "BottomRightTurn"), (32, "BottomLeftTurn"))
+            .Replace("\"TrainCount\":0", LOOP_TRAIN.Replace("\"TrainPosX\":1", "\"TrainPosX\":3").Replace("\"TrainPosZ\":1", "\"TrainPosZ\":2.4").Replace("270", "0"))
+            .Replace("\"RoamingIndexCount\":0", "\"RoamingIndexCount\":1,\"RoamingIndex0\":{\"RoamingObject\":\"RoundTree\",\"ObjectType\":4,\"RoamingObjectPosX\":4,"
+            + "\"RoamingObjectPosY\":0,\"RoamingObjectPosZ\":0,\"RoamingObjectPRotationX\":0,\"RoamingObjectRotationY\":0,\"RoamingObjectRotationZ\":0}");
+        FlowManager flow = NewGame(map, FREE_PACK_WON);
         SaveManager.Instance.Save("GearCollected", 2);
         Assert.True(Global.UpsellHelper.IsInUpsell);
         PushSpeedLever(PlayFromMenu(OpenMainMenu(flow), "MyGrid"));

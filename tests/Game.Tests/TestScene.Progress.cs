@@ -18,8 +18,13 @@ public static partial class TestScene
         + "\"TileIndex1\":{\"SnapObject\":\"TopRightTurn\",\"SnapObjectOrientation\":0},\"TileIndex2\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},"
         + "\"TileIndex3\":{\"SnapObject\":\"TopLeftTurn\",\"SnapObjectOrientation\":0},\"TileIndex4\":{\"SnapObject\":\"BottomRightTurn\",\"SnapObjectOrientation\":0},"
         + "\"TileIndex5\":{\"SnapObject\":\"StraightHorizontal\",\"SnapObjectOrientation\":0},\"TileIndex6\":{\"SnapObject\":\"BottomLeftTurn\",\"SnapObjectOrientation\":0},"
-        + "\"RoamingIndexCount\":0,\"TrainCount\":1,\"TrainIndex0\":{\"TrainObjectType\":\"LorvoliaClassic\",\"TrainId\":\"LORVOLIA_CLASSIC\","
-        + "\"TrainPosX\":1,\"TrainPosY\":0,\"TrainPosZ\":1,\"TrainRotationY\":270}}";
+        + "\"RoamingIndexCount\":0," + LOOP_TRAIN + "}";
+
+    /// <summary>
+    /// The loop map's engine, on its lower straight heading left.
+    /// </summary>
+    public const string LOOP_TRAIN = "\"TrainCount\":1,\"TrainIndex0\":{\"TrainObjectType\":\"LorvoliaClassic\",\"TrainId\":\"LORVOLIA_CLASSIC\","
+        + "\"TrainPosX\":1,\"TrainPosY\":0,\"TrainPosZ\":1,\"TrainRotationY\":270}";
 
     /// <summary>
     /// The game as the start makes it, on a device without AR and a save past the tutorial whose
