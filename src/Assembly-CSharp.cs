@@ -201,7 +201,7 @@ public class CrashWall : GridObjectComponent
    {
       // While a train is on the track, retry in one second instead of rebuilding under it; a wall
       // that resets on enter rebuilds right away.
-      if (ToolProvider.GetCurrentBuilderMode().TrainController.IsTrainOnTrack(m_Track) && !m_ResetOnTrainEnter)
+      if (GridObject.BuilderMode.TrainController.IsTrainOnTrack(m_Track) && !m_ResetOnTrainEnter)
          m_ResetTimer.Start(1f);
       else
       {

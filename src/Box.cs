@@ -385,7 +385,7 @@ public class Box : MonoBehaviour
         }
         m_BuilderMode = BuilderMode.GetEmptyBuilderMode();
         m_BuilderMode.Initialize(this.name.Replace("(Clone)", string.Empty) + "_BUILDER_STORE", true, true);
-        m_BuilderMode.LoadGrid(false);
+        m_BuilderMode.LoadGrid(false, false);
         m_BuilderMode.transform.parent = m_BuilderAnchor;
         m_BuilderMode.transform.Reset();
 

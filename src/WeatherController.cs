@@ -105,7 +105,7 @@ public class WeatherController : MonoBehaviour
     {
         // While a blueprint build is not fully placed, all weather is stopped and cleared instead
         // of played.
-        if (BlueprintController.IsInstanceNull == false && ToolProvider.GetCurrentBuilderMode().IsBlueprint && BlueprintController.Instance.AreAllObjectsPlaced == false)
+        if (BlueprintController.IsInstanceNull == false && GetComponentInParent<BuilderMode>().IsBlueprint && BlueprintController.Instance.AreAllObjectsPlaced == false)
         {
             StopWeatherEffects(true);
         }

@@ -171,12 +171,12 @@ public class MainMenuJobTests
     public void BigPacksBoxReachedPastAnOpenBookletShowsItsPacksMapInTheStore()
     {
         FlowManager flow = NewMainMenuScene();
-        StoreLorvoliaView store = OpenStoreBox(flow, OpenOnSavedMap(flow), "WINTER_WONDERLAND");
+        StoreLorvoliaView store = OpenStoreBox(flow, OpenOnSavedMap(flow), "SPOOKY_FOREST");
 
         Box box = FieldOf<Box>(store, "m_Box");
         BuilderMode map = FieldOf<BuilderMode>(box, "m_BuilderMode");
         Assert.Same(FieldOf<Transform>(box, "m_BuilderAnchor"), map.transform.parent);
-        Assert.Contains(map.SnapGridObjects, piece => piece.ObjectID == "IceBridgeVertical");
+        Assert.Contains(map.SnapGridObjects, piece => piece.ObjectID == "SpookyMansion");
     }
 
     // J42

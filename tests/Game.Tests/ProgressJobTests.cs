@@ -72,7 +72,7 @@ public class ProgressJobTests
         StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
         Assert.Equal("SPOOKY_FOREST", FieldOf<Component>(store, "m_StoreButton").name);
         Assert.True(SaveManager.Instance.Load("UPSELL_SEEN_KEY", false));
-        Assert.Equal(3, ToolProvider.GetBuilderMode("MyGrid").GearController.CollectedGears);
+        Assert.Equal(3, ToolProvider.GetCurrentBuilderMode().GearController.CollectedGears);
         UIPanel close = FieldOf<UIPanel>(store, "m_CloseButtonUIPanel");
         StepUntil(() => close.GetComponentInChildren<Collider>() != null, 5f);
         Tap(close, 0);
