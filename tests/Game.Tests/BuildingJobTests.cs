@@ -68,7 +68,7 @@ public class BuildingJobTests
     }
 
     [Fact]
-    public void EveryItemOfEachTrayIsBroughtInBySwipesStartedBetweenItsIcons()
+    public void EveryItemOfEachTrayIsBroughtInBySwipesStartedOnOrBetweenItsIcons()
     {
         // J13
         OpenGameScene(NewGameFlow());
@@ -82,11 +82,13 @@ public class BuildingJobTests
                 string itemId = TrayItems()[index].ItemId;
                 for (int i = 0; i < 8 && !InTray(tray, itemId); i++)
                 {
-                    // From half way between the two icons nearest the tray's middle, along towards the item.
+                    // Along towards the item: on the trains' tray from its middle, whatever icon is
+                    // there (a locked engine), on the others from half way between the two icons
+                    // nearest it.
                     List<Vector2> icons = new List<Vector2>(Array.ConvertAll(tray.GetComponentInParent<TrayController>().GetComponentsInChildren<BuilderDraggableItemContainer>(), OnScreen));
                     icons.Sort((a, b) => Vector2.Distance(a, OnScreen(tray)).CompareTo(Vector2.Distance(b, OnScreen(tray))));
-                    Vector2 gap = (icons[0] + icons[1]) / 2f;
-                    Touch(gap, gap + (Vector2)tray.Axis * (index < tray.CurrentDataItemIndex ? 400f : -400f));
+                    Vector2 from = type == GameEnums.eGridObjectType.TRAIN ? OnScreen(tray) : (icons[0] + icons[1]) / 2f;
+                    Touch(from, from + (Vector2)tray.Axis * (index < tray.CurrentDataItemIndex ? 400f : -400f));
                     EngineLoop.Step(30);
                 }
                 Assert.True(InTray(tray, itemId), itemId);
