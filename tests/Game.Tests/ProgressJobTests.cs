@@ -110,6 +110,26 @@ public class ProgressJobTests
     }
 
     [Fact]
+    public void ABookletsGroundIsPaintedFromTheTrayOverItsGhostsWhichStayAndReturnLeadsToTheMenu()
+    {
+        // J27
+        FlowManager flow = NewGame(LOOP_MAP);
+        PlayFromMenu(OpenMainMenu(flow), BLUEPRINT);
+        BuilderMode map = ToolProvider.GetCurrentBuilderMode();
+        Assert.All(map.Grid.TileList, tile => Assert.NotNull(tile.GhostObject));
+
+        DragFromTray("ShortGreenGrass", 23);
+        // A drag started on a ghost tile paints too.
+        Swipe(TileOnScreen(41), TileOnScreen(37));
+        EngineLoop.Step(30);
+
+        Assert.Equal("ShortGreenGrass", map.Grid.GetTileFromIndex(23).SnappedObject.ObjectID);
+        Assert.All(map.Grid.TileList, tile => Assert.NotNull(tile.GhostObject));
+        Tap(FieldOf<UIButton>(ToolProvider.GetGameUIController().ReturnPanel, "m_Button"), 150);
+        Assert.IsType<MainMenuView>(flow.CurrentView);
+    }
+
+    [Fact]
     public void TheCollectionRevealsTheWonSkinOnItsShelfAndBackInTheGameItsPackHasNewItems()
     {
         // J28
