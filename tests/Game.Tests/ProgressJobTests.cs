@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using AppStore;
 using UnityEngine;
@@ -127,6 +128,30 @@ public class ProgressJobTests
         Assert.All(map.Grid.TileList, tile => Assert.NotNull(tile.GhostObject));
         Tap(FieldOf<UIButton>(ToolProvider.GetGameUIController().ReturnPanel, "m_Button"), 150);
         Assert.IsType<MainMenuView>(flow.CurrentView);
+    }
+
+    [Fact]
+    public void ToysDroppedOnTheirGhostsTakeTheirPlacesAndCompleteTheBooklet()
+    {
+        // J27
+        FlowManager flow = NewGame(LOOP_MAP);
+        // The player's booklet, built but for its toys.
+        string blueprint = Resources.Load<TextAsset>(Global.BuilderModeSaveData.BlueprintMapPath + BLUEPRINT).text;
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, BLUEPRINT + ".json"), blueprint.Replace("\"RoamingIndexCount\":5", "\"RoamingIndexCount\":0"));
+        PlayFromMenu(OpenMainMenu(flow), BLUEPRINT);
+        // A drag started on a toy's ghost leaves it where it is.
+        Swipe(TileOnScreen(23), TileOnScreen(41));
+        EngineLoop.Step(30);
+
+        string[] toys = { "Cottage1", "WaterTower", "RoundTree", "RockFormation1", "RockFormation2" };
+        for (int i = 0; i < toys.Length; i++)
+        {
+            DragFromTray(toys[i], 21 + i);
+        }
+
+        Assert.All(ToolProvider.GetCurrentBuilderMode().FreeGridObjects, toy => Assert.False(toy.IsInGhostState));
+        Assert.Equal(toys.Length, ToolProvider.GetCurrentBuilderMode().FreeGridObjects.Count);
+        StepUntil(() => SaveManager.Instance.Load(BLUEPRINT, false), 5f);
     }
 
     [Fact]
