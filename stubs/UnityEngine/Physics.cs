@@ -1,7 +1,8 @@
 // Stands in for the Unity engine: colliders, rigid bodies as value holders, Physics ray casts that hit enabled
-// BoxColliders on active objects by ray/box maths, and trigger messages from overlapping bounds (nothing is simulated).
+// BoxColliders on active objects by ray/box maths, and trigger messages from overlapping boxes (nothing is simulated).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -57,6 +58,28 @@ namespace UnityEngine
 
         /// <summary>The world axis-aligned box around the oriented box.</summary>
         public override Bounds bounds { get { return transform.TransformBounds(new Bounds(center, size)); } }
+
+        /// <summary>Whether the two boxes, as they lie turned in the world, overlap: no axis among their edges and
+        /// the edges' cross products separates their corners.</summary>
+        internal bool
+        Overlaps(BoxCollider other)
+        {
+            Vector3[] a = Corners(), b = other.Corners();
+            List<Vector3> axes = new List<Vector3> { a[1] - a[0], a[2] - a[0], a[4] - a[0], b[1] - b[0], b[2] - b[0], b[4] - b[0] };
+            for (int i = 0; i < 9; i++)
+            {
+                axes.Add(Vector3.Cross(axes[i / 3], axes[3 + i % 3]));
+            }
+            return axes.TrueForAll(axis => a.Max(p => Vector3.Dot(p, axis)) >= b.Min(p => Vector3.Dot(p, axis))
+                && b.Max(p => Vector3.Dot(p, axis)) >= a.Min(p => Vector3.Dot(p, axis)));
+        }
+
+        Vector3[]
+        Corners()
+        {
+            return Enumerable.Range(0, 8).Select(i => transform.TransformPoint(center
+                + Vector3.Scale(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, (i >> 2) - 0.5f), size))).ToArray();
+        }
 
         /// <summary>Slab test in the box's local space (the box grown by inflate world units for sphere casts); a ray
         /// starting inside the box misses it, as in Unity.</summary>
@@ -175,8 +198,8 @@ namespace UnityEngine
         static Dictionary<(int, int), (Collider, Collider)> s_Touching = new Dictionary<(int, int), (Collider, Collider)>();
 
         /// <summary>Once a frame (from EngineLoop): a pair of enabled colliders on active objects, one a trigger and at
-        /// least one moved by a Rigidbody (not both by the same one), gets OnTriggerEnter when their world bounds start
-        /// to overlap and OnTriggerExit when they stop or one is gone. All layers collide: src sets no ignore rules.</summary>
+        /// least one moved by a Rigidbody (not both by the same one), gets OnTriggerEnter when their boxes, as turned in
+        /// the world, start to overlap and OnTriggerExit when they stop or one is gone. All layers collide: src sets no ignore rules.</summary>
         internal static void
         SimulateTriggers()
         {
@@ -190,7 +213,8 @@ namespace UnityEngine
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     if ((all[i].isTrigger || all[j].isTrigger) && (bodies[i] != null || bodies[j] != null)
-                        && bodies[i] != bodies[j] && bounds[i].Intersects(bounds[j]))
+                        && bodies[i] != bodies[j] && bounds[i].Intersects(bounds[j])
+                        && (!(all[i] is BoxCollider a) || !(all[j] is BoxCollider b) || a.Overlaps(b)))
                     {
                         s_Touching[(all[i].m_Id, all[j].m_Id)] = (all[i], all[j]);
                     }

@@ -39,6 +39,25 @@ public class TrainJobTests
         Assert.False(particles.isPlaying);
     }
 
+    // J20
+    [Fact]
+    public void
+    TwoEnginesSavedOneJustBehindTheOtherRunRoundTheLoopAndNeitherTurns()
+    {
+        // Nose to tail on the loop's curve, their boxes not touching.
+        BuilderMode builderMode = OpenMap(Map((22, "TopRightTurn"), (23, "TopLeftTurn"), (31, "BottomRightTurn"), (32, "BottomLeftTurn"))
+            .Replace("\"TrainCount\":0", "\"TrainCount\":2,"
+                + "\"TrainIndex0\":{\"TrainObjectType\":\"BaseTrain\",\"TrainId\":\"LORVOLIA_CLASSIC\",\"TrainPosX\":3.088,\"TrainPosY\":0,\"TrainPosZ\":2.783,\"TrainRotationY\":34},"
+                + "\"TrainIndex1\":{\"TrainObjectType\":\"BaseTrain\",\"TrainId\":\"LORVOLIA_SPOOKY\",\"TrainPosX\":3.105,\"TrainPosY\":0,\"TrainPosZ\":2.194,\"TrainRotationY\":322}"));
+        List<BasicTrain> engines = builderMode.TrainController.TrainsOnGrid;
+        Assert.Equal(2, engines.Count);
+        for (int i = 0; i < 150; i++)
+        {
+            EngineLoop.Step();
+            Assert.All(engines, engine => Assert.Equal(BasicTrain.eTrainState.DRIVING, engine.CurrentState));
+        }
+    }
+
     // J21
     [Fact]
     public void
