@@ -83,15 +83,9 @@ public class FtuxJobTests
     public void LockingAgainAfterAnUnlockOrAfterLeavingARPutsTheMapWhereTheFirstLockDid()
     {
         // J33
-        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
-        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
-        EngineLoop.Step(30);
-        ARController ar = ARController.Instance;
+        ARController ar = LockMapInAR();
         Transform anchor = ToolProvider.GetCurrentBuilderMode().transform.parent;
         UIButton activation = FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton"), lockButton = FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton");
-        Tap(OnScreen(activation));
-        EngineLoop.Step(30);
-        Tap(OnScreen(lockButton));
         Vector3 place = anchor.position;
         Vector3 facing = anchor.forward;
 
@@ -116,13 +110,8 @@ public class FtuxJobTests
     public void BackKeyLeavesARAfterAnARPhoto()
     {
         // J33
-        FlowManager flow = StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
-        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
-        EngineLoop.Step(30);
-        ARController ar = ARController.Instance;
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
-        EngineLoop.Step(30);
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        ARController ar = LockMapInAR();
+        FlowManager flow = FlowManager.Instance;
         Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARPictureButton")));
         StepUntil(() => flow.CurrentView is PhotoframeView, 5f);
         EngineLoop.Step(40);
@@ -138,14 +127,8 @@ public class FtuxJobTests
     [Fact]
     public void LeavingTheAppWhileTheMapIsLockedInARUnlocksIt()
     {
-        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
-        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
-        EngineLoop.Step(30);
-        ARController ar = ARController.Instance;
+        ARController ar = LockMapInAR();
         BuilderMode map = ToolProvider.GetCurrentBuilderMode();
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
-        EngineLoop.Step(30);
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
         Assert.True(ar.ARToolsController.ARHitController.IsLocked);
 
         EngineLoop.SendApplicationPause(true);
@@ -160,13 +143,7 @@ public class FtuxJobTests
     public void ARControlsGoneAfterFiveSecondsComeBackByATapAnywhereAndAPinchScalesTheMap()
     {
         // J33
-        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
-        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
-        EngineLoop.Step(30);
-        ARController ar = ARController.Instance;
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
-        EngineLoop.Step(30);
-        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        ARController ar = LockMapInAR();
         UIButtonPanel returnPanel = FieldOf<UIButtonPanel>(ar.ARUIController, "m_ARReturnUIPanel");
         EngineLoop.Step(180);
         Assert.True(returnPanel.IsHidden);

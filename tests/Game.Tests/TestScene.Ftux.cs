@@ -44,6 +44,22 @@ public static partial class TestScene
     }
 
     /// <summary>
+    /// The start on a saved map holding a straight; a second straight dragged on shows the AR
+    /// button, which takes the map into AR, and the lock button puts it on the floor the device finds.
+    /// </summary>
+    public static ARController LockMapInAR()
+    {
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+        EngineLoop.Step(30);
+        ARController ar = ARController.Instance;
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
+        EngineLoop.Step(30);
+        Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARLockButton")));
+        return ar;
+    }
+
+    /// <summary>
     /// A finger put down, moved across the tray out of it, then to the place, and lifted.
     /// </summary>
     public static void DragTo(Vector2 from, Vector2 to)
