@@ -7,8 +7,10 @@ using UnityEngine;
 
 /// <summary>
 /// Typed values kept across runs, in SaveData.json in Application.persistentDataPath. Values are
-/// held in memory; Save() writes the file, as do app pause, quit and destroy.
+/// held in memory; Save() writes the file, as do app pause, quit and destroy. It gets those messages
+/// after every other script, so what they save in their own pause and quit handlers is written.
 /// </summary>
+[DefaultExecutionOrder(1000)]
 public class SaveManager : SingletonComponent<SaveManager>
 {
     protected const string SAVE_FILE_NAME = "SaveData.json";

@@ -1,5 +1,5 @@
-// Stands in for the Unity engine's attributes (inspector and serialization markers; only SerializeField and
-// RequireComponent change what the stand-in does).
+// Stands in for the Unity engine's attributes (inspector and serialization markers; only SerializeField,
+// RequireComponent and DefaultExecutionOrder change what the stand-in does).
 using System;
 
 namespace UnityEngine
@@ -43,6 +43,18 @@ namespace UnityEngine
     {
         public ContextMenu(string itemName)
         {
+        }
+    }
+
+    /// <summary>Where the script's class gets its messages among the others': a lower order first, 0 when not given.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DefaultExecutionOrder : Attribute
+    {
+        public int order { get; }
+
+        public DefaultExecutionOrder(int order)
+        {
+            this.order = order;
         }
     }
 

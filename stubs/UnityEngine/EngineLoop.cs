@@ -12,6 +12,7 @@ namespace UnityEngine
         static List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
         static Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
+        static Dictionary<Type, int> s_Orders = new Dictionary<Type, int>();
         static readonly Type[] k_NoArgs = Type.EmptyTypes;
 
         /// <summary>Ticked once a frame after the coroutines with the frame's deltaTime (DOTween's hook).</summary>
@@ -183,6 +184,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The script class's DefaultExecutionOrder, 0 when it has none.</summary>
+        static int
+        Order(MonoBehaviour mb)
+        {
+            Type type = mb.GetType();
+            if (!s_Orders.TryGetValue(type, out int order))
+            {
+                order = s_Orders[type] = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+            }
+            return order;
+        }
+
         /// <summary>Awake (once) then OnEnable for a script on an object that is active in the scene.</summary>
         internal static void
         Wake(MonoBehaviour mb)
@@ -190,7 +203,13 @@ namespace UnityEngine
             if (!mb.m_Awoken)
             {
                 mb.m_Awoken = true;
-                s_Behaviours.Add(mb);
+                // Scripts get their messages in execution order, in the order they woke within one order.
+                int index = s_Behaviours.Count;
+                while (index > 0 && Order(s_Behaviours[index - 1]) > Order(mb))
+                {
+                    index--;
+                }
+                s_Behaviours.Insert(index, mb);
                 Send(mb, "Awake");
             }
             if (mb.m_Enabled && !mb.m_EnableCalled && !mb.m_Destroyed && mb.gameObject.activeInHierarchy)

@@ -110,6 +110,8 @@ public class MainMenuJobTests
         bomb.OnButtonUp();
         EngineLoop.SendApplicationPause(true);
         Assert.Empty(GridLoader.LoadSavedBuilderModeIds());
+        // What the tray saved as the app paused reached the file: the list no longer holds the map.
+        Assert.DoesNotContain("4242,", File.ReadAllText(Path.Combine(Application.persistentDataPath, "SaveData.json")));
     }
 
     // J10
