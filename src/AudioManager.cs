@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Music, sound effects (2D and 3D) and looping effects. The music plays on its own source, every
-/// effect on the effects' source; the looping effects (by tag and owner) and the last effect are
-/// kept as state, and clips are Resources "Audio/&lt;name&gt;".
+/// effect on the effects' source, each looping effect (by tag and owner) on a source of its own; the last
+/// effect is kept as state, and clips are Resources "Audio/&lt;name&gt;".
 /// </summary>
 public class AudioManager : SingletonComponent<AudioManager>
 {
@@ -70,9 +70,8 @@ public class AudioManager : SingletonComponent<AudioManager>
         public string m_Tag;
         public MonoBehaviour m_Owner;
         public Transform m_Parent;
-        public AudioClip m_Loop;
+        public AudioSource m_Source;
         public AudioClip m_End;
-        public float m_Volume;
     }
 
     [SerializeField]
@@ -294,7 +293,7 @@ public class AudioManager : SingletonComponent<AudioManager>
         LoopingSFX loop = FindLoop(tag, null);
         if (loop != null)
         {
-            loop.m_Volume = volume;
+            loop.m_Source.volume = volume;
         }
     }
 
@@ -305,7 +304,7 @@ public class AudioManager : SingletonComponent<AudioManager>
     GetLoopingSFXVolume(string tag)
     {
         LoopingSFX loop = FindLoop(tag, null);
-        return loop != null ? loop.m_Volume : 0f;
+        return loop != null ? loop.m_Source.volume : 0f;
     }
 
     /// <summary>
@@ -345,16 +344,27 @@ public class AudioManager : SingletonComponent<AudioManager>
     StartLoop(string tag, MonoBehaviour owner, Transform parent, AudioClip startClip, AudioClip loopClip, AudioClip endClip, float volume)
     {
         StopLoop(FindLoop(tag, owner), false);
-        m_LoopingSFXs.Add(new LoopingSFX { m_Tag = tag, m_Owner = owner, m_Parent = parent, m_Loop = loopClip, m_End = endClip, m_Volume = volume });
+        AudioSource source = new GameObject(tag).AddComponent<AudioSource>();
+        source.transform.SetParent(parent != null ? parent : transform, false);
+        source.clip = loopClip;
+        source.loop = true;
+        source.volume = volume;
+        m_LoopingSFXs.Add(new LoopingSFX { m_Tag = tag, m_Owner = owner, m_Parent = parent, m_Source = source, m_End = endClip });
         PlaySFX(startClip);
+        source.PlayDelayed(startClip != null ? startClip.length : 0f);
     }
 
     private void
     StopLoop(LoopingSFX loop, bool playEndClip)
     {
-        if (loop != null && m_LoopingSFXs.Remove(loop) && playEndClip)
+        if (loop != null && m_LoopingSFXs.Remove(loop))
         {
-            PlaySFX(loop.m_End);
+            loop.m_Source.Stop();
+            Destroy(loop.m_Source.gameObject);
+            if (playEndClip)
+            {
+                PlaySFX(loop.m_End);
+            }
         }
     }
 

@@ -41,6 +41,13 @@ namespace UnityEngine
             m_Started.Add(clip);
         }
 
+        /// <summary>Plays from now on, as Play, the delay being time this stand-in does not keep.</summary>
+        public void
+        PlayDelayed(float delay)
+        {
+            Play();
+        }
+
         public void
         PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {

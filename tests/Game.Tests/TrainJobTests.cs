@@ -198,12 +198,14 @@ public class TrainJobTests
         Transform lever = PartOf<NightTimeSwitch>(builderMode, 23).transform.Find("m_Switch");
         EngineLoop.Step(20);
         Assert.True(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.clip.name == "TRSB_AMB_Night_LOOP");
         Assert.Equal(340f, lever.localEulerAngles.z, 1);
 
         // A tap on the piece, a little below its middle.
         Touch(TileOnScreen(23) + new Vector2(0f, -30f));
         EngineLoop.Step(20);
         Assert.False(AudioManager.Instance.IsLoopingSFXPlaying("NightAmbienceLoopSFX"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.clip.name == "TRSB_AMB_Night_LOOP");
         Assert.Equal(0f, lever.localEulerAngles.z, 1);
     }
 
