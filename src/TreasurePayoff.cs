@@ -168,6 +168,10 @@ public class TreasurePayoff : MonoBehaviour
 			// Counted here, before the animation, so MoveGearToGearPanel picks anchor
 			// CollectedGears - 1; with 2 gears already held the new one goes to anchor 2.
 			gearController.CollectedGears++;
+			if (gearController.CollectedGears != gearController.GearsNeeded)
+			{
+				gearController.GearsCollectedConfirmed = gearController.CollectedGears;
+			}
 		}
 		if (!ARController.IsInstanceNull && ARController.Instance.ARUIController != null)
 		{

@@ -194,6 +194,8 @@ public class FtuxJobTests
         EngineLoop.Step(40);
 
         Assert.Equal(1, map.GearController.CollectedGears);
+        // Confirmed at once, as a gear a train collects, so the map's save keeps it.
+        Assert.Equal(1, map.GearController.GearsCollectedConfirmed);
         Assert.False(hunt.IsTreasureActive);
         EngineLoop.Step(20 * 30);
         Assert.False(Global.ARHelper.CanSpawnARChest);
