@@ -238,6 +238,16 @@ public class BuildingJobTests
         float sin = Mathf.Sin(68f * Mathf.Deg2Rad);
         Assert.Equal(4f * sin, camera.position.y, 2);
 
+        // A finger dragged over empty board, left or right, moves the camera against it.
+        float x = camera.position.x;
+        Touch(TileOnScreen(8), TileOnScreen(8) - new Vector2(200f, 0f));
+        EngineLoop.Step(60);
+        Assert.True(camera.position.x > x + 0.5f);
+        x = camera.position.x;
+        Touch(TileOnScreen(8), TileOnScreen(8) + new Vector2(200f, 0f));
+        EngineLoop.Step(60);
+        Assert.True(camera.position.x < x - 0.5f);
+
         // Two fingers above the board's pieces.
         Vector2 centre = new Vector2(Screen.width / 2f, Screen.height * 0.9f);
         Pinch(centre, 900f, 100f);
