@@ -388,4 +388,24 @@ public class MarketJobTests : System.IDisposable
 
         Assert.Equal(new[] { "TM_Driver_Mode_1", "TM_Driver_Mode_2" }, music);
     }
+
+    // J43
+    [Fact]
+    public void
+    APieceAndAnEngineDraggedFromTheTrayLandWithTheirCreationSounds()
+    {
+        TestScene.OpenMap(TestScene.LoopMap("StraightHorizontal"));
+        StringWriter screen = new StringWriter();
+        HostDevice device = new HostDevice(screen);
+        device.Play("screen");
+        screen.GetStringBuilder().Clear();
+
+        TestScene.DragFromTray(GameEnums.eGridObjectType.TRACK, "StraightVertical", 5);
+        TestScene.PlaceEngine(11);
+        device.Play("screen");
+
+        string[] lines = screen.ToString().Split('\n');
+        Assert.Contains("sound TRSB_Builder_TileDrop AudioManager/SFX", lines);
+        Assert.Contains("sound TRSB_Builder_EngineOn AudioManager/SFX", lines);
+    }
 }
