@@ -291,6 +291,16 @@ public class BuildingJobTests
             Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ui.GameMode);
             Assert.Equal(GameEnums.eGridObjectType.TRAIN, ui.CurrentTrayID);
         }
+
+        // So does a tap on a toy, where the showcase shows it: the toy is not turned.
+        DragFromTray(GameEnums.eGridObjectType.TOY, "RoundTree", 8);
+        GridObject toy = Assert.Single(builderMode.FreeGridObjects);
+        Touch(showcase);
+        EngineLoop.Step(60);
+        Touch(builderMode.BuilderCamera.Camera.WorldToScreenPoint(toy.transform.position));
+        EngineLoop.Step(60);
+        Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ui.GameMode);
+        Assert.Equal(0f, toy.transform.eulerAngles.y, 1);
     }
 
     [Fact]
