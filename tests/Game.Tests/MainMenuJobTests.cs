@@ -188,6 +188,10 @@ public class MainMenuJobTests
         FlowManager flow = NewMainMenuScene();
         MainMenuView view = OpenMainMenu(flow);
 
+        Link("exampleapp://SELECT_MAIN_MENU_PACK?pack=CITY_BLOCK&snapToTarget=yes");
+        EngineLoop.Step(10);
+        Assert.Equal("MINI_PACK_1", view.BuilderModeTrayController.SelectedItemId);
+
         Link("exampleapp://SELECT_MAIN_MENU_PACK?pack=CITY_BLOCK&snapToTarget=true");
         EngineLoop.Step(10);
 

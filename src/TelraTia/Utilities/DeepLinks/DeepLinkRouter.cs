@@ -12,7 +12,8 @@ namespace TelraTia.Utilities.DeepLinks
         /// "exampleapp://SELECT_MAIN_MENU_PACK?pack=CITY_BLOCK&amp;snapToTarget=true" calls the
         /// [DeepLink("exampleapp://SELECT_MAIN_MENU_PACK")] method taking two parameters with
         /// ("CITY_BLOCK", true): the query values in order, converted to the parameter types.
-        /// Returns false when no handler takes the link.
+        /// A method whose parameter types the values do not read as (snapToTarget=yes) does not
+        /// take the link. Returns false when no handler takes the link.
         /// </summary>
         public static bool
         Open(string url)
@@ -29,21 +30,39 @@ namespace TelraTia.Utilities.DeepLinks
                 {
                     ParameterInfo[] parameters = method.GetParameters();
                     DeepLinkAttribute link = method.GetCustomAttribute<DeepLinkAttribute>();
-                    if (link == null || link.Uri != parts[0] || parameters.Length != pairs.Length)
+                    object[] args;
+                    if (link == null || link.Uri != parts[0] || parameters.Length != pairs.Length || !TryReadValues(pairs, parameters, out args))
                     {
                         continue;
-                    }
-                    object[] args = new object[pairs.Length];
-                    for (int i = 0; i < pairs.Length; i++)
-                    {
-                        string value = Uri.UnescapeDataString(pairs[i].Substring(pairs[i].IndexOf('=') + 1));
-                        args[i] = Convert.ChangeType(value, parameters[i].ParameterType);
                     }
                     method.Invoke(null, args);
                     return true;
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// The query values in order, converted to the parameter types; false when one does not
+        /// read as its type.
+        /// </summary>
+        private static bool
+        TryReadValues(string[] pairs, ParameterInfo[] parameters, out object[] args)
+        {
+            args = new object[pairs.Length];
+            for (int i = 0; i < pairs.Length; i++)
+            {
+                string value = Uri.UnescapeDataString(pairs[i].Substring(pairs[i].IndexOf('=') + 1));
+                try
+                {
+                    args[i] = Convert.ChangeType(value, parameters[i].ParameterType);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
     }
 }
