@@ -573,7 +573,7 @@ public class BuilderModeTrayController : ScrollItemController
         {
             this.SnapToItem(itemID);
             this.UpdateSelectedBuilderModeId();
-            this.OnSnapped(itemID, true);
+            this.OnSnapped(m_SelectedBuilderModeId, true);
         }
         else
         {

@@ -552,14 +552,16 @@ public class ScrollItemController : BaseItemController
         }
     }
 
+    /// <summary>
+    /// Scrolls to the item with this id. An id the list does not hold scrolls to the item it
+    /// stands on, so the scroll still ends, as every scroll does, with SCROLL_FINISHED and
+    /// ITEM_SNAPPED.
+    /// </summary>
     public virtual void
     ScrollTo(float velocity, string name, bool scrollToClosest = true, bool ignoreCurrentIndex = false)
     {
         int index = m_ScrollData != null ? m_ScrollData.GetIndex(name) : -1;
-        if (index >= 0)
-        {
-            ScrollTo(velocity, index, scrollToClosest, ignoreCurrentIndex);
-        }
+        ScrollTo(velocity, index >= 0 ? index : m_CurrentDataItemIndex, scrollToClosest, ignoreCurrentIndex);
     }
 
     public void

@@ -198,6 +198,29 @@ public class MainMenuJobTests
         Assert.Equal("CITY_BLOCK", view.BuilderModeTrayController.SelectedItemId);
     }
 
+    /// <summary>
+    /// A pack with no box in the tray (one the player owns, or none at all): the menu stays on the
+    /// saved map with Play and the bomb, and the arrows still browse.
+    /// </summary>
+    [Theory]
+    [InlineData("COUNTRYSIDE")]
+    [InlineData("NO_SUCH_PACK")]
+    [InlineData("COUNTRYSIDE&snapToTarget=true")]
+    public void PackDeepLinkWithNoBoxInTheTrayLeavesTheMenuAsItWas(string query)
+    {
+        FlowManager flow = NewMainMenuScene();
+        MainMenuView view = OpenOnSavedMap(flow);
+
+        Link("exampleapp://SELECT_MAIN_MENU_PACK?pack=" + query);
+        EngineLoop.Step(30);
+
+        Assert.Equal("4242", view.BuilderModeTrayController.SelectedItemId);
+        Assert.True(UI(view).IsBombPanelShown);
+        Touch(OnScreen(FieldOf<UIButton>(UI(view), "m_AutoScrollRight")));
+        EngineLoop.Step(30);
+        Assert.Equal("EmptyBuilder", view.BuilderModeTrayController.SelectedItemId);
+    }
+
     [Fact]
     public void TrayListsStoreBoxesForLockedPacksThenBookletsThenSavedMapsAndAFreeSlot()
     {
