@@ -312,7 +312,23 @@ namespace UnityEngine
                 || s_Destroys.Exists(d => d.Value <= Time.time && (d.Key == c || d.Key is GameObject go && c.transform.IsChildOf(go.transform)));
         }
 
-        /// <summary>Destroys now: OnDisable and OnDestroy for woken scripts, children too, then the object equals null.</summary>
+        /// <summary>The object, then each child's hierarchy in order: those not destroyed yet.</summary>
+        static void
+        CollectHierarchy(GameObject go, List<GameObject> hierarchy)
+        {
+            hierarchy.Add(go);
+            foreach (Transform t in go.transform.m_Children)
+            {
+                if (!t.gameObject.m_Destroyed)
+                {
+                    CollectHierarchy(t.gameObject, hierarchy);
+                }
+            }
+        }
+
+        /// <summary>Destroys now: OnDisable and OnDestroy for woken scripts, children too, then the object equals null.
+        /// As in Unity, each script hears OnDestroy (the object's before its children's) while the whole hierarchy still
+        /// lives: its other scripts and its children equal null only once every OnDestroy has run.</summary>
         internal static void
         DestroyNow(Object obj)
         {
@@ -326,20 +342,27 @@ namespace UnityEngine
                 {
                     Deactivate(go);
                 }
-                foreach (Transform t in go.transform.m_Children.ToArray())
+                List<GameObject> hierarchy = new List<GameObject>();
+                CollectHierarchy(go, hierarchy);
+                foreach (GameObject o in hierarchy)
                 {
-                    DestroyNow(t.gameObject);
-                }
-                foreach (Component c in go.m_Components.ToArray())
-                {
-                    if (c is MonoBehaviour mb && mb.m_Awoken)
+                    foreach (Component c in o.m_Components.ToArray())
                     {
-                        Send(mb, "OnDestroy");
+                        if (c is MonoBehaviour mb && mb.m_Awoken && !mb.m_Destroyed)
+                        {
+                            Send(mb, "OnDestroy");
+                        }
                     }
-                    c.m_Destroyed = true;
                 }
-                go.transform.Link(null);
-                go.m_Destroyed = true;
+                for (int i = hierarchy.Count - 1; i >= 0; i--)
+                {
+                    foreach (Component c in hierarchy[i].m_Components.ToArray())
+                    {
+                        c.m_Destroyed = true;
+                    }
+                    hierarchy[i].transform.Link(null);
+                    hierarchy[i].m_Destroyed = true;
+                }
             }
             else if (obj is Component c && !(c is Transform))
             {

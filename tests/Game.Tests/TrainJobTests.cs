@@ -171,9 +171,11 @@ public class TrainJobTests
     // J23
     [Fact]
     public void
-    TrainPullingTheStationsWagonTurnsAtTheLineEndTheWagonLeadingItBack()
+    TrainPullingTheStationsWagonTurnsAtTheLineEndTheWagonLeadingItBackAndRunsAloneWhenTheMapIsPlayedAgain()
     {
-        BuilderMode builderMode = OpenMap(Map((5, "StraightVertical"), (14, "FoundryVertical"), (23, "StraightVertical"), (32, "StraightVertical")));
+        FlowManager flow = NewGame(Map((5, "StraightVertical"), (14, "FoundryVertical"), (23, "StraightVertical"), (32, "StraightVertical"), (41, "StraightVertical"), (50, "StraightVertical")));
+        PlayFromMenu(OpenMainMenu(flow), "MyGrid");
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
         BasicTrain train = PlaceEngine(23);
         Enter(PartOf<BaseStation>(builderMode, 14).GetComponentInChildren<TrackEvent>(), train);
         BasicTrain wagon = train.RearTrainCoupler.GetAttachedTrain();
@@ -184,6 +186,15 @@ public class TrainJobTests
         EngineLoop.Step(30);
         Assert.Equal(2f, Vector3.Distance(position, train.transform.position), 1);
         Assert.Same(wagon, train.FrontTrainCoupler.GetAttachedTrain());
+
+        // Leaving throws the wagon away; the engine it led runs on when the menu's kept map is
+        // played again.
+        Touch(OnScreen(FieldOf<UIButton>(ToolProvider.GetGameUIController().ReturnPanel, "m_Button")));
+        EngineLoop.Step(400);
+        PlayFromMenu(Assert.IsType<MainMenuView>(flow.CurrentView), "MyGrid");
+        Assert.Same(builderMode, ToolProvider.GetCurrentBuilderMode());
+        position = train.transform.position;
+        StepUntil(() => Vector3.Distance(position, train.transform.position) > 1f, 5f);
     }
 
     // J24
