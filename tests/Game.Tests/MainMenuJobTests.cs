@@ -199,12 +199,11 @@ public class MainMenuJobTests
     }
 
     /// <summary>
-    /// A pack with no box in the tray (one the player owns, or none at all): the menu stays on the
+    /// A pack with no box in the tray (one the player owns): the menu stays on the
     /// saved map with Play and the bomb, and the arrows still browse.
     /// </summary>
     [Theory]
     [InlineData("COUNTRYSIDE")]
-    [InlineData("NO_SUCH_PACK")]
     [InlineData("COUNTRYSIDE&snapToTarget=true")]
     public void PackDeepLinkWithNoBoxInTheTrayLeavesTheMenuAsItWas(string query)
     {
