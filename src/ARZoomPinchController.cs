@@ -168,6 +168,7 @@ public class ARZoomPinchController : MonoBehaviour, ITouchable
         // stay claimed.
         m_FingerController.SetFingerAvailable(m_SecondFinger);
         m_SecondFinger = null;
+        m_LastFramePinchDistance = -1f;
     }
 
     private void Reset()
