@@ -195,7 +195,7 @@ public class AerialObject : MonoBehaviour
             tempColor.a = 0f;
             m_SharedTransparentMaterial.color = tempColor;
 
-            m_AerialObjectTransform.localScale = Vector3.one;
+            m_AerialObjectTransform.localScale = m_InitialObjectScale;
         }
         else
         {
