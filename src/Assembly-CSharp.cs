@@ -257,7 +257,7 @@ public class CrashWallEnginWash : CrashWall
    {
       base.Awake();
       // Observe the loader so OnNotify can pick up the loaded prefab's rotators.
-      m_AutoLoader.RegisterObserver(this);
+      m_AutoLoaderAnimation.RegisterObserver(this);
    }
 
    protected override void OnDestroy()
