@@ -19,6 +19,7 @@ public class AudioListenerHandler : MonoBehaviour
 
 	public void RegisterAudioListener(bool forceRegister = false)
 	{
+		bool rejected = false;
 		switch (m_AudioListenerType)
 		{
 			case GameEnums.eAudioListenerType.BUILDER_CAMERA:
@@ -29,6 +30,7 @@ public class AudioListenerHandler : MonoBehaviour
 				else
 				{
 					m_AudioListener.enabled = false;
+					rejected = true;
 				}
 				break;
 			case GameEnums.eAudioListenerType.GUI_CAMERA:
@@ -39,6 +41,7 @@ public class AudioListenerHandler : MonoBehaviour
 				else
 				{
 					m_AudioListener.enabled = false;
+					rejected = true;
 				}
 				break;
 			case GameEnums.eAudioListenerType.NAVIGATION_CAMERA:
@@ -49,6 +52,7 @@ public class AudioListenerHandler : MonoBehaviour
 				else
 				{
 					m_AudioListener.enabled = false;
+					rejected = true;
 				}
 				break;
 			case GameEnums.eAudioListenerType.AR_CAMERA:
@@ -59,19 +63,20 @@ public class AudioListenerHandler : MonoBehaviour
 				else
 				{
 					m_AudioListener.enabled = false;
+					rejected = true;
 				}
 				break;
 			default:
 				break;
 		}
 
-		// Whatever the registration result, only the listener matching the current type stays
-		// enabled, so a forced register of another type is still switched off here.
+		// Only a listener of the current type that holds its slot stays enabled, so a forced
+		// register of another type is still switched off here.
 		if (ToolProvider.m_CurrentAudioListenerType != m_AudioListenerType)
 		{
 			m_AudioListener.enabled = false;
 		}
-		else
+		else if (!rejected)
 		{
 			m_AudioListener.enabled = true;
 		}
