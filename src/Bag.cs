@@ -253,6 +253,8 @@ public class Bag : MonoBehaviour, ITouchable
 	{
 		m_CurrentIndex = 0;
 
+		bool _isFirstInit = m_TouchComponent == null;
+
 		if( m_TouchComponent == null )
 		{
 			// The touch component is created only once, so calling Init again only rewinds state.
@@ -270,7 +272,10 @@ public class Bag : MonoBehaviour, ITouchable
 
 		FillAllBagPieceLists();
 
-		m_InitialBagScale = transform.localScale;
+		if( _isFirstInit )
+		{
+			m_InitialBagScale = transform.localScale;
+		}
 
 		for( int i = 0; i < m_SonicBooms.Count; i++ )
 		{
@@ -307,6 +312,8 @@ public class Bag : MonoBehaviour, ITouchable
 	public void Reset()
 	{
 		transform.localScale = m_InitialBagScale;
+
+		m_LightRaysToShakeIndex = -1;
 
 		// Restores by index from the lists filled in Awake. The piece lists must keep the same
 		// counts after Awake.
@@ -741,7 +748,7 @@ public class Bag : MonoBehaviour, ITouchable
 	// ----------------------------------------------
 	protected void ScaleUpLightRays()
 	{
-		// This counter starts at -1 and is never reset in Init or Reset. Taps 1 to 4 make it 0 to
+		// This counter starts at -1 and is set back to -1 in Reset. Taps 1 to 4 make it 0 to
 		// 3, and OnLightRayScaleUp reads its value only when the 0.2 s scale-up ends.
 		m_LightRaysToShakeIndex++;
 
