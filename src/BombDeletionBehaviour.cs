@@ -71,8 +71,8 @@ public class BombDeletionBehaviour : MonoBehaviour {
 	private bool m_SetExplodeSFXPlayed = false;
 
 	/// <summary>
-	/// Not clamped to 1; past MAX_SCALE_DURATION it exceeds 1, so the build scale 1 - ratio goes
-	/// negative.
+	/// Not clamped to 1; past MAX_SCALE_DURATION it exceeds 1, so the build scale 1 - ratio is
+	/// held at 0 where it is applied.
 	/// </summary>
 	private float ButtonDownTimeRatio { get { return (m_ButtonDownTime / MAX_SCALE_DURATION); } }
 
@@ -460,7 +460,7 @@ public class BombDeletionBehaviour : MonoBehaviour {
 		// Low quality (0) skips scaling entirely.
 		if (!string.IsNullOrEmpty(m_BuilderModeId) && (ToolProvider.GetBuilderMode(m_BuilderModeId) != null) && (int)m_Quality != 0)
 		{
-			ToolProvider.GetBuilderMode(m_BuilderModeId).UpdateScale(1f - ButtonDownTimeRatio);
+			ToolProvider.GetBuilderMode(m_BuilderModeId).UpdateScale(Mathf.Max(0f, 1f - ButtonDownTimeRatio));
 		}
 	}
 }
