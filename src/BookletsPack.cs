@@ -167,6 +167,11 @@ public class BookletsPack : MonoBehaviour
                     m_Booklets[i].transform.parent = m_BookletsPlacers[index].m_EndPosition[i];
                     m_Booklets[i].transform.localPosition = Vector3.zero;
                     m_Booklets[i].transform.localEulerAngles = Vector3.zero;
+
+                    if (i == index)
+                    {
+                        OnMoveDone();
+                    }
                 }
                 else
                 {
