@@ -241,6 +241,7 @@ public class BuilderCamera : SubjectObserver
 	
         if (!ToolProvider.GetCurrentBuilderMode().IsBlueprint && !ARController.IsInstanceNull && ARController.Instance.IsSupported && !ARController.Instance.IsActive && !Global.UpsellHelper.IsPlayingGearCollectionSequence)
         {
+            m_InactifTimer.Update();
         }
 
         // This timer only drives the delayed callback of ResetCameraToMaxZoomOut.
