@@ -185,7 +185,10 @@ public class BuilderDraggableItemContainer : DraggableItemContainer
         var engineID = GameEnums.eEngineId.NONE;
         // When the id does not parse as an engine, engineID stays NONE and the engine checks below
         // are skipped, so non-engine items fall through to normal dragging.
-        GenericFunctions.TryParse(data.RealItemId.AssetNameToEnum(), out engineID);
+        if (data != null)
+        {
+            GenericFunctions.TryParse(data.RealItemId.AssetNameToEnum(), out engineID);
+        }
         if(engineID != GameEnums.eEngineId.NONE)
         {
             if (GenericFunctions.IsItemLockedInStore(engineID.ToString()))
