@@ -1210,10 +1210,14 @@ public class BuilderMode : SubjectObserver
 			}
 			return;
 		}
-		// Each tile is assumed to have a ghost object with a terrain component; a tile without one
-		// is not skipped here.
+		// Each ghost object is assumed to have a terrain component; tiles without a ghost are
+		// skipped.
 		foreach (Tile gridTile in m_GridHandler.GridTiles)
 		{
+			if (gridTile.GhostObject == null)
+			{
+				continue;
+			}
 			if (gridObjectType == GameEnums.eGridObjectType.TERRAIN)
 			{
 				if (gridTile.GhostObject.TerrainComponent is MultiTerrainComponent multiTerrainComponent)
@@ -1485,13 +1489,15 @@ public class BuilderMode : SubjectObserver
 				list.Remove(GameEnums.eGridObjectType.STUNT);
 			}
 		}
+		bool hasCallback = false;
 		for (int i = 0; i < gridTiles.Count; i++)
 		{
-			// Only the first tile's hide carries the callback that turns touches back on, so input
-			// comes back once, after the 2.5 s hide. The first tile is used without a null or
-			// active check, so the tile list is assumed to start with a ghost.
-			if (i == 0)
+			// Only the first tile with a ghost carries the callback that turns touches back on, so
+			// input comes back once, after the 2.5 s hide. That ghost is used without an active
+			// check.
+			if (!hasCallback && gridTiles[i].GhostObject != null)
 			{
+				hasCallback = true;
 				gridTiles[i].GhostObject.HideGhost(2.5f, delegate
 				{
 					SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
@@ -1501,6 +1507,10 @@ public class BuilderMode : SubjectObserver
 			{
 				gridTiles[i].GhostObject.HideGhost(2.5f, null, list.ToArray());
 			}
+		}
+		if (!hasCallback && gridTiles.Count > 0)
+		{
+			SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
 		}
 	}
 
@@ -1533,14 +1543,16 @@ public class BuilderMode : SubjectObserver
 		List<Tile> gridTiles = m_GridHandler.GridTiles;
 		if (gridTiles.Count > 0)
 		{
-			// Touches are blocked while ghosts appear and come back through the first tile's
+			// Touches are blocked while ghosts appear and come back through the first ghost's
 			// callback; with no tiles they are never blocked.
 			SingletonComponent<TouchManager>.Instance.IsHandlingTouches = false;
 		}
+		bool hasCallback = false;
 		for (int i = 0; i < gridTiles.Count; i++)
 		{
-			if (i == 0)
+			if (!hasCallback && gridTiles[i].GhostObject != null)
 			{
+				hasCallback = true;
 				gridTiles[i].GhostObject.ShowGhost(0f, delegate
 				{
 					SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
@@ -1550,6 +1562,10 @@ public class BuilderMode : SubjectObserver
 			{
 				gridTiles[i].GhostObject.ShowGhost(0f, null, GameEnums.eGridObjectType.STUNT, GameEnums.eGridObjectType.TRACK, GameEnums.eGridObjectType.TERRAIN);
 			}
+		}
+		if (!hasCallback && gridTiles.Count > 0)
+		{
+			SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
 		}
 	}
 
