@@ -389,9 +389,9 @@ public class BuilderModeTrayController : ScrollItemController
             if (lastCustomMapCreatedButNotInitialized != null)
             {
                 m_ScrollData.ComponentList.Add(lastCustomMapCreatedButNotInitialized);
-                // Set to the list count after the append, so it indexes one past the kept empty
-                // map, not the map itself. It stays 0 when no empty map was found.
-                m_FirstCustomMapIndex = m_ScrollData.ComponentList.Count;
+                // Set to the index of the kept empty map after the append. It stays 0 when no
+                // empty map was found.
+                m_FirstCustomMapIndex = m_ScrollData.ComponentList.Count - 1;
             }
 
             if (!doAllBuilderExist && indexOfNonExistantbuilder != -1)
