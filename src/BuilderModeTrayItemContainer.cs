@@ -112,6 +112,7 @@ public class BuilderModeTrayItemContainer : ItemContainer
     //-----------------------------------------------------------------------------
     public void ResetGoToStoreOffset(bool immediate, float duration)
     {
+        DOTween.Kill(transform);
         if (immediate == true)
         {
             transform.position = m_CachedPosition;
@@ -157,7 +158,7 @@ public class BuilderModeTrayItemContainer : ItemContainer
                 continue;
             }
 
-            if (distance <= m_AnchorToItemData1.m_DistanceToAnchor)
+            if (distance <= m_AnchorToItemData1.m_DistanceToAnchor && m_AnchorToItemData1.m_DistanceToAnchor >= m_AnchorToItemData2.m_DistanceToAnchor)
             {
                 m_AnchorToItemData1.m_AnchorData = m_AnchorDatas[m_AnchorPositions[i]];
                 m_AnchorToItemData1.m_AnchorPosition = m_AnchorPositions[i];
