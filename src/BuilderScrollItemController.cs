@@ -346,7 +346,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
         }
 
         for (int i = 0; i < m_BuilderItemContainers.Count; i++) {
-            if (m_BuilderItemContainers[i] != null && (m_BuilderItemContainers[i].ScrollDataItem as BuilderScrollDataItem).ItemId == itemId) {
+            if (m_BuilderItemContainers[i] != null && m_BuilderItemContainers[i].ScrollDataItem != null && (m_BuilderItemContainers[i].ScrollDataItem as BuilderScrollDataItem).ItemId == itemId) {
                 m_BuilderItemContainers[i].SetItemAvailability(isAvailable);
             }
         }
@@ -727,7 +727,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
     /// <param name="endPosition">Ending position to play particles</param>
     public void PlayPainterHint(Vector3 startPosition, Vector3 endPosition, Action onDone = null) {
         // Nothing plays while the painter is already painting, and onDone is then never attached.
-        if (!ToolProvider.GridPainter.IsPainting) {
+        if (m_PainterHint != null && !ToolProvider.GridPainter.IsPainting) {
             m_PainterHint.Play(startPosition, endPosition);
 
             if (onDone != null) {
@@ -1109,7 +1109,7 @@ public class BuilderScrollItemController : DraggableScrollItemController {
                 }
 
                 return new Vector3(-1f, -1f, -1f); //There was no valid item currently on screen
-            } else {
+            } else if (onScreenGridObjects.Count > 0) {
                 return onScreenGridObjects[UnityEngine.Random.Range(0, onScreenGridObjects.Count)].transform.position;
             }
         }
