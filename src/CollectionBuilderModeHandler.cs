@@ -120,6 +120,11 @@ public class CollectionBuilderModeHandler : MonoBehaviour
             SetupShowcaseMode(objectID, terrainType, trainId);
         }
 
+        if (m_CurrentCollectionPreset == null)
+        {
+            return;
+        }
+
         PhysicsController.PhysicsEnabled = true;
         // The camera orbits the look-at point of the placed grid objects. This needs a track
         // already built, by SetupShowcaseMode or by a preload when isPreloaded is true.
