@@ -367,12 +367,13 @@ public class CollectionShowcase : MonoBehaviour
       */
     protected IEnumerator ExhaustSwipeMomentum()
     {
-        // Stops below a magnitude of 3, or as soon as a new swipe begins. Decay is linear: at
-        // deceleration 0.5 per second, momentum 50 takes about 94 seconds to reach 3.
+        // Stops below a magnitude of 3, or as soon as a new swipe begins. Decay is linear over
+        // about 1 / deceleration seconds: at 0.5, momentum runs out in about 2 seconds.
+        float startMomentum = Mathf.Abs(m_Momentum);
         while (Mathf.Abs(m_Momentum) > 3f && !m_IsSwiping)
         {
             RotateShowcasedObject(-m_Momentum * m_SwipeSpeedFactor);
-            m_Momentum -= Mathf.Sign(m_Momentum) * m_MomentumDeceleration * Time.deltaTime;
+            m_Momentum -= Mathf.Sign(m_Momentum) * startMomentum * m_MomentumDeceleration * Time.deltaTime;
             yield return waitIfPaused;
         }
 
