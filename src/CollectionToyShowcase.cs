@@ -152,9 +152,10 @@ public class CollectionToyShowcase : CollectionObjectShowcase
       */
     private static Bounds GetCombinedBounds(IList<Renderer> renderers)
     {
-        // The default Bounds is centred on the origin, so the combined box always includes the
-        // origin as well as the renderers.
+        // The combined box starts from the first renderer's bounds, so it covers only the
+        // renderers.
         Bounds bounds = new Bounds();
+        bool hasBounds = false;
         if (renderers != null)
         {
             for (int r = 0; r < renderers.Count; r++)
@@ -162,7 +163,15 @@ public class CollectionToyShowcase : CollectionObjectShowcase
                 Renderer renderer = renderers[r];
                 if (renderer != null)
                 {
-                    bounds.Encapsulate(renderer.bounds);
+                    if (!hasBounds)
+                    {
+                        bounds = renderer.bounds;
+                        hasBounds = true;
+                    }
+                    else
+                    {
+                        bounds.Encapsulate(renderer.bounds);
+                    }
                 }
             }
         }
