@@ -82,11 +82,15 @@ public class DinoSpineRailAnimator : MonoBehaviour
 	/// </summary>
 	public void Open()
 	{
-		// Reversing mid-close stops the running rotations so the new ones do not add on top of
-		// them.
+		// Reversing mid-close finishes the running rotations at once so the new ones start from
+		// the closed pose.
 		if (m_CurrentAnimState == eDinoSpineAnimStates.CLOSING)
 		{
-			KillAllTweeners();
+			m_Spine0Tweener.Complete();
+			m_Spine1Tweener.Complete();
+			m_Spine2Tweener.Complete();
+			m_Spine3Tweener.Complete();
+			m_Spine4Tweener.Complete();
 		}
 
 		// Calling Open while OPENING or OPENED is ignored, so repeated triggers do not restart the
