@@ -291,6 +291,7 @@ public class Gear : MonoBehaviour
         {
             // A gear that was already spawned skips the fly-in and hops from the middle tile to
             // its target.
+            if (m_GearHoverAnimation != null) { m_GearHoverAnimation.Kill(false); }
             this.Jumps();
         }
 
