@@ -160,6 +160,7 @@ public class GridLoader : SubjectObserver
 
         m_GridObjectLoadedCount = 0;
         m_GridObjectToLoadCount = 0;
+        m_VisualLoaded = false;
 
         // This also sets m_IsBlueprint and, for blueprints, m_BlueprintOriginalJsonstring, so it
         // has to run before the blueprint branch below.
