@@ -34,15 +34,16 @@ public class IxteLioSwrveMessageListener : ISwrveMessageListener
 
     public void OnDismiss(SwrveMessageFormat format)
     {
-        // The flags are never cleared, so after one message that paused the game, every later
-        // dismiss resumes it, even if something else paused it.
+        // Undo only what OnShow changed for this message, then clear the flags.
         if (isPausedBySwrve)
         {
+            isPausedBySwrve = false;
             PauseManager.Instance.Resume();
         }
 
         if (disabledTouchesBySwrve)
         {
+            disabledTouchesBySwrve = false;
             SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
         }
     }
