@@ -81,6 +81,10 @@ public class MaterialOffsetter : MonoBehaviour
 		{
 			InitMaterielOffsetter();
 		}
+		else if (m_UseSharedMaterial && !m_Updater)
+		{
+			m_Updater = !m_SharedMaterialOffsetter[m_OriginalSharedMaterial].Exists(o => o.Updater);
+		}
 	}
 
 	protected virtual void OnDisable()
