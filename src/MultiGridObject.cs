@@ -380,8 +380,8 @@ public class MultiGridObject : GridObject
                 else if (targetTile.SnappedObject.GridObjectType == GameEnums.eGridObjectType.TERRAIN)
                 {
                     //Track pieces can only be snapped onto terrain
-                    TrackPieceComponent targetTrackPiece = 
-                        targetTile.GhostObject.GetGridComponent<TrackPieceComponent>();
+                    TrackPieceComponent targetTrackPiece = targetTile.GhostObject != null ?
+                        targetTile.GhostObject.GetGridComponent<TrackPieceComponent>() : null;
                     // Only the same track piece as the ghost blueprint is accepted. Matching is by
                     // component name, so renaming a track prefab breaks blueprint matching.
                     if (targetTrackPiece != null && targetTrackPiece.name == 
@@ -413,8 +413,8 @@ public class MultiGridObject : GridObject
                 if (m_GridObjectType != GameEnums.eGridObjectType.TERRAIN) 
                 {
                     //Track pieces backup
-                    TrackPieceComponent targetTrackPiece =
-                        targetTile.GhostObject.GetGridComponent<TrackPieceComponent>();
+                    TrackPieceComponent targetTrackPiece = targetTile.GhostObject != null ?
+                        targetTile.GhostObject.GetGridComponent<TrackPieceComponent>() : null;
                     if (targetTrackPiece != null && targetTrackPiece.name ==
                         GetGridComponent<TrackPieceComponent>().name)
                     {
