@@ -74,8 +74,9 @@ public class MultiTerrainComponent : TerrainComponent
     {
         if(m_OriginalTerrainComponent != null)
         {
-            m_OriginalTerrainComponent.gameObject.SetActive(true);
-            UpdateTerrains(m_OriginalTerrainComponent, false);
+            TerrainComponent restoredTerrain = Instantiate<TerrainComponent>(m_OriginalTerrainComponent);
+            restoredTerrain.gameObject.SetActive(true);
+            UpdateTerrains(restoredTerrain, false);
         }
     }
 
@@ -125,9 +126,15 @@ public class MultiTerrainComponent : TerrainComponent
         {
             TerrainComponent    oldTerrain = m_TerrainComponents[terrainIndex];
 
-            oldTerrain.AutoLoader.UnregisterObserver(this);
+            if(oldTerrain.AutoLoader != null)
+            {
+                oldTerrain.AutoLoader.UnregisterObserver(this);
+            }
 
-            newTerrain.AutoLoader.RegisterObserver(this);
+            if(newTerrain.AutoLoader != null)
+            {
+                newTerrain.AutoLoader.RegisterObserver(this);
+            }
 
             newTerrain.transform.position = oldTerrain.transform.position;
             newTerrain.transform.parent = oldTerrain.transform.parent;
