@@ -45,6 +45,8 @@ public class PayoffSkin : Payoff
             m_CollectionShowcase.StopShowcase();
         }
 
+        m_ShowcaseCancelled = false;
+
         base.Reset();
     }
 
