@@ -52,13 +52,17 @@ public class PayoffToysAndTracks : Payoff
     protected override void PreloadShowcaseObject()
     {
         LoadCollectionShowcase();
+        if (m_CollectionShowcase == null)
+        {
+            return;
+        }
         m_InitialShowCasePosition = m_CollectionShowcase.transform.position;
         m_CollectionShowcase.transform.position = new Vector3(-3000.0f, m_InitialShowCasePosition.y, m_InitialShowCasePosition.z);
     }
 
     protected override void ShowcaseObject(bool isCurrentlyPreloaded = false)
     {
-        if (isCurrentlyPreloaded)
+        if (isCurrentlyPreloaded && m_CollectionShowcase != null)
         {
             m_CollectionShowcase.transform.position = m_InitialShowCasePosition;
         }
@@ -72,9 +76,11 @@ public class PayoffToysAndTracks : Payoff
         {
             Debug.LogError(string.Format("Could not find object type (Stunt, Track, Toy) for item : {0}", WinnableObjectManager.Instance.WinnableItem));
             OnShowcaseCancelled();
+            DisplayItem();
             return;
         }
 
+        m_ShowcaseCancelled = false;
         m_CollectionShowcase.m_OnShowCaseDone += OnShowcaseCancelled;
 
         PlayShowCase();
@@ -159,9 +165,12 @@ public class PayoffToysAndTracks : Payoff
     protected override void CompletePayoff()
     {
         base.CompletePayoff();
-        // This assumes a showcase was found; on the error path above, m_CollectionShowcase is null
+        // On the error path above, m_CollectionShowcase is null
         // here.
-        m_CollectionShowcase.StopShowcase();
+        if (m_CollectionShowcase != null)
+        {
+            m_CollectionShowcase.StopShowcase();
+        }
         m_OnShowcaseCompleted(WinnableObjectManager.Instance.WinnableItem);
     }
 
@@ -184,7 +193,10 @@ public class PayoffToysAndTracks : Payoff
     {
         m_ShowcaseCancelled = true;
         // On the error path m_CollectionShowcase is null at this point.
-        m_CollectionShowcase.m_OnShowCaseDone -= OnShowcaseCancelled;
+        if (m_CollectionShowcase != null)
+        {
+            m_CollectionShowcase.m_OnShowCaseDone -= OnShowcaseCancelled;
+        }
         m_Bag.HideBag();
         m_Bag.StopOverallParticles();
     }
