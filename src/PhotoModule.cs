@@ -142,15 +142,28 @@ public class PhotoModule : Observer
 			StartCoroutine( "WaitToRefreshCameraCaptureAvailability" );
 		}
 
-		// Runs on both pause and resume, so capture ends up paused either way; nothing here
-		// restarts it.
-		OnApplicationVisible();
+		// Capture is paused when the application is paused and restarted when it resumes.
+		if( pause )
+		{
+			OnApplicationVisible();
+		}
+		else
+		{
+			ResumeFromApplication();
+		}
 	}
 
 	private void OnApplicationFocus( bool focus )
 	{
-		// Focus gain pauses capture just like focus loss.
-		OnApplicationVisible();
+		// Focus loss pauses capture and focus gain restarts it.
+		if( focus )
+		{
+			ResumeFromApplication();
+		}
+		else
+		{
+			OnApplicationVisible();
+		}
 	}
 
 	public override void OnNotify (ISubject aSubject, object aArgs)
@@ -241,11 +254,11 @@ public class PhotoModule : Observer
 		{
 			if( m_CurrentCamera == CameraType.Front )
 			{
-				m_CameraTexture.StartCameraCapture( m_StartWithFrontCamera, m_CameraSettingsFront );
+				m_CameraTexture.StartCameraCapture( true, m_CameraSettingsFront );
 			}
 			else
 			{
-				m_CameraTexture.StartCameraCapture( m_StartWithFrontCamera, m_CameraSettingsBack );
+				m_CameraTexture.StartCameraCapture( false, m_CameraSettingsBack );
 			}
 		}
 	}
@@ -385,6 +398,16 @@ public class PhotoModule : Observer
 
 	// PRIVATE
 	private AndroidJavaClass m_PhotoPickerPlugin;
+	private bool m_PausedByApplication;
+
+	private void ResumeFromApplication()
+	{
+		if( m_PausedByApplication )
+		{
+			m_PausedByApplication = false;
+			StartCameraCapture();
+		}
+	}
 
 	void UpdateCameraSetings()
 	{
@@ -399,6 +422,7 @@ public class PhotoModule : Observer
 		if( m_CameraTexture != null )
 		{
 			PauseCameraCapture();
+			m_PausedByApplication = true;
 		}
 	}
 
