@@ -210,6 +210,7 @@ public class PhotoframeView : View
 
         private void ProcessPhotoSaved(bool isPhotoSaved)
         {
+            m_NeedsCleanup = false;
             // Success requires both a texture and a saved result. Anything else reports failure to
             // the callback.
             if (m_PhotoTexture != null && isPhotoSaved)
