@@ -225,7 +225,7 @@ public class PhysicsComponent: GridObjectComponent
 
         m_PhysicsLayer = Global.PhysicsData.ePhysicsLayers.WagonTrigger;
         if (this.GridObject != null)
-            this.GridObject.gameObject.layer = (int)Global.PhysicsData.ePhysicsLayers.TrainTrigger;
+            this.GridObject.gameObject.layer = (int)Global.PhysicsData.ePhysicsLayers.WagonTrigger;
 
         UpdateRigidBody();
     }
