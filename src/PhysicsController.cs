@@ -162,7 +162,7 @@ public class PhysicsController : SubjectObserver
 
                 while (counter < physicsComponentKeys.Count)
                 {
-                    if (physicsComponentKeys[counter] != null)
+                    if (physicsComponentKeys[counter] != null && m_RegisteredPhysicsComponents.ContainsKey(physicsComponentKeys[counter]))
                     {
                         if (physicsComponentKeys[counter].Rigidbody != null)
                         {
