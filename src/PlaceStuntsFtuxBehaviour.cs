@@ -35,8 +35,8 @@ public class PlaceStuntsFtuxBehaviour : BaseDragItemFtuxBehaviour
 	protected override void OnDragHintTimerDone()
 	{
 		base.OnDragHintTimerDone();
-		// Only straight pieces are hint targets. If none are snapped, list2 is empty and the
-		// Random.Range index below is out of range.
+		// Only straight pieces are hint targets. If none are snapped, list2 is empty and no
+		// drag hint is played.
 		List<GridObject> list = ToolProvider.GetCurrentBuilderMode().SnapGridObjects;
 		List<GridObject> list2 = new List<GridObject>();
 		for (int i = 0; i < list.Count; i++)
@@ -45,6 +45,10 @@ public class PlaceStuntsFtuxBehaviour : BaseDragItemFtuxBehaviour
 			{
 				list2.Add(list[i]);
 			}
+		}
+		if (list2.Count == 0)
+		{
+			return;
 		}
 		Tile associatedTile = list2[Random.Range(0, list2.Count)].AssociatedTile;
 		m_FtuxController.BulderScrollItemController.PlayDragHint(string.Empty, associatedTile.TileIndex, ActivateTouch);
