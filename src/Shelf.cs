@@ -335,7 +335,7 @@ public class Shelf : MonoBehaviour
     {
         for (int i = 0; i < m_ShelfItems.Count; i++)
         {
-            if (m_ShelfItems[i].IsItemLocked)
+            if (m_ShelfItems[i] != null && m_ShelfItems[i].IsItemLocked)
             {
                 return false;
             }
