@@ -212,7 +212,7 @@ public class ShelfItem : MonoBehaviour
     protected virtual void SetTryMeVisuals()
     {
         // Add Sparkles
-        if (IsItemLocked == false && HasBeenTried == false)
+        if (IsItemLocked == false && HasBeenTried == false && m_TryMeSparkles == null)
         {
             m_TryMeSparkles = Instantiate(m_Shelf.TryMeSparkles);
             m_TryMeSparkles.transform.position = transform.position + (Vector3.back * 0.5f);
