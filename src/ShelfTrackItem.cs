@@ -49,7 +49,10 @@ public class ShelfTrackItem : ShelfItem
     {
         // The captured material is what SetUnlockedMaterial restores, so it must be read before
         // the lock material is applied.
-        m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        if (m_IconSprite.MeshRenderer.sharedMaterial != m_SharedLockMaterial)
+        {
+            m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        }
 
         if (m_SharedLockMaterial == null)
         {
