@@ -59,7 +59,10 @@ public class ShelfTrainItem : ShelfItem
     protected void SetLockedMaterial()
     {
         // Must be read before the lock material replaces it, so unlocking can restore it.
-        m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        if (m_InitialMaterial == null)
+        {
+            m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        }
 
         if (m_SharedLockMaterial == null)
         {
