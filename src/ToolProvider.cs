@@ -76,8 +76,8 @@ public class ToolProvider
     public static void AddBuilderMode(string id, BuilderMode builderMode, bool isCurrentActive = false)
     {
         if ((m_BuilderModes.ContainsKey(id)) &&
-            (m_BuilderModes[id] != null) &&
-            (m_BuilderModes[id] != builderMode))
+            ((m_BuilderModes[id] == null) ||
+            (m_BuilderModes[id] != builderMode)))
         {
             // The removed mode is not destroyed here, and if it was current it stays current.
             RemoveBuilderMode(id);
