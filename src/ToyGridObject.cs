@@ -220,12 +220,12 @@ public class ToyGridObject : GridObject
             {
                 m_LoadedVisuals.AddIfNewAndValid((GameObject)notification.args[0]);
 
-                // Renderers and their shared materials are captured once, on the first completed
-                // load.
-                if (m_AllRenderers == null || m_AllRenderers.Length == 0)
+                // Renderers are collected on every completed load; each renderer's shared material
+                // is captured the first time it is seen.
+                m_AllRenderers = GetComponentsInChildren<Renderer>(true);
+                for (int i = 0; i < m_AllRenderers.Length; ++i)
                 {
-                    m_AllRenderers = GetComponentsInChildren<Renderer>(true);
-                    for (int i = 0; i < m_AllRenderers.Length; ++i)
+                    if (!m_BaseMaterials.ContainsKey(m_AllRenderers[i]))
                     {
                         m_BaseMaterials[m_AllRenderers[i]] = m_AllRenderers[i].sharedMaterial;
                     }
