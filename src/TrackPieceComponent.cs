@@ -218,6 +218,7 @@ public class TrackPieceComponent : GridObjectComponent {
 
         if (bestAnchor == null) {
             bestAnchor = TryFindAnchorInOppositeTrainDirection(reference, anchors);
+            trainIsPointingInForwardDirection = false;
         }
 
         if ( bestAnchor != null) {
