@@ -103,7 +103,7 @@ public class TrainAnimationController : MonoBehaviour
             foreach (GameEnums.eTrainAnimationId animationId in m_TrainAnimationDataModifiers.Keys.ToList())
             {
                 TrainAnimationData animationData = GetAnimationData(animationId);
-                if(animationData.m_AnimationSetup.m_LocalRotationAnimation.TargetValues.Count > 0)
+                if(animationData.m_AnimationSetup != null && animationData.m_AnimationSetup.m_LocalRotationAnimation.TargetValues.Count > 0)
                 {
                     // A non-zero y target is taken as a spin in place; it gets the shorter 0.5 s
                     // return, against 0.65 s for flips and rolls, and no landing sound.
