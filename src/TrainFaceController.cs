@@ -129,9 +129,9 @@ public class TrainFaceController : MonoBehaviour
 
     	for (int i = 0; i < keys.Count; i++)
         {
-            // Inactive faces are included, because GetComponentsInChildren is called on the face
-            // root itself, so hidden expressions are returned as well.
-            renderers.AddRange(Faces[keys[i]].GetComponentsInChildren<Renderer>());
+            // Inactive faces are included, because GetComponentsInChildren is asked to include
+            // inactive objects, so hidden expressions are returned as well.
+            renderers.AddRange(Faces[keys[i]].GetComponentsInChildren<Renderer>(true));
         }
 
         // Eyes are placed after the faces load; this step depends only on the archetype table, not
