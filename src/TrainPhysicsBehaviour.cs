@@ -641,8 +641,7 @@ public class TrainPhysicsBehaviour : PhysicsBehaviour
 		BasicTrain trainA = null;
 		BasicTrain trainB = null;
 
-        // Keeps the nearest train as trainA and the previous nearest as trainB; a later entry that
-        // is not nearer never becomes trainB.
+        // Keeps the nearest train as trainA and the second nearest as trainB.
         for (int i = 0; i < m_DraggedPhysicsInfo.CollidedTrains.Count; i++)
         {
             if (trainA == null)
@@ -654,6 +653,11 @@ public class TrainPhysicsBehaviour : PhysicsBehaviour
             {
                 trainB = trainA;
                 trainA = m_DraggedPhysicsInfo.CollidedTrains[i];
+            }
+            else if (trainB == null || Vector3.Distance(m_DraggedPhysicsInfo.CollidedTrains[i].transform.position, m_Train.transform.position) <
+                     Vector3.Distance(trainB.transform.position, m_Train.transform.position))
+            {
+                trainB = m_DraggedPhysicsInfo.CollidedTrains[i];
             }
         }
 
