@@ -65,6 +65,7 @@ public class TrainProjectionSetup : MonoBehaviour {
 
 		//Initialize train
 		m_TrainId = newTrainId;
+		LoadTrainObject();
 
 		//Change the icon
 		m_TrainIconSprite.SwitchSprite(newTrainId.ToString().EnumToAssetName());
