@@ -169,9 +169,8 @@ public class UnlockAllBuyButton : CustomStoreBuyButton
         m_BackgroundMateriel.gameObject.SetActive(true);
         UpdateBackgroundClipping();
 
-        // The initial offset is one step ahead of m_CurrentOffset, while UpdateBackground tweens
-        // from m_CurrentOffset itself.
-        m_BackgroundMateriel.material.mainTextureOffset = new Vector2(m_CurrentOffset + OFFSET_BASE, 0);
+        // The initial offset matches m_CurrentOffset, the value UpdateBackground tweens from.
+        m_BackgroundMateriel.material.mainTextureOffset = new Vector2(m_CurrentOffset, 0);
         UpdateDots();
     }
 
