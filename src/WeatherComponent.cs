@@ -14,8 +14,8 @@ public class WeatherComponent : GridObjectComponent {
     public override void OnGridObjectPlaced(GridHandler gridHandler) {
         base.OnGridObjectPlaced(gridHandler);
 
-        // Unlike removal, this assumes a builder mode exists and would throw without one.
-        if (ToolProvider.GetCurrentBuilderMode().WeatherController != null) {
+        // Like removal, this does nothing when no builder mode exists.
+        if (ToolProvider.GetCurrentBuilderMode() != null && ToolProvider.GetCurrentBuilderMode().WeatherController != null) {
             ToolProvider.GetCurrentBuilderMode().WeatherController.AddToWeather(this);
         }
     }
