@@ -162,6 +162,42 @@ public class FtuxJobTests
     }
 
     [Fact]
+    public void ASecondFingerLiftedAndPutDownAgainDuringAPinchLeavesTheMapScaleWhereItWas()
+    {
+        // J33
+        ARController ar = LockMapInAR();
+        ARCameraWorldScale worldScale = ar.ARToolsController.ARCameraWorldScale;
+        float before = worldScale.WorldScale;
+        Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+        Input.QueueTouch(0, centre - new Vector2(150f, 0f), TouchPhase.Began);
+        Input.QueueTouch(1, centre + new Vector2(150f, 0f), TouchPhase.Began);
+        EngineLoop.Step();
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.QueueTouch(0, centre - new Vector2(150f, 0f), TouchPhase.Stationary);
+            Input.QueueTouch(1, centre + new Vector2(150f + 40f * i, 0f), TouchPhase.Moved);
+            EngineLoop.Step();
+        }
+        // The first finger stays down; the second is lifted and put down again near it.
+        Input.QueueTouch(0, centre - new Vector2(150f, 0f), TouchPhase.Stationary);
+        Input.QueueTouch(1, centre + new Vector2(550f, 0f), TouchPhase.Ended);
+        EngineLoop.Step();
+        float scale = worldScale.WorldScale;
+        Assert.True(scale > before);
+        Input.QueueTouch(0, centre - new Vector2(150f, 0f), TouchPhase.Stationary);
+        Input.QueueTouch(1, centre + new Vector2(150f, 0f), TouchPhase.Began);
+        EngineLoop.Step();
+        for (int i = 0; i < 5; i++)
+        {
+            Input.QueueTouch(0, centre - new Vector2(150f, 0f), TouchPhase.Stationary);
+            Input.QueueTouch(1, centre + new Vector2(150f, 0f), TouchPhase.Stationary);
+            EngineLoop.Step();
+        }
+
+        Assert.Equal(scale, worldScale.WorldScale, 3);
+    }
+
+    [Fact]
     public void TreasureFoundAtTheScreenCentreInARFillsTheGaugeAndPaysAGear()
     {
         // J34
