@@ -208,8 +208,17 @@ public class FtuxJobTests
         TreasureHuntController hunt = ar.ARToolsController.TreasureHuntController;
         DragTo(InTray("StraightHorizontal").Value, OnBoard(TileOf(16).transform.position));
 
-        // The gear timer offers a hunt instead of a gear.
-        StepUntil(() => ar.IsTreasurePanelShown, 90f);
+        // The gear timer offers a hunt instead of a gear, while the player keeps the builder awake
+        // (a tray tab every 10 s: left idle, it goes to its showcase).
+        for (int frame = 0; !ar.IsTreasurePanelShown; frame++)
+        {
+            Assert.True(frame < 90 * 30, "still waiting after 90 s");
+            if (frame % 300 == 0)
+            {
+                Tap(OnScreen(Tab(frame % 600 == 0 ? GameEnums.eGridObjectType.TRAIN : GameEnums.eGridObjectType.TRACK)));
+            }
+            EngineLoop.Step();
+        }
         Assert.Empty(map.GearSpawner.GearsOnGrid);
         Tap(OnScreen(FieldOf<UIButton>(ar.ARUIController, "m_ARActivationButton")));
         Assert.True(hunt.IsTreasureActive);
