@@ -304,6 +304,30 @@ public class BuildingJobTests
     }
 
     [Fact]
+    public void ABuilderLeftIdleGoesToItsShowcaseAndATapBringsItBack()
+    {
+        // J18
+        StartOnSavedMap("MyGrid", 9, 6, (14, "StraightHorizontal"));
+        GameUIController ui = ToolProvider.GetGameUIController();
+        BuilderMode builderMode = ToolProvider.GetCurrentBuilderMode();
+        DragTo(TestScene.InTray("StraightHorizontal").Value, OnBoard(TileOf(15).transform.position));
+
+        // Some 22 s after the last piece, untouched, the builder shows itself off.
+        EngineLoop.Step(20 * 30);
+        Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ui.GameMode);
+        EngineLoop.Step(5 * 30);
+        Assert.Equal(GameEnums.eGameMode.SHOW_CASE_MODE, ui.GameMode);
+        Assert.True(builderMode.BuilderCamera.IsInShowCase);
+        Assert.True(ui.TrayController.IsHidden);
+
+        Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        EngineLoop.Step(60);
+        Assert.Equal(GameEnums.eGameMode.BUILD_MODE, ui.GameMode);
+        Assert.False(builderMode.BuilderCamera.IsInShowCase);
+        Assert.False(ui.TrayController.IsHidden);
+    }
+
+    [Fact]
     public void PausingSavesTheChangedGridOnlyOutsideArAndAfterTheTutorial()
     {
         // J19
