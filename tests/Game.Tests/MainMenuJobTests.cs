@@ -284,4 +284,20 @@ public class MainMenuJobTests
         Assert.Equal("4242", view.BuilderModeTrayController.SelectedItemId);
         Assert.Single(view.BuilderModeTrayController.SelectedBuilderMode.SnapGridObjects);
     }
+
+    [Fact]
+    public void BombHeldNearlyToTheEndFlattensTheMapWithoutTurningItUpsideDown()
+    {
+        // J09
+        FlowManager flow = NewMainMenuScene();
+        MainMenuView view = OpenOnSavedMap(flow);
+        UIButton bomb = FieldOf<UIButton>(UI(view).BombDeletionBehaviour, "m_BombButton");
+        GridObject track = Assert.Single(view.BuilderModeTrayController.SelectedBuilderMode.SnapGridObjects);
+
+        bomb.OnButtonDown();
+        EngineLoop.Step(80);
+
+        Assert.Equal(0f, track.transform.localScale.y);
+        bomb.OnButtonUp();
+    }
 }
