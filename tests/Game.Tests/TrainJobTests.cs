@@ -142,6 +142,31 @@ public class TrainJobTests
         Assert.Equal(0f, train.transform.position.y, 3);
     }
 
+    // J22
+    [Fact]
+    public void
+    DinoSpinesReopenedByTheTrainAsTheyCloseStopWhereTheyFirstOpened()
+    {
+        BuilderMode builderMode = OpenMap(LoopMap("DinoSpineRail", true));
+        PlaceEngine(11);
+        DinoSpineRailAnimator animator = PartOf<DinoSpineRailAnimator>(builderMode, 10);
+        List<Transform> spines = FieldOf<List<Transform>>(animator, "m_Spines");
+        StepUntil(() => FieldOf<DinoSpineRailAnimator.eDinoSpineAnimStates>(animator, "m_CurrentAnimState") == DinoSpineRailAnimator.eDinoSpineAnimStates.OPENED, 10f);
+        Vector3[] open = spines.ConvertAll(spine => spine.forward).ToArray();
+
+        // Each lap the train is back as the spines have begun to close: they open again, to the
+        // same pose.
+        for (int lap = 0; lap < 3; lap++)
+        {
+            StepUntil(() => FieldOf<DinoSpineRailAnimator.eDinoSpineAnimStates>(animator, "m_CurrentAnimState") == DinoSpineRailAnimator.eDinoSpineAnimStates.CLOSING, 10f);
+            StepUntil(() => FieldOf<DinoSpineRailAnimator.eDinoSpineAnimStates>(animator, "m_CurrentAnimState") == DinoSpineRailAnimator.eDinoSpineAnimStates.OPENED, 10f);
+            for (int i = 0; i < spines.Count; i++)
+            {
+                Assert.Equal(0f, Vector3.Distance(open[i], spines[i].forward), 2);
+            }
+        }
+    }
+
     // J23
     [Fact]
     public void
