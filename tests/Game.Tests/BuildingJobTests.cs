@@ -448,7 +448,8 @@ public class BuildingJobTests
         EngineLoop.Step(30);
 
         Assert.Empty(builderMode.TrainController.TrainsOnGrid);
-        Assert.Empty(UnityEngine.Object.FindObjectsOfType<GridObjectVehicle>());
+        // The train buttons' projection rig keeps its own model of the engine for their picture.
+        Assert.Empty(Array.FindAll(UnityEngine.Object.FindObjectsOfType<GridObjectVehicle>(), v => v.GetComponentInParent<TrainProjectionSetup>() == null));
     }
 
     [Fact]
