@@ -92,6 +92,25 @@ public class TrainJobTests
         Assert.True(notes.isPlaying);
     }
 
+    // J21
+    [Fact]
+    public void
+    TrainButtonShowsThePictureOfItsEngine()
+    {
+        OpenMap(LoopMap("StraightHorizontal"));
+        BasicTrain train = PlaceEngine(11);
+        EngineLoop.Step(30);
+
+        // The button's picture is the render of a projection rig, which holds a model of the engine.
+        TrainButtonsPanel button = FieldOf<List<TrainButtonsPanel>>(ToolProvider.GetGameUIController().TrainButtonsPanelController, "m_TrainButtonPanels")[0];
+        Texture picture = FieldOf<Renderer>(button, "m_TrainIconRenderer").material.mainTexture;
+        TrainProjectionSetup rig = System.Array.Find(Object.FindObjectsOfType<TrainProjectionSetup>(), r => r.RenderTexture == picture);
+        Assert.NotNull(rig);
+        BasicTrain model = rig.GetComponentInChildren<BasicTrain>();
+        Assert.NotNull(model);
+        Assert.Equal(train.TrainId, model.TrainId);
+    }
+
     // J22
     [Fact]
     public void
