@@ -49,7 +49,10 @@ public class ShelfToyItem : ShelfItem
     protected void SetLockedMaterial()
     {
         // Must be captured before the swap below so unlocking can restore the icon's own material.
-        m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        if (m_InitialMaterial == null)
+        {
+            m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        }
 
         if (m_SharedLockMaterial == null)
         {
