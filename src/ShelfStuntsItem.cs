@@ -50,7 +50,10 @@ public class ShelfStuntsItem : ShelfItem
     {
         // Remembers the current material so it can be restored on unlock. This must run before the
         // swap, or the lock material would be stored.
-        m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        if (m_InitialMaterial == null)
+        {
+            m_InitialMaterial = m_IconSprite.MeshRenderer.material;
+        }
 
         if (m_SharedLockMaterial == null)
         {
