@@ -215,6 +215,36 @@ public class ProgressJobTests
     }
 
     [Fact]
+    public void PacksRestoredFromTheCollectionsStoreShowTheirItemsUnlockedAndEachNewItemSparklesOnce()
+    {
+        // J28: each restore sets the shelves again; the winter shelf's items stay locked through the
+        // first and are unlocked by the second.
+        FlowManager flow = NewGame(LOOP_MAP);
+        Tap(FieldOf<UIButton>(FieldOf<MainMenuUIController>(OpenMainMenu(flow), "m_MainMenuUIController"), "m_CollectionButton"), 120);
+        Collection collection = Assert.IsType<Collection>(flow.CurrentView);
+        Bounds area = collection.ShelfTrayController.GetComponentInChildren<ScrollTouchController>().GetComponent<Collider>().bounds;
+        float bottom = CameraManager.Instance.GUICamera.WorldToScreenPoint(area.min).y + 50f;
+        Swipe(new Vector2(Screen.width - 100f, bottom), new Vector2(100f, bottom));
+        EngineLoop.Step(60);
+        Tap(FieldOf<UIButton>(collection.GetComponentsInChildren<Shelf>().Single(shelf => shelf.PackName == "WINTER_WONDERLAND"), "m_UIButton"), 120);
+        StoreLorvoliaView store = Assert.IsType<StoreLorvoliaView>(flow.CurrentView);
+
+        foreach (string pack in new[] { "SPOOKY_FOREST", "WINTER_WONDERLAND" })
+        {
+            AppStoreStandIn.SetOwned(pack);
+            TapAt(FieldOf<UIButton>(store, "m_RestoreButton"));
+            EngineLoop.Step(30);
+        }
+
+        ShelfItem[] items = collection.GetComponentsInChildren<ShelfItem>(true);
+        ShelfItem cottage = items.Single(item => item.ItemName == "Cottage3");
+        Assert.False(cottage.IsItemLocked);
+        Assert.Equal(items.Single(item => item.ItemName == "Cottage1").IconSprite.MeshRenderer.sharedMaterial.color, cottage.IconSprite.MeshRenderer.sharedMaterial.color);
+        Assert.All(new[] { cottage, items.Single(item => item.ItemName == "LorvoliaClassic") },
+            item => Assert.Single(item.GetComponentsInChildren<ParticleSystem>(true), sparkles => sparkles.name.StartsWith("m_TryMeSparkles")));
+    }
+
+    [Fact]
     public void AnItemCompletingABlueprintOpensItsBookletPayoffAndTheGameGetsGearsAgainAfter()
     {
         // J29
