@@ -220,6 +220,10 @@ public class HostDevice
         }
         foreach (BasicTrain train in UnityEngine.Object.FindObjectsOfType<BasicTrain>())
         {
+            if (train.GetComponentInParent<TrainProjectionSetup>() != null)
+            {
+                continue; // the train button's picture is rendered from this one, off the board
+            }
             Tile nearest = grids.SelectMany(g => g.TileList).Where(t => t != null)
                 .OrderBy(t => Vector3.Distance(t.transform.position, train.transform.position)).FirstOrDefault();
             m_Out.WriteLine("train " + train.TrainId + " tile " + (nearest != null ? nearest.TileIndex.ToString() : "none")
