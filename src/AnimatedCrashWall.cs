@@ -3,7 +3,7 @@ using UnityEngine;
 public class AnimatedCrashWall : CrashWall
 {
 
-    protected BudgeAnimator m_PelviMex;
+    protected BudgeAnimator m_BudgeAnimator;
 
     /// <summary>
     /// The animator is looked up once the auto loader finishes, because it lives under the loaded
@@ -11,15 +11,15 @@ public class AnimatedCrashWall : CrashWall
     /// </summary>
     protected override void OnAutoLoaderCompletion() {
         base.OnAutoLoaderCompletion();
-        m_PelviMex = m_AutoLoader.GetComponentInChildren<BudgeAnimator>();
+        m_BudgeAnimator = m_AutoLoader.GetComponentInChildren<BudgeAnimator>();
     }
 
     protected override void PlayCollisionFX(bool onCrash = true) {
         base.PlayCollisionFX(onCrash);
         // The animation is not restarted while it is still playing, so repeated collisions do not
         // cut it off.
-        if (m_PelviMex != null && !m_PelviMex.IsPlaying()) {
-            m_PelviMex.PlayDefaultAnimation();
+        if (m_BudgeAnimator != null && !m_BudgeAnimator.IsPlaying()) {
+            m_BudgeAnimator.PlayDefaultAnimation();
         }
     }
 }
