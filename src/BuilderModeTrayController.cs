@@ -512,13 +512,13 @@ public class BuilderModeTrayController : ScrollItemController
                     else
                     {
                         //just open the booklet
-                        BuilderMode bldmdoe = ToolProvider.GetBuilderMode(lastSavedTerrain);
+                        BuilderMode builderMode = ToolProvider.GetBuilderMode(lastSavedTerrain);
 
-                        if (bldmdoe != null && bldmdoe.TableTransform != null)
+                        if (builderMode != null && builderMode.TableTransform != null)
                         {
                             // The booklet rebuilds its own table on Open, so the stale table from
                             // the edit session is destroyed first.
-                            GameObject.Destroy(bldmdoe.TableTransform.gameObject);
+                            GameObject.Destroy(builderMode.TableTransform.gameObject);
                         }
 
                         SnapToItem(lastSavedTerrain);
