@@ -289,11 +289,11 @@ public class BuilderMode : SubjectObserver
 			// dragged objects.
 			if (m_DraggedGridObject.Count > 0)
 			{
-				for (int num = m_DraggedGridObject.Count - 1; num >= 0; num--)
+				for (int i = m_DraggedGridObject.Count - 1; i >= 0; i--)
 				{
-					if (m_DraggedGridObject[num] == null)
+					if (m_DraggedGridObject[i] == null)
 					{
-						m_DraggedGridObject.RemoveAt(num);
+						m_DraggedGridObject.RemoveAt(i);
 					}
 				}
 			}
@@ -306,11 +306,11 @@ public class BuilderMode : SubjectObserver
 		get
 		{
 			// Destroyed entries are removed from the stored list itself, not from a copy.
-			for (int num = m_TouchedGridObject.Count - 1; num >= 0; num--)
+			for (int i = m_TouchedGridObject.Count - 1; i >= 0; i--)
 			{
-				if (m_TouchedGridObject[num] == null)
+				if (m_TouchedGridObject[i] == null)
 				{
-					m_TouchedGridObject.RemoveAt(num);
+					m_TouchedGridObject.RemoveAt(i);
 				}
 			}
 			return m_TouchedGridObject;
@@ -516,8 +516,8 @@ public class BuilderMode : SubjectObserver
 			{
 				continue;
 			}
-			Engine component = m_DraggedGridObject[i].GetComponent<Engine>();
-			if (component != null && component.EngineId == engineID)
+			Engine engine = m_DraggedGridObject[i].GetComponent<Engine>();
+			if (engine != null && engine.EngineId == engineID)
 			{
 				return true;
 			}
@@ -691,26 +691,26 @@ public class BuilderMode : SubjectObserver
 		if (IsBlueprint)
 		{
 			Tile tileFromWorldPosition = m_GridHandler.GetTileFromWorldPosition(gridObject.transform.position);
-			bool flag = tileFromWorldPosition != null;
+			bool isValidSpot = tileFromWorldPosition != null;
 			// In blueprint mode a toy is kept only when it lands on an active terrain; on a
 			// multi-terrain piece, the terrain under the tile's position must also be active. Any
 			// other object counts as valid on any tile.
 			if (tileFromWorldPosition != null && gridObject.GridObjectType == GameEnums.eGridObjectType.TOY)
 			{
-				flag = false;
+				isValidSpot = false;
 				if (tileFromWorldPosition.SnappedObject != null && tileFromWorldPosition.SnappedObject.TerrainComponent != null && tileFromWorldPosition.SnappedObject.TerrainComponent.gameObject.activeSelf)
 				{
-					flag = true;
+					isValidSpot = true;
 					if (tileFromWorldPosition.SnappedObject.TerrainComponent is MultiTerrainComponent multiTerrainComponent)
 					{
 						TerrainComponent terrainFromWorldPosition = multiTerrainComponent.GetTerrainFromWorldPosition(tileFromWorldPosition.transform.position);
-						flag = (terrainFromWorldPosition != null && terrainFromWorldPosition.gameObject.activeSelf);
+						isValidSpot = (terrainFromWorldPosition != null && terrainFromWorldPosition.gameObject.activeSelf);
 					}
 				}
 			}
 			// A valid spot gives a short wobble and shrink before destruction; anything else falls
 			// off the grid.
-			if (flag)
+			if (isValidSpot)
 			{
 				GridObjectJiggle(gridObject);
 			}
@@ -729,9 +729,9 @@ public class BuilderMode : SubjectObserver
 	{
 		// Pieces in ghost state fall in 0.6 s instead of 1 s, dropping 10 units before being
 		// destroyed.
-		bool num = gridObject.AssociatedTile != null && gridObject.AssociatedTile.IsInGhostState;
+		bool isGhostTile = gridObject.AssociatedTile != null && gridObject.AssociatedTile.IsInGhostState;
 		Vector3 endValue = gridObject.transform.position + new Vector3(0f, -10f, 0f);
-		gridObject.transform.DOMove(endValue, num ? 0.6f : 1f).SetEase(Ease.InQuad).OnComplete(gridObject.DestroyGridObject);
+		gridObject.transform.DOMove(endValue, isGhostTile ? 0.6f : 1f).SetEase(Ease.InQuad).OnComplete(gridObject.DestroyGridObject);
 	}
 
 	protected void GridObjectJiggle(GridObject gridObject)
@@ -751,10 +751,10 @@ public class BuilderMode : SubjectObserver
 		if (gridObject.IsSnappingToGrid)
 		{
 			m_SnapGridObjects.Add(gridObject);
-			int num = (Global.Device.BuilderTrayLayoutMode == 0) ? IPAD_MAX_SNAPPED_GRID_OBJECT : IPHONE_MAX_SNAPPED_GRID_OBJECT;
+			int maxSnappedGridObjects = (Global.Device.BuilderTrayLayoutMode == 0) ? IPAD_MAX_SNAPPED_GRID_OBJECT : IPHONE_MAX_SNAPPED_GRID_OBJECT;
 			// The cheer plays each time a snapped piece is attached once the count is at or above
 			// the device cap, not only when the cap is first reached.
-			if (m_SnapGridObjects.Count >= num && !FlowManager.IsInstanceNull && FlowManager.Instance.CurrentView != null && FlowManager.Instance.CurrentView is BuilderView)
+			if (m_SnapGridObjects.Count >= maxSnappedGridObjects && !FlowManager.IsInstanceNull && FlowManager.Instance.CurrentView != null && FlowManager.Instance.CurrentView is BuilderView)
 			{
 				VOController.PlayCheerVo();
 			}
@@ -1041,10 +1041,10 @@ public class BuilderMode : SubjectObserver
 	{
 		// The index is 1-based. The bounds test compares the raw index with Count, so the last
 		// tile can never be returned; an index of 0 or less returns null.
-		int num = index - 1;
-		if (num >= 0 && m_GridHandler.GridTiles.Count > index)
+		int zeroBasedIndex = index - 1;
+		if (zeroBasedIndex >= 0 && m_GridHandler.GridTiles.Count > index)
 		{
-			return m_GridHandler.GridTiles[num];
+			return m_GridHandler.GridTiles[zeroBasedIndex];
 		}
 		return null;
 	}
@@ -1058,18 +1058,18 @@ public class BuilderMode : SubjectObserver
 		}
 		// The loop runs backwards so destroyed entries can be removed from the caller's list
 		// during the scan; the result therefore comes out in reverse order.
-		for (int num = gridObjects.Count - 1; num >= 0; num--)
+		for (int i = gridObjects.Count - 1; i >= 0; i--)
 		{
-			if (gridObjects[num] != null)
+			if (gridObjects[i] != null)
 			{
-				if (isInScreenRation(gridObjects[num].transform.position, 0.15f, 0.85f))
+				if (isInScreenRation(gridObjects[i].transform.position, 0.15f, 0.85f))
 				{
-					list.Add(gridObjects[num]);
+					list.Add(gridObjects[i]);
 				}
 			}
 			else
 			{
-				gridObjects.RemoveAt(num);
+				gridObjects.RemoveAt(i);
 			}
 		}
 		return list;
@@ -1077,12 +1077,12 @@ public class BuilderMode : SubjectObserver
 
 	public bool isInScreenRation(Vector3 pos, float minRangeRatio = 0f, float MaxRangeRatio = 1f)
 	{
-		Vector3 vector = BuilderCamera.Camera.WorldToViewportPoint(pos);
+		Vector3 viewportPoint = BuilderCamera.Camera.WorldToViewportPoint(pos);
 		// The test is inclusive on both ends in viewport space. With 0.15 and 0.85, only points in
 		// the central 70% of the screen on each axis count.
-		if (vector.x <= MaxRangeRatio && vector.x >= minRangeRatio && vector.y <= MaxRangeRatio)
+		if (viewportPoint.x <= MaxRangeRatio && viewportPoint.x >= minRangeRatio && viewportPoint.y <= MaxRangeRatio)
 		{
-			return vector.y >= minRangeRatio;
+			return viewportPoint.y >= minRangeRatio;
 		}
 		return false;
 	}
@@ -1133,10 +1133,10 @@ public class BuilderMode : SubjectObserver
 	public List<T> GetAllGridObjectComponentsOfType<T>(bool isSnapped) where T : GridObjectComponent
 	{
 		List<T> list = new List<T>();
-		List<GridObject> list2 = isSnapped ? m_SnapGridObjects : m_FreeGridObjects;
-		for (int i = 0; i < list2.Count; i++)
+		List<GridObject> gridObjects = isSnapped ? m_SnapGridObjects : m_FreeGridObjects;
+		for (int i = 0; i < gridObjects.Count; i++)
 		{
-			T gridComponent = list2[i].GetGridComponent<T>();
+			T gridComponent = gridObjects[i].GetGridComponent<T>();
 			if (gridComponent != null)
 			{
 				list.Add(gridComponent);
@@ -1379,22 +1379,22 @@ public class BuilderMode : SubjectObserver
 
 	public bool CheckGridObjectCount(GameEnums.eGridObjectType gridObjectType, int objectNumber = 1)
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < m_SnapGridObjects.Count; i++)
 		{
 			if (m_SnapGridObjects[i].GridObjectType == gridObjectType)
 			{
-				num++;
+				count++;
 			}
 		}
 		for (int j = 0; j < m_FreeGridObjects.Count; j++)
 		{
 			if (m_FreeGridObjects[j].GridObjectType == gridObjectType)
 			{
-				num++;
+				count++;
 			}
 		}
-		if (num >= objectNumber)
+		if (count >= objectNumber)
 		{
 			return true;
 		}
@@ -1614,32 +1614,32 @@ public class BuilderMode : SubjectObserver
 	{
 		if (!FlowManager.IsInstanceNull && FlowManager.Instance.CurrentView is BuilderView && ToolProvider.GetCurrentBuilderMode() != null && ToolProvider.GetCurrentBuilderMode() == this)
 		{
-			string text = string.Empty;
+			string majorityPack = string.Empty;
 			List<string> list = m_StorePackDatas.Keys.ToList();
 			for (int i = 0; i < list.Count; i++)
 			{
 				// Same majority rule as MajorityItemPack: the first pack with a positive count is
 				// taken, and later packs replace it only with a strictly larger count. For
 				// example, counts of 3, 5 and 5 select the second pack.
-				if (string.IsNullOrEmpty(text) || !m_StorePackDatas.ContainsKey(text))
+				if (string.IsNullOrEmpty(majorityPack) || !m_StorePackDatas.ContainsKey(majorityPack))
 				{
 					if (m_StorePackDatas[list[i]].m_ItemsOnGrid > 0)
 					{
-						text = list[i];
+						majorityPack = list[i];
 					}
 				}
-				else if (m_StorePackDatas[list[i]].m_ItemsOnGrid > m_StorePackDatas[text].m_ItemsOnGrid)
+				else if (m_StorePackDatas[list[i]].m_ItemsOnGrid > m_StorePackDatas[majorityPack].m_ItemsOnGrid)
 				{
-					text = list[i];
+					majorityPack = list[i];
 				}
 			}
 			// A majority pack with no entry in the ambience table falls through both branches and
 			// leaves the current loop unchanged.
-			if (!string.IsNullOrEmpty(text) && STORE_PACK_NAME_TO_SFX.ContainsKey(text))
+			if (!string.IsNullOrEmpty(majorityPack) && STORE_PACK_NAME_TO_SFX.ContainsKey(majorityPack))
 			{
 				// When the same pack is still the majority, the loop restarts only if it has
 				// stopped, so repeated grid edits do not restart the sound.
-				if (m_CurrentAmbiencePack == text)
+				if (m_CurrentAmbiencePack == majorityPack)
 				{
 					if (!AudioManager.Instance.IsLoopingSFXPlaying("AmbienceSFX"))
 					{
@@ -1648,11 +1648,11 @@ public class BuilderMode : SubjectObserver
 				}
 				else
 				{
-					m_CurrentAmbiencePack = text;
+					m_CurrentAmbiencePack = majorityPack;
 					STORE_PACK_NAME_TO_SFX[m_CurrentAmbiencePack].PlayLoopingSFX(true);
 				}
 			}
-			else if (string.IsNullOrEmpty(text))
+			else if (string.IsNullOrEmpty(majorityPack))
 			{
 				if (!string.IsNullOrEmpty(m_CurrentAmbiencePack) && STORE_PACK_NAME_TO_SFX.ContainsKey(m_CurrentAmbiencePack))
 				{
