@@ -453,8 +453,8 @@ public class GridLoader : SubjectObserver
             // so the moved component survives.
             if (gridObject is MultiGridObject)
             {
-                MultiTerrainComponent obj = (MultiTerrainComponent)((MultiGridObject)gridObject).TerrainComponent;
-                int terrainCount = obj.Terrains.Count;
+                MultiTerrainComponent multiTerrainComponent = (MultiTerrainComponent)((MultiGridObject)gridObject).TerrainComponent;
+                int terrainCount = multiTerrainComponent.Terrains.Count;
                 for (int i = 0; i < terrainCount; i++)
                 {
                     string key = TERRAIN_TYPE + "_" + i;
@@ -471,8 +471,8 @@ public class GridLoader : SubjectObserver
                         }
 
                         GridObject temp = TerrainHelper.GetTerrainGridObjectClone(terrainType);
-                        obj.UpdateTerrain(temp.TerrainComponent, i);
-                        obj.Terrains[i].gameObject.SetActive(mTerrainIsActive);
+                        multiTerrainComponent.UpdateTerrain(temp.TerrainComponent, i);
+                        multiTerrainComponent.Terrains[i].gameObject.SetActive(mTerrainIsActive);
                         temp.TerrainComponent = null;
                         GameObject.DestroyImmediate(temp.gameObject);
 
