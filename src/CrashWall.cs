@@ -99,9 +99,9 @@ public class CrashWall : GridObjectComponent
    public override void ScalePunchGhostVisuals()
    {
       // Keep the authored scale so the pop-in ends at the original size, not at one.
-      Vector3 vector3 = m_AutoLoadedVisuals.transform.localScale;
+      Vector3 authoredScale = m_AutoLoadedVisuals.transform.localScale;
       m_AutoLoadedVisuals.transform.localScale = Vector3.zero;
-      m_AutoLoadedVisuals.transform.DOScale(vector3, 0.3f).SetEase(Ease.OutBack);
+      m_AutoLoadedVisuals.transform.DOScale(authoredScale, 0.3f).SetEase(Ease.OutBack);
    }
 
    public override void SetGhostMode(bool ghostMode = true)
