@@ -719,7 +719,7 @@ public class ARController : MonoBehaviour
     {
         VOController.PlayVoiceOver("AR_FIND_SURFACE", null);
 		// The hint repeats every 25 seconds until it is stopped by locking or deactivating.
-		m_HintTimer.Start(25);
+		m_HintTimer.Start(HINT_TIMER_DURATION);
 	}
 
 	/// <summary>
@@ -738,7 +738,7 @@ public class ARController : MonoBehaviour
 		m_TreasureHuntHintTimer.Stop();
 		m_TreasureHuntHintTimer.IsHandlingPauseManager = true;
 		m_TreasureHuntHintTimer.m_OnDone = OnTreasureHuntHintTimerDone;
-		m_TreasureHuntHintTimer.Start(25);
+		m_TreasureHuntHintTimer.Start(TREASURE_HUNT_HINT_WAIT_TIME);
 	}
 
 	/// <summary>
