@@ -257,7 +257,7 @@ public class GearSpawner : MonoBehaviour
 			{
 				// When spawning is not possible yet, retry after a short 10 second wait instead of
 				// the full duration.
-				m_SpawnTimer.Start(10f);
+				m_SpawnTimer.Start(SHORTENED_GEAR_SPAWN_DURATION);
 			}
 		}
 	}
@@ -514,7 +514,7 @@ public class GearSpawner : MonoBehaviour
 		}
 		else if (Singleton<WinnableObjectManager>.Instance.FindNextWinnableObject(false))
 		{
-			m_SpawnTimer.Start(10f);
+			m_SpawnTimer.Start(SHORTENED_GEAR_SPAWN_DURATION);
 		}
 		else
 		{
