@@ -364,8 +364,8 @@ public class BombDeletionBehaviour : MonoBehaviour {
 	private void MoveBombWick()
 	{
 		// Path parameter runs from 1 at zero time to 0 at 3 s; e.g. 1.5 s gives 0.5.
-		m_PathObject.position = m_BezierPath.GetPointOnPath(1 - (m_ButtonDownTime/3.0f), Space.World);
-		m_VisualRenderer.sharedMaterial.SetFloat(SHADER_POSITION_RIGHT_VARIABLE_NAME, 1 - (m_ButtonDownTime / 3.0f));
+		m_PathObject.position = m_BezierPath.GetPointOnPath(1 - (m_ButtonDownTime/DESTRUCTION_DURATION), Space.World);
+		m_VisualRenderer.sharedMaterial.SetFloat(SHADER_POSITION_RIGHT_VARIABLE_NAME, 1 - (m_ButtonDownTime / DESTRUCTION_DURATION));
 	}
 
 	private void CoilBackWick()
