@@ -307,15 +307,15 @@ public class TreasurePayoff : MonoBehaviour
 	protected void MoveTreasureToCenter()
 	{
 		m_Treasure.transform.parent = m_TreasureInScreenCenterAnchor;
-		m_Treasure.transform.DOLocalMove(Vector3.zero, 0.75f).SetEase(Ease.InOutQuad);
-		m_Treasure.transform.DOLocalRotate(Vector3.zero, 0.75f).SetEase(Ease.InOutQuad);
-		m_Treasure.transform.DOScale(Vector3.one, 0.75f).SetEase(Ease.InOutQuad);
+		m_Treasure.transform.DOLocalMove(Vector3.zero, MOVE_TO_CENTER_DURATION).SetEase(Ease.InOutQuad);
+		m_Treasure.transform.DOLocalRotate(Vector3.zero, MOVE_TO_CENTER_DURATION).SetEase(Ease.InOutQuad);
+		m_Treasure.transform.DOScale(Vector3.one, MOVE_TO_CENTER_DURATION).SetEase(Ease.InOutQuad);
 		// The 1.5 s world-scale tween outlasts the 0.75 s moves, and its completion starts the
 		// squash.
 		DOTween.To(() => m_PayoffCameraWorldScale.WorldScale, delegate(float x)
 		{
 			m_PayoffCameraWorldScale.WorldScale = x;
-		}, 1f, 1.5f).SetEase(Ease.InOutQuad).OnComplete(DoTreasureSquashAndStretch);
+		}, 1f, CAMERA_ZOOM_DURATION).SetEase(Ease.InOutQuad).OnComplete(DoTreasureSquashAndStretch);
 	}
 
 	protected void DoTreasureSquashAndStretch()
