@@ -247,7 +247,7 @@ public class BaseStation : GridObjectComponent
             }
 
             // The delayed spawn sound plays only when the entering object is not itself a Wagon.
-            if (((object)train as Wagon) == null)
+            if ((train as Wagon) == null)
             {
                 StartCoroutine(PlayWagonSpawnnigSFXWithDelay());
             }

@@ -86,7 +86,7 @@ public class BuilderDraggableItemContainer : DraggableItemContainer
         switch (ToolProvider.GetGameUIController().CurrentTrayID)
         {
             case (GameEnums.eGridObjectType.TRAIN):
-                if ((UnityEngine.Object)m_GridObject as GridObjectVehicle != null)
+                if (m_GridObject as GridObjectVehicle != null)
                 {
                     GridObjectVehicle currVehicle = (m_GridObject as GridObjectVehicle);
                     currVehicle.InitializeTrain(m_ItemId.AssetNameToEnum());

@@ -98,7 +98,7 @@ public class NightTimeSwitchComponent: GridObjectComponent
         if (subject.GetType() == typeof(ResourceAssetLoader.AutoLoader))
         {
             // Several loaders may notify; only this piece's own loader counts.
-            if ((AutoLoader)(object)subject == m_TrackPieceComponent.AutoLoader)
+            if ((AutoLoader)subject == m_TrackPieceComponent.AutoLoader)
             {
                 if (string.Equals(((sNotification)args).Key, AUTO_LOAD_COMPLETED))
                 {
