@@ -380,8 +380,7 @@ public class Box : MonoBehaviour
     {
         if (m_BuilderMode != null)
         {
-            var temp = m_BuilderMode;
-            Destroy(temp.gameObject);
+            Destroy(m_BuilderMode.gameObject);
         }
         m_BuilderMode = BuilderMode.GetEmptyBuilderMode();
         m_BuilderMode.Initialize(this.name.Replace("(Clone)", string.Empty) + "_BUILDER_STORE", true, true);
