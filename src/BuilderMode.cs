@@ -1498,14 +1498,14 @@ public class BuilderMode : SubjectObserver
 			if (!hasCallback && gridTiles[i].GhostObject != null)
 			{
 				hasCallback = true;
-				gridTiles[i].GhostObject.HideGhost(2.5f, delegate
+				gridTiles[i].GhostObject.HideGhost(DELAY_BEFORE_HIDING_BLUEPRINT_GHOSTS, delegate
 				{
 					SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
 				}, list.ToArray());
 			}
 			else if (gridTiles[i].GhostObject != null && gridTiles[i].GhostObject.gameObject.activeSelf)
 			{
-				gridTiles[i].GhostObject.HideGhost(2.5f, null, list.ToArray());
+				gridTiles[i].GhostObject.HideGhost(DELAY_BEFORE_HIDING_BLUEPRINT_GHOSTS, null, list.ToArray());
 			}
 		}
 		if (!hasCallback && gridTiles.Count > 0)
@@ -1526,14 +1526,14 @@ public class BuilderMode : SubjectObserver
 		{
 			if (i == 0)
 			{
-				FreeGridObjects[i].HideGhost(2.5f, delegate
+				FreeGridObjects[i].HideGhost(DELAY_BEFORE_HIDING_BLUEPRINT_GHOSTS, delegate
 				{
 					SingletonComponent<TouchManager>.Instance.IsHandlingTouches = true;
 				}, list.ToArray());
 			}
 			else
 			{
-				FreeGridObjects[i].HideGhost(2.5f, null, list.ToArray());
+				FreeGridObjects[i].HideGhost(DELAY_BEFORE_HIDING_BLUEPRINT_GHOSTS, null, list.ToArray());
 			}
 		}
 	}
