@@ -35,22 +35,22 @@ public class PlaceStuntsFtuxBehaviour : BaseDragItemFtuxBehaviour
 	protected override void OnDragHintTimerDone()
 	{
 		base.OnDragHintTimerDone();
-		// Only straight pieces are hint targets. If none are snapped, list2 is empty and no
+		// Only straight pieces are hint targets. If none are snapped, straightPieces is empty and no
 		// drag hint is played.
-		List<GridObject> list = ToolProvider.GetCurrentBuilderMode().SnapGridObjects;
-		List<GridObject> list2 = new List<GridObject>();
-		for (int i = 0; i < list.Count; i++)
+		List<GridObject> snappedGridObjects = ToolProvider.GetCurrentBuilderMode().SnapGridObjects;
+		List<GridObject> straightPieces = new List<GridObject>();
+		for (int i = 0; i < snappedGridObjects.Count; i++)
 		{
-			if (list[i].ObjectID.Contains("Straight"))
+			if (snappedGridObjects[i].ObjectID.Contains("Straight"))
 			{
-				list2.Add(list[i]);
+				straightPieces.Add(snappedGridObjects[i]);
 			}
 		}
-		if (list2.Count == 0)
+		if (straightPieces.Count == 0)
 		{
 			return;
 		}
-		Tile associatedTile = list2[Random.Range(0, list2.Count)].AssociatedTile;
+		Tile associatedTile = straightPieces[Random.Range(0, straightPieces.Count)].AssociatedTile;
 		m_FtuxController.BulderScrollItemController.PlayDragHint(string.Empty, associatedTile.TileIndex, ActivateTouch);
 	}
 
