@@ -113,9 +113,6 @@ public class Benchmark : View
             yield return null;
         }
 
-        // The stored rating is overwritten with HIGH before being read back, so the branches below
-        // always apply "Beautiful".
-        UserPreferences.Save("ANDROID_QUALITY", (int)BenchmarkQuality.HIGH);
         int qualityValue = UserPreferences.Load<int>("ANDROID_QUALITY", 0);
         BenchmarkQuality quality = (BenchmarkQuality)qualityValue;
 

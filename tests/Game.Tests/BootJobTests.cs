@@ -35,6 +35,25 @@ public class BootJobTests
         Assert.Null(GameObject.Find("Quad"));
     }
 
+    [Fact]
+    public void
+    RelaunchWithAStoredMidRatingSkipsTheBenchmarkAndAppliesGood()
+    {
+        FlowManager flow = TestScene.NewFirstScene();
+        typeof(Benchmark).GetField("m_IsDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        UserPreferences.Save("ANDROID_QUALITY", (int)Benchmark.BenchmarkQuality.MID);
+
+        flow.TriggerAction("START");
+        for (int i = 0; i < 4 && !(flow.CurrentView is PromotedIapOnLaunchView); i++)
+        {
+            EngineLoop.Step();
+        }
+
+        Assert.IsType<PromotedIapOnLaunchView>(flow.CurrentView);
+        Assert.Equal((int)Benchmark.BenchmarkQuality.MID, UserPreferences.Load<int>("ANDROID_QUALITY", 0));
+        Assert.Equal("Good", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+    }
+
     // J02
     [Fact]
     public void
