@@ -283,6 +283,11 @@ public class ScaleToDevice : MonoBehaviour
 
     protected virtual void ResizeText()
     {
+        if (!m_ScreenRatioTransformsDictionary.ContainsKey(ScreenRatio))
+        {
+            return;
+        }
+
         // Includes TextMesh on this object and on inactive-excluded children only; texts without a
         // keeper component are left unchanged.
         TextMesh[] allTexts = GetComponentsInChildren<TextMesh>();
@@ -295,7 +300,6 @@ public class ScaleToDevice : MonoBehaviour
                 continue;
             }
 
-            // No ContainsKey guard here, unlike ResizeReposition, so a ratio with no entry throws.
             // Font size is floored: 30 * 0.85 = 25.5 becomes 25.
             allTexts[i].fontSize = Mathf.FloorToInt(textSizeKeeper.FontSize * m_ScreenRatioTransformsDictionary[ScreenRatio].m_FontScale);
             // A missing entry for this ratio yields a zeroed transform, which moves the text to
